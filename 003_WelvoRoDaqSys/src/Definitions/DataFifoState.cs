@@ -1,0 +1,16 @@
+namespace WelvoRo.DaqSys.Definitions
+{
+    /// <summary>
+    ///     This enum describes the possible sensor fifo state.
+    /// </summary>
+    internal enum DataFifoState
+    {
+        SensorNotCapturing,
+
+        StartDataFiFo,
+
+        ErrorFullFifo,
+
+        Error
+    }
+}

@@ -1,0 +1,63 @@
+namespace SyvaVik.Common.Definitions
+{
+    /// <summary>
+    /// The values run from 0 to 52 with no gaps. Add new actions at the end so existing numbers
+    /// keep their meaning.
+    /// </summary>
+    public enum DeviceAction
+    {
+        StartCapturing = 0,
+        StopCapturing = 1,
+        ConfigureCapture = 2,
+        GetCaptureConfiguration = 3,
+        ChangeSensorLedStatus = 4,
+        CheckSensorElectrodeImpedance = 5,
+        EnableDisableSensor = 6,
+        EnableDisableAccelerometerOffsetDetection = 7,
+        ConfigureSensor = 8,
+        GetSensorConfiguration = 9,
+        GetDeviceFirmwareVersion = 10,
+        GetDeviceHardwareVersion = 11,
+        AccessDeviceEEPROM = 12,
+        ConfigureDeviceAudio = 13,
+        GetDeviceAudioConfiguration = 14,
+        GetDeviceInstalledSensors = 15,
+        UpDateDeviceFirmware = 16,
+        ChangeInternalTriggerStatus = 17,
+        StartSensorMemoryRecording = 18,
+        StopSensorMemoryRecording = 19,
+        ClearSensorMemory = 20,
+        FormatSensorMemory = 21,
+        StartReadingSensorMemory = 22,
+        StopReadingSensorMemory = 23,
+        EnableSensorMemory = 24,
+        DisableSensorMemory = 25,
+        CalibrateImuOffset = 26,
+        SaveMPStatus = 27,
+        WriteSyncData = 28,
+        GetDeviceType = 29,
+        ChangeDeviceRFChannel = 30,
+        ChangeSensorRFChannel = 31,
+        GetDeviceRFChannel = 32,
+        SetFirstImuCalibrationStep = 33,
+        SetNextImuCalibrationStep = 34,
+        GetDeviceDependentFunctAvailability = 35,
+        SearchAndConnectSensors = 36,
+        DisconnectBtSensors = 37,
+        GetDeviceSensorsId = 38,
+        ConfigureAnalogOutputs = 39,
+        GetAnalogOutputsConfiguration = 40,
+        EnableDeviceWiFi = 41,
+        DisableWiFi = 42,
+        EnableSensorWiFi = 43,
+        GetSensorMemoryStatus = 44,
+        SetSensorSleepMode = 45,
+        SaveConfigurationOnDevice = 46,
+        GetDeviceCurrentTrialId = 47,
+        GetSensorInfo = 48,
+        CalibrateEmgOffset = 49,
+        GetDeviceFixedMemoryId = 50,
+        FactoryCalibrateImu = 51,
+        GoToSensorSystemOff = 52
+    }
+}
