@@ -15,17 +15,17 @@ namespace SyvaVik.Common.Definitions
             // The table is sized from the enum, so the enum values must stay contiguous from 0, or
             // indexing throws. Members not listed below still default to false.
             _funcAvailableTable = new bool[Enum.GetValues(typeof(ConditionedFunctionalities)).Length];
-            _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
         }
 
         /// <summary>
@@ -33,17 +33,17 @@ namespace SyvaVik.Common.Definitions
         /// </summary>
         public void DisableAllFunctionalities()
         {
-            _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
         }
 
         /// <summary>
@@ -57,35 +57,35 @@ namespace SyvaVik.Common.Definitions
                 // Starts with everything but analog outputs and recording status enabled, then the
                 // firmware rules below remove features.
                 case DeviceType.WavePlus:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
 
                     // Any major or minor number above 200 turns off five features, whatever the
                     // other rules say. For example, 1.201 loses advanced_setting even though 1.1
                     // and later would otherwise keep it.
                     if (fwVersion.Major > 200 || fwVersion.Minor > 200)
                     {
-                        _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                        _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                        _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                        _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                        _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
                     }
 
                     // advanced_setting needs firmware 1.1 or later. For example, 0.9 and 1.0 turn
                     // it off, while 2.0 keeps it.
                     if (fwVersion.Major < 1)
                     {
-                        _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
                     }
                     else
                     {
@@ -93,7 +93,7 @@ namespace SyvaVik.Common.Definitions
                         {
                             if (fwVersion.Minor < 1)
                             {
-                                _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
+                                _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
                             }
                         }
                     }
@@ -102,9 +102,9 @@ namespace SyvaVik.Common.Definitions
                     // off, and any 2.x keeps them.
                     if (fwVersion.Major < 1)
                     {
-                        _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                        _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                        _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
                     }
                     else
                     {
@@ -112,9 +112,9 @@ namespace SyvaVik.Common.Definitions
                         {
                             if (fwVersion.Minor < 2)
                             {
-                                _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                                _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                                _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
+                                _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                                _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                                _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
                             }
                         }
                     }
@@ -123,69 +123,69 @@ namespace SyvaVik.Common.Definitions
                     // minor number.
                     if (fwVersion.Major < 2)
                     {
-                        _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                        _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                        _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
                     }
 
                     break;
 
                 // Of all the features, only sensor memory reading is available on this type.
                 case DeviceType.WavePlusLight:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
                     break;
 
                 // There are no firmware checks for this type. Analog outputs and recording status
                 // come from the caller's flags instead.
                 case DeviceType.SyvaVik:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = analogOutputsAvailable;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = remoteRecordingStatus;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = analogOutputsAvailable;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = remoteRecordingStatus;
                     break;
 
                 case DeviceType.PicoBT:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
                     break;
                 // Unknown device types get every feature turned off.
                 default:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
                     break;
             }
         }
@@ -199,73 +199,73 @@ namespace SyvaVik.Common.Definitions
             switch (deviceType)
             {
                 case DeviceExtendedType.AnalogBoard:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
                     break;
 
                 case DeviceExtendedType.Undefined:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
                     break;
 
                 // This is the only extended type that enables features: gyroscope offset, MPL
                 // status, sensor info and remote start/stop.
                 case DeviceExtendedType.InsoleBT:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = true;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = true;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
                     break;
                 case DeviceExtendedType.HDsEmg:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] =false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] =false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
                     break;
                 default:
-                    _funcAvailableTable[(int)ConditionedFunctionalities.advanced_setting] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.dyroscop_offset] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.mpl_status] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.rf_frequency] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.selective_memory_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_info_load] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_startstop] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.sensor_memory_read] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.checking_impedance] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.analog_outputs] = false;
-                    _funcAvailableTable[(int)ConditionedFunctionalities.remote_recording_status] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AdvancedSetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetDetection] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorInfoReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteStartStopRecording] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.SensorMemoryReading] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.ImpedanceChecking] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.AnalogOutputs] = false;
+                    _funcAvailableTable[(int)ConditionedFunctionalities.RemoteRecordingStatus] = false;
                     break;
             }
         }

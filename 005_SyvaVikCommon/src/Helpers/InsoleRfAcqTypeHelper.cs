@@ -1,7 +1,7 @@
 using SyvaVik.Common.Exceptions;
 using SyvaVik.Common.Definitions;
 
-namespace SyvaVik.Common.Helpers.SyvaVik.Common.Helpers
+namespace SyvaVik.Common.Helpers
 {
     /// <summary>
     /// Maps insole radio acquisition types to and from their wire codes and display strings. The
