@@ -312,10 +312,6 @@ namespace EmgAndMotionToolsCfgReader
 
                     configurationExportBase.SensorConfiguration[EFAChannelCount].AccelerometerFullScale = accFullScale;
                     configurationExportBase.SensorConfiguration[EFAChannelCount].GyroscopeFullScale = gyrFullScale;
-                    // With external mode the SensorMode already held by the model is kept, and the
-                    // file value is ignored. Foot-switch slots below take the file value
-                    // unconditionally.
-                    if (sensorMode != SyvaVik.Common.Definitions.SensorMode.ExtenalMode)
                     {
                         configurationExportBase.SensorConfiguration[EFAChannelCount].SensorMode = sensorMode;
                     }

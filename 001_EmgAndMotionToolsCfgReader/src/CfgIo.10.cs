@@ -16,10 +16,10 @@ namespace EmgAndMotionToolsCfgReader
         private static void ReadFileVersion_20(BinaryReader cfgFileReader, ConfigurationExportBase configuration)
         {
             
-            // Slot limits for each group: 36 sensor slots and 36 Fsw slots. The Fsw slots are
-            // stored after the sensor slots in the shared arrays.
+            // Slot limits for each group: 36 sensor slots, then as many Fsw slots as the shared
+            // arrays hold after the sensor slots.
             int _maxEmgImuCh = 36;
-            var _maxFswCh = 36;
+            var _maxFswCh = configuration.SensorConfiguration.Length - _maxEmgImuCh;
 
             // This count sets how many sensor records follow. It is a uint, so the int loop index
             // is compared to it as a long and no count can overflow the comparison.
@@ -257,9 +257,6 @@ namespace EmgAndMotionToolsCfgReader
                     configuration.SensorConfiguration[numEfaChannels].AccelerometerFullScale = ImuAccFullScale;
                     configuration.SensorConfiguration[numEfaChannels].GyroscopeFullScale = ImuGyroFullScale;
 
-                    // The EmgMotion3 mode is not written here, so SensorConfiguration keeps the
-                    // mode it already held for this slot.
-                    if (ImuSensorMode != SensorMode.EmgMotion3)
                     {
                         configuration.SensorConfiguration[numEfaChannels].SensorMode = ImuSensorMode;
                     }
@@ -270,9 +267,8 @@ namespace EmgAndMotionToolsCfgReader
                 }
 
                 // Fsw records are stored after the first 36 slots, at _maxEmgImuCh +
-                // numFswChannels. For example, the third Fsw record goes to index 36 + 2 = 38. The
-                // EFA, accelerometer map and SensorConfiguration arrays therefore need room for 72
-                // entries.
+                // numFswChannels, as far as the EFA, accelerometer map and SensorConfiguration arrays
+                // have room.
                 if (numFswChannels < _maxFswCh)
                 {
                     if (EmgChType == ChannelType.Fsw)

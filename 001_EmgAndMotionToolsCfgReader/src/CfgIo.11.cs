@@ -21,7 +21,7 @@ namespace EmgAndMotionToolsCfgReader
             int MAX_NUMBER_OF_EMG_IMU_FSW_MAP_CHANNELS = 36;
             // Caps how many foot-switch channels are kept. Further ones are still read from the
             // stream but not stored.
-            int MAX_NUMBER_OF_FSW_CHANNELS_PER_INSOLE = 36;
+            int MAX_NUMBER_OF_FSW_CHANNELS_PER_INSOLE = configuration.SensorConfiguration.Length - MAX_NUMBER_OF_EMG_IMU_FSW_MAP_CHANNELS;
             // Number of per-channel records in the loop below. It comes from the file and is not
             // checked against the array sizes.
             uint channelCount = cfgFileReader.ReadUInt32();
@@ -211,9 +211,6 @@ namespace EmgAndMotionToolsCfgReader
                     configuration.ImuAgmChannelFullScale[(3 * sensorIndex) + 2] = 4900f;
                     configuration.SensorConfiguration[sensorIndex].AccelerometerFullScale = accelerometerFullScale;
                     configuration.SensorConfiguration[sensorIndex].GyroscopeFullScale = gyroscopeFullScale;
-                    // An Undefined mode from the file keeps the previously set mode. The
-                    // foot-switch block below assigns the mode without this check.
-                    if (mode != SyvaVik.Common.Definitions.SensorMode.Undefined)
                     {
                         configuration.SensorConfiguration[sensorIndex].SensorMode = mode;
                     }

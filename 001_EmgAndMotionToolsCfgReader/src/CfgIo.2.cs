@@ -231,7 +231,6 @@ namespace EmgAndMotionToolsCfgReader
 
                     configurationExportBase.SensorConfiguration[numberOfInstalledEfaChannel].AccelerometerFullScale = accelerometerFullScale;
                     configurationExportBase.SensorConfiguration[numberOfInstalledEfaChannel].GyroscopeFullScale = gyroscopeFullScale;
-                    if (sensorMode != SyvaVik.Common.Definitions.SensorMode.NoMode)// in case of analog channel, the sensorMode will be NoMode
                     {
                         configurationExportBase.SensorConfiguration[numberOfInstalledEfaChannel].SensorMode = sensorMode;
                     }

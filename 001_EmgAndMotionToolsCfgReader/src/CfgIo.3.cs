@@ -239,10 +239,6 @@ namespace EmgAndMotionToolsCfgReader
 
                     configurationExportBase.SensorConfiguration[Num_Of_Channels_Without_Fsw].AccelerometerFullScale = accelerometerFullScale;
                     configurationExportBase.SensorConfiguration[Num_Of_Channels_Without_Fsw].GyroscopeFullScale = gyroscopeFullScale;
-                    // A SensorFusion_6Dof mode is not copied into these slots, so the slot keeps
-                    // the SensorMode it already had. Footswitch slots below copy the mode
-                    // unchanged.
-                    if(sensorMode != SensorMode.SensorFusion_6Dof)
                         configurationExportBase.SensorConfiguration[Num_Of_Channels_Without_Fsw].SensorMode = sensorMode;
                     Num_Of_Channels_Without_Fsw++;
                 }

@@ -306,10 +306,6 @@ namespace EmgAndMotionToolsCfgReader
                     configurationExportBase.SensorConfiguration[allocatedEMGCount].AccelerometerFullScale = accFullScale;                                        // Acceleration Full Scale range
                     configurationExportBase.SensorConfiguration[allocatedEMGCount].GyroscopeFullScale = gyrFullScale;                                       // Gyro Full Scale range
 
-                    // An Undefined mode leaves the previous mode at this slot in place. The
-                    // foot-switch branch below writes the mode unconditionally, Undefined
-                    // included.
-                    if (sensorMode != SyvaVik.Common.Definitions.SensorMode.Undefined)
                     {
                         configurationExportBase.SensorConfiguration[allocatedEMGCount].SensorMode = sensorMode;                                       // Sampling Mode
                     }

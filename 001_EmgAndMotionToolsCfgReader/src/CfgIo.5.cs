@@ -7,7 +7,7 @@ using SyvaVik.Common.Helpers;
 
 namespace EmgAndMotionToolsCfgReader
 {
-    internal class CfgIo
+    internal partial class CfgIo
     {
         /// <summary>
         /// Reads one file version in a fixed byte order, so every read advances the stream, and
@@ -266,9 +266,6 @@ namespace EmgAndMotionToolsCfgReader
 
                     configurationExportBase.SensorConfiguration[nAnalogChannelSeen].AccelerometerFullScale = accelerationFullScale;
                     configurationExportBase.SensorConfiguration[nAnalogChannelSeen].GyroscopeFullScale = gyroscopeFullScale;
-                    // An INVALID_MODE value leaves the mode already in the model unchanged. The
-                    // foot-switch path below copies the mode without this check.
-                    if (sensorMode != SensorMode.INVALID_MODE)
                     {
                         configurationExportBase.SensorConfiguration[nAnalogChannelSeen].SensorMode = sensorMode;
                     }

@@ -8,7 +8,7 @@ using EmgAndMotionToolsCfgReader.Helper;
 
 namespace EmgAndMotionToolsCfgReader
 {
-    internal class CfgIo
+    internal partial class CfgIo
     {
         #region Methods
         /// <summary>
@@ -245,10 +245,6 @@ namespace EmgAndMotionToolsCfgReader
 
                     configurationExportBase.SensorConfiguration[enabledEFAChannelsCounter].AccelerometerFullScale = x_ImuAgmCh_ChannelAFullScale;
                     configurationExportBase.SensorConfiguration[enabledEFAChannelsCounter].GyroscopeFullScale = x_ImuAgmCh_ChannelGFullScale;
-                    // An undefined mode leaves the SensorMode already held by this slot unchanged.
-                    // The foot-switch copy below stores the mode as read, even when it is
-                    // undefined.
-                    if (x_ImuAgmCh_ChannelMSensorMode != SensorMode.IMUMotionTrackerV1_Mode_Undefined)
                     {
                         configurationExportBase.SensorConfiguration[enabledEFAChannelsCounter].SensorMode = x_ImuAgmCh_ChannelMSensorMode;
                     }

@@ -1,17 +1,5 @@
 using System.IO;
 using SyvaVik.Common.Definitions;
-using SyvaVik.Common.Device;
-using SyvaVik.Common.Algorithms.BandAnalysis.Definitions;
-using SyvaVik.Common.Algorithms.Effort.Definitions;
-using SyvaVik.Common.Algorithms.EmgEnvelope.Definitions;
-using SyvaVik.Common.Algorithms.EmgKinChain.Definitions;
-using SyvaVik.Common.Algorithms.EmgKinematics.Definitions;
-using SyvaVik.Common.Algorithms.FootSwitch.Definitions;
-using SyvaVik.Common.Algorithms.Orientation.Definitions;
-using SyvaVik.Common.Algorithms.Oscillatory.Definitions;
-using SyvaVik.Common.Algorithms.Power.Definitions;
-using SyvaVik.Common.Algorithms.RangeOfMotion.Definitions;
-using SyvaVik.Common.Algorithms.Reflex.Definitions;
 using EmgAndMotionToolsCfgReader.Definitions;
 using EmgAndMotionToolsCfgReader.Helper;
 using SyvaVik.Common.Helpers;
@@ -19,7 +7,7 @@ using System.Drawing;
 
 namespace EmgAndMotionToolsCfgReader
 {
-    internal class CfgIo
+    internal partial class CfgIo
     {
         #region Configuration File: load
         /// <summary>
@@ -261,10 +249,6 @@ namespace EmgAndMotionToolsCfgReader
                         
                         configuration.SensorConfiguration[anaAnalogCount].AccelerometerFullScale = accelerometerFullScale;
                         configuration.SensorConfiguration[anaAnalogCount].GyroscopeFullScale = gyroscopeFullScale;
-                        // A HighDensityEmg mode from this record is not applied, so the slot keeps
-                        // whatever mode it already had. The foot-switch branch below assigns the
-                        // mode unconditionally.
-                        if (sensorMode != SensorMode.HighDensityEmg)
                         {
                             configuration.SensorConfiguration[anaAnalogCount].SensorMode = sensorMode;
                         }

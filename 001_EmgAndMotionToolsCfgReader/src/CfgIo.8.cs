@@ -218,10 +218,7 @@ namespace EmgAndMotionToolsCfgReader {
                     configuration.SensorConfiguration[sensorId].AccelerometerFullScale = sensorAgmTransducerSensitivityFullScale;
                     configuration.SensorConfiguration[sensorId].GyroscopeFullScale = sensorGyrTransducerSensitivityFullScale;
 
-                    // A stored GyroAccelerometerWithMagnetometerXMR0 mode is not applied to sensor
-                    // slots, so the slot keeps its previous mode. Foot switch slots below take the
-                    // mode without this filter.
-                    if (sensorMode != SensorMode.GyroAccelerometerWithMagnetometerXMR0) {
+                    {
                         configuration.SensorConfiguration[sensorId].SensorMode = sensorMode;
                     }
                     configuration.SensorConfiguration[sensorId].SensorModel = sensorModel;

@@ -8,18 +8,18 @@ namespace EmgAndMotionToolsCfgReader
         /// Reads settings file version 19 into the export configuration. The file has no offsets or
         /// tags, so every field is read in the exact order it was written, and ignored fields are
         /// still read. Adding, removing or reordering any read misaligns everything after it. The
-        /// configuration arrays must already exist: slots 0..35 hold sensors, 36..71 hold
-        /// footswitch mappings, and the three-per-sensor arrays need 108 entries.
+        /// configuration arrays must already exist: slots 0..35 hold sensors, the slots after them
+        /// hold footswitch mappings, and the three-per-sensor arrays need 108 entries.
         /// </summary>
         private static void ReadFileVersion_19(BinaryReader cfgFileReader, ConfigurationExportBase configuration)
         {
             int ind;
             int maxnbsensors;
             int maxnbfswmap;
-            // Sensor records fill slots 0..35. Footswitch-typed records go to slot 36 onward, so
-            // arrays indexed with maxnbsensors + fswIndex need at least 72 entries.
+            // Sensor records fill slots 0..35. Footswitch-typed records go to slot 36 onward, as
+            // many as the arrays indexed with maxnbsensors + fswIndex have room for.
             maxnbsensors = 36;
-            maxnbfswmap = 36;
+            maxnbfswmap = configuration.SensorConfiguration.Length - maxnbsensors;
 
             // This is the count of per-sensor records stored further down. Zero means the record
             // loop reads nothing, and the trailing blocks follow straight after the header.
@@ -41,7 +41,7 @@ namespace EmgAndMotionToolsCfgReader
             configuration.CaptureConfiguration.Insole_BtAcqType = SyvaVik.Common.Helpers.InsoleBtAcqTypeHelper.ConvertUShortToEnum(cfgFileReader.ReadUInt16());
             // Together with the previous lines, this reads eleven UInt16 acquisition-type codes in
             // a fixed order.
-            configuration.CaptureConfiguration.Insole_RfAcqType = SyvaVik.Common.Helpers.SyvaVik.Common.Helpers.InsoleRfAcqTypeHelper.ConvertUShortToEnum(cfgFileReader.ReadUInt16());
+            configuration.CaptureConfiguration.Insole_RfAcqType = SyvaVik.Common.Helpers.InsoleRfAcqTypeHelper.ConvertUShortToEnum(cfgFileReader.ReadUInt16());
             // This code is read to keep the stream aligned. It is held locally and not copied into
             // the capture configuration.
             var HDsEmg_AcqType = SyvaVik.Common.Helpers.HDsEmgAcqTypeHelper.ConvertUShortToEnum(cfgFileReader.ReadUInt16());
@@ -248,17 +248,13 @@ namespace EmgAndMotionToolsCfgReader
 
                     configuration.SensorConfiguration[sensorIndex].AccelerometerFullScale = accfs;
                     configuration.SensorConfiguration[sensorIndex].GyroscopeFullScale = gyrofs;
-                    // A stored capture-packet-id mode is not copied, so the slot keeps its
-                    // previous SensorMode. Footswitch slots below copy the mode with no such
-                    // check.
-                    if (_ImuSensorMode != SyvaVik.Common.Definitions.SensorMode.SenModeCapturePacketId)
                         configuration.SensorConfiguration[sensorIndex].SensorMode = _ImuSensorMode;
                     configuration.SensorConfiguration[sensorIndex].SensorModel = _ImuSensorModel;
 
                     // End Sensors
                     sensorIndex++;
                 }
-                // Footswitch records map only until 36 have been placed. Further Fsw records are
+                // Footswitch records map only until the slots after the sensors are full. Further Fsw records are
                 // read but dropped, and this check is independent of the sensor limit.
                 if (fswIndex < maxnbfswmap)
                 {

@@ -24,128 +24,129 @@ namespace EmgAndMotionToolsCfgReader
             // Every array in one channel group has the same length, so index i names the same
             // channel in the installed, enabled, name, unit, scale, type, side, colour and
             // full-scale arrays alike.
-            InstalledEfaChannels = new bool[GlobalConstants.MaximumNumEfaChannels];
-            EnabledEfaChannels = new bool[GlobalConstants.MaximumNumEfaChannels];
-            EfaChannelName = new String[GlobalConstants.MaximumNumEfaChannels];
-            EfaChannelUnit = new String[GlobalConstants.MaximumNumEfaChannels];
-            EfaChannelScale = new float[GlobalConstants.MaximumNumEfaChannels];
-            EfaChannelType = new ChannelType[GlobalConstants.MaximumNumEfaChannels];
-            EfaChannelSide = new ChannelSide[GlobalConstants.MaximumNumEfaChannels];
-            EfaChannelLineColor = new Color[GlobalConstants.MaximumNumEfaChannels];
-            EfaChannelFullScale = new float[GlobalConstants.MaximumNumEfaChannels];
+            InstalledEfaChannels = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EnabledEfaChannels = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EfaChannelName = new String[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EfaChannelUnit = new String[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EfaChannelScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EfaChannelType = new ChannelType[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EfaChannelSide = new ChannelSide[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EfaChannelLineColor = new Color[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EfaChannelFullScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
 
             // The IMU arrays use the same size constant as the EFA arrays, so an index valid in
             // one group is valid in the other, and the shared loop in InitializeValues can fill
             // both.
-            InstalledImuChannels = new bool[GlobalConstants.MaximumNumEfaChannels];
-            EnabledImuChannels = new bool[GlobalConstants.MaximumNumEfaChannels];
-            ImuChannelName = new String[GlobalConstants.MaximumNumEfaChannels];
-            ImuChannelUnit = new String[GlobalConstants.MaximumNumEfaChannels];
-            ImuChannelScale = new float[GlobalConstants.MaximumNumEfaChannels];
-            ImuChannelType = new ChannelType[GlobalConstants.MaximumNumEfaChannels];
-            ImuChannelSide = new ChannelSide[GlobalConstants.MaximumNumEfaChannels];
-            ImuChannelLineColor = new Color[GlobalConstants.MaximumNumEfaChannels];
-            ImuChannelFullScale = new float[GlobalConstants.MaximumNumEfaChannels];
+            InstalledImuChannels = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EnabledImuChannels = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            ImuChannelName = new String[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            ImuChannelUnit = new String[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            ImuChannelScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            ImuChannelType = new ChannelType[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            ImuChannelSide = new ChannelSide[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            ImuChannelLineColor = new Color[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            ImuChannelFullScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
 
             // These arrays also use the EFA size constant and are filled in the same loop as the
             // EFA and IMU channels.
-            InstalledAccFswMapChannels = new bool[GlobalConstants.MaximumNumEfaChannels];
-            EnabledAccFswMapChannels = new bool[GlobalConstants.MaximumNumEfaChannels];
-            AccFswMapChannelName = new String[GlobalConstants.MaximumNumEfaChannels];
-            AccFswMapChannelUnit = new String[GlobalConstants.MaximumNumEfaChannels];
-            AccFswMapChannelScale = new float[GlobalConstants.MaximumNumEfaChannels];
-            AccFswMapChannelType = new ChannelType[GlobalConstants.MaximumNumEfaChannels];
-            AccFswMapChannelSide = new ChannelSide[GlobalConstants.MaximumNumEfaChannels];
-            AccFswMapChannelLineColor = new Color[GlobalConstants.MaximumNumEfaChannels];
-            AccFswMapChannelFullScale = new float[GlobalConstants.MaximumNumEfaChannels];
+            InstalledAccFswMapChannels = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EnabledAccFswMapChannels = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            AccFswMapChannelName = new String[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            AccFswMapChannelUnit = new String[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            AccFswMapChannelScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            AccFswMapChannelType = new ChannelType[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            AccFswMapChannelSide = new ChannelSide[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            AccFswMapChannelLineColor = new Color[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            AccFswMapChannelFullScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
 
             // The AGM arrays have their own size constant, so any loop over them must use
-            // MaximumNumAgmChannels rather than the EFA bound. InitializeValues gives them a
+            // 3 * MAX_SENSORS_NUM rather than the EFA bound. InitializeValues gives them a
             // separate loop for this reason.
-            InstalledImuAgmChannels = new bool[GlobalConstants.MaximumNumAgmChannels];
-            EnabledImuAgmChannels = new bool[GlobalConstants.MaximumNumAgmChannels];
-            ImuAgmChannelName = new String[GlobalConstants.MaximumNumAgmChannels];
-            ImuAgmChannelUnit = new String[GlobalConstants.MaximumNumAgmChannels];
-            ImuAgmChannelScale = new float[GlobalConstants.MaximumNumAgmChannels];
-            ImuAgmChannelType = new ChannelType[GlobalConstants.MaximumNumAgmChannels];
-            ImuAgmChannelSide = new ChannelSide[GlobalConstants.MaximumNumAgmChannels];
-            ImuAgmChannelLineColor = new Color[GlobalConstants.MaximumNumAgmChannels];
-            ImuAgmChannelFullScale = new float[GlobalConstants.MaximumNumAgmChannels];
+            InstalledImuAgmChannels = new bool[3 * GlobalConstants.MAX_SENSORS_NUM];
+            EnabledImuAgmChannels = new bool[3 * GlobalConstants.MAX_SENSORS_NUM];
+            ImuAgmChannelName = new String[3 * GlobalConstants.MAX_SENSORS_NUM];
+            ImuAgmChannelUnit = new String[3 * GlobalConstants.MAX_SENSORS_NUM];
+            ImuAgmChannelScale = new float[3 * GlobalConstants.MAX_SENSORS_NUM];
+            ImuAgmChannelType = new ChannelType[3 * GlobalConstants.MAX_SENSORS_NUM];
+            ImuAgmChannelSide = new ChannelSide[3 * GlobalConstants.MAX_SENSORS_NUM];
+            ImuAgmChannelLineColor = new Color[3 * GlobalConstants.MAX_SENSORS_NUM];
+            ImuAgmChannelFullScale = new float[3 * GlobalConstants.MAX_SENSORS_NUM];
 
             // The first dimension has two rows, indexed 0 and 1, and each row holds
-            // MaximumNumAnalogOutChannels entries. The type, sensor number and axis for one output
+            // ANALOG_OUTPUTS_NUM entries. The type, sensor number and axis for one output
             // are read together at the same [row, i].
-            AnalogOutputChannelType = new ChannelType[2, GlobalConstants.MaximumNumAnalogOutChannels];
-            AnalogOutputSensorNum = new int[2, GlobalConstants.MaximumNumAnalogOutChannels];
-            AnalogOutputChannelAxis = new int[2, GlobalConstants.MaximumNumAnalogOutChannels];
+            AnalogOutputChannelType = new ChannelType[2, GlobalConstants.ANALOG_OUTPUTS_NUM];
+            AnalogOutputSensorNum = new int[2, GlobalConstants.ANALOG_OUTPUTS_NUM];
+            AnalogOutputChannelAxis = new int[2, GlobalConstants.ANALOG_OUTPUTS_NUM];
 
             // Creating the array only allocates null references. The loop below creates each
             // element, because InitializeValues writes properties on SensorConfiguration[i] and
             // would throw NullReferenceException on an empty slot.
-            SensorConfiguration = new SensorConfiguration[GlobalConstants.MaximumNumEfaChannels];
+            SensorConfiguration = new SensorConfiguration[GlobalConstants.MAX_TOT_SENSORS_NUM];
             // This object must exist before InitializeValues runs, since that method sets its
             // fields directly.
             CaptureConfiguration = new CaptureConfiguration();
 
-            for (int i = 0; i < GlobalConstants.MaximumNumEfaChannels; i++)
+            for (int i = 0; i < GlobalConstants.MAX_TOT_SENSORS_NUM; i++)
             {
                 SensorConfiguration[i] = new SensorConfiguration();
             }
 
-            // The insole arrays are sized by InsolesNumber. InitializeValues does not reset them,
+            // The insole arrays are sized by MAX_INSOLES_NUM. InitializeValues does not reset them,
             // so until a file fills them they hold the language defaults: false, null strings,
             // zero scales and the first enum member.
-            InstalledInsoles = new bool[GlobalConstants.InsolesNumber];
-            EnabledInsoles = new bool[GlobalConstants.InsolesNumber];
-            InsoleName = new string[GlobalConstants.InsolesNumber];
-            InsoleUnit = new string[GlobalConstants.InsolesNumber];
-            InsoleScale = new float[GlobalConstants.InsolesNumber];
-            InsoleSize = new InsoleSize[GlobalConstants.InsolesNumber];
-            InsoleSide = new ChannelSide[GlobalConstants.InsolesNumber];
-            InsoleFullScale = new float[GlobalConstants.InsolesNumber];
+            InstalledInsoles = new bool[GlobalConstants.MAX_INSOLES_NUM];
+            EnabledInsoles = new bool[GlobalConstants.MAX_INSOLES_NUM];
+            PlottingEnabledInsoles = new bool[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleName = new string[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleUnit = new string[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleScale = new float[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleSize = new InsoleSize[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleSide = new ChannelSide[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleFullScale = new float[GlobalConstants.MAX_INSOLES_NUM];
 
-            // Sized by InsolesNumber, like the insole arrays above.
-            EnabledInsoleImuChannels = new bool[GlobalConstants.InsolesNumber];
-            PlottingEnabledInsoleImuChannels = new bool[GlobalConstants.InsolesNumber];
-            InsoleImuChannelName = new string[GlobalConstants.InsolesNumber];
-            InsoleImuChannelUnit = new string[GlobalConstants.InsolesNumber];
-            InsoleImuChannelScale = new float[GlobalConstants.InsolesNumber];
-            InsoleImuChannelType = new ChannelType[GlobalConstants.InsolesNumber];
-            InsoleImuChannelSide = new ChannelSide[GlobalConstants.InsolesNumber];
-            InsoleImuChannelFullScale = new float[GlobalConstants.InsolesNumber];
+            // Sized by MAX_INSOLES_NUM, like the insole arrays above.
+            EnabledInsoleImuChannels = new bool[GlobalConstants.MAX_INSOLES_NUM];
+            PlottingEnabledInsoleImuChannels = new bool[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleImuChannelName = new string[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleImuChannelUnit = new string[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleImuChannelScale = new float[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleImuChannelType = new ChannelType[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleImuChannelSide = new ChannelSide[GlobalConstants.MAX_INSOLES_NUM];
+            InsoleImuChannelFullScale = new float[GlobalConstants.MAX_INSOLES_NUM];
 
-            // The insole AGM arrays use the EFA size constant, not InsolesNumber, so an index
+            // The insole AGM arrays use the EFA size constant, not MAX_INSOLES_NUM, so an index
             // bound taken from one group cannot be reused for the other.
-            EnabledInsoleImuAgmChannels = new bool[GlobalConstants.MaximumNumEfaChannels];
-            PlottingEnabledInsoleImuAgmChannels = new bool[GlobalConstants.MaximumNumEfaChannels];
-            InsoleImuAgmChannelName = new string[GlobalConstants.MaximumNumEfaChannels];
-            InsoleImuAgmChannelUnit = new string[GlobalConstants.MaximumNumEfaChannels];
-            InsoleImuAgmChannelScale = new float[GlobalConstants.MaximumNumEfaChannels];
-            InsoleImuAgmChannelType = new ChannelType[GlobalConstants.MaximumNumEfaChannels];
-            InsoleImuAgmChannelSide = new ChannelSide[GlobalConstants.MaximumNumEfaChannels];
-            InsoleImuAgmChannelFullScale = new float[GlobalConstants.MaximumNumEfaChannels];
+            EnabledInsoleImuAgmChannels = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            PlottingEnabledInsoleImuAgmChannels = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            InsoleImuAgmChannelName = new string[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            InsoleImuAgmChannelUnit = new string[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            InsoleImuAgmChannelScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            InsoleImuAgmChannelType = new ChannelType[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            InsoleImuAgmChannelSide = new ChannelSide[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            InsoleImuAgmChannelFullScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
 
             // The analog input arrays have their own size constant. Their defaults are set in a
             // separate loop in InitializeValues.
-            InstalledAnalogChannel = new bool[GlobalConstants.MaximumNumAnalogInChannels];
-            EnabledAnalogChannel = new bool[GlobalConstants.MaximumNumAnalogInChannels];
-            AnalogChannelName = new String[GlobalConstants.MaximumNumAnalogInChannels];
-            AnalogChannelUnit = new String[GlobalConstants.MaximumNumAnalogInChannels];
-            AnalogChannelScale = new float[GlobalConstants.MaximumNumAnalogInChannels];
-            AnalogChannelType = new ChannelType[GlobalConstants.MaximumNumAnalogInChannels];
-            AnalogChannelSide = new ChannelSide[GlobalConstants.MaximumNumAnalogInChannels];
-            AnalogChannelFullScale = new float[GlobalConstants.MaximumNumAnalogInChannels];
+            InstalledAnalogChannel = new bool[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
+            EnabledAnalogChannel = new bool[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelName = new String[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelUnit = new String[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelScale = new float[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelType = new ChannelType[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelSide = new ChannelSide[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelFullScale = new float[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
 
             // InitializeValues does not touch the HD sEMG arrays, so after construction they hold
             // null names and units and zero scales and full scales.
-            InstalledHDsEmg = new bool[GlobalConstants.MaximumNumEfaChannels];
-            EnabledHDsEmg = new bool[GlobalConstants.MaximumNumEfaChannels];
-            HDsEmgName = new String[GlobalConstants.MaximumNumEfaChannels];
-            HDsEmgUnit = new String[GlobalConstants.MaximumNumEfaChannels];
-            HDsEmgScale = new float[GlobalConstants.MaximumNumEfaChannels];
-            HDsEmgType = new ChannelType[GlobalConstants.MaximumNumEfaChannels];
-            HDsEmgSide = new ChannelSide[GlobalConstants.MaximumNumEfaChannels];
-            HDsEmgFullScale = new float[GlobalConstants.MaximumNumEfaChannels];
+            InstalledHDsEmg = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            EnabledHDsEmg = new bool[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            HDsEmgName = new String[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            HDsEmgUnit = new String[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            HDsEmgScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            HDsEmgType = new ChannelType[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            HDsEmgSide = new ChannelSide[GlobalConstants.MAX_TOT_SENSORS_NUM];
+            HDsEmgFullScale = new float[GlobalConstants.MAX_TOT_SENSORS_NUM];
 
             // This call must stay last. It writes into every array allocated above, and into
             // CaptureConfiguration and each SensorConfiguration element.
@@ -158,22 +159,21 @@ namespace EmgAndMotionToolsCfgReader
         /// </summary>
         internal void InitializeValues()
         {
-            // In the defaults every per-type acquisition mode is disabled. The combined EMG and
-            // IMU mode is the only one set to an active rate.
-            CaptureConfiguration.FootSwProtocol = FootSwProtocol.Reference_A;
+            // In the defaults every acquisition type takes the first member of its enum.
+            CaptureConfiguration.FootSwProtocol = FootSwProtocol.FullFoot;
             CaptureConfiguration.ExternalTriggerEnabled = false;
             // The trigger is off by default. Its active level and stop behaviour only matter once
             // ExternalTriggerEnabled is set to true.
             CaptureConfiguration.ExternalTriggerActiveLevel = 0;
             CaptureConfiguration.ExternalTriggerStopDisabled = false;
             CaptureConfiguration.ExternalEventActiveLevel = 1; // Circuit Level Rising
-            CaptureConfiguration.EMG_AcqXType = EmgAcqXType.EMGDisabled;
-            CaptureConfiguration.IMU_AcqXType = ImuAcqXType.IMUDisabled;
-            CaptureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG161Hz_IMU52Hz;
-            CaptureConfiguration.EMG_AcqPType = EmgAcqPType.EmgDisabled;
-            CaptureConfiguration.IMU_AcqPType = ImuAcqPType.IMUDisabled;
-            CaptureConfiguration.EMG_AcqBType = EmgAcqBType.EMGDisabled;
-            CaptureConfiguration.IMU_AcqBType = ImuAcqBType.IMUDisabled;
+            CaptureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+            CaptureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
+            CaptureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
+            CaptureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
+            CaptureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
+            CaptureConfiguration.EMG_AcqBType = EmgAcqBType.Emg_1kHz;
+            CaptureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
 
             // All four transducers of both foot switches start enabled, so a file that leaves a
             // transducer out still has it active.
@@ -200,7 +200,7 @@ namespace EmgAndMotionToolsCfgReader
             CaptureConfiguration.FootSwBTransducerThreshold.T_T = 20; // in Newton
 
             // Initialize array values in order to avoid errors in case of missing sensors
-            for (int i = 0; i < GlobalConstants.MaximumNumEfaChannels; i++)
+            for (int i = 0; i < GlobalConstants.MAX_TOT_SENSORS_NUM; i++)
             {
                 // Every slot is reset, installed or not. A file that describes only some sensors
                 // therefore leaves the rest not installed and not enabled.
@@ -246,18 +246,17 @@ namespace EmgAndMotionToolsCfgReader
                 AccFswMapChannelLineColor[i] = GlobalConstants.DisabledLineColor;
                 AccFswMapChannelFullScale[i] = 100f;
 
-                // Each sensor position defaults to an EMG model with the widest accelerometer and
-                // gyroscope ranges the enum names show, 16 g and 2000, and full-data mode at 216
-                // Hz.
-                SensorConfiguration[i].AccelerometerFullScale = AccelerometerFullScale.FullScale_16G;
-                SensorConfiguration[i].GyroscopeFullScale = GyroscopeFullScale.FullScale_2000;
-                SensorConfiguration[i].SensorMode = SensorMode.FullDataMode216Hz;
-                SensorConfiguration[i].SensorModel = SensorModel.EMG;
+                // Each sensor position defaults to an undefined model with the widest accelerometer
+                // and gyroscope ranges, 16 g and 2000 dps, and the first sensor mode.
+                SensorConfiguration[i].AccelerometerFullScale = AccelerometerFullScale.g_16;
+                SensorConfiguration[i].GyroscopeFullScale = GyroscopeFullScale.dps_2000;
+                SensorConfiguration[i].SensorMode = SensorMode.EMG_ACC_SENSOR;
+                SensorConfiguration[i].SensorModel = SensorModel.Undefined;
             }
 
             // This loop is separate because the AGM arrays may have a different length from the
             // EFA arrays.
-            for (int i = 0; i < GlobalConstants.MaximumNumAgmChannels; i++)
+            for (int i = 0; i < 3 * GlobalConstants.MAX_SENSORS_NUM; i++)
             {
                 // Same defaults as the other channel groups: not installed, empty strings, scale
                 // 1, full scale 100.
@@ -274,7 +273,7 @@ namespace EmgAndMotionToolsCfgReader
 
             // Both rows of each analog output table are cleared at the same index, so the two rows
             // never hold stale values after a reset.
-            for (int i = 0; i < GlobalConstants.MaximumNumAnalogOutChannels; i++)
+            for (int i = 0; i < GlobalConstants.ANALOG_OUTPUTS_NUM; i++)
             {
                 AnalogOutputChannelType[0, i] = ChannelType.Undefined;
                 // Sensor number and axis 0 go with the Undefined type. An output only has meaning
@@ -286,9 +285,9 @@ namespace EmgAndMotionToolsCfgReader
                 AnalogOutputChannelAxis[1, i] = 0;
             }
 
-            // The analog inputs use their own length, MaximumNumAnalogInChannels, so they need
+            // The analog inputs use their own length, MAX_ANALOG_CHANNELS_NUM, so they need
             // their own loop.
-            for (int i = 0; i < GlobalConstants.MaximumNumAnalogInChannels; i++)
+            for (int i = 0; i < GlobalConstants.MAX_ANALOG_CHANNELS_NUM; i++)
             {
                 InstalledAnalogChannel[i] = false;
                 EnabledAnalogChannel[i] = false;

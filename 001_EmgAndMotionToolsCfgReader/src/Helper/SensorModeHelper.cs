@@ -19,17 +19,17 @@ namespace EmgAndMotionToolsCfgReader.Helper
             switch (value)
             {
                 case 0:
-                    return SensorMode.EmgAccelerometer;
+                    return SensorMode.EMG_ACC_SENSOR;
                 case 1:
-                    return SensorMode.Imu;
+                    return SensorMode.INERTIAL_SENSOR;
                 case 2:
-                    return SensorMode.Analog;
+                    return SensorMode.ANALOG_GP_SENSOR;
                 case 3:
-                    return SensorMode.Fsw;
+                    return SensorMode.FSW_SENSOR;
                 case 4:
-                    return SensorMode.EmgImu;
+                    return SensorMode.EMG_INERTIAL_SENSOR;
                 case 5:
-                    return SensorMode.Emg;
+                    return SensorMode.EMG_SENSOR;
             }
             // Reached only for codes outside 0 to 5.
             throw new Exception();
@@ -43,17 +43,17 @@ namespace EmgAndMotionToolsCfgReader.Helper
         {
             switch (value)
             {
-                case SensorMode.EmgAccelerometer:
+                case SensorMode.EMG_ACC_SENSOR:
                     return 0;
-                case SensorMode.Imu:
+                case SensorMode.INERTIAL_SENSOR:
                     return 1;
-                case SensorMode.Analog:
+                case SensorMode.ANALOG_GP_SENSOR:
                     return 2;
-                case SensorMode.Fsw:
+                case SensorMode.FSW_SENSOR:
                     return 3;
-                case SensorMode.EmgImu:
+                case SensorMode.EMG_INERTIAL_SENSOR:
                     return 4;
-                case SensorMode.Emg:
+                case SensorMode.EMG_SENSOR:
                     return 5;
             }
             throw new Exception();
@@ -67,17 +67,17 @@ namespace EmgAndMotionToolsCfgReader.Helper
         {
             switch (value)
             {
-                case SensorMode.EmgAccelerometer:
+                case SensorMode.EMG_ACC_SENSOR:
                     return "Emg + Acc";
-                case SensorMode.Imu:
+                case SensorMode.INERTIAL_SENSOR:
                     return "IMU";
-                case SensorMode.Analog:
+                case SensorMode.ANALOG_GP_SENSOR:
                     return "Analog";
-                case SensorMode.Fsw:
+                case SensorMode.FSW_SENSOR:
                     return "Fsw";
-                case SensorMode.EmgImu:
+                case SensorMode.EMG_INERTIAL_SENSOR:
                     return "Emg + IMU";
-                case SensorMode.Emg:
+                case SensorMode.EMG_SENSOR:
                     return "Emg";
             }
             throw new Exception();
@@ -90,22 +90,22 @@ namespace EmgAndMotionToolsCfgReader.Helper
         internal static SensorMode ConvertStringToEnum(string str)
         {
             if (str == "Emg + Acc")
-                return SensorMode.EmgAccelerometer;
+                return SensorMode.EMG_ACC_SENSOR;
 
             if (str == "IMU")
-                return SensorMode.Imu;
+                return SensorMode.INERTIAL_SENSOR;
 
             if (str == "Analog")
-                return SensorMode.Analog;
+                return SensorMode.ANALOG_GP_SENSOR;
 
             if (str == "Fsw")
-                return SensorMode.Fsw;
+                return SensorMode.FSW_SENSOR;
 
             if (str == "Emg + IMU")
-                return SensorMode.EmgImu;
+                return SensorMode.EMG_INERTIAL_SENSOR;
 
             if (str == "Emg")
-                return SensorMode.Emg;
+                return SensorMode.EMG_SENSOR;
 
             throw new Exception();
         }
