@@ -51,19 +51,19 @@ namespace WelvoRo.DaqSys
 
             // Three separate passes: every connected sensor is prepared before any is started, and
             // all are started before any gets PostStart.
-            for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
             {
                 if (_device.Sensors[i].SensorState == SensorState.Connected)
                     _device.Sensors[i].PrepareCapturing();
             }
 
-            for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
             {
                 if (_device.Sensors[i].SensorState == SensorState.Connected)
                     _device.Sensors[i].StartCapture();
             }
 
-            for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
             {
                 if (_device.Sensors[i].SensorState == SensorState.Connected)
                     _device.Sensors[i].PostStart();
@@ -72,7 +72,7 @@ namespace WelvoRo.DaqSys
         internal void StopCapturing()
         {
             // Only sensors in Capturing state are stopped; the watcher is stopped afterwards.
-            for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
             {
                 if (_device.Sensors[i].SensorState == SensorState.Capturing)
                     _device.Sensors[i].StopCapture();
@@ -120,7 +120,7 @@ namespace WelvoRo.DaqSys
                 // 4 give 3 available but 2 ready, so the loop waits.
                 var availableSensorNumber = 0;
                 var availableSensorInNewPackageNumber = 0;
-                for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+                for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
                 {
                     if (_device.Sensors[i].SensorState != SensorState.Capturing) continue;
 
@@ -153,16 +153,16 @@ namespace WelvoRo.DaqSys
             if (IsDisposing)
                 return;
 
-            // The row index is the sensor slot and each row holds 50 samples; every slot is read,
-            // not just the capturing ones.
-            var data = new float[DaqSysConstants.SensorNumber, 50];
-            var batteryLevel = new int[DaqSysConstants.SensorNumber];
-            for (var sensor = 0; sensor < DaqSysConstants.SensorNumber; sensor++)
+            // The row index is the sensor slot and each row holds up to 50 samples, as many as the
+            // packet carried; every slot is read, not just the capturing ones.
+            var data = new float[Constants.MAX_BLE_SENSOR, 50];
+            var batteryLevel = new int[Constants.MAX_BLE_SENSOR];
+            for (var sensor = 0; sensor < Constants.MAX_BLE_SENSOR; sensor++)
             {
                 batteryLevel[sensor] = _device.Sensors[sensor].BatteryLevel;
 
                 var temp = _device.Sensors[sensor].DataFifo.ReadData(CurrentPacket);
-                for (var i = 0; i < 50; i++)
+                for (var i = 0; i < 50 && i < temp.Length; i++)
                 {
                     data[sensor, i] = temp[i];
                 }

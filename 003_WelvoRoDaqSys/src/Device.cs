@@ -48,8 +48,8 @@ namespace WelvoRo.DaqSys
             State = DeviceState.NotConnected;
             IsConnectionInProgress = false;
             CaptureDataSync = new CaptureDataSync(this);
-            Sensors = new Sensor[DaqSysConstants.SensorNumber];
-            for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+            Sensors = new Sensor[Constants.MAX_BLE_SENSOR];
+            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
             {
                 Sensors[i] = new Sensor();
                 // Every sensor state change recomputes the device state through
@@ -75,7 +75,7 @@ namespace WelvoRo.DaqSys
         internal void GoToIdle()
         {
             State = CheckDeviceState();
-            for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
             {
                 switch (Sensors[i].SensorState)
                 {
@@ -180,6 +180,46 @@ namespace WelvoRo.DaqSys
 
             Sensors[sensor].TurnSensorLedOff();
         }
+        /// <summary>
+        /// Watches for the four sensors of the system with a BLE association-endpoint watcher;
+        /// the handlers below place them in their slots as they are reported.
+        /// </summary>
+        internal void SearchSensor(int systemSerialNum)
+        {
+            if (IsDisposing)
+                return;
+
+            StopWatcher();
+            _deviceWatcher = DeviceInformation.CreateWatcher(BleDeviceFilterHelper.GetAqsString(systemSerialNum),
+                Constants.RequestedProperties, DeviceInformationKind.AssociationEndpoint);
+            _deviceWatcher.Added += DeviceWatcher_Added;
+            _deviceWatcher.Updated += DeviceWatcher_Updated;
+            _deviceWatcher.Removed += DeviceWatcher_Removed;
+            _deviceWatcher.Stopped += DeviceWatcher_Stopped;
+            _deviceWatcher.Start();
+            State = CheckDeviceState();
+            StateChanged?.Invoke(this, new DeviceStateChangedEventArgs(State));
+        }
+        internal void StopSearchingForSensors()
+        {
+            if (IsDisposing)
+                return;
+
+            StopWatcher();
+            State = CheckDeviceState();
+            StateChanged?.Invoke(this, new DeviceStateChangedEventArgs(State));
+        }
+        private void StopWatcher()
+        {
+            if (_deviceWatcher == null)
+                return;
+
+            _deviceWatcher.Added -= DeviceWatcher_Added;
+            _deviceWatcher.Updated -= DeviceWatcher_Updated;
+            _deviceWatcher.Removed -= DeviceWatcher_Removed;
+            _deviceWatcher.Stopped -= DeviceWatcher_Stopped;
+            _deviceWatcher.Stop();
+        }
 
         // Device watcher
         private void DeviceWatcher_Added(DeviceWatcher sender, DeviceInformation deviceInformation)
@@ -194,7 +234,7 @@ namespace WelvoRo.DaqSys
                     // The returned sensor number is one-based: 1 to SensorNumber maps to slot 0 to
                     // SensorNumber-1, and any other value is ignored.
                     var DaqSysSensorNumber = BluetoothLeDeviceHelper.FindBluetoothSensorNumber(deviceInformation.Id);
-                    if ((DaqSysSensorNumber > 0) && (DaqSysSensorNumber <= DaqSysConstants.SensorNumber))
+                    if ((DaqSysSensorNumber > 0) && (DaqSysSensorNumber <= Constants.MAX_BLE_SENSOR))
                     {
                         // A sensor already connecting, connected or capturing is not reinitialised
                         // when it is seen again.
@@ -218,10 +258,10 @@ namespace WelvoRo.DaqSys
                     // Updates apply only to NotConnected sensors and only when the update carries
                     // the connectable property; the property's value is not examined.
                     if ((DaqSysSensorNumber > 0) &&
-                        (DaqSysSensorNumber <= DaqSysConstants.SensorNumber) &&
+                        (DaqSysSensorNumber <= Constants.MAX_BLE_SENSOR) &&
                         (Sensors[DaqSysSensorNumber - 1].SensorState == SensorState.NotConnected) &&
                         (deviceInformationUpdate.Properties.TryGetValue(
-                            SensorConstants.IsConnectablePropertyKey, out var propertyValue)))
+                            Constants.CONNECTABLE_STRING, out var propertyValue)))
                     {
                         Sensors[DaqSysSensorNumber - 1].SensorUpdate(deviceInformationUpdate);
                     }
@@ -239,7 +279,7 @@ namespace WelvoRo.DaqSys
                     // Only an Enumerated sensor is removed, so a connected sensor keeps its slot
                     // when it leaves the enumeration.
                     if ((DaqSysSensorNumber > 0) &&
-                        (DaqSysSensorNumber <= DaqSysConstants.SensorNumber) &&
+                        (DaqSysSensorNumber <= Constants.MAX_BLE_SENSOR) &&
                         (Sensors[DaqSysSensorNumber - 1].SensorState == SensorState.Enumerated))
                     {
                         Sensors[DaqSysSensorNumber - 1].SensorRemoved(deviceInformationUpdate);
@@ -297,7 +337,7 @@ namespace WelvoRo.DaqSys
             var atLeastOneSensorIsConnected = false;
             var atLeastOneSensorIsCapturing = false;
             // Check Capturing status.
-            for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
             {
                 switch (Sensors[i].SensorState)
                 {
@@ -501,7 +541,7 @@ namespace WelvoRo.DaqSys
             }
             CaptureDataSync.Dispose();
 
-            for (var i = 0; i < DaqSysConstants.SensorNumber; i++)
+            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
             {
                 // The test is on the device state, not the sensor's own: when Idle, every slot
                 // gets Disconnect; otherwise none does.

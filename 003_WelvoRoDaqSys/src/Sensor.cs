@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Enumeration;
-using Windows.Devices.HumanInterfaceDevice;
 using Windows.Foundation;
 
 using WelvoRo.DaqSys.Definitions;
@@ -213,14 +212,14 @@ namespace WelvoRo.DaqSys
                 _devicesServicesList = serviceResult.Services.ToList();
 
                 // EMG sensor Gatt service
-                _emgSensorService = _devicesServicesList.FirstOrDefault(service => service.Uuid == WelvoRoSensorConstants.EmgSensorServiceUuid);
+                _emgSensorService = _devicesServicesList.FirstOrDefault(service => service.Uuid == new Guid(Constants.NUS_SERVICE_UUID));
                 if (_emgSensorService == null)
                 {
                     return DeviceError.UnableToGetServices;
                 }
                 
                 // Battery service
-                _batteryService = _devicesServicesList.FirstOrDefault(service => service.Uuid == WelvoRoSensorConstants.EmgBatteryServiceUuid);
+                _batteryService = _devicesServicesList.FirstOrDefault(service => service.Uuid == new Guid(Constants.BATTERY_SERVICE_UUID));
                 if (_batteryService == null)
                 {
                     return DeviceError.UnableToGetServices;
@@ -244,7 +243,7 @@ namespace WelvoRo.DaqSys
                  **********/
                 #region Tx GATT characteristics
 
-                _txCharacteristics = emgSensorGattCharacteristic.FirstOrDefault(characteristic => characteristic.Uuid == WelvoRoSensorConstants.TxEmgSensorDataCharacUuid);
+                _txCharacteristics = emgSensorGattCharacteristic.FirstOrDefault(characteristic => characteristic.Uuid == new Guid(Constants.TX_CHARACTERISTIC_UUID));
                 if (_txCharacteristics == null)
                 {
                     return DeviceError.NoTxGattCharacteristicFound;
@@ -270,7 +269,7 @@ namespace WelvoRo.DaqSys
                  * RX = WRITE
                  **********/
                 #region Rx GATT characteristics
-                _rxCharacteristics = emgSensorGattCharacteristic.FirstOrDefault(characteristic => characteristic.Uuid == WelvoRoSensorConstants.RxEmgSensorControlCharacUuid);
+                _rxCharacteristics = emgSensorGattCharacteristic.FirstOrDefault(characteristic => characteristic.Uuid == new Guid(Constants.RX_CHARACTERISTIC_UUID));
                 if (_rxCharacteristics == null)
                 {
                     return DeviceError.NoRxGattCharacteristicFound;
@@ -306,7 +305,7 @@ namespace WelvoRo.DaqSys
                  **********/
                 #region Battery characteristics
 
-                _batteryLevelCharacteristic = batteryGattCharacteristic.FirstOrDefault(characteristic => characteristic.Uuid == WelvoRoSensorConstants.BatteryLevelCharacUuid);
+                _batteryLevelCharacteristic = batteryGattCharacteristic.FirstOrDefault(characteristic => characteristic.Uuid == new Guid(Constants.BATTERY_LEVEL_CHARACTERISTIC_UUID));
                 if (_batteryLevelCharacteristic == null)
                 {
                     return DeviceError.BatteryLevelGattCharacteristicNotFound;
@@ -329,8 +328,10 @@ namespace WelvoRo.DaqSys
                 #region EventArgs
                 // Subscribed only after every service and characteristic is found; an early return
                 // leaves no handler attached. Connect does not set the state itself. Connected
-                // comes from this handler.
+                // comes from this handler, called here too when the discovery already connected.
                 _bluetoothLeDevice.ConnectionStatusChanged += OnConnectionStatusChanged;                
+                if (_bluetoothLeDevice.ConnectionStatus == BluetoothConnectionStatus.Connected)
+                    OnConnectionStatusChanged(_bluetoothLeDevice, null);
                 #endregion
 
                 return DeviceError.Success;
@@ -483,9 +484,19 @@ namespace WelvoRo.DaqSys
                 return;
             }
 
+            // The sensor goes back to Connected, with no more packets or placeholders taken and
+            // battery polling resumed, so capture can start again.
+            _txCharacteristics.ValueChanged -= Characteristic_ValueChanged;
+            _incomingDataTimer.Elapsed -= IncomingDataTimerElapsed;
+            _incomingDataTimer.Stop();
+            SensorState = SensorState.Connected;
+            StartBatteryReading();
+            StateChanged?.Invoke(this, new SensorStateChangedEventArgs(SensorState));
+            SensorStateChanged?.Invoke(this, new SensorStateChangedEventArgs(SensorState));
+
             try
             {
-                // Writing None stops notifications. State, FIFO and timers are left unchanged.
+                // Writing None stops notifications.
                 var status = await _txCharacteristics.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
                 if (status != GattCommunicationStatus.Success)
                 {
@@ -616,6 +627,7 @@ namespace WelvoRo.DaqSys
             if (sender.ConnectionStatus == BluetoothConnectionStatus.Connected && !IsDisposing)
             {                
                 SensorState = SensorState.Connected;
+                StartBatteryReading();
                 StateChanged?.Invoke(this, new SensorStateChangedEventArgs(SensorState));
                 SensorStateChanged?.Invoke(this, new SensorStateChangedEventArgs(SensorState));
             }

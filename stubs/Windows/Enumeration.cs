@@ -139,10 +139,11 @@ namespace Windows.Devices.Enumeration
         public DeviceAccessStatus CurrentStatus { get; private set; }
     }
 
-    /// <summary>Reports on a pool thread, as the platform does, while started.</summary>
+    /// <summary>Reports in order on a pool thread, as the platform does, while started.</summary>
     public class DeviceWatcher
     {
         private readonly string _filter;
+        private Task _reports = Task.FromResult(0);
 
         internal DeviceWatcher(string aqsFilter)
         {
@@ -160,19 +161,24 @@ namespace Windows.Devices.Enumeration
         public void Start()
         {
             Status = DeviceWatcherStatus.Started;
-            Task.Run(() => DeviceInformation.Started(this, true));
+            DeviceInformation.Started(this, true);
         }
 
         public void Stop()
         {
             Status = DeviceWatcherStatus.Stopped;
             DeviceInformation.Started(this, false);
-            Task.Run(() => Stopped?.Invoke(this, null));
+            Raise(() => Stopped?.Invoke(this, null));
         }
 
-        internal void RaiseAdded(DeviceInformation info) => Task.Run(() => Added?.Invoke(this, info));
-        internal void RaiseUpdated(DeviceInformationUpdate update) => Task.Run(() => Updated?.Invoke(this, update));
-        internal void RaiseRemoved(DeviceInformationUpdate update) => Task.Run(() => Removed?.Invoke(this, update));
+        internal void RaiseAdded(DeviceInformation info) => Raise(() => Added?.Invoke(this, info));
+        internal void RaiseUpdated(DeviceInformationUpdate update) => Raise(() => Updated?.Invoke(this, update));
+        internal void RaiseRemoved(DeviceInformationUpdate update) => Raise(() => Removed?.Invoke(this, update));
+
+        private void Raise(Action report)
+        {
+            lock (this) _reports = _reports.ContinueWith(t => report());
+        }
 
         /// <summary>
         /// Evaluates the query: Property:=value terms joined by AND and OR (AND first), with

@@ -5,6 +5,8 @@ namespace WelvoRo.DaqSys.Definitions
         internal const string NUS_SERVICE_UUID = "6E400001-B5A3-F393-E0A9-E50E24DCCA9E"; // NUS_SERVICE_UUID
         internal const string RX_CHARACTERISTIC_UUID = "6E400002-B5A3-F393-E0A9-E50E24DCCA9E"; // RX_CHARACTERISTIC_UUID 
         internal const string TX_CHARACTERISTIC_UUID = "6E400003-B5A3-F393-E0A9-E50E24DCCA9E"; // TX_CHARACTERISTIC_UUID 
+        internal const string BATTERY_SERVICE_UUID = "0000180F-0000-1000-8000-00805F9B34FB"; // standard Battery service
+        internal const string BATTERY_LEVEL_CHARACTERISTIC_UUID = "00002A19-0000-1000-8000-00805F9B34FB"; // standard Battery Level
 
         internal const int MAX_BLE_SENSOR = 4;
 

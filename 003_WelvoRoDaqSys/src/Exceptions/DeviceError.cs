@@ -27,6 +27,17 @@ namespace WelvoRo.DaqSys.Exceptions
         ErrorRegisteringForValueChanges = 18,
         WriteOperationFailed = 19,
         DataFifoIsFull = 20,
-        WrongSensorNumber = 21
+        WrongSensorNumber = 21,
+        Unknown = 22,
+        UnableToFindService = 23,
+        UnableToGetServices = 24,
+        UnableToGetCharacteristics = 25,
+        NoTxGattCharacteristicFound = 26,
+        NotifyGattCharacteristicPropertiesNotValid = 27,
+        UnableToGetDescriptors = 28,
+        NoRxGattCharacteristicFound = 29,
+        WriteGattCharacteristicPropertiesNotValid = 30,
+        BatteryLevelGattCharacteristicNotFound = 31,
+        ReadGattCharacteristicPropertiesNotValid = 32
     }
 }

@@ -13,7 +13,7 @@ namespace WelvoRo.DaqSys.Helpers
 
         static ErrorCodeHelper()
         {
-            // Sized by the count of enum names (23), which is larger than the highest value (21)
+            // Sized by the count of enum names (34), which is larger than the highest value (32)
             // because of the shared value 3.
             _errorCodeSuggestionTable = new string[Enum.GetValues(typeof(DeviceError)).Length];
             // default initialization
