@@ -2,7 +2,7 @@ namespace SyvaVik.Common.Definitions
 {
     /// <summary>
     /// Same order as the Supported flags in IDeviceDependentFunctionalities. Keep the two in step
-    /// when adding a member.
+    /// when adding a member. SyncCombined, asked for only inside the P receiver, has no flag there.
     /// </summary>
     public enum ConditionedFunctionalities
     {
@@ -16,6 +16,7 @@ namespace SyvaVik.Common.Definitions
         ImpedanceChecking = 7,
         AdvancedSetting = 8,
         AnalogOutputs = 9,
-        RemoteRecordingStatus = 10
+        RemoteRecordingStatus = 10,
+        SyncCombined = 11
     }
 }

@@ -135,8 +135,8 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void StartFromSensorADC(DataAvailableEventPeriod dataAvailableEventPeriod)
         {
-            if (!_device.IsActionAllowed(DeviceAction.StartCapture))
-                throw new DaqDeviceException(DaqDeviceExceptionType.StartFromSensorADCActionDenied, DeviceError.StateIsWrong);
+            if (!_device.IsActionAllowed(DeviceAction.StartCapturing))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             _device.DataTransfer.Stop();
 
@@ -150,7 +150,7 @@ namespace SyvaVik.Sys.P
 
             DeviceError deviceError = _device.DataTransfer.Start(_captureConfiguration.ExternalTriggerEnabled, _captureConfiguration.ExternalTriggerActiveLevel, _captureConfiguration.ExternalTriggerStopDisabled, _samplingRate, _device._sensor._accelerometerFullScale, _device._sensor._gyroscopeFullScale, IsMemoryReading, _captureConfiguration.IMU_AcqPType, dataAvailableEventPeriod);
             if (deviceError != 0)
-                throw new DaqDeviceException(DaqDeviceExceptionType.StartFromSensorADCError, deviceError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCaptureDataTransfer, deviceError);
 
             _device.State = DeviceState.Capturing;
         }
@@ -159,11 +159,11 @@ namespace SyvaVik.Sys.P
         #region Stop ADC Acquisition
         public void StopFromSensorADC()
         {
-            if (!_device.IsActionAllowed(DeviceAction.StopCapture))
-                throw new DaqDeviceException(DaqDeviceExceptionType.StopFromSensorActionDenied, DeviceError.StateIsWrong);
+            if (!_device.IsActionAllowed(DeviceAction.StopCapturing))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             _device.DataTransfer.Stop();
-            _device.State = DeviceState.Command;
+            _device.State = DeviceState.Idle;
         }
         #endregion
 
@@ -175,13 +175,13 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void StartFromSensorMemory(bool isFromRestartCall, bool isMemorySelectiveReading, int memorySelectiveTrial)
         {
-            if (!_device.IsActionAllowed(DeviceAction.StartMemory))
-                throw new DaqDeviceException(DaqDeviceExceptionType.StartFromSensorFlashMemoryError, DeviceError.StateIsWrong);
+            if (!_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             if (isFromRestartCall == false)
             {
                 if (memorySelectiveTrial < 0 || memorySelectiveTrial >= MemoryTrialsNumber)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartFromSensorFlashMemoryInvalidTrial, DeviceError.InvalidMemoryTrial);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.WrongTrialNumber);
 
                 IsMemorySelectiveReading = isMemorySelectiveReading;
                 MemorySelectiveTrial = memorySelectiveTrial;
@@ -204,11 +204,11 @@ namespace SyvaVik.Sys.P
             SensorMemoryDataProcessInitialize();
             DeviceError deviceError = _device.DataTransfer.Start(false, 0, false, _samplingRate, _device._sensor._accelerometerFullScale, _device._sensor._gyroscopeFullScale, IsMemoryReading, _captureConfiguration.IMU_AcqPType, 0);
             if (deviceError != 0)
-                throw new DaqDeviceException(DaqDeviceExceptionType.StartFromSensorFlashMemoryError, deviceError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, deviceError);
             if (IsMemorySelectiveReading)
             {
                 if (_sensorSupportsSelectiveMemoryReading == false)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartFromSensorFlashMemoryError, DeviceError.NotAvailableFunctionality);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.FunctionNotAvailable);
                 // Selective reading is refused when the last status read did not report support.
                 _device.Sensor.StartSelectiveMemoryReading(MemorySelectiveTrial);
             }
@@ -219,7 +219,7 @@ namespace SyvaVik.Sys.P
             // start resets them.
             if (!isFromRestartCall)
             {
-                _device.State = DeviceState.MemoryReading;
+                _device.State = DeviceState.ReadingSensorMemory;
                 _memoryHeaderReadingAttempts = 0;
             }
         }
@@ -232,13 +232,13 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void StopFromSensorMemory(bool isFromRestartCall)
         {
-            if (!_device.IsActionAllowed(DeviceAction.StopMemory))
-                throw new DaqDeviceException(DaqDeviceExceptionType.StopFromSensorActionDenied, DeviceError.StateIsWrong);
+            if (!_device.IsActionAllowed(DeviceAction.StopReadingSensorMemory))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             _device.DataTransfer.Stop();
 
             if (!isFromRestartCall)
-                _device.State = DeviceState.Command;
+                _device.State = DeviceState.Idle;
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public IPSensorMemoryStatus SensorsMemoryStatus()
         {
-            if (_device.IsActionAllowed(DeviceAction.StartMemory))
+            if (_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
             {
                 IPSensorMemoryStatus sensorsMemoryStatus = new PSensorMemoryStatus
                 {
@@ -281,8 +281,8 @@ namespace SyvaVik.Sys.P
                 _device._sensor.GetEnabledSensors(_enabledSensors);
                 _device._sensor.GetSensorType(_sensorType);
 
-                byte[,] sensorsInfoDataBytes = new byte[16, 8];
-                bool[] sensorInfoDataAvailable = new bool[16];
+                byte[,] sensorsInfoDataBytes = _sensorsInfoDataBytes = new byte[16, 8];
+                bool[] sensorInfoDataAvailable = _sensorInfoDataAvailable = new bool[16];
                 DeviceError deviceError;
                 int trial = 0;
                 // Up to 5 attempts are made with 200 ms between them. No wait follows the last
@@ -300,17 +300,43 @@ namespace SyvaVik.Sys.P
                 {
                     // A corrupt trial address table still returns the partial status instead of
                     // throwing. Only the table-based fields are missing.
-                    if (deviceError == DeviceError.CorruptedMemoryTrialsAddress)
+                    if (deviceError == DeviceError.SensorMemoryWrongTrialAddressFormat)
                     {
                         return sensorsMemoryStatus;
                     }
                     else
-                        throw new DaqDeviceException(DaqDeviceExceptionType.SensorsMemoryStatusError, deviceError);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorMemoryStatus, deviceError);
                 }
 
                 return sensorsMemoryStatus;
             }
-            else throw new DaqDeviceException(DaqDeviceExceptionType.SensorsMemoryStatusError, DeviceError.StateIsWrong);
+            else throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorMemoryStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
+        }
+
+        private byte[,] _sensorsInfoDataBytes = new byte[16, 8];
+        private bool[] _sensorInfoDataAvailable = new bool[16];
+
+        /// <summary>
+        /// The sensor info bytes the last SensorsMemoryStatus read from the sensor headers, in the
+        /// order X sensors report them: firmware A in bytes 0-2, firmware B in bytes 3-5, hardware
+        /// in bytes 6-7. A sensor whose header gave none has InfoAvailable false and 0.0.0.
+        /// </summary>
+        public ISensorInfoData[] SensorsInfoData()
+        {
+            var sensorInfoData = new ISensorInfoData[16];
+            for (int i = 0; i < 16; i++)
+            {
+                bool available = _sensorInfoDataAvailable[i];
+                Func<int, int> b = index => available ? _sensorsInfoDataBytes[i, index] : 0;
+                sensorInfoData[i] = new SensorInfoData
+                {
+                    FirmwareAVersion = new Common.Definitions.Version(b(0), b(1), b(2)),
+                    FirmwareBVersion = new Common.Definitions.Version(b(3), b(4), b(5)),
+                    HardwareVersion = new Common.Definitions.Version(b(6), b(7), 0),
+                    InfoAvailable = available
+                };
+            }
+            return sensorInfoData;
         }
 
         /// <summary>
@@ -327,10 +353,10 @@ namespace SyvaVik.Sys.P
             // When sensor 0 is RF, X2, X4 or X8, the EMG8 headers are read 8 bytes further on
             // (mod2). Otherwise the RF-family headers are read 8 bytes earlier (mod1). Each header
             // is located relative to the type of sensor 0.
-            if (((_sensorType[0] == SensorMode.RF) ||
-                (_sensorType[0] == SensorMode.X2) ||
-                (_sensorType[0] == SensorMode.X4)) ||
-                (_sensorType[0] == SensorMode.X8))
+            if (((_sensorType[0] == SensorMode.EMG_ACC_SENSOR) ||
+                (_sensorType[0] == SensorMode.ANALOG_GP_SENSOR) ||
+                (_sensorType[0] == SensorMode.EMG_SENSOR)) ||
+                (_sensorType[0] == SensorMode.EMG_INERTIAL_SENSOR))
                 mod2 = 8;
             else
                 mod1 = -8;
@@ -374,7 +400,7 @@ namespace SyvaVik.Sys.P
 
             if (retry >= 20)
             {
-                return DeviceError.SensorDoesntSendMemoryStatus;
+                return DeviceError.TimeoutReadingSensorMemoryStatus;
             }
 
             bool sensor0HeaderIsCorrupted = false;
@@ -391,7 +417,7 @@ namespace SyvaVik.Sys.P
             }
             if (sensor0HeaderIsCorrupted)
             {
-                return DeviceError.CorruptedMemoryStatus;
+                return DeviceError.SensorMemoryHeaderCorrupted;
             }
 
             if (_enabledSensors[0])
@@ -400,7 +426,7 @@ namespace SyvaVik.Sys.P
                 {
                     if (_enabledSensors[sensorID])
                     {
-                        if (_sensorType[sensorID] == SensorMode.EMG8)
+                        if (_sensorType[sensorID] == SensorMode.INERTIAL_SENSOR)
                         {
                             // Despite its name, this flag stays true only when every marker
                             // matches and none of bytes 12..14 is 253, 254 or 255. Only then are
@@ -437,17 +463,17 @@ namespace SyvaVik.Sys.P
                             }
                         }
 
-                        if (((_sensorType[sensorID] == SensorMode.RF) ||
-                            (_sensorType[sensorID] == SensorMode.X2) ||
-                            (_sensorType[sensorID] == SensorMode.X4)) ||
-                            (_sensorType[sensorID] == SensorMode.X8))
+                        if (((_sensorType[sensorID] == SensorMode.EMG_ACC_SENSOR) ||
+                            (_sensorType[sensorID] == SensorMode.ANALOG_GP_SENSOR) ||
+                            (_sensorType[sensorID] == SensorMode.EMG_SENSOR)) ||
+                            (_sensorType[sensorID] == SensorMode.EMG_INERTIAL_SENSOR))
                         {
                             bool sensorHeaderIsCorrupted = true;
                             if (_memoryStatusBuffer[sensorID, 10 + mod1] != 170) sensorHeaderIsCorrupted = false;
                             if (_memoryStatusBuffer[sensorID, 11 + mod1] != 170) sensorHeaderIsCorrupted = false;
                             // When sensor 0 is EMG8, mod1 is −8, so bytes 2, 4 and 6 would fall at
                             // negative indexes. Only bytes 10, 11 and 8 are checked then.
-                            if (_sensorType[0] != SensorMode.EMG8)
+                            if (_sensorType[0] != SensorMode.INERTIAL_SENSOR)
                             {
                                 if (_memoryStatusBuffer[sensorID, 2 + mod1] != 240) sensorHeaderIsCorrupted = false;
                                 if (_memoryStatusBuffer[sensorID, 4 + mod1] != 240) sensorHeaderIsCorrupted = false;
@@ -518,11 +544,11 @@ namespace SyvaVik.Sys.P
             if ((MemoryTrialsNumber > 0) && (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SelectiveMemoryReading)))
             {
                 int address = 0;
-                if ((_sensorType[0] == SensorMode.RF) ||
-                    (_sensorType[0] == SensorMode.X2) ||
-                    (_sensorType[0] == SensorMode.X4))
+                if ((_sensorType[0] == SensorMode.EMG_ACC_SENSOR) ||
+                    (_sensorType[0] == SensorMode.ANALOG_GP_SENSOR) ||
+                    (_sensorType[0] == SensorMode.EMG_SENSOR))
                     address = 28;
-                if (_sensorType[0] == SensorMode.EMG8) address = 20;
+                if (_sensorType[0] == SensorMode.INERTIAL_SENSOR) address = 20;
                 
                 // There are MemoryTrialsNumber + 1 entries, each ending one trial and starting the
                 // next. With at most 27 trials this reads 28 entries and stays within byte 195.
@@ -531,9 +557,9 @@ namespace SyvaVik.Sys.P
                     // One bad marker aborts the whole table. SensorsMemoryStatus then returns the
                     // counts and usage already set but no durations, and selective reading stays
                     // unsupported.
-                    if (_memoryStatusBuffer[0, address] != 240) return DeviceError.CorruptedMemoryTrialsAddress;
-                    if (_memoryStatusBuffer[0, address + 2] != 240) return DeviceError.CorruptedMemoryTrialsAddress;
-                    if (_memoryStatusBuffer[0, address + 4] != 240) return DeviceError.CorruptedMemoryTrialsAddress;
+                    if (_memoryStatusBuffer[0, address] != 240) return DeviceError.SensorMemoryWrongTrialAddressFormat;
+                    if (_memoryStatusBuffer[0, address + 2] != 240) return DeviceError.SensorMemoryWrongTrialAddressFormat;
+                    if (_memoryStatusBuffer[0, address + 4] != 240) return DeviceError.SensorMemoryWrongTrialAddressFormat;
 
                     byte page = _memoryStatusBuffer[0, address + 1];
                     byte sector = _memoryStatusBuffer[0, address + 3];
@@ -543,9 +569,9 @@ namespace SyvaVik.Sys.P
                     // 16, 0, 0 in _memoryTrialAddrPagSecSeg.
                     if (trial > 0)
                     {
-                        if ((_sensorType[0] == SensorMode.RF) ||
-                            (_sensorType[0] == SensorMode.X2) ||
-                            (_sensorType[0] == SensorMode.X4))
+                        if ((_sensorType[0] == SensorMode.EMG_ACC_SENSOR) ||
+                            (_sensorType[0] == SensorMode.ANALOG_GP_SENSOR) ||
+                            (_sensorType[0] == SensorMode.EMG_SENSOR))
                         {
                             // Subtract two pages
                             // (at the end of every Trial one of the two unused pages is always
@@ -684,12 +710,12 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void Configure(ICaptureConfiguration captureConfiguration, SamplingRate samplingRate)
         {
-            if (!_device.IsActionAllowed(DeviceAction.Configure))
-                throw new DaqDeviceException(DaqDeviceExceptionType.ConfigureError, DeviceError.StateIsWrong);
+            if (!_device.IsActionAllowed(DeviceAction.ConfigureCapture))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             DeviceError deviceError = DeviceError.Success;
             if ((deviceError = SendConfiguration(captureConfiguration)) != 0)
-                throw new DaqDeviceException(DaqDeviceExceptionType.ConfigureError, deviceError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, deviceError);
 
             // The sampling rate is not sent with the configuration; it is used at the next start
             // and for trial scan counts.
@@ -747,8 +773,8 @@ namespace SyvaVik.Sys.P
 
         public ICaptureConfiguration Configuration()
         {
-            if (!_device.IsActionAllowed(DeviceAction.RetrieveConfiguration))
-                throw new DaqDeviceException(DaqDeviceExceptionType.RetrieveConfigurationActionDenied, DeviceError.StateIsWrong);
+            if (!_device.IsActionAllowed(DeviceAction.GetCaptureConfiguration))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             // The nested initializers without new set members of the objects the
             // CaptureConfiguration constructor created, so the result shares nothing with the
@@ -801,25 +827,25 @@ namespace SyvaVik.Sys.P
         #region Turn Internal Trigger ON/OFF
         public void TurnInternalTrigger_OFF()
         {
-            if (!_device.IsActionAllowed(DeviceAction.TurnInternalTriggerONOFF))
-                throw new DaqDeviceException(DaqDeviceExceptionType.TurnInternalTriggerOFFError, DeviceError.StateIsWrong);
+            if (!_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             byte[] parametersSentOverControlMessage = null;
             DeviceError deviceError = DeviceError.Success;
             // Command 216 is sent for OFF and 215 for ON (below); neither carries parameters.
             if ((deviceError = _device.SendCommand(216, ref parametersSentOverControlMessage)) != 0)
-                throw new DaqDeviceException(DaqDeviceExceptionType.TurnInternalTriggerOFFError, deviceError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, deviceError);
         }
 
         public void TurnInternalTrigger_ON()
         {
-            if (!_device.IsActionAllowed(DeviceAction.TurnInternalTriggerONOFF))
-                throw new DaqDeviceException(DaqDeviceExceptionType.TurnInternalTriggerONError, DeviceError.StateIsWrong);
+            if (!_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             byte[] parametersSentOverControlMessage = null;
             DeviceError deviceError = DeviceError.Success;
             if ((deviceError = _device.SendCommand(215, ref parametersSentOverControlMessage)) != 0)
-                throw new DaqDeviceException(DaqDeviceExceptionType.TurnInternalTriggerONError, deviceError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, deviceError);
         }
         #endregion
         #endregion
@@ -948,7 +974,7 @@ namespace SyvaVik.Sys.P
                         args.DataTransferRate = e.DataTransferRate;
                         args.UsbLowPerformance = e.UsbLowPerformance;
                         args.UsbLostPackets = e.UsbLostPackets;
-                        args.ErrorCode = DeviceError.SensorDoesntSendMemoryStatus;
+                        args.ErrorCode = DeviceError.TimeoutReadingSensorMemoryStatus;
 
                         if (!IsDisposing)
                         {
@@ -966,9 +992,9 @@ namespace SyvaVik.Sys.P
                 if (_isMemoryHeaderRead == false)
                 {
                     ushort emg8Timestamp = (ushort)e.EmgSamples[0, count];
-                    if ((_sensorType[0] == SensorMode.RF) ||
-                        (_sensorType[0] == SensorMode.X2) ||
-                        (_sensorType[0] == SensorMode.X4))
+                    if ((_sensorType[0] == SensorMode.EMG_ACC_SENSOR) ||
+                        (_sensorType[0] == SensorMode.ANALOG_GP_SENSOR) ||
+                        (_sensorType[0] == SensorMode.EMG_SENSOR))
                     {
                         // For RF, X2 and X4 the header starts at the first scan whose sensor 0
                         // channel 0 value is 0xFFFF. For EMG8 (below) it starts at 0x0000. Only
@@ -982,7 +1008,7 @@ namespace SyvaVik.Sys.P
                             _memoryCurrentTrialTransferredScan = 0;
                         }
                     }
-                    if (_sensorType[0] == SensorMode.EMG8)
+                    if (_sensorType[0] == SensorMode.INERTIAL_SENSOR)
                     {
                         if ((_memoryStatusBytesCounterStarted == false) && (emg8Timestamp == 0x0000))
                         {
@@ -1071,7 +1097,7 @@ namespace SyvaVik.Sys.P
                                         args.DataTransferRate = e.DataTransferRate;
                                         args.UsbLowPerformance = e.UsbLowPerformance;
                                         args.UsbLostPackets = e.UsbLostPackets;
-                                        args.ErrorCode = DeviceError.CorruptedMemoryStatus;
+                                        args.ErrorCode = DeviceError.SensorMemoryHeaderCorrupted;
 
                                         if (!IsDisposing)
                                         {
@@ -1151,9 +1177,9 @@ namespace SyvaVik.Sys.P
                             IsMemoryStatusAvailable = true;
                         }
 
-                        if ((_sensorType[0] == SensorMode.RF) ||
-                            (_sensorType[0] == SensorMode.X2) ||
-                            (_sensorType[0] == SensorMode.X4))
+                        if ((_sensorType[0] == SensorMode.EMG_ACC_SENSOR) ||
+                            (_sensorType[0] == SensorMode.ANALOG_GP_SENSOR) ||
+                            (_sensorType[0] == SensorMode.EMG_SENSOR))
                         {
                             int memoryStatusBytesCounterMax;
                             // When a selective read of a trial after the first is in progress, the
@@ -1164,7 +1190,7 @@ namespace SyvaVik.Sys.P
                             else memoryStatusBytesCounterMax = 448;
                             if (_memoryStatusBytesCounter == memoryStatusBytesCounterMax) _isMemoryHeaderRead = true;
                         }
-                        if (_sensorType[0] == SensorMode.EMG8)
+                        if (_sensorType[0] == SensorMode.INERTIAL_SENSOR)
                         {
                             if (_memoryStatusBytesCounter == 448) _isMemoryHeaderRead = true;
                         }
@@ -1176,9 +1202,9 @@ namespace SyvaVik.Sys.P
                 }
                 else
                 {
-                    if ((_sensorType[0] == SensorMode.RF) ||
-                        (_sensorType[0] == SensorMode.X2) ||
-                        (_sensorType[0] == SensorMode.X4))
+                    if ((_sensorType[0] == SensorMode.EMG_ACC_SENSOR) ||
+                        (_sensorType[0] == SensorMode.ANALOG_GP_SENSOR) ||
+                        (_sensorType[0] == SensorMode.EMG_SENSOR))
                     {
                         // For RF-family sensors, a sensor 0 value of 0xFFFF after the header marks
                         // a trial boundary. Any other value is a data scan for all 16 sensors.
@@ -1273,7 +1299,7 @@ namespace SyvaVik.Sys.P
                         }
                     }
 
-                    if (_sensorType[0] == SensorMode.EMG8)
+                    if (_sensorType[0] == SensorMode.INERTIAL_SENSOR)
                     {
                         // EMG8 uses 0 as its trial-boundary value instead of 0xFFFF. Otherwise
                         // this branch mirrors the RF-family branch above.
@@ -1415,17 +1441,17 @@ namespace SyvaVik.Sys.P
                 _captureConfiguration.ExternalTriggerStopDisabled = false;
             }
             _captureConfiguration.ExternalEventActiveLevel = 1;
-            _captureConfiguration.FootSwProtocol = FootSwProtocol.PiedePro2;
-            _captureConfiguration.IMU_AcqXType = ImuAcqXType.Accelerometer_And_Gyroscope;
-            _captureConfiguration.EMG_AcqXType = EmgAcqXType.EMG_8_Channels;
-            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_8_Bipolar_Channels_And_IMU;
-            _captureConfiguration.IMU_AcqPType = ImuAcqPType.Adaptive;
-            _captureConfiguration.EMG_AcqPType = EmgAcqPType.Adaptive;
-            _captureConfiguration.IMU_AcqBType = ImuAcqBType.Mag_And_IMU;
-            _captureConfiguration.EMG_AcqBType = EmgAcqBType.Bipolar;
-            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.Always;
-            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.IMU_And_Beacon;
-            _captureConfiguration.Analog_AcqType = AnalogAcqType.EnabledChannels20_And_IMU;
+            _captureConfiguration.FootSwProtocol = FootSwProtocol.FullFoot;
+            _captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
+            _captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
+            _captureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
+            _captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqBType = EmgAcqBType.Emg_1kHz;
+            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.Insole_100Hz;
+            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _captureConfiguration.Analog_AcqType = AnalogAcqType.Analog_2kHz;
 
             _captureConfiguration.FootSwATransducerEnabled.T_A = true;
             _captureConfiguration.FootSwATransducerEnabled.T_1 = true;
@@ -1447,13 +1473,13 @@ namespace SyvaVik.Sys.P
             _captureConfiguration.FootSwBTransducerThreshold.T_5 = 20;
             _captureConfiguration.FootSwBTransducerThreshold.T_T =20;
 
-            _samplingRate = SamplingRate.Default;
-            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.UDP;
-            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.FS2;
-            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.FS500;
+            _samplingRate = SamplingRate.Hz_1000;
+            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.PROPRIETARY_PROTOCOL;
+            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.g_2;
+            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.dps_500;
 
-            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.AcquiringData_StartTrigger;
-            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.FS10;
+            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.NoTrigger;
+            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.volt_10;
             _captureConfiguration.Analog_ChannelDelay_ms = 0;
             for (int i = 0; i < 2; i++) _captureConfiguration.EnabledInsole[i] = false;
             for (int i = 0; i < 32; i++) _captureConfiguration.EnabledAnalogChannel[i] = false;

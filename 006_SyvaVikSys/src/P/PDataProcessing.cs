@@ -1,5 +1,4 @@
 using SyvaVik.Common.Definitions;
-using SyvaVik.Sys.RawImu;
 
 namespace SyvaVik.Sys.P
 {
@@ -577,7 +576,7 @@ namespace SyvaVik.Sys.P
             {
                 // Sensors that are not in logging mode are skipped entirely. Their index, value
                 // and length entries keep whatever they held before.
-                if (_dataTransfer._sensorType[i] == SensorMode.Logging)
+                if (_dataTransfer._sensorType[i] == SensorMode.INERTIAL_SENSOR)
                 {
                     //
                     // Accelerometer
@@ -710,7 +709,7 @@ namespace SyvaVik.Sys.P
         {
             for (int i = 0; i < 16; i++)
             {
-                if (_dataTransfer._sensorType[i] == SensorMode.Logging)
+                if (_dataTransfer._sensorType[i] == SensorMode.INERTIAL_SENSOR)
                 {
                     //
                     // Accelerometer
@@ -844,7 +843,7 @@ namespace SyvaVik.Sys.P
         {
             for (int i = 0; i < 16; i++)
             {
-                if (_dataTransfer._sensorType[i] == SensorMode.Logging)
+                if (_dataTransfer._sensorType[i] == SensorMode.INERTIAL_SENSOR)
                 {
                     //
                     // Accelerometer
@@ -977,7 +976,7 @@ namespace SyvaVik.Sys.P
         {
             for (int i = 0; i < 16; i++)
             {
-                if (_dataTransfer._sensorType[i] == SensorMode.Logging)
+                if (_dataTransfer._sensorType[i] == SensorMode.INERTIAL_SENSOR)
                 {
                     //
                     // Accelerometer
@@ -1109,7 +1108,7 @@ namespace SyvaVik.Sys.P
         {
             for (int i = 0; i < 16; i++)
             {
-                if (_dataTransfer._sensorType[i] == SensorMode.Logging)
+                if (_dataTransfer._sensorType[i] == SensorMode.INERTIAL_SENSOR)
                 {
                     for (int j = 0; j < 3; j++)
                     {
@@ -1213,7 +1212,7 @@ namespace SyvaVik.Sys.P
         {
             for (int i = 0; i < 16; i++)
             {
-                if (_dataTransfer._sensorType[i] == SensorMode.Logging)
+                if (_dataTransfer._sensorType[i] == SensorMode.INERTIAL_SENSOR)
                 {
                     for (int j = 0; j < 3; j++)
                     {
@@ -1312,7 +1311,7 @@ namespace SyvaVik.Sys.P
         {
             for (int i = 0; i < 16; i++)
             {
-                if (_dataTransfer._sensorType[i] == SensorMode.Logging)
+                if (_dataTransfer._sensorType[i] == SensorMode.INERTIAL_SENSOR)
                 {
                     for (int j = 0; j < 3; j++)
                     {
@@ -1427,7 +1426,7 @@ namespace SyvaVik.Sys.P
         {
             for (int i = 0; i < 16; i++)
             {
-                if (_dataTransfer._sensorType[i] == SensorMode.Logging)
+                if (_dataTransfer._sensorType[i] == SensorMode.INERTIAL_SENSOR)
                 {
                     for (int j = 0; j < 3; j++)
                     {
@@ -1537,7 +1536,7 @@ namespace SyvaVik.Sys.P
         private void FindSeparatorSeq1()
         {
             // Only does something if it is a logging communication
-            if (_dataTransfer._sensorType[0] == SensorMode.Logging)
+            if (_dataTransfer._sensorType[0] == SensorMode.INERTIAL_SENSOR)
             {
                 // The gate checks only sensor 0's mode, because only channel 0 of sensor 0 is
                 // searched and blanked.
@@ -1662,7 +1661,7 @@ namespace SyvaVik.Sys.P
         private void FindSeparatorSeq2()
         {
             // Only does something if it is a logging communication
-            if (_dataTransfer._sensorType[0] == SensorMode.Logging)
+            if (_dataTransfer._sensorType[0] == SensorMode.INERTIAL_SENSOR)
             {
                 for (int j = 0; j < _procBuffScanNumber2; j++)
                 {

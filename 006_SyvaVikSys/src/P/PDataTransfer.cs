@@ -260,7 +260,7 @@ namespace SyvaVik.Sys.P
             State = PDataTransferState.Idle;
             _device = device;
 
-            _imuAcqType = ImuAcqPType.Eightyxteen;
+            _imuAcqType = ImuAcqPType.Fused9xData_142Hz;
 
             // This placeholder is replaced in Start by 1 / sampling rate.
             _scanRatePeriod = 1.0 / 1;
@@ -345,7 +345,7 @@ namespace SyvaVik.Sys.P
 
                 // With the 1 and 5 periods, mixed-mode magnetometer gaps repeat the last value.
                 // With other periods they get the 100000 marker.
-                if (dataAvailableEventPeriod == DataAvailableEventPeriod.One || dataAvailableEventPeriod == DataAvailableEventPeriod.Five)
+                if (dataAvailableEventPeriod == DataAvailableEventPeriod.ms_10 || dataAvailableEventPeriod == DataAvailableEventPeriod.ms_25)
                 {
                     _magInterpolationInImuMixedAcq = false;
                 }
@@ -398,7 +398,7 @@ namespace SyvaVik.Sys.P
             }
             else
             {
-                return DeviceError.InternalError;
+                return DeviceError.ActionNotAllowedInTheCurrentDataTransferState;
             }
 
             return DeviceError.Success;
@@ -415,22 +415,22 @@ namespace SyvaVik.Sys.P
             // 20 period. Unmatched values keep the 20-period defaults set above.
             switch (dataAvailableEventPeriod)
             {
-                case DataAvailableEventPeriod.Twenty:
+                case DataAvailableEventPeriod.ms_100:
                     scanNumberPerEvent = 70;
                     _endPointBufferQueueLen = 100;
                     _executeSleep = true;
                     break;
-                case DataAvailableEventPeriod.Ten:
+                case DataAvailableEventPeriod.ms_50:
                     scanNumberPerEvent = 35;
                     _endPointBufferQueueLen = 200;
                     _executeSleep = false;
                     break;
-                case DataAvailableEventPeriod.Five:
+                case DataAvailableEventPeriod.ms_25:
                     scanNumberPerEvent = 18;
                     _endPointBufferQueueLen = 400;
                     _executeSleep = false;
                     break;
-                case DataAvailableEventPeriod.One:
+                case DataAvailableEventPeriod.ms_10:
                     scanNumberPerEvent = 7;
                     _endPointBufferQueueLen = 1000;
                     _executeSleep = false;
@@ -650,7 +650,7 @@ namespace SyvaVik.Sys.P
 
             if (i1 >= 200)
             {
-                return DeviceError.UsbError;
+                return DeviceError.DataTransferThreadStartingTimeout;
             }
 
             State = PDataTransferState.Transfering;
@@ -682,7 +682,7 @@ namespace SyvaVik.Sys.P
         /// buffers of that slot stay pinned while the driver writes into them. XferData is called
         /// from the innermost level, so every slot stays pinned for the whole read loop. The
         /// recursion depth equals _endPointBufferQueueLen, which is up to 1000 for
-        /// DataAvailableEventPeriod.One. Turning this into a plain loop would unpin the buffers
+        /// DataAvailableEventPeriod.ms_10. Turning this into a plain loop would unpin the buffers
         /// while transfers are still pending.
         /// </summary>
         private unsafe void LockNLoad(ref int j, byte[][] cBufs, byte[][] xBufs, byte[][] oLaps)
@@ -699,13 +699,13 @@ namespace SyvaVik.Sys.P
                 OVERLAPPED* ovLapStatus = (OVERLAPPED*)pinnedBuffer;
                 ovLapStatus->hEvent = CyUSB.PInvoke.CreateEvent(0, 0, 0, 0);
 
-                // The error-detection and run commands are sent once per start, before the first
+                // The internal-trigger-off and FIFO-run commands are sent once per start, before the first
                 // read is queued. The flag is static, so it is shared by every instance.
                 if (!_isStartCalled)
                 {
                     byte[] cmd = null;
-                    _device.SendCommand((ushort)ErrorDetectionCommands.EDC_ER, ref cmd);
-                    _device.SendCommand((ushort)CommandsCommands.W_RUN, ref cmd);
+                    _device.SendCommand(PCommand.CMD_INT_TRIGGER_OFF, ref cmd);
+                    _device.SendCommand(PCommand.CMD_EXT_FIFO_RESET_DI, ref cmd);
                     _isStartCalled = true;
                 }
                 int BytesXferred = _dataEndPointBufferSize;
@@ -1221,7 +1221,7 @@ namespace SyvaVik.Sys.P
                                     if (_packetIndex == _circularBufferSize)
                                         _packetIndex = 0;
 
-                                    if (_sensorType[sensor] == SensorMode.Emg || _sensorType[sensor] == SensorMode.EmgOnly || _sensorType[sensor] == SensorMode.Mixed)
+                                    if (_sensorType[sensor] == SensorMode.EMG_ACC_SENSOR || _sensorType[sensor] == SensorMode.EMG_SENSOR || _sensorType[sensor] == SensorMode.EMG_INERTIAL_SENSOR)
                                     {
                                         if (!IsMemoryReading)
                                             _emgSamples[sensor, _samplesNumber] = (float)((_circularBuffer[_packetIndex] - 32768) * PConstant.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT);
@@ -1229,7 +1229,7 @@ namespace SyvaVik.Sys.P
                                             _emgSamples[sensor, _samplesNumber] = _circularBuffer[_packetIndex];
                                     }
 
-                                    if (_sensorType[sensor] == SensorMode.Imu)
+                                    if (_sensorType[sensor] == SensorMode.INERTIAL_SENSOR)
                                     {
                                         // For IMU sensors the raw word is also exposed in the EMG
                                         // array, unscaled.
@@ -1244,7 +1244,7 @@ namespace SyvaVik.Sys.P
                                             _circularBuffer[_packetIndex] = 0;
                                         }
 
-                                        if ((_imuAcqType == ImuAcqPType.Eightyxteen) || (_imuAcqType == ImuAcqPType.AccOnly40Hz) || (_imuAcqType == ImuAcqPType.GyroOnly40Hz) || (_imuAcqType == ImuAcqPType.MagOnly40Hz))
+                                        if ((_imuAcqType == ImuAcqPType.Fused9xData_142Hz) || (_imuAcqType == ImuAcqPType.Fused6xData_284Hz) || (_imuAcqType == ImuAcqPType.Fused9xData_71Hz) || (_imuAcqType == ImuAcqPType.Fused6xData_142Hz))
                                         {
                                             // In these modes each 14-frame group carries two
                                             // quaternions as 32-bit values split into 16-bit
@@ -1322,7 +1322,7 @@ namespace SyvaVik.Sys.P
                                         // inversion filters in sample order. They reach the output
                                         // only at frames 0 and 7, and every other frame gets the
                                         // 100000 marker.
-                                        if (_imuAcqType == ImuAcqPType.NormalModelx25)
+                                        if (_imuAcqType == ImuAcqPType.RawAccGyroMagData_284Hz)
                                         {
                                             // The commit at frame 0 must run before the switch
                                             // below. Otherwise this frame's new X acceleration
@@ -1504,7 +1504,7 @@ namespace SyvaVik.Sys.P
                                         // 0 for words 8 to 15) it carries either a quaternion half
                                         // or an acc/gyro set. In both cases the magnetometer
                                         // arrives one byte at a time.
-                                        if (_imuAcqType == ImuAcqPType.Mixed)
+                                        if (_imuAcqType == ImuAcqPType.Mixed6xData_142Hz)
                                         {
 
                                             switch (_imuDataPacketIndex)
@@ -1781,7 +1781,7 @@ namespace SyvaVik.Sys.P
                                     // 0x4000 gives 256, which is half of full scale with the
                                     // range/512 factor. 0xFFC0 gives -1.
                                     accZ >>= 6;
-                                    if (_sensorType[imx] == SensorMode.Emg || _sensorType[imx] == SensorMode.Mixed)
+                                    if (_sensorType[imx] == SensorMode.EMG_ACC_SENSOR || _sensorType[imx] == SensorMode.EMG_INERTIAL_SENSOR)
                                         _accelerometerSamples[imx, 0, _samplesNumber] = (float)(accZ * _accelerometerADCunitToG[imx]);
                                     _imuAccX[imx] = _circularBuffer[_packetIndex];
                                 }
@@ -1793,7 +1793,7 @@ namespace SyvaVik.Sys.P
                                         _packetIndex = 0;
                                     short accZ = (short)_circularBuffer[_packetIndex];
                                     accZ >>= 6;
-                                    if (_sensorType[imx] == SensorMode.Emg || _sensorType[imx] == SensorMode.Mixed)
+                                    if (_sensorType[imx] == SensorMode.EMG_ACC_SENSOR || _sensorType[imx] == SensorMode.EMG_INERTIAL_SENSOR)
                                         _accelerometerSamples[imx, 1, _samplesNumber] = (float)(accZ * _accelerometerADCunitToG[imx]);
                                     _imuAccY[imx] = _circularBuffer[_packetIndex];
                                 }
@@ -1805,7 +1805,7 @@ namespace SyvaVik.Sys.P
                                         _packetIndex = 0;
                                     short accZ = (short)_circularBuffer[_packetIndex];
                                     accZ >>= 6;
-                                    if (_sensorType[imx] == SensorMode.Emg || _sensorType[imx] == SensorMode.Mixed)
+                                    if (_sensorType[imx] == SensorMode.EMG_ACC_SENSOR || _sensorType[imx] == SensorMode.EMG_INERTIAL_SENSOR)
                                         _accelerometerSamples[imx, 2, _samplesNumber] = (float)(accZ * _accelerometerADCunitToG[imx]);
                                     _imuAccZ[imx] = _circularBuffer[_packetIndex];
                                 }
@@ -1820,16 +1820,16 @@ namespace SyvaVik.Sys.P
                                     if (_packetIndex == _circularBufferSize)
                                         _packetIndex = 0;
 
-                                    if (_sensorType[im * 2] == SensorMode.Emg || _sensorType[im * 2] == SensorMode.EmgOnly || _sensorType[im * 2] == SensorMode.Mixed)
+                                    if (_sensorType[im * 2] == SensorMode.EMG_ACC_SENSOR || _sensorType[im * 2] == SensorMode.EMG_SENSOR || _sensorType[im * 2] == SensorMode.EMG_INERTIAL_SENSOR)
                                         _sensorStates[im * 2] = (short)(_circularBuffer[_packetIndex] & 0x00ff);
 
-                                    if (_sensorType[im * 2] == SensorMode.Imu)
+                                    if (_sensorType[im * 2] == SensorMode.INERTIAL_SENSOR)
                                         _sensorStates[im * 2] = _imuCurrSensorStates[im * 2];
 
-                                    if (_sensorType[im * 2 + 1] == SensorMode.Emg || _sensorType[im * 2 + 1] == SensorMode.EmgOnly || _sensorType[im * 2 + 1] == SensorMode.Mixed)
+                                    if (_sensorType[im * 2 + 1] == SensorMode.EMG_ACC_SENSOR || _sensorType[im * 2 + 1] == SensorMode.EMG_SENSOR || _sensorType[im * 2 + 1] == SensorMode.EMG_INERTIAL_SENSOR)
                                         _sensorStates[im * 2 + 1] = (short)(_circularBuffer[_packetIndex] >> 8);
 
-                                    if (_sensorType[im * 2 + 1] == SensorMode.Imu)
+                                    if (_sensorType[im * 2 + 1] == SensorMode.INERTIAL_SENSOR)
                                         _sensorStates[im * 2 + 1] = _imuCurrSensorStates[im * 2 + 1];
 
                                     _imuStatus[im * 2] = (ushort)(_circularBuffer[_packetIndex] & 0x00ff);
@@ -1847,9 +1847,9 @@ namespace SyvaVik.Sys.P
 
                                 for (int sensor = 0; sensor < MaxNumberOfSensors; sensor++)
                                 {
-                                    if (_sensorType[sensor] == SensorMode.Imu)
+                                    if (_sensorType[sensor] == SensorMode.INERTIAL_SENSOR)
                                     {
-                                        if ((_imuAcqType == ImuAcqPType.Eightyxteen) || (_imuAcqType == ImuAcqPType.AccOnly40Hz) || (_imuAcqType == ImuAcqPType.GyroOnly40Hz) || (_imuAcqType == ImuAcqPType.MagOnly40Hz))
+                                        if ((_imuAcqType == ImuAcqPType.Fused9xData_142Hz) || (_imuAcqType == ImuAcqPType.Fused6xData_284Hz) || (_imuAcqType == ImuAcqPType.Fused9xData_71Hz) || (_imuAcqType == ImuAcqPType.Fused6xData_142Hz))
                                         {
                                             if (_imuDataPacketIndex == 0)
                                             {
@@ -1898,7 +1898,7 @@ namespace SyvaVik.Sys.P
                                                 _imuSamples[sensor, i2, _samplesNumber] = _imuSampleCheck[sensor, i2];
                                         }
 
-                                        if (_imuAcqType == ImuAcqPType.NormalModelx25)
+                                        if (_imuAcqType == ImuAcqPType.RawAccGyroMagData_284Hz)
                                         {
                                             if (_imuDataPacketIndex == 0)
                                             {
@@ -1976,7 +1976,7 @@ namespace SyvaVik.Sys.P
                                             }
                                         }
 
-                                        if (_imuAcqType == ImuAcqPType.Mixed)
+                                        if (_imuAcqType == ImuAcqPType.Mixed6xData_142Hz)
                                         {
                                             if (_imuDataPacketIndex == 0)
                                             {
@@ -2193,15 +2193,15 @@ namespace SyvaVik.Sys.P
                         _sensorRFLostPackets[ix] = _sensorRFLostSamples[ix] / 14;
                         _sensorRFReceivedPackets[ix] = _sensorRFReceivedSamples[ix] / 14;
                         // Only the state from the last frame of the batch is reported. The 4-level
-                        // value is widened and then flagged with RF_COM.
+                        // value is widened and then flagged as received.
                         _sensorStates[ix] = BatteryLevelHelper.ConvertFrom4To16Levels(_sensorStates[ix]);
-                        _sensorStates[ix] = (short)(_sensorStates[ix] | (int)DataStatus.RF_COM);
+                        _sensorStates[ix] = (short)(_sensorStates[ix] | PConstant.BIT_MASK_SENSOR_DATA_RECEIVED_OR_SET);
                     }
 
-                    if ((_imuAcqType == ImuAcqPType.Eightyxteen) || (_imuAcqType == ImuAcqPType.AccOnly40Hz) || (_imuAcqType == ImuAcqPType.GyroOnly40Hz) || (_imuAcqType == ImuAcqPType.MagOnly40Hz))
+                    if ((_imuAcqType == ImuAcqPType.Fused9xData_142Hz) || (_imuAcqType == ImuAcqPType.Fused6xData_284Hz) || (_imuAcqType == ImuAcqPType.Fused9xData_71Hz) || (_imuAcqType == ImuAcqPType.Fused6xData_142Hz))
                         for (int ix = 0; ix < MaxNumberOfSensors; ix++)
                         {
-                            if (_sensorType[ix] == SensorMode.Imu)
+                            if (_sensorType[ix] == SensorMode.INERTIAL_SENSOR)
                             {
                                 // In quaternion modes, bits 0 to 4 of IMU sensor states are
                                 // cleared.
@@ -2211,8 +2211,8 @@ namespace SyvaVik.Sys.P
                         }
                     _footSwSensorStates[0] = BatteryLevelHelper.ConvertFrom4To16Levels(_footSwSensorStates[0]);
                     _footSwSensorStates[1] = BatteryLevelHelper.ConvertFrom4To16Levels(_footSwSensorStates[1]);
-                    _footSwSensorStates[0] = (short)(_footSwSensorStates[0] | (int)DataStatus.RF_COM);
-                    _footSwSensorStates[1] = (short)(_footSwSensorStates[1] | (int)DataStatus.RF_COM);
+                    _footSwSensorStates[0] = (short)(_footSwSensorStates[0] | PConstant.BIT_MASK_SENSOR_DATA_RECEIVED_OR_SET);
+                    _footSwSensorStates[1] = (short)(_footSwSensorStates[1] | PConstant.BIT_MASK_SENSOR_DATA_RECEIVED_OR_SET);
 
                     // An event is raised for any batch with scans, and also for an empty batch
                     // that carries a trigger edge, so edges are never dropped.
@@ -2271,10 +2271,10 @@ namespace SyvaVik.Sys.P
                         // Except in memory reading, the first batch after Start is discarded.
                         if (IsMemoryReading || !_isFirstDataAvailableEvent)
                         {
-                            bool hasImu = _imuAcqType == ImuAcqPType.NormalModelx25 || _imuAcqType == ImuAcqPType.Mixed;
+                            bool hasImu = _imuAcqType == ImuAcqPType.RawAccGyroMagData_284Hz || _imuAcqType == ImuAcqPType.Mixed6xData_142Hz;
                             // Live data, both acc/gyro IMU modes, and memory reading with an IMU
                             // in slot 0 go through PDataProcessing. A null result raises no event.
-                            if (!_isMemoryReading || hasImu || (_isMemoryReading && (_sensorType[0] == SensorMode.Imu)))
+                            if (!_isMemoryReading || hasImu || (_isMemoryReading && (_sensorType[0] == SensorMode.INERTIAL_SENSOR)))
                             {
                                 DataAvailableEventArgs eventArgsRet = _dataProcessing.ProcessData(eventArgs, hasImu, _isMemoryReading);
                                 if (eventArgsRet != null)
@@ -2502,16 +2502,16 @@ namespace SyvaVik.Sys.P
         {
             try
             {
-                // W_STOP is sent only while the device is not Idle. Aborting the endpoint
+                // The FIFO reset (stop) is sent only while the device is not Idle. Aborting the endpoint
                 // completes any pending waits.
-                if (_device.State != PDeviceState.Idle)
+                if (_device.State != DeviceState.Idle)
                 {
                     _device.DataEndPoint.Abort();
                     _device.DataEndPoint.Reset();
 
                     byte[] cmd = null;
 
-                    _device.SendCommand((ushort)CommandsCommands.W_STOP, ref cmd);
+                    _device.SendCommand(PCommand.CMD_EXT_FIFO_RESET_EN, ref cmd);
                 }
 
                 // The thread is aborted and joined so it cannot touch the buffers after Stop

@@ -63,7 +63,7 @@ namespace SyvaVik.Sys.P
 
             State = DeviceState.NotConnected;
 
-            Error = DeviceError.NoError;
+            Error = DeviceError.Success;
 
             // _deviceInfo must exist before ClearDeviceInfo writes to it.
             _deviceInfo = new PDeviceInfo();
@@ -86,6 +86,8 @@ namespace SyvaVik.Sys.P
 		public void FindAndInitialize(USBDeviceList usbDevice, int deviceReq, out bool deviceEnabled)
 		{
             _deviceReq = deviceReq;
+            // The capture defaults depend on the request, so the capture is made anew for it.
+            Capture = new PCapture(this, _deviceReq);
 
             deviceEnabled = false;
 
@@ -97,18 +99,18 @@ namespace SyvaVik.Sys.P
 			// finds nothing, and deviceEnabled stays false.
 			switch (deviceReq)
 			{
-				case Common.Util.DEVICEREQ_FORCED:
-                    found =  IsDeviceConnected(usbDevice, Common.Util.DEVICE_MODE_X4);
+				case Definitions.PConstant.DEVICEREQ_FORCED:
+                    found =  IsDeviceConnected(usbDevice, Definitions.PConstant.DEVICE_MODE_MASTER);
                     if (!found)
-                        found = IsDeviceConnected(usbDevice, Common.Util.DEVICE_MODE_USB);
+                        found = IsDeviceConnected(usbDevice, Definitions.PConstant.DEVICE_MODE_MASTER_SLAVE);
 					break;
-				case Common.Util.DEVICEREQ_FORCE_USB:
-                    found = IsDeviceConnected(usbDevice, Common.Util.DEVICE_MODE_UPLOAD);
+				case Definitions.PConstant.DEVICEREQ_FORCE_USB:
+                    found = IsDeviceConnected(usbDevice, Definitions.PConstant.DEVICE_MODE_SLAVE);
                     if (!found)
-                        found = IsDeviceConnected(usbDevice, Common.Util.DEVICE_MODE_USB);
+                        found = IsDeviceConnected(usbDevice, Definitions.PConstant.DEVICE_MODE_MASTER_SLAVE);
                     break;
-				case Common.Util.DEVICEREQ_FORCE_RS232:
-                    found = IsDeviceConnected(usbDevice, Common.Util.DEVICE_MODE_UPLOAD);
+				case Definitions.PConstant.DEVICEREQ_FORCE_RS232:
+                    found = IsDeviceConnected(usbDevice, Definitions.PConstant.DEVICE_MODE_SLAVE);
 					break;
 			}
 
@@ -132,7 +134,7 @@ namespace SyvaVik.Sys.P
         private void InitializeDevice(bool generateEvents)
         {
             // Each step stops the sequence on its first error. Error is set before State, so a
-            // caller that sees DeviceState.Error already finds the cause. An exception leaves
+            // caller that sees DeviceState.InitializingError already finds the cause. An exception leaves
             // State at Initializing.
             try
             {
@@ -141,64 +143,64 @@ namespace SyvaVik.Sys.P
                 DeviceError error;
 
                 // Device communication test 
-                if ((error = DeviceCommunicationTest()) != DeviceError.NoError)
+                if ((error = DeviceCommunicationTest()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 // check if the bitstream is already present
                 bool isConfigured;
-                if ((error = GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.NoError)
+                if ((error = GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 if (!isConfigured)
                 {
-                    Error = DeviceError.NotConfigured;
-                    State = DeviceState.Error;
+                    Error = DeviceError.FpgaConfiguredFlagNotAsserted;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 // Read Device Info
-                if ((error = ReadDeviceInfo(_deviceInfo)) != DeviceError.NoError)
+                if ((error = ReadDeviceInfo(_deviceInfo)) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 // Set Sync Signal
-                if ((error = SetSyncSignal()) != DeviceError.NoError)
+                if ((error = SetSyncSignal()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 // set number of sensors
-                if ((error = SetInstalledSensors()) != DeviceError.NoError)
+                if ((error = SetInstalledSensors()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 // Set the device type
-                if ((error = SetDeviceType()) != DeviceError.NoError)
+                if ((error = SetDeviceType()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
@@ -207,42 +209,42 @@ namespace SyvaVik.Sys.P
                 _deviceConditionedFunctionalities.Initialize(_type, new Common.Definitions.Version(_deviceInfo.FwVersionMajor,_deviceInfo.FwVersionMiddle, _deviceInfo.FwVersionMinor), false, false);
 
                 //Enable all the sensors and default configuration 
-				if ((error = ((PSensor)Sensor).EnableAllTheInstalledSensors(_installedSensors,_installedFootSwSensors)) != DeviceError.NoError)
+				if ((error = ((PSensor)Sensor).EnableAllTheInstalledSensors(_installedSensors,_installedFootSwSensors)) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 //Send default acquisition params
-                if ((error = ((PCapture)Capture).SendCurrentConfiguration()) != DeviceError.NoError)
+                if ((error = ((PCapture)Capture).SendCurrentConfiguration()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 //Reset FIFO
-                if ((error = ResetFIFO()) != DeviceError.NoError)
+                if ((error = ResetFIFO()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
                 //Reset Internal trigger
-                if ((error = ResetInternalTrigger()) != DeviceError.NoError)
+                if ((error = ResetInternalTrigger()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
 
                     return;
                 }
 
-                State = DeviceState.Initialized;
+                State = DeviceState.Idle;
             }
             catch
             {
@@ -255,10 +257,10 @@ namespace SyvaVik.Sys.P
 		public bool GetDeviceDependentFunctionalityAvailability( ConditionedFunctionalities conditionedFunctionality)
 		{
 
-            if (IsActionAllowed(DeviceAction.GetDeviceFunctionalitiesAvailability))
+            if (IsActionAllowed(DeviceAction.GetDeviceDependentFunctAvailability))
 				return  _deviceConditionedFunctionalities.IsAvailable(conditionedFunctionality);
 			else
-				throw new DaqDeviceException(DaqDeviceExceptionType.DataNotAvailable, DeviceError.ActionNotAllowed);
+				throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceDependentFunctAvailability, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 		}
 
 		#endregion
@@ -334,7 +336,7 @@ namespace SyvaVik.Sys.P
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetFirmwareVersion))
+                if (IsActionAllowed(DeviceAction.GetDeviceFirmwareVersion))
                 {
                     Common.Definitions.Version fwVersion = new Common.Definitions.Version(_deviceInfo.FwVersionMajor,
                                                                        _deviceInfo.FwVersionMiddle, 
@@ -342,7 +344,7 @@ namespace SyvaVik.Sys.P
 					return fwVersion;
                 }
                 else
-				    throw new DaqDeviceException(DaqDeviceExceptionType.NotSupported, DeviceError.ActionNotAllowed);
+				    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFirmwareVersion, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -350,7 +352,7 @@ namespace SyvaVik.Sys.P
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetHardwareVersion))
+                if (IsActionAllowed(DeviceAction.GetDeviceHardwareVersion))
                 {
                     Common.Definitions.Version hwVersion = new Common.Definitions.Version(_deviceInfo.HwVersionMajor, 
                                                                        _deviceInfo.HwVersionMiddle,
@@ -358,7 +360,7 @@ namespace SyvaVik.Sys.P
                     return hwVersion;
                 }
 				else
-					throw new DaqDeviceException(DaqDeviceExceptionType.HardwareVersionNotAvailable, DeviceError.ActionNotAllowed);
+					throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetHardwareVersion, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 				
             }
         }
@@ -378,7 +380,7 @@ namespace SyvaVik.Sys.P
                     return type;
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.NotInitialized, DeviceError.ActionNotAllowed);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceType, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -390,14 +392,14 @@ namespace SyvaVik.Sys.P
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetNuberOfInstalledSensors))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     int installedSensors = _installedSensors;
 
                     return installedSensors;
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.NotConnected, DeviceError.ActionNotAllowed);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.deviceNotConnected, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
                   
             }
             private set
@@ -410,14 +412,14 @@ namespace SyvaVik.Sys.P
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetNuberOfInstalledSensors))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     int installedFootSwSensors = _installedFootSwSensors;
 
                     return installedFootSwSensors;
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.NotConnected, DeviceError.ActionNotAllowed);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.deviceNotConnected, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             }
             private set
@@ -428,19 +430,19 @@ namespace SyvaVik.Sys.P
 
         public SensorModel[] SensorsId()
         {
-            if (IsActionAllowed(DeviceAction.SensorGetId))
+            if (IsActionAllowed(DeviceAction.GetDeviceSensorsId))
             {
                 // Every slot is NoDevice, and the array length is MAX_ANALOG_INPUT_CHANNELS
                 // whatever the installed sensor count.
-                SensorModel[] sensorModel = new SensorModel[Common.Util.MAX_ANALOG_INPUT_CHANNELS];
+                SensorModel[] sensorModel = new SensorModel[Definitions.PConstant.MAX_DEVICE_SENSORS_NUM];
 
-                for (int i = 0; i < Common.Util.MAX_ANALOG_INPUT_CHANNELS; i++)
-                    sensorModel[i] = SensorModel.NoDevice;
+                for (int i = 0; i < Definitions.PConstant.MAX_DEVICE_SENSORS_NUM; i++)
+                    sensorModel[i] = SensorModel.Undefined;
 
                 return sensorModel;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ActionNotAllowed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
         }
 
@@ -465,10 +467,10 @@ namespace SyvaVik.Sys.P
 
             byte[] syncSignal = null;
 
-            if ((error = SendCommand(Common.Util.P_CMD_SET_SYNC_EXTERN, ref syncSignal)) != DeviceError.NoError)
+            if ((error = SendCommand(Definitions.PCommand.CMD_EXT_SYNC_IN_EN, ref syncSignal)) != DeviceError.Success)
                 return error;
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         private DeviceError SetInstalledSensors()
@@ -481,23 +483,23 @@ namespace SyvaVik.Sys.P
             // left at 0.
             switch (_deviceInfo.Type)
             {
-                case Common.Util.P_BOARD_TYPE_ULTRA:
+                case Definitions.PConstant.DEVICE_TYPE_WAVEPLUS_8EMG_2FSW:
                     InstalledSensors = 8;
                     InstalledFootSwSensors = 2;
                     break;
-                case Common.Util.P_BOARD_TYPE_ULTRA_PLUS:
+                case Definitions.PConstant.DEVICE_TYPE_WAVEPLUS_16EMG_2FSW:
                     InstalledSensors = 16;
                     InstalledFootSwSensors = 2;
                     break;
-                case Common.Util.P_BOARD_TYPE_SYSTEM_P:
+                case Definitions.PConstant.DEVICE_TYPE_WAVEPLUSLIGHT_4EMG_OR_INERTIAL:
                     InstalledSensors = 4;
                     InstalledFootSwSensors = 0;
                     break;
                 default:
-                    return DeviceError.InvalidDeviceType;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         private void ResetInstalledSensors()
@@ -508,31 +510,31 @@ namespace SyvaVik.Sys.P
 
         private DeviceError SetDeviceType()
         {
-            Type = DeviceType.NotSet;
+            Type = DeviceType.Undefined;
 
             // ULTRA and ULTRA_PLUS both map to UltraP and differ only in sensor count. An unknown
             // type leaves NotSet.
             switch (_deviceInfo.Type)
             {
-                case Common.Util.P_BOARD_TYPE_ULTRA:
-                    Type = DeviceType.UltraP;
+                case Definitions.PConstant.DEVICE_TYPE_WAVEPLUS_8EMG_2FSW:
+                    Type = DeviceType.WavePlus;
                     break;
-                case Common.Util.P_BOARD_TYPE_ULTRA_PLUS:
-                    Type = DeviceType.UltraP;
+                case Definitions.PConstant.DEVICE_TYPE_WAVEPLUS_16EMG_2FSW:
+                    Type = DeviceType.WavePlus;
                     break;
-                case Common.Util.P_BOARD_TYPE_SYSTEM_P:
-                    Type = DeviceType.SystemP;
+                case Definitions.PConstant.DEVICE_TYPE_WAVEPLUSLIGHT_4EMG_OR_INERTIAL:
+                    Type = DeviceType.WavePlusLight;
                     break;
                 default:
-                    return DeviceError.InvalidDeviceType;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         private void ResetDeviceType()
         {
-            Type = DeviceType.NotSet;
+            Type = DeviceType.Undefined;
         }
 
         #endregion
@@ -657,7 +659,7 @@ namespace SyvaVik.Sys.P
             CmdInEndPoint = null;
             DataEndPoint = null;
 
-            Mode = DeviceMode.None;
+            Mode = DeviceMode.Undefined;
 
             State = DeviceState.NotConnected;
 
@@ -698,7 +700,7 @@ namespace SyvaVik.Sys.P
                 CmdInEndPoint = null;
                 DataEndPoint = null;
 
-                Mode = DeviceMode.None;
+                Mode = DeviceMode.Undefined;
 
                 if (usbDevice.Count == 0)
                     return false;
@@ -707,7 +709,7 @@ namespace SyvaVik.Sys.P
                 foreach (CyUSBDevice device in usbDevice)
                 {
                     // Check vendor and product ID are correct
-                    if (device.VendorID == Common.Util.VENDOR_ID && device.ProductID == Common.Util.PRODUCT_ID)
+                    if (device.VendorID == Definitions.PConstant.VENDOR_ID && device.ProductID == Definitions.PConstant.PRODUCT_ID)
                     {
                         // Check correct end points are present
                         CyBulkEndPoint ep2 = null, ep86 = null, ep88 = null;
@@ -757,7 +759,7 @@ namespace SyvaVik.Sys.P
                             // The probe asks for board info on endpoint 0x01 and reads the reply
                             // on 0x81 into the same 40-byte buffer. Byte 6 of the reply must equal
                             // the requested mode.
-                            xferBuf[0] = Common.Util.P_CMD_READ_BRD_INFO;
+                            xferBuf[0] = Definitions.PCommand.CMD_GET_DEVICE_INFO;
                             xferBuf[1] = 0x00;
 
                             if (!ep2.XferData(ref xferBuf, ref len))
@@ -774,7 +776,7 @@ namespace SyvaVik.Sys.P
                                 }
                                 else
                                 {
-                                    if (xferBuf[0] == Common.Util.P_CMD_READ_BRD_INFO && xferBuf[1] == 0)
+                                    if (xferBuf[0] == Definitions.PCommand.CMD_GET_DEVICE_INFO && xferBuf[1] == 0)
                                     {
                                         if (xferBuf[6] == deviceMode)
                                         {
@@ -786,14 +788,14 @@ namespace SyvaVik.Sys.P
                                             DataEndPoint = ep88;
                                             switch (deviceMode)
                                             {
-                                                case Common.Util.DEVICE_MODE_X4:
-                                                    Mode = DeviceMode.ModeX4;
+                                                case Definitions.PConstant.DEVICE_MODE_MASTER:
+                                                    Mode = DeviceMode.Master;
                                                     break;
-                                                case Common.Util.DEVICE_MODE_USB:
-                                                    Mode = DeviceMode.ModeUSB;
+                                                case Definitions.PConstant.DEVICE_MODE_MASTER_SLAVE:
+                                                    Mode = DeviceMode.MasterSlave;
                                                     break;
-                                                case Common.Util.DEVICE_MODE_UPLOAD:
-                                                    Mode = DeviceMode.ModeUpload;
+                                                case Definitions.PConstant.DEVICE_MODE_SLAVE:
+                                                    Mode = DeviceMode.Slave;
                                                     break;
                                             }
 
@@ -893,13 +895,13 @@ namespace SyvaVik.Sys.P
             // send command to read device status
             DeviceError error;
 
-            if ((error = SendCommand(Common.Util.P_CMD_READ_FPGA_STATUS, ref dataBuffer)) != DeviceError.NoError)
+            if ((error = SendCommand(Definitions.PCommand.CMD_GET_FPGA_CONFIGURED_FLAG, ref dataBuffer)) != DeviceError.Success)
                 return error;
 
             if (dataBuffer[0] == 0x01)
                 isConfigured = true;
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         internal DeviceError SendCommand(byte cmd, ref byte[] dataBuffer)
@@ -908,7 +910,7 @@ namespace SyvaVik.Sys.P
             // the lock is the one that holds, because Remove and IsDeviceConnected clear the
             // endpoints.
             if (State == DeviceState.NotConnected)
-                return DeviceError.NotConnected;
+                return DeviceError.DeviceNotConnected;
 
             lock (_endPointAccessCodeLocher)
             {
@@ -917,9 +919,9 @@ namespace SyvaVik.Sys.P
                 // then MAX_CMD_DATA_SIZE data bytes) and reads the reply back into the same caller
                 // buffer.
                 if (CmdOutEndPoint == null || CmdInEndPoint == null)
-                    return DeviceError.NotConnected;
+                    return DeviceError.DeviceNotConnected;
 
-                byte[] xferBuf = new byte[Common.Util.MAX_CMD_SIZE];
+                byte[] xferBuf = new byte[Definitions.PConstant.COMMAND_FRAME_BYTES_LEN];
 
                 //If data buffer is not necessary for the command
                 if (dataBuffer == null)
@@ -932,19 +934,19 @@ namespace SyvaVik.Sys.P
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
 
-                        return DeviceError.ApplicationError;
+                        return DeviceError.SendingCommand;
                     }
                 }
                 else
                 {
-                    int len = Common.Util.MAX_CMD_SIZE;
+                    int len = Definitions.PConstant.COMMAND_FRAME_BYTES_LEN;
 
                     xferBuf[0] = cmd;
                     xferBuf[1] = 0x00;
 
                     // dataBuffer must hold at least MAX_CMD_DATA_SIZE bytes, or this copy throws
                     // IndexOutOfRangeException.
-                    for (int i = 0; i < Common.Util.MAX_CMD_DATA_SIZE; i++)
+                    for (int i = 0; i < Definitions.PConstant.COMMAND_BUFFER_BYTES_LEN; i++)
                     {
                         xferBuf[i + 2] =  dataBuffer[i];
                     }
@@ -954,7 +956,7 @@ namespace SyvaVik.Sys.P
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
 
-                        return DeviceError.ApplicationError;
+                        return DeviceError.SendingCommand;
                     }
 
                     // The reply is read into the frame just sent, using the len the write left
@@ -965,33 +967,33 @@ namespace SyvaVik.Sys.P
                         CmdInEndPoint.Abort();
                         CmdInEndPoint.Reset();
 
-                        return DeviceError.WinDriverUsb;
+                        return DeviceError.ReceivingCommandReply;
                     }
 
                     // A valid reply echoes the command in byte 0 and zero in byte 1. Otherwise the
                     // caller's buffer is left untouched.
                     if (xferBuf[0] != cmd || xferBuf[1] != 0x00)
-                        return DeviceError.InvalidResponse;
+                        return DeviceError.DeviceErrorExecutingCommand;
 
-                    for (int i = 0; i < Common.Util.MAX_CMD_DATA_SIZE; i++)
+                    for (int i = 0; i < Definitions.PConstant.COMMAND_BUFFER_BYTES_LEN; i++)
                     {
                         dataBuffer[i] = xferBuf[i + 2];
                     }
                 }
 
-                return DeviceError.NoError;
+                return DeviceError.Success;
             }
         }
 
         internal DeviceError SendFirmwareCode(byte cmd, UInt16 fw_offset, UInt16 fw_len, ref byte[] fw_image)
         {
             if (State == DeviceState.NotConnected)
-                return DeviceError.NotConnected;
+                return DeviceError.DeviceNotConnected;
 
             lock (_endPointAccessCodeLocher)
             {
                 if (CmdOutEndPoint == null || CmdInEndPoint == null)
-                    return DeviceError.NotConnected;
+                    return DeviceError.DeviceNotConnected;
 
                 // The frame is sized from CyUSB.Util.MaxFwSize, so fw_len must not exceed it and
                 // fw_image must hold at least fw_len bytes.
@@ -1026,7 +1028,7 @@ namespace SyvaVik.Sys.P
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
 
-                        return DeviceError.DriverAccessError;
+                        return DeviceError.SendingFpgaConfigurationImage;
                     }
 
                     CmdOutEndPoint.TimeOut = 0x07D0;
@@ -1036,20 +1038,20 @@ namespace SyvaVik.Sys.P
                         CmdInEndPoint.Abort();
                         CmdInEndPoint.Reset();
 
-                        return DeviceError.FirmwareResponseError;
+                        return DeviceError.ReceivingUpdateFpgaConfigurationCommandReply;
                     }
                 }
 
                 if (xferBuf[0] != cmd || xferBuf[1] != 0x00)
-                    return DeviceError.FirmwareTransmissionFailed;
+                    return DeviceError.DeviceErrorExecutingUpdateFpgaConfigurationCommand;
 
-                return DeviceError.NoError;
+                return DeviceError.Success;
             }
         }
 
         internal void ClearDeviceError()
         {
-            Error = DeviceError.NoError;
+            Error = DeviceError.Success;
         }
 
         internal bool IsActionAllowed(DeviceAction action)
@@ -1099,22 +1101,22 @@ namespace SyvaVik.Sys.P
             //Parse the hex data
             bool parsed = CyUSB.Util.ParseHexData(fwLineData, fw_buffer, ref fw_len, ref fw_offset);
             if (!parsed)
-                return  DeviceError.InvalidHexFile;
+                return  DeviceError.ParsingFpgaConfigurationFile;
 
-            if ((error = SendFirmwareCode(Common.Util.P_CMD_SEND_FPGA_CODE, fw_offset, fw_len, ref fw_buffer)) != DeviceError.NoError)
+            if ((error = SendFirmwareCode(Definitions.PCommand.CMD_CONFIGURE_FPGA, fw_offset, fw_len, ref fw_buffer)) != DeviceError.Success)
                 return error;
 
             // Check if firmware loadt, then configured.
             bool isConfigured;
             // Sending the image is not enough. The FPGA flag is read back to confirm the
             // configuration took effect.
-            if ((error = GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.NoError)
+            if ((error = GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.Success)
                 return error;
 
             if (!isConfigured)
-                return DeviceError.NotConfigured;
+                return DeviceError.FpgaConfiguredFlagNotAsserted;
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         #endregion
@@ -1126,7 +1128,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         private DeviceError DeviceCommunicationTest()
         {
-            byte[] dataBuffer = new byte[Common.Util.MAX_CMD_DATA_SIZE];
+            byte[] dataBuffer = new byte[Definitions.PConstant.COMMAND_BUFFER_BYTES_LEN];
             DeviceError error;
 
             // Prepare data for test
@@ -1134,17 +1136,17 @@ namespace SyvaVik.Sys.P
                 dataBuffer[i] = (byte)i;
 
             // Try the command
-            if ((error = SendCommand(Common.Util.P_CMD_LOOP_BACK, ref dataBuffer)) != DeviceError.NoError)
+            if ((error = SendCommand(Definitions.PCommand.CMD_COMMUNICATION_TEST, ref dataBuffer)) != DeviceError.Success)
                 return error;
 
             // Check the status answer
             for (int i = 0; i < 10; i++)
             {
                 if (dataBuffer[i] != i)
-                    return DeviceError.CommunicationError;
+                    return DeviceError.ReadingBackCommunicationTestData;
             }
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1155,7 +1157,7 @@ namespace SyvaVik.Sys.P
             byte[] dataBuffer = null;
 
             // The null buffer selects the one-byte form, so no reply is read or checked.
-            DeviceError error = SendCommand(Common.Util.P_CMD_RESET_FIFO, ref dataBuffer);
+            DeviceError error = SendCommand(Definitions.PCommand.CMD_EXT_FIFO_RESET_EN, ref dataBuffer);
 
             return error;
         }
@@ -1167,7 +1169,7 @@ namespace SyvaVik.Sys.P
         {
             byte[] dataBuffer = null;
 
-            DeviceError error = SendCommand(Common.Util.P_CMD_RESET_INT_TRIGGER, ref dataBuffer);
+            DeviceError error = SendCommand(Definitions.PCommand.CMD_INT_TRIGGER_OFF, ref dataBuffer);
 
             return error;
         }
@@ -1200,7 +1202,7 @@ namespace SyvaVik.Sys.P
             PDeviceBoardEEpromInfo eepromInfo = new PDeviceBoardEEpromInfo();
 
             DeviceError error;
-            if ((error = ReadDeviceBoardEEPROMInfo(eepromInfo)) != DeviceError.NoError)
+            if ((error = ReadDeviceBoardEEPROMInfo(eepromInfo)) != DeviceError.Success)
                 return error;
 
             deviceInfo.HwVersionMajor = eepromInfo.HwVersionMajor;
@@ -1212,7 +1214,7 @@ namespace SyvaVik.Sys.P
             //Try to read the firmware and hw version on the cycapsense
             //Firmware v3.04 and above
             IVersion vVersion;
-            if ((error = ((PSensor)Sensor).FirmwareVersion(out vVersion)) != DeviceError.NoError)
+            if ((error = ((PSensor)Sensor).FirmwareVersion(out vVersion)) != DeviceError.Success)
                 return error;
 
 
@@ -1232,25 +1234,25 @@ namespace SyvaVik.Sys.P
                 deviceInfo.FwVersionMinor = (byte)vVersion.Minor;
 
                 int modeCode;
-                if ((error = ((PSensor)Sensor).GetModeCode(out modeCode)) != DeviceError.NoError)
+                if ((error = ((PSensor)Sensor).GetModeCode(out modeCode)) != DeviceError.Success)
                     return error;
 
                 //Check if the mode is ModeX4 but the event cypress returns a different mode
-                if (mode == Common.Util.DEVICE_MODE_X4 && modeCode != 0)
-                    return DeviceError.P_InvalidModeRead;
+                if (mode == Definitions.PConstant.DEVICE_MODE_MASTER && modeCode != 0)
+                    return DeviceError.ConflictingDeviceModeFromEEPROMandFromMicro;
 
-                if (mode == Common.Util.DEVICE_MODE_UPLOAD && modeCode != 2)
-                    return DeviceError.P_InvalidModeRead;
+                if (mode == Definitions.PConstant.DEVICE_MODE_SLAVE && modeCode != 2)
+                    return DeviceError.ConflictingDeviceModeFromEEPROMandFromMicro;
 
-                if (mode == Common.Util.DEVICE_MODE_USB && modeCode != 1)
-                    return DeviceError.P_InvalidModeRead;
+                if (mode == Definitions.PConstant.DEVICE_MODE_MASTER_SLAVE && modeCode != 1)
+                    return DeviceError.ConflictingDeviceModeFromEEPROMandFromMicro;
 
                 deviceInfo.Mode = (byte)modeCode;
             }
 
 
             // Return the call status
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         #endregion
@@ -1259,10 +1261,10 @@ namespace SyvaVik.Sys.P
 
         internal DeviceError ReadDeviceBoardEEPROMInfo(IPDeviceBoardEEpromInfo eepromInfo)
 		{
-			byte[] dataBuffer = new byte[Common.Util.MAX_CMD_DATA_SIZE];
+			byte[] dataBuffer = new byte[Definitions.PConstant.COMMAND_BUFFER_BYTES_LEN];
             DeviceError error;
 
-            if ((error = SendCommand(Common.Util.P_CMD_READ_BRD_INFO, ref dataBuffer)) != DeviceError.NoError)
+            if ((error = SendCommand(Definitions.PCommand.CMD_GET_DEVICE_INFO, ref dataBuffer)) != DeviceError.Success)
 			{
 				// On failure every field is zeroed, so callers never see a partial read.
 				eepromInfo.HwVersionMajor = 0;
@@ -1286,12 +1288,12 @@ namespace SyvaVik.Sys.P
 			eepromInfo.Type = dataBuffer[5];
 
 			// Return the call status
-			return DeviceError.NoError;
+			return DeviceError.Success;
 		}
 
         internal DeviceError WriteDeviceBoardEEPROMInfo(IPDeviceBoardEEpromInfo eepromInfo)
         {
-            byte[] dataBuffer = new byte[Common.Util.MAX_CMD_DATA_SIZE];
+            byte[] dataBuffer = new byte[Definitions.PConstant.COMMAND_BUFFER_BYTES_LEN];
 
             // Send already parsed data
             dataBuffer[0] = eepromInfo.HwVersionMajor;
@@ -1303,10 +1305,10 @@ namespace SyvaVik.Sys.P
 
             DeviceError error;
 
-            if ((error = SendCommand(Common.Util.P_CMD_WRITE_BRD_INFO, ref dataBuffer)) != DeviceError.NoError)
+            if ((error = SendCommand(Definitions.PCommand.CMD_SET_DEVICE_INFO, ref dataBuffer)) != DeviceError.Success)
                 return error;
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>

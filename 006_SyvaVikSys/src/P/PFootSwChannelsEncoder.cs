@@ -41,7 +41,7 @@ namespace SyvaVik.Sys.P
             {
                 // Binary: any enabled sensor over its threshold (strict >) gives 0x5555. Further
                 // sensors OR in the same bits, so one press and four presses look alike.
-                case Common.Definitions.FootSwProtocol.Binary_Netural:
+                case Common.Definitions.FootSwProtocol.FullFoot:
                     if (captureConfiguration.FootSwATransducerEnabled.T_A)
                     {
                         if (ASensorA > captureConfiguration.FootSwATransducerThreshold.T_A) footSwAEncodedData |= 0x5555;
@@ -77,7 +77,7 @@ namespace SyvaVik.Sys.P
                     break;
                 // Ternary: A, 1 and 5 share one level, 0x38F6, by OR. T is added on top, so 0x38F6
                 // + 0x1C5F = 0x5555, and T alone gives 0x1C5F.
-                case Common.Definitions.FootSwProtocol.Ternary_Taps:
+                case Common.Definitions.FootSwProtocol.HalfFoot:
                     if (captureConfiguration.FootSwATransducerEnabled.T_A)
                     {
                         if (ASensorA > captureConfiguration.FootSwATransducerThreshold.T_A) footSwAEncodedData |= 0x38F6;
@@ -116,7 +116,7 @@ namespace SyvaVik.Sys.P
                 // Quinary: each sensor adds its own weight. All four together sum to 0x5555
                 // (0x2D81 + 0x16C3 = 0x4444, + 0xB5F = 0x4FA3, + 0x5B2 = 0x5555), so the result
                 // stays inside short range.
-                case Common.Definitions.FootSwProtocol.Quinary_Taps:
+                case Common.Definitions.FootSwProtocol.QuarterFoot:
                     if (captureConfiguration.FootSwATransducerEnabled.T_A)
                     {
                         if (ASensorA > captureConfiguration.FootSwATransducerThreshold.T_A) footSwAEncodedData += 0x2D81;

@@ -80,9 +80,9 @@ namespace SyvaVik.Sys.P
             for (int i = 0; i < 16; i++)
             {
                 _enabledSensors[i] = false;
-                _sensorType[i] = SensorMode.mAXL_025_GYRO_1;
-                _accelerometerFullScale[i] = AccelerometerFullScale.AFS2;
-                _gyroscopeFullScale[i] = GyroscopeFullScale.GFS_1000;
+                _sensorType[i] = SensorMode.EMG_ACC_SENSOR;
+                _accelerometerFullScale[i] = AccelerometerFullScale.g_2;
+                _gyroscopeFullScale[i] = GyroscopeFullScale.dps_1000;
             }
 
             _readDataFromMemory = false;
@@ -92,7 +92,7 @@ namespace SyvaVik.Sys.P
             _memorySelectedSegment = 0;
             _imuRawData = false;
             _imuMagnetometerDisabled = false;
-            _imuAcqType = ImuAcqPType.RawData_Perio_50Hz;
+            _imuAcqType = ImuAcqPType.RawAccGyroMagData_284Hz;
         }
 
         public RFChannel DeviceRFChannel
@@ -101,8 +101,8 @@ namespace SyvaVik.Sys.P
             {
                 // The conditioned functionality is checked before any traffic, so an unsupported
                 // device throws without sending anything.
-                if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SensorRfChannel_0) == false)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionGetDeviceRfChannel, DeviceError.ConditioningFunctionalityNotAvailable);
+                if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.RF_FrequencySetting) == false)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.FunctionNotAvailable);
                 return GetDeviceRFChannel();
             }
         }
@@ -113,7 +113,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void Enable(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionSensorEnable))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 int tmpInstalledSensors = _device.InstalledSensors;
                 if ((sensor <= tmpInstalledSensors) && (sensor >= 0))
@@ -144,11 +144,11 @@ namespace SyvaVik.Sys.P
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionEnableSensor, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionEnableSensor, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void Disable(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionSensorEnable))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 int tmpInstalledSensors = _device.InstalledSensors;
                 if ((sensor <= tmpInstalledSensors) && (sensor >= 0))
@@ -185,11 +185,11 @@ namespace SyvaVik.Sys.P
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDisableSensor, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDisableSensor, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -218,8 +218,8 @@ namespace SyvaVik.Sys.P
             EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDisableSensor, deviceError);
+            if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, deviceError);
         }
 
         /// <summary>
@@ -228,13 +228,13 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void EnableFootSw()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionSensorEnable))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 int tmpInstalledFootSw = _device.InstalledFootSwSensors;
                 if (tmpInstalledFootSw > 0)
                     _enabledFootSwSensors = true;
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionEnableFootSw, DeviceError.NoFootSwInstalled);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableFootSwSensor, DeviceError.FootSwSensorNotInstalled);
 
                 byte[] tmpSensorCommandBuffer = new byte[38];
                 EncodeAllSensorAddressBits(tmpSensorCommandBuffer);
@@ -251,16 +251,16 @@ namespace SyvaVik.Sys.P
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionEnableFootSw, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableFootSwSensor, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionEnableFootSw, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableFootSwSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void DisableFootSw()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionSensorEnable))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 // The foot switch flag is cleared even when none is installed.
                 _enabledFootSwSensors = false;
@@ -279,11 +279,11 @@ namespace SyvaVik.Sys.P
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDisableFootSw, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableFootSwSensor, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDisableFootSw, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableFootSwSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -292,50 +292,50 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void Configure(ISensorConfiguration sensorConfiguration, int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionSensorConfigure))
+            if (_device.IsActionAllowed(DeviceAction.ConfigureSensor))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
                 switch (sensorConfiguration.SensorMode)
                 {
-                    case SensorMode.mAXL_200_GYRO_1:
+                    case SensorMode.INERTIAL_SENSOR:
                         break;
-                    case SensorMode.mAXL_025_GYRO_1:
+                    case SensorMode.EMG_ACC_SENSOR:
                         break;
-                    case SensorMode.mAXL_025_GYRO_1Mag:
+                    case SensorMode.EMG_INERTIAL_SENSOR:
                         break;
-                    case SensorMode.mAXL_025:
+                    case SensorMode.EMG_SENSOR:
                         break;
-                    case SensorMode.mGYRO_1:
+                    case SensorMode.ANALOG_GP_SENSOR:
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionConfigureSensor, DeviceError.InvalidSensorMode);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationSensorType);
                 }
                 switch (sensorConfiguration.AccelerometerFullScale)
                 {
-                    case AccelerometerFullScale.AFS2:
+                    case AccelerometerFullScale.g_2:
                         break;
-                    case AccelerometerFullScale.AFS4:
+                    case AccelerometerFullScale.g_4:
                         break;
-                    case AccelerometerFullScale.AFS8:
+                    case AccelerometerFullScale.g_8:
                         break;
-                    case AccelerometerFullScale.AFS:
+                    case AccelerometerFullScale.g_16:
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionConfigureSensor, DeviceError.InvalidAccelerometerFullScale);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationAccelerometerFullScale);
                 }
                 switch (sensorConfiguration.GyroscopeFullScale)
                 {
-                    case GyroscopeFullScale.GFSInvalid:
+                    case GyroscopeFullScale.dps_250:
                         break;
-                    case GyroscopeFullScale.GFS_500:
+                    case GyroscopeFullScale.dps_500:
                         break;
-                    case GyroscopeFullScale.GFS_1000:
+                    case GyroscopeFullScale.dps_1000:
                         break;
-                    case GyroscopeFullScale.GFS_2000:
+                    case GyroscopeFullScale.dps_2000:
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionConfigureSensor, DeviceError.InvalidGyroscopeFullScale);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationGyroscopeFullScale);
                 }
 
                 // Validation runs before the range check. An out-of-range sensor therefore returns
@@ -379,11 +379,11 @@ namespace SyvaVik.Sys.P
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionConfigureSensor, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionConfigureSensor, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -392,14 +392,14 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public ISensorConfiguration Configuration(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionGetSensorConfiguration))
+            if (_device.IsActionAllowed(DeviceAction.GetSensorConfiguration))
             {
                 int tmpInstalledSensors = _device.InstalledSensors;
                 if ((sensor <= tmpInstalledSensors) && (sensor > 0))
                 {
                     ISensorConfiguration tmpSensorConfiguration = new SensorConfiguration
                     {
-                        SensorModel = SensorModel.WaveDevice,
+                        SensorModel = SensorModel.MiniPicoImuWavePlus,
                         SensorMode = _sensorType[sensor - 1],
                         AccelerometerFullScale = _accelerometerFullScale[sensor - 1],
                         GyroscopeFullScale = _gyroscopeFullScale[sensor - 1]
@@ -410,16 +410,16 @@ namespace SyvaVik.Sys.P
                 {
                     ISensorConfiguration tmpSensorConfiguration = new SensorConfiguration
                     {
-                        SensorModel = SensorModel.WaveDevice,
-                        SensorMode = SensorMode.mAXL_025_GYRO_1Mag,
-                        AccelerometerFullScale = AccelerometerFullScale.AFS2,
-                        GyroscopeFullScale = GyroscopeFullScale.GFSInvalid
+                        SensorModel = SensorModel.MiniPicoImuWavePlus,
+                        SensorMode = SensorMode.EMG_INERTIAL_SENSOR,
+                        AccelerometerFullScale = AccelerometerFullScale.g_2,
+                        GyroscopeFullScale = GyroscopeFullScale.dps_250
                     };
                     return tmpSensorConfiguration;
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionGetSensorConfiguration, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void DetectAccelerometerOffset_Start(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionAccelerometerOffsetDetection))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableAccelerometerOffsetDetection))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -461,14 +461,14 @@ namespace SyvaVik.Sys.P
                     }
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDetectAccelerometerOffset, DeviceError.InvalidSensorSelected);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.WrongSensorNumber);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDetectAccelerometerOffset, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDetectAccelerometerOffset, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -478,39 +478,39 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public bool DetectAccelerometerOffset_Check(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionAccelerometerOffsetDetection))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableAccelerometerOffsetDetection))
             {
                 SensorCheckReport[] tmpSensorCommandReports = new SensorCheckReport[16];
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
                 for (int i = 0; i < 16; i++)
-                    tmpSensorCommandReports[i] = SensorCheckReport.Invalid;
+                    tmpSensorCommandReports[i] = SensorCheckReport.NotExecuted;
 
 				DeviceError deviceError;
-                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.Success)
                 {
                     // A failed read still sends a reset, so the device does not stay in detection
                     // mode. The reset result is ignored because the read error is the one thrown.
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDetectAccelerometerOffset, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, deviceError);
                 }
                 bool tmpIsCommandProperlyExecuted = IsCommandProperlyExecuted(tmpSensorCommandBuffer, sensor, tmpSensorCommandReports);
                 return tmpIsCommandProperlyExecuted;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDetectAccelerometerOffset, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void DetectAccelerometerOffset_Reset()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionAccelerometerOffsetDetection))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableAccelerometerOffsetDetection))
             {
                 DeviceError deviceError;
-                if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDetectAccelerometerOffset, deviceError);
+                if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionDetectAccelerometerOffset, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void CheckElectrodeImpedance_Start(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionCheckElectrodeImpedance))
+            if (_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -551,14 +551,14 @@ namespace SyvaVik.Sys.P
                     }
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionCheckElectrodeImpedance, DeviceError.InvalidSensorSelected);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.WrongSensorNumber);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionCheckElectrodeImpedance, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionCheckElectrodeImpedance, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -567,38 +567,38 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public SensorCheckReport[] CheckElectrodeImpedance_Check(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionCheckElectrodeImpedance))
+            if (_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
                 SensorCheckReport[] tmpSensorCommandReports = new SensorCheckReport[16];
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
                 for (int i = 0; i < 16; i++)
-                    tmpSensorCommandReports[i] = SensorCheckReport.Invalid;
+                    tmpSensorCommandReports[i] = SensorCheckReport.NotExecuted;
 
 				DeviceError deviceError;
-                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionCheckElectrodeImpedance, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, deviceError);
                 }
                 // The boolean result is dropped; callers read the per-sensor array instead.
                 IsCommandProperlyExecuted(tmpSensorCommandBuffer, sensor, tmpSensorCommandReports);
                 return tmpSensorCommandReports;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionCheckElectrodeImpedance, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void CheckElectrodeImpedance_Reset()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionCheckElectrodeImpedance))
+            if (_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
                 DeviceError deviceError;
-                if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionCheckElectrodeImpedance, deviceError);
+                if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionCheckElectrodeImpedance, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -613,12 +613,12 @@ namespace SyvaVik.Sys.P
             bool continueLooping = true;
 
             for (int i = 0; i < 16; i++)
-                sensorCommandReports[i] = SensorCheckReport.Invalid;
+                sensorCommandReports[i] = SensorCheckReport.NotExecuted;
 
             do
             {
 				DeviceError deviceError;
-                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.Success)
                     return deviceError;
                 IsCommandProperlyExecuted(tmpSensorCommandBuffer, sensor, sensorCommandReports);
 
@@ -628,7 +628,7 @@ namespace SyvaVik.Sys.P
                     continueLooping = false;
             }
             while (continueLooping);
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -665,10 +665,10 @@ namespace SyvaVik.Sys.P
                     if ((sensorCommandBuffer[30] & bitMask) == 0)
                     {
                         isMyCommandProperlyExecuted = false;
-                        sensorCommandReports[iSensor] = SensorCheckReport.FaultDetected;
+                        sensorCommandReports[iSensor] = SensorCheckReport.Failed;
                     }
                     else
-                        sensorCommandReports[iSensor] = SensorCheckReport.DetectionOk;
+                        sensorCommandReports[iSensor] = SensorCheckReport.Passed;
                 }
                 bitMask <<= 1;
                 iSensor++;
@@ -682,10 +682,10 @@ namespace SyvaVik.Sys.P
                     if ((sensorCommandBuffer[31] & bitMask) == 0)
                     {
                         isMyCommandProperlyExecuted = false;
-                        sensorCommandReports[iSensor] = SensorCheckReport.FaultDetected;
+                        sensorCommandReports[iSensor] = SensorCheckReport.Failed;
                     }
                     else
-                        sensorCommandReports[iSensor] = SensorCheckReport.DetectionOk;
+                        sensorCommandReports[iSensor] = SensorCheckReport.Passed;
                 }
                 bitMask <<= 1;
                 iSensor++;
@@ -700,7 +700,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void TurnLedOn(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionTurnLedOn))
+            if (_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -733,16 +733,16 @@ namespace SyvaVik.Sys.P
                     return;
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionTurnLedOn, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnSensorLedOn, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionTurnLedOn, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnSensorLedOn, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void TurnFootSwLedOn(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionTurnLedOn))
+            if (_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -777,14 +777,14 @@ namespace SyvaVik.Sys.P
                     }
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionTurnFootSwLedOn, DeviceError.InvalidFootSwSelected);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnFootSwSensorLedOn, DeviceError.WrongFootSwSensorNumber);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionTurnFootSwLedOn, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnFootSwSensorLedOn, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionTurnFootSwLedOn, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnFootSwSensorLedOn, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -793,14 +793,14 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void TurnAllLedsOff()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionTurnLedOn))
+            if (_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
                 DeviceError deviceError;
-                if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionTurnLedsOff, deviceError);
+                if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnAllSensorLedsOff, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionTurnLedsOff, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnAllSensorLedsOff, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -809,7 +809,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void StartMemoryRecording()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionStartMemoryRecording))
+            if (_device.IsActionAllowed(DeviceAction.StartSensorMemoryRecording))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -842,17 +842,17 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteStartMemoryRecordingCmd(tmpSensorCommandBuffer);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartMemoryRecording, deviceError);
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, deviceError);
                 // after the "Start Memory Recording" state -> "Main Menu State"
-                _device.State = DeviceState.MainMenu;
+                _device.State = DeviceState.RemoteRecording;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartMemoryRecording, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -864,7 +864,7 @@ namespace SyvaVik.Sys.P
         public DeviceError ExecuteStartMemoryRecordingCmd(byte[] sensorCommandBuffer)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             byte[] tmpSensorCommandBuffer = new byte[38];
             bool stopTrials = false;
@@ -873,9 +873,9 @@ namespace SyvaVik.Sys.P
 
             do
             {
-                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.Success)
                     return deviceError;
-                bool isMyCommandProperlyExecuted = IsMemoryCommandProperlyExecuted(tmpSensorCommandBuffer,DeviceAction.ActionStartMemoryRecording);
+                bool isMyCommandProperlyExecuted = IsMemoryCommandProperlyExecuted(tmpSensorCommandBuffer,DeviceAction.StartSensorMemoryRecording);
                 if (isMyCommandProperlyExecuted)
                     continueLooping = false;
                 else
@@ -893,12 +893,12 @@ namespace SyvaVik.Sys.P
             if (stopTrials)
             {
                 ResetSensorCommand();
-                return DeviceError.ExecutionCanceled;
+                return DeviceError.TimeoutExecutingSensorCommand;
             }
             else
-                if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+                if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -906,7 +906,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void StopMemoryRecording()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionStopMemoryRecording))
+            if (_device.IsActionAllowed(DeviceAction.StopSensorMemoryRecording))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -934,17 +934,17 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteStopMemoryRecordingCmd(tmpSensorCommandBuffer);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStopMemoryRecording, deviceError);
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, deviceError);
                 //After the "Stop Memory Recording" state -> "Display Memory Idle State"
-                _device.State = DeviceState.DisplayMemoryIdle;
+                _device.State = DeviceState.Idle;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStopMemoryRecording, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -953,7 +953,7 @@ namespace SyvaVik.Sys.P
         public DeviceError ExecuteStopMemoryRecordingCmd(byte[] sensorCommandBuffer)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             byte[] tmpSensorCommandBuffer = new byte[38];
             bool stopTrials = false;
@@ -962,9 +962,9 @@ namespace SyvaVik.Sys.P
 
             do
             {
-                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.Success)
                     return deviceError;
-                bool isMyCommandProperlyExecuted = IsMemoryCommandProperlyExecuted(tmpSensorCommandBuffer, DeviceAction.ActionStopMemoryRecording);
+                bool isMyCommandProperlyExecuted = IsMemoryCommandProperlyExecuted(tmpSensorCommandBuffer, DeviceAction.StopSensorMemoryRecording);
                 if (isMyCommandProperlyExecuted)
                     continueLooping = false;
                 else
@@ -982,12 +982,12 @@ namespace SyvaVik.Sys.P
             if (stopTrials)
             {
                 ResetSensorCommand();
-                return DeviceError.ExecutionCanceled;
+                return DeviceError.TimeoutExecutingSensorCommand;
             }
             else
-                if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+                if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1005,13 +1005,13 @@ namespace SyvaVik.Sys.P
             if (installedSensors == 0)
                 return true;
 
-            if (action == DeviceAction.ActionStartMemoryRecording)
+            if (action == DeviceAction.StartSensorMemoryRecording)
             {
                 // Start Memory Recording (Byte: 29/Bit: 0)
                 if ((sensorCommandBuffer[29] & 0x01) != 0)
                     return true;
             }
-            if (action == DeviceAction.ActionStopMemoryRecording)
+            if (action == DeviceAction.StopSensorMemoryRecording)
             {
                 // Stop Memory Recording (Byte: 29/Bit: 1)
                 if ((sensorCommandBuffer[29] & 0x02) != 0)
@@ -1019,7 +1019,7 @@ namespace SyvaVik.Sys.P
             }
             // Entering and exiting use the same bit 2, set for entered and cleared for exited. A
             // stale report can therefore confirm an exit that has not happened yet.
-            if (action == DeviceAction.ActionEnterInSensorMemoryMode)
+            if (action == DeviceAction.EnableSensorMemory)
             {
                 // Sensor Memory mode entered (Byte: 29/Bit: 2 set)
                 if ((sensorCommandBuffer[29] & 0x04) != 0)
@@ -1027,7 +1027,7 @@ namespace SyvaVik.Sys.P
                     return true;
                 }
             }
-            if (action == DeviceAction.ActionExitFromSensorMemoryMode)
+            if (action == DeviceAction.DisableSensorMemory)
             {
                 // Sensor Memory mode exited (Byte: 29/Bit: 2 cleared)
                 if ((sensorCommandBuffer[29] & 0x04) == 0)
@@ -1042,7 +1042,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void ClearMemory(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionClearMemory))
+            if (_device.IsActionAllowed(DeviceAction.ClearSensorMemory))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 				
@@ -1081,16 +1081,16 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteClearMemoryCmd(tmpSensorCommandBuffer, sensor);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
 
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionClearMemory, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToClearSensorMemory, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionClearMemory, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToClearSensorMemory, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1100,24 +1100,24 @@ namespace SyvaVik.Sys.P
         DeviceError ExecuteClearMemoryCmd(byte[] sensorCommandBuffer, int sensor)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             SensorCheckReport[] sensorCommandReports = new SensorCheckReport[16];
 
-            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.NoError)
+            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (deviceError != DeviceError.ExecutionCanceled)
+                if (deviceError != DeviceError.TimeoutExecutingSensorCommand)
                     return deviceError;
             }
-            if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+            if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         public void FormatMemory(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionFormatMemory))
+            if (_device.IsActionAllowed(DeviceAction.FormatSensorMemory))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1155,16 +1155,16 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteFormatMemoryCmd(tmpSensorCommandBuffer, sensor);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
 
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionFormatMemory, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionFormatMemory, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1173,19 +1173,19 @@ namespace SyvaVik.Sys.P
         DeviceError ExecuteFormatMemoryCmd(byte[] sensorCommandBuffer, int sensor)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             SensorCheckReport[] sensorCommandReports = new SensorCheckReport[16];
 
-            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.NoError)
+            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (deviceError != DeviceError.ExecutionCanceled)
+                if (deviceError != DeviceError.TimeoutExecutingSensorCommand)
                     return deviceError;
             }
-            if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+            if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1196,7 +1196,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void StartMemoryReading()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionStartMemoryReading))
+            if (_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1221,8 +1221,8 @@ namespace SyvaVik.Sys.P
 
 				// S I N C R O N I Z A T I O N    p h a s e
 				DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartMemoryReading, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, deviceError);
                 // The pause gives the device time between the synchronization buffer and the read
                 // request. Removing it changes the timing the device sees between the two.
                 Thread.Sleep(200);
@@ -1244,11 +1244,11 @@ namespace SyvaVik.Sys.P
                 EncodeImuDataTypeBit(tmpSensorCommandBuffer);
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartMemoryReading, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartMemoryReading, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1261,10 +1261,10 @@ namespace SyvaVik.Sys.P
             // The functionality is checked before the device state, so an unsupported device
             // throws ConditioningFunctionalityNotAvailable even in a state where reading is not
             // allowed.
-            if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SelectiveMemoryReading_1) == false)
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartSelectiveMemoryReading, DeviceError.ConditioningFunctionalityNotAvailable);
+            if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SelectiveMemoryReading) == false)
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.FunctionNotAvailable);
 
-            if (_device.IsActionAllowed(DeviceAction.ActionStartMemoryReading))
+            if (_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1289,8 +1289,8 @@ namespace SyvaVik.Sys.P
 
                 // S I N C R O N I Z A T I O N    p h a s e
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartSelectiveMemoryReading, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, deviceError);
                 Thread.Sleep(200);
 
                 // P h a s e    2
@@ -1310,11 +1310,11 @@ namespace SyvaVik.Sys.P
                 EncodeImuDataTypeBit(tmpSensorCommandBuffer);
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartSelectiveMemoryReading, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStartSelectiveMemoryReading, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1323,7 +1323,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void StopMemoryReading()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionStopMemoryReading))
+            if (_device.IsActionAllowed(DeviceAction.StopReadingSensorMemory))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1344,11 +1344,11 @@ namespace SyvaVik.Sys.P
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStopMemoryReading, deviceError);
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionStopMemoryReading, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1358,7 +1358,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void EnableSensorMemoryMode()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionEnterInSensorMemoryMode))
+            if (_device.IsActionAllowed(DeviceAction.EnableSensorMemory))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1383,19 +1383,19 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteEnableSensorMemoryModeCmd(tmpSensorCommandBuffer);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
-                if (deviceError != DeviceError.NoError)
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
+                if (deviceError != DeviceError.Success)
                 {
                     _enableMemory = false;
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionEnterSensorMemoryMode, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorMemoryMode, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionEnterSensorMemoryMode, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorMemoryMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1405,7 +1405,7 @@ namespace SyvaVik.Sys.P
         DeviceError ExecuteEnableSensorMemoryModeCmd(byte[] sensorCommandBuffer)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             byte[] tmpSensorCommandBuffer = new byte[38];
             bool stopTrials = false;
@@ -1414,9 +1414,9 @@ namespace SyvaVik.Sys.P
 
             do
             {
-                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.Success)
                     return deviceError;
-                bool isMyCommandProperlyExecuted = IsMemoryCommandProperlyExecuted(tmpSensorCommandBuffer, DeviceAction.ActionEnterInSensorMemoryMode);
+                bool isMyCommandProperlyExecuted = IsMemoryCommandProperlyExecuted(tmpSensorCommandBuffer, DeviceAction.EnableSensorMemory);
                 Thread.Sleep(100);
                 trialsCounter++;
                 if (trialsCounter >= 30)
@@ -1428,12 +1428,12 @@ namespace SyvaVik.Sys.P
             if (stopTrials)
             {
                 ResetSensorCommand();
-                return DeviceError.ExecutionCanceled;
+                return DeviceError.TimeoutExecutingSensorCommand;
             }
             else
-                if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+                if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1441,7 +1441,7 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void DisableSensorMemoryMode()
         {
-            if (_device.IsActionAllowed(DeviceAction.ActionExitFromSensorMemoryMode))
+            if (_device.IsActionAllowed(DeviceAction.DisableSensorMemory))
             {
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1466,15 +1466,15 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteDisableSensorMemoryModeCmd(tmpSensorCommandBuffer);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionExitSensorMemoryMode, deviceError);
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorMemoryMode, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionExitSensorMemoryMode, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorMemoryMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1484,7 +1484,7 @@ namespace SyvaVik.Sys.P
         DeviceError ExecuteDisableSensorMemoryModeCmd(byte[] sensorCommandBuffer)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             byte[] tmpSensorCommandBuffer = new byte[38];
             bool stopTrials = false;
@@ -1493,9 +1493,9 @@ namespace SyvaVik.Sys.P
 
             do
             {
-                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = _device.SendCommand(SensorsCommandReportsCode, ref tmpSensorCommandBuffer)) != DeviceError.Success)
                     return deviceError;
-                bool isMyCommandProperlyExecuted = IsMemoryCommandProperlyExecuted(tmpSensorCommandBuffer, DeviceAction.ActionExitFromSensorMemoryMode);
+                bool isMyCommandProperlyExecuted = IsMemoryCommandProperlyExecuted(tmpSensorCommandBuffer, DeviceAction.DisableSensorMemory);
                 Thread.Sleep(100);
                 trialsCounter++;
                 if (trialsCounter >= 30)
@@ -1507,29 +1507,29 @@ namespace SyvaVik.Sys.P
             if (stopTrials)
             {
                 ResetSensorCommand();
-                return DeviceError.ExecutionCanceled;
+                return DeviceError.TimeoutExecutingSensorCommand;
             }
             else
-                if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+                if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         public void CalibrateImuOffset(int sensor)
         {
             // Accelerometer and gyroscope calibration share the ActionOffsetAccelerometers
             // permission.
-            if (_device.IsActionAllowed(DeviceAction.ActionOffsetAccelerometers))
+            if (_device.IsActionAllowed(DeviceAction.CalibrateImuOffset))
             {
                 // Calibration is accepted only for these six acquisition types. The static field
                 // is checked, so a type set through another instance counts too.
-                if ((_imuAcqType != ImuAcqPType.Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.NoMag_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.LowNoise_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.RawData_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.RawData_NoMag_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.Continuous))
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibration, DeviceError.ImuCalibrationInvalidAcqType);
+                if ((_imuAcqType != ImuAcqPType.Fused9xData_142Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused6xData_284Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused9xData_71Hz) &&
+                    (_imuAcqType != ImuAcqPType.RawAccGyroMagData_284Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused6xData_142Hz) &&
+                    (_imuAcqType != ImuAcqPType.Mixed6xData_142Hz))
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ImuCalibrationNotAvailable);
 
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1561,7 +1561,7 @@ namespace SyvaVik.Sys.P
                         EncodeOneSensorAddressBits(tmpSensorCommandBuffer, sensor);
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibration, DeviceError.InvalidSensorSelected);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.WrongSensorNumber);
 
                 int numTrial = 0;
                 DeviceError deviceError;
@@ -1569,52 +1569,52 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteCalibrateImuCmd(tmpSensorCommandBuffer, sensor);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
 
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibration, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibration, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         DeviceError ExecuteCalibrateImuCmd(byte[] sensorCommandBuffer, int sensor)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             SensorCheckReport[] sensorCommandReports = new SensorCheckReport[16];
 
-            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.NoError)
+            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (deviceError != DeviceError.ExecutionCanceled)
+                if (deviceError != DeviceError.TimeoutExecutingSensorCommand)
                     return deviceError;
             }
-            if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+            if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         public void CalibrateGyroOffset(int sensor)
         {
             // The functionality check comes first, so an unsupported device throws before the
             // state is checked.
-            if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.IMU_GyroscopeAutoCalibration_2) == false)
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibrationGyro, DeviceError.ConditioningFunctionalityNotAvailable);
+            if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.GyroscopeOffsetDetection) == false)
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.FunctionNotAvailable);
 
-            if (_device.IsActionAllowed(DeviceAction.ActionOffsetAccelerometers))
+            if (_device.IsActionAllowed(DeviceAction.CalibrateImuOffset))
             {
-                if ((_imuAcqType != ImuAcqPType.Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.NoMag_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.LowNoise_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.RawData_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.RawData_NoMag_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.Continuous))
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibrationGyro, DeviceError.ImuCalibrationInvalidAcqType);
+                if ((_imuAcqType != ImuAcqPType.Fused9xData_142Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused6xData_284Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused9xData_71Hz) &&
+                    (_imuAcqType != ImuAcqPType.RawAccGyroMagData_284Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused6xData_142Hz) &&
+                    (_imuAcqType != ImuAcqPType.Mixed6xData_142Hz))
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ImuCalibrationNotAvailable);
 
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1645,7 +1645,7 @@ namespace SyvaVik.Sys.P
                         EncodeOneSensorAddressBits(tmpSensorCommandBuffer, sensor);
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibrationGyro, DeviceError.InvalidSensorSelected);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.WrongSensorNumber);
 
                 int numTrial = 0;
                 DeviceError deviceError;
@@ -1653,50 +1653,50 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteCalibrateGyroCmd(tmpSensorCommandBuffer, sensor);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
 
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibrationGyro, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMUCalibrationGyro, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         DeviceError ExecuteCalibrateGyroCmd(byte[] sensorCommandBuffer, int sensor)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             SensorCheckReport[] sensorCommandReports = new SensorCheckReport[16];
 
-            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.NoError)
+            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (deviceError != DeviceError.ExecutionCanceled)
+                if (deviceError != DeviceError.TimeoutExecutingSensorCommand)
                     return deviceError;
             }
-            if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+            if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         public void SaveMPStatus(int sensor)
         {
-            if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.IMU_SaveMPStatus_3) == false)
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMU_SaveMPStatus, DeviceError.ConditioningFunctionalityNotAvailable);
+            if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.MPLStatusSaving) == false)
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.FunctionNotAvailable);
 
-            if (_device.IsActionAllowed(DeviceAction.ActionIMU_SaveMPStatus))
+            if (_device.IsActionAllowed(DeviceAction.SaveMPStatus))
             {
                 // Unlike the calibrations, RawData_Perio_50Hz is rejected here.
-                if ((_imuAcqType != ImuAcqPType.Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.NoMag_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.LowNoise_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.RawData_NoMag_Perio_50Hz) &&
-                    (_imuAcqType != ImuAcqPType.Continuous))
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMU_SaveMPStatus, DeviceError.ImuSaveMPStatusInvalidAcqType);
+                if ((_imuAcqType != ImuAcqPType.Fused9xData_142Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused6xData_284Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused9xData_71Hz) &&
+                    (_imuAcqType != ImuAcqPType.Fused6xData_142Hz) &&
+                    (_imuAcqType != ImuAcqPType.Mixed6xData_142Hz))
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.SaveMPStatusNotAvailable);
 
                 byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1726,7 +1726,7 @@ namespace SyvaVik.Sys.P
                         EncodeOneSensorAddressBits(tmpSensorCommandBuffer, sensor);
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMU_SaveMPStatus, DeviceError.InvalidSensorSelected);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.WrongSensorNumber);
 
                 int numTrial = 0;
                 DeviceError deviceError;
@@ -1734,34 +1734,34 @@ namespace SyvaVik.Sys.P
                 {
                     deviceError = ExecuteSaveMPStatusCmd(tmpSensorCommandBuffer, sensor);
                     numTrial++;
-                    if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+                    if ((numTrial < 5) && (deviceError != DeviceError.Success))
                         Thread.Sleep(200);
                 }
-                while ((numTrial < 5) && (deviceError != DeviceError.NoError));
+                while ((numTrial < 5) && (deviceError != DeviceError.Success));
 
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMU_SaveMPStatus, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionIMU_SaveMPStatus, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         DeviceError ExecuteSaveMPStatusCmd(byte[] sensorCommandBuffer, int sensor)
         {
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
             SensorCheckReport[] sensorCommandReports = new SensorCheckReport[16];
 
-            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.NoError)
+            if ((deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (deviceError != DeviceError.ExecutionCanceled)
+                if (deviceError != DeviceError.TimeoutExecutingSensorCommand)
                     return deviceError;
             }
-            if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+            if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
 		/// <summary>
@@ -1771,7 +1771,7 @@ namespace SyvaVik.Sys.P
 		/// </summary>
 		RFChannel GetDeviceRFChannel()
 		{
-			if (_device.IsActionAllowed(DeviceAction.ActionGetSensorChannel))
+			if (_device.IsActionAllowed(DeviceAction.GetDeviceRFChannel))
 			{
 				byte[] tmpSensorCommandBuffer = new byte[38];
 				EncodeAllSensorAddressBits(tmpSensorCommandBuffer);
@@ -1797,37 +1797,37 @@ namespace SyvaVik.Sys.P
 					}
 
 					DeviceError deviceError;
-					if ((deviceError = _device.SendCommand(SensorCommandCode, ref tmpCommandBuffer)) != DeviceError.NoError)
-						throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionGetDeviceRfChannel, deviceError);
-					if ((deviceError = CompareSensorCommandBufferValues(tmpSensorCommandBuffer, tmpCommandBuffer)) != DeviceError.NoError)
-						throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionGetDeviceRfChannel, deviceError);
+					if ((deviceError = _device.SendCommand(SensorCommandCode, ref tmpCommandBuffer)) != DeviceError.Success)
+						throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, deviceError);
+					if ((deviceError = CompareSensorCommandBufferValues(tmpSensorCommandBuffer, tmpCommandBuffer)) != DeviceError.Success)
+						throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, deviceError);
 					// The device reports channel n as 7 - n in bits 0-2 of byte 28. For example,
 					// 0x05 is Channel_2.
 					int tmpRFChannel = tmpCommandBuffer[28] & 0x07;
 					switch (tmpRFChannel)
 					{
 						case 0x07:
-							return RFChannel.Channel_0;
+							return RFChannel.RFChannel_0;
 						case 0x06:
-							return RFChannel.Channel_1;
+							return RFChannel.RFChannel_1;
 						case 0x05:
-							return RFChannel.Channel_2;
+							return RFChannel.RFChannel_2;
 						case 0x04:
-							return RFChannel.Channel_3;
+							return RFChannel.RFChannel_3;
 						case 0x03:
-							return RFChannel.Channel_4;
+							return RFChannel.RFChannel_4;
 						case 0x02:
-							return RFChannel.Channel_5;
+							return RFChannel.RFChannel_5;
 						case 0x01:
-							return RFChannel.Channel_6;
+							return RFChannel.RFChannel_6;
 						case 0x00:
-							return RFChannel.Channel_7;
+							return RFChannel.RFChannel_7;
 						default:
-							throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionGetDeviceRfChannel, DeviceError.SensorReceiverBoardInternalError);
+							throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.WrongDeviceRFChannelFromDevice);
 					}
 				}
 			}
-			throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionGetDeviceRfChannel, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+			throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 		}
 
 		/// <summary>
@@ -1861,14 +1861,14 @@ namespace SyvaVik.Sys.P
 				}
 
 				DeviceError deviceError;
-				if ((deviceError = _device.SendCommand(SensorCommandCode, ref tmpCommandBuffer)) != DeviceError.NoError)
+				if ((deviceError = _device.SendCommand(SensorCommandCode, ref tmpCommandBuffer)) != DeviceError.Success)
 					return deviceError;
-				if ((deviceError = CompareSensorCommandBufferValues(tmpSensorCommandBuffer, tmpCommandBuffer)) != DeviceError.NoError)
+				if ((deviceError = CompareSensorCommandBufferValues(tmpSensorCommandBuffer, tmpCommandBuffer)) != DeviceError.Success)
 					return deviceError;
 
 				version = new Version(tmpCommandBuffer[27], 0, 0);
 			}
-			return DeviceError.NoError;
+			return DeviceError.Success;
 		}
 
 		/// <summary>
@@ -1901,23 +1901,23 @@ namespace SyvaVik.Sys.P
 				}
 
 				DeviceError deviceError;
-				if ((deviceError = _device.SendCommand(SensorCommandCode, ref tmpCommandBuffer)) != DeviceError.NoError)
+				if ((deviceError = _device.SendCommand(SensorCommandCode, ref tmpCommandBuffer)) != DeviceError.Success)
 					return deviceError;
-				if ((deviceError = CompareSensorCommandBufferValues(tmpSensorCommandBuffer, tmpCommandBuffer)) != DeviceError.NoError)
+				if ((deviceError = CompareSensorCommandBufferValues(tmpSensorCommandBuffer, tmpCommandBuffer)) != DeviceError.Success)
 					return deviceError;
 
 				// The mode code is reply byte 26, taken as is.
 				modeCode = tmpCommandBuffer[26];
 			}
-			return DeviceError.NoError;
+			return DeviceError.Success;
 		}
 
 		public void ChangeDeviceRFChannel(RFChannel rfChannel)
 		{
-			if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SensorRfChannel_0) == false)
-				throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionChangeDeviceRfChannel, DeviceError.ConditioningFunctionalityNotAvailable);
+			if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.RF_FrequencySetting) == false)
+				throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel, DeviceError.FunctionNotAvailable);
 
-			if (_device.IsActionAllowed(DeviceAction.ActionChangeDeviceRfChannel))
+			if (_device.IsActionAllowed(DeviceAction.ChangeDeviceRFChannel))
 			{
 				byte[] tmpSensorCommandBuffer = new byte[38];
 
@@ -1925,28 +1925,28 @@ namespace SyvaVik.Sys.P
 				// 0x05. An enum value outside these cases leaves 0, which means Channel_7.
 				switch (rfChannel)
 				{
-					case RFChannel.Channel_0:	// 0x07
+					case RFChannel.RFChannel_0:	// 0x07
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x07);
 						break;
-					case RFChannel.Channel_1:	// 0x06
+					case RFChannel.RFChannel_1:	// 0x06
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x06);
 						break;
-					case RFChannel.Channel_2:	// 0x05
+					case RFChannel.RFChannel_2:	// 0x05
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x05);
 						break;
-					case RFChannel.Channel_3:	// 0x04
+					case RFChannel.RFChannel_3:	// 0x04
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x04);
 						break;
-					case RFChannel.Channel_4:	// 0x03
+					case RFChannel.RFChannel_4:	// 0x03
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x03);
 						break;
-					case RFChannel.Channel_5:	// 0x02
+					case RFChannel.RFChannel_5:	// 0x02
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x02);
 						break;
-					case RFChannel.Channel_6:	// 0x01
+					case RFChannel.RFChannel_6:	// 0x01
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x01);
 						break;
-					case RFChannel.Channel_7:	// 0x00
+					case RFChannel.RFChannel_7:	// 0x00
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x00);
 						break;
 				}
@@ -1974,11 +1974,11 @@ namespace SyvaVik.Sys.P
 				DeviceError deviceError;
 				// This is one attempt without report polling, unlike ChangeSensorsRFChannel, which
 				// retries.
-				if ((deviceError = ExecuteChangeDeviceRFChannelCmd(tmpSensorCommandBuffer)) != DeviceError.NoError)
-					throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionChangeDeviceRfChannel, deviceError);
+				if ((deviceError = ExecuteChangeDeviceRFChannelCmd(tmpSensorCommandBuffer)) != DeviceError.Success)
+					throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel, deviceError);
 			}
 			else
-				throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionChangeDeviceRfChannel, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+				throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 		}
 
 		/// <summary>
@@ -1987,46 +1987,46 @@ namespace SyvaVik.Sys.P
 		DeviceError ExecuteChangeDeviceRFChannelCmd(byte[] sensorCommandBuffer)
 		{
 			DeviceError deviceError;
-			if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+			if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
 				return deviceError;
-			if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+			if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
 				return deviceError;
-			return DeviceError.NoError;
+			return DeviceError.Success;
 		}
 
 		public void ChangeSensorsRFChannel(RFChannel rfChannel)
 		{
-			if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SensorRfChannel_0) == false)
-				throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionChangeSensorsRfChannel, DeviceError.ConditioningFunctionalityNotAvailable);
+			if (_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.RF_FrequencySetting) == false)
+				throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, DeviceError.FunctionNotAvailable);
 
-			if (_device.IsActionAllowed(DeviceAction.ActionChangeSensorRfChannel))
+			if (_device.IsActionAllowed(DeviceAction.ChangeSensorRFChannel))
 			{
 				byte[] tmpSensorCommandBuffer = new byte[38];
 
 				switch (rfChannel)
 				{
-					case RFChannel.Channel_0:	// 0x07
+					case RFChannel.RFChannel_0:	// 0x07
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x07);
 						break;
-					case RFChannel.Channel_1:	// 0x06
+					case RFChannel.RFChannel_1:	// 0x06
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x06);
 						break;
-					case RFChannel.Channel_2:	// 0x05
+					case RFChannel.RFChannel_2:	// 0x05
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x05);
 						break;
-					case RFChannel.Channel_3:	// 0x04
+					case RFChannel.RFChannel_3:	// 0x04
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x04);
 						break;
-					case RFChannel.Channel_4:	// 0x03
+					case RFChannel.RFChannel_4:	// 0x03
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x03);
 						break;
-					case RFChannel.Channel_5:	// 0x02
+					case RFChannel.RFChannel_5:	// 0x02
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x02);
 						break;
-					case RFChannel.Channel_6:	// 0x01
+					case RFChannel.RFChannel_6:	// 0x01
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x01);
 						break;
-					case RFChannel.Channel_7:	// 0x00
+					case RFChannel.RFChannel_7:	// 0x00
 						tmpSensorCommandBuffer[19] = (byte)(tmpSensorCommandBuffer[19] | (byte)0x00);
 						break;
 				}
@@ -2058,36 +2058,36 @@ namespace SyvaVik.Sys.P
 				{
 					deviceError = ExecuteChangeSensorsRFChannelCmd(tmpSensorCommandBuffer);
 					numTrial++;
-					if ((numTrial < 5) && (deviceError != DeviceError.NoError))
+					if ((numTrial < 5) && (deviceError != DeviceError.Success))
 						Thread.Sleep(200);
 				}
-				while ((numTrial < 5) && (deviceError != DeviceError.NoError));
+				while ((numTrial < 5) && (deviceError != DeviceError.Success));
 
-				if (deviceError != DeviceError.NoError)
-					throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionChangeSensorsRfChannel, deviceError);
+				if (deviceError != DeviceError.Success)
+					throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, deviceError);
 			}
 			else
-				throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionChangeSensorsRfChannel, DeviceError.ActionNotAllowedInThisCurrentDeviceState);
+				throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 		}
 
 		DeviceError ExecuteChangeSensorsRFChannelCmd(byte[] sensorCommandBuffer)
 		{
 			DeviceError deviceError;
-			if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+			if ((deviceError = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
 				return deviceError;
 			SensorCheckReport[] sensorCommandReports = new SensorCheckReport[16];
 
 			// Sensor 0 judges every enabled sensor, because the change is addressed to all of
 			// them.
-			if ((deviceError = CheckSensorsCommandReports(0, sensorCommandReports)) != DeviceError.NoError)
+			if ((deviceError = CheckSensorsCommandReports(0, sensorCommandReports)) != DeviceError.Success)
 			{
 				ResetSensorCommand();
-				if (deviceError != DeviceError.ExecutionCanceled)
+				if (deviceError != DeviceError.TimeoutExecutingSensorCommand)
 					return deviceError;
 			}
-			if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
+			if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
 				return deviceError;
-			return DeviceError.NoError;
+			return DeviceError.Success;
 		}
 
 		/// <summary>
@@ -2115,34 +2115,34 @@ namespace SyvaVik.Sys.P
 			_imuAcqType = imuAcqType;
 			switch (_imuAcqType)
 			{
-				case ImuAcqPType.RawData_Perio_50Hz:
+				case ImuAcqPType.RawAccGyroMagData_284Hz:
 					_imuRawData = true;
 					_imuMagnetometerDisabled = false;
 					break;
-				case ImuAcqPType.Perio_50Hz:
+				case ImuAcqPType.Fused9xData_142Hz:
 					_imuRawData = false;
 					_imuMagnetometerDisabled = false;
 					break;
-				case ImuAcqPType.NoMag_Perio_50Hz:
+				case ImuAcqPType.Fused6xData_284Hz:
 					_imuRawData = false;
 					_imuMagnetometerDisabled = true;
 					break;
-				case ImuAcqPType.LowNoise_Perio_50Hz:
+				case ImuAcqPType.Fused9xData_71Hz:
 					_imuRawData = false;
 					_imuMagnetometerDisabled = false;
 					break;
-				case ImuAcqPType.RawData_NoMag_Perio_50Hz:
+				case ImuAcqPType.Fused6xData_142Hz:
 					_imuRawData = false;
 					_imuMagnetometerDisabled = true;
 					break;
-				case ImuAcqPType.Continuous:
+				case ImuAcqPType.Mixed6xData_142Hz:
 					_imuRawData = true;
 					_imuMagnetometerDisabled = true;
 					break;
 			}
 			DeviceError deviceError;
-			if ((deviceError = ResetSensorCommand()) != DeviceError.NoError)
-				throw new DaqDeviceException(DaqDeviceExceptionType.ExceptionConfigureImuAcqType, deviceError);
+			if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
+				throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, deviceError);
 		}
 
         #region Utility functions
@@ -2187,17 +2187,17 @@ namespace SyvaVik.Sys.P
                 for (int i = 0; i < 38; i++)
                     tmpSensorCommandBuffer[i] = sensorCommandBuffer[i];
 
-                if ((deviceError = _device.SendCommand(SensorCommandCode, ref tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = _device.SendCommand(SensorCommandCode, ref tmpSensorCommandBuffer)) != DeviceError.Success)
                     return deviceError;
                 // The comparison clears bits in the caller's buffer in place. A retry that reuses
                 // the buffer therefore resends it without the byte 19 bits 4-7, bytes 11-13, byte
                 // 3 bits 1 and 3, or byte 14 bits 1-3.
-                if ((deviceError = CompareSensorCommandBufferValues(sensorCommandBuffer, tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = CompareSensorCommandBufferValues(sensorCommandBuffer, tmpSensorCommandBuffer)) != DeviceError.Success)
                     return deviceError;
 
-                return DeviceError.NoError;
+                return DeviceError.Success;
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2223,10 +2223,10 @@ namespace SyvaVik.Sys.P
                 EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
                 DeviceError deviceError;
-                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
+                if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
                     return deviceError;
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2251,20 +2251,20 @@ namespace SyvaVik.Sys.P
             sensorCommandBuffer1[19] = (byte)(sensorCommandBuffer1[19] & (~0xF0));
             sensorCommandBuffer2[19] = (byte)(sensorCommandBuffer2[19] & (~0xF0));
             sensorCommandBuffer1[14] = (byte)(sensorCommandBuffer1[14] & (~0x02));
-            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer1[14] & (~0x02));
+            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer2[14] & (~0x02));
             sensorCommandBuffer1[14] = (byte)(sensorCommandBuffer1[14] & (~0x04));
-            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer1[14] & (~0x04));
+            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer2[14] & (~0x04));
             sensorCommandBuffer1[14] = (byte)(sensorCommandBuffer1[14] & (~0x08));
-            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer1[14] & (~0x08));
+            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer2[14] & (~0x08));
 
             for (int i = 0; i < 20; i++)
             {
                 if (sensorCommandBuffer1[i] != sensorCommandBuffer2[i])
                 {
-                    return DeviceError.SameRequestAgain;
+                    return DeviceError.ReadingBackSensorCommandBuffer;
                 }
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         void EncodeReadMemoryBit(byte[] sensorCommandBuffer)
@@ -2306,27 +2306,27 @@ namespace SyvaVik.Sys.P
         {
             switch (_imuAcqType)
             {
-                case ImuAcqPType.RawData_Perio_50Hz:
+                case ImuAcqPType.RawAccGyroMagData_284Hz:
                     // Byte: 19/Bit: 4:7
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | 0x30);
                     break;
-                case ImuAcqPType.Perio_50Hz:
+                case ImuAcqPType.Fused9xData_142Hz:
                     // Byte: 19/Bit: 4:7
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | 0x40);
                     break;
-                case ImuAcqPType.NoMag_Perio_50Hz:
+                case ImuAcqPType.Fused6xData_284Hz:
                     // Byte: 19/Bit: 4:7
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | 0x50);
                     break;
-                case ImuAcqPType.LowNoise_Perio_50Hz:
+                case ImuAcqPType.Fused9xData_71Hz:
                     // Byte: 19/Bit: 4:7
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | 0x60);
                     break;
-                case ImuAcqPType.RawData_NoMag_Perio_50Hz:
+                case ImuAcqPType.Fused6xData_142Hz:
                     // Byte: 19/Bit: 4:7
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | 0x70);
                     break;
-                case ImuAcqPType.Continuous:
+                case ImuAcqPType.Mixed6xData_142Hz:
                     // Byte: 19/Bit: 4:7
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | 0x80);
                     break;
@@ -2402,16 +2402,16 @@ namespace SyvaVik.Sys.P
                 bitsAccelerometerFs = 0x00;
                 switch (_accelerometerFullScale[j])
                 {
-                    case AccelerometerFullScale.AFS2:
+                    case AccelerometerFullScale.g_2:
                         bitsAccelerometerFs = 0x00;
                         break;
-                    case AccelerometerFullScale.AFS4:
+                    case AccelerometerFullScale.g_4:
                         bitsAccelerometerFs = 0x01;
                         break;
-                    case AccelerometerFullScale.AFS8:
+                    case AccelerometerFullScale.g_8:
                         bitsAccelerometerFs = 0x02;
                         break;
-                    case AccelerometerFullScale.AFS:
+                    case AccelerometerFullScale.g_16:
                         bitsAccelerometerFs = 0x03;
                         break;
                 }
@@ -2427,16 +2427,16 @@ namespace SyvaVik.Sys.P
                 bitsAccelerometerFs = 0x00;
                 switch (_accelerometerFullScale[j])
                 {
-                    case AccelerometerFullScale.AFS2:
+                    case AccelerometerFullScale.g_2:
                         bitsAccelerometerFs = 0x00;
                         break;
-                    case AccelerometerFullScale.AFS4:
+                    case AccelerometerFullScale.g_4:
                         bitsAccelerometerFs = 0x01;
                         break;
-                    case AccelerometerFullScale.AFS8:
+                    case AccelerometerFullScale.g_8:
                         bitsAccelerometerFs = 0x02;
                         break;
-                    case AccelerometerFullScale.AFS:
+                    case AccelerometerFullScale.g_16:
                         bitsAccelerometerFs = 0x03;
                         break;
                 }
@@ -2451,16 +2451,16 @@ namespace SyvaVik.Sys.P
                 bitsAccelerometerFs = 0x00;
                 switch (_accelerometerFullScale[j])
                 {
-                    case AccelerometerFullScale.AFS2:
+                    case AccelerometerFullScale.g_2:
                         bitsAccelerometerFs = 0x00;
                         break;
-                    case AccelerometerFullScale.AFS4:
+                    case AccelerometerFullScale.g_4:
                         bitsAccelerometerFs = 0x01;
                         break;
-                    case AccelerometerFullScale.AFS8:
+                    case AccelerometerFullScale.g_8:
                         bitsAccelerometerFs = 0x02;
                         break;
-                    case AccelerometerFullScale.AFS:
+                    case AccelerometerFullScale.g_16:
                         bitsAccelerometerFs = 0x03;
                         break;
                 }
@@ -2475,16 +2475,16 @@ namespace SyvaVik.Sys.P
                 bitsAccelerometerFs = 0x00;
                 switch (_accelerometerFullScale[j])
                 {
-                    case AccelerometerFullScale.AFS2:
+                    case AccelerometerFullScale.g_2:
                         bitsAccelerometerFs = 0x00;
                         break;
-                    case AccelerometerFullScale.AFS4:
+                    case AccelerometerFullScale.g_4:
                         bitsAccelerometerFs = 0x01;
                         break;
-                    case AccelerometerFullScale.AFS8:
+                    case AccelerometerFullScale.g_8:
                         bitsAccelerometerFs = 0x02;
                         break;
-                    case AccelerometerFullScale.AFS:
+                    case AccelerometerFullScale.g_16:
                         bitsAccelerometerFs = 0x03;
                         break;
                 }
@@ -2511,16 +2511,16 @@ namespace SyvaVik.Sys.P
                 bitsGyroscopeFs = 0x00;
                 switch (_gyroscopeFullScale[j])
                 {
-                    case GyroscopeFullScale.GFSInvalid:
+                    case GyroscopeFullScale.dps_250:
                         bitsGyroscopeFs = 0x00;
                         break;
-                    case GyroscopeFullScale.GFS_500:
+                    case GyroscopeFullScale.dps_500:
                         bitsGyroscopeFs = 0x01;
                         break;
-                    case GyroscopeFullScale.GFS_1000:
+                    case GyroscopeFullScale.dps_1000:
                         bitsGyroscopeFs = 0x02;
                         break;
-                    case GyroscopeFullScale.GFS_2000:
+                    case GyroscopeFullScale.dps_2000:
                         bitsGyroscopeFs = 0x03;
                         break;
                 }
@@ -2535,16 +2535,16 @@ namespace SyvaVik.Sys.P
                 bitsGyroscopeFs = 0x00;
                 switch (_gyroscopeFullScale[j])
                 {
-                    case GyroscopeFullScale.GFSInvalid:
+                    case GyroscopeFullScale.dps_250:
                         bitsGyroscopeFs = 0x00;
                         break;
-                    case GyroscopeFullScale.GFS_500:
+                    case GyroscopeFullScale.dps_500:
                         bitsGyroscopeFs = 0x01;
                         break;
-                    case GyroscopeFullScale.GFS_1000:
+                    case GyroscopeFullScale.dps_1000:
                         bitsGyroscopeFs = 0x02;
                         break;
-                    case GyroscopeFullScale.GFS_2000:
+                    case GyroscopeFullScale.dps_2000:
                         bitsGyroscopeFs = 0x03;
                         break;
                 }
@@ -2559,16 +2559,16 @@ namespace SyvaVik.Sys.P
                 bitsGyroscopeFs = 0x00;
                 switch (_gyroscopeFullScale[j])
                 {
-                    case GyroscopeFullScale.GFSInvalid:
+                    case GyroscopeFullScale.dps_250:
                         bitsGyroscopeFs = 0x00;
                         break;
-                    case GyroscopeFullScale.GFS_500:
+                    case GyroscopeFullScale.dps_500:
                         bitsGyroscopeFs = 0x01;
                         break;
-                    case GyroscopeFullScale.GFS_1000:
+                    case GyroscopeFullScale.dps_1000:
                         bitsGyroscopeFs = 0x02;
                         break;
-                    case GyroscopeFullScale.GFS_2000:
+                    case GyroscopeFullScale.dps_2000:
                         bitsGyroscopeFs = 0x03;
                         break;
                 }
@@ -2583,16 +2583,16 @@ namespace SyvaVik.Sys.P
                 bitsGyroscopeFs = 0x00;
                 switch (_gyroscopeFullScale[j])
                 {
-                    case GyroscopeFullScale.GFSInvalid:
+                    case GyroscopeFullScale.dps_250:
                         bitsGyroscopeFs = 0x00;
                         break;
-                    case GyroscopeFullScale.GFS_500:
+                    case GyroscopeFullScale.dps_500:
                         bitsGyroscopeFs = 0x01;
                         break;
-                    case GyroscopeFullScale.GFS_1000:
+                    case GyroscopeFullScale.dps_1000:
                         bitsGyroscopeFs = 0x02;
                         break;
-                    case GyroscopeFullScale.GFS_2000:
+                    case GyroscopeFullScale.dps_2000:
                         bitsGyroscopeFs = 0x03;
                         break;
                 }
@@ -2641,9 +2641,9 @@ namespace SyvaVik.Sys.P
             EncodeImuMagnetometerDisabledBit(tmpSensorCommandBuffer);
 
             DeviceError deviceError;
-            if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendSensorCommandBuffer(tmpSensorCommandBuffer)) != DeviceError.Success)
                 return deviceError;
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>

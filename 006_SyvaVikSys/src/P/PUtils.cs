@@ -27,33 +27,33 @@ namespace SyvaVik.Sys.P
         /// </summary>
         public void UpdateDeviceBoardEEPROMInfo(IPDeviceBoardEEpromInfo eepromInfo)
         {
-            if (_device.IsActionAllowed(DeviceAction.WriteDeviceBoardEEPromInfo))
+            if (_device.IsActionAllowed(DeviceAction.AccessDeviceEEPROM))
             {
                 DeviceError error = _device.WriteDeviceBoardEEPROMInfo(eepromInfo);
-                if (error != DeviceError.NoError)
+                if (error != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.UtilFailed, error);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateDeviceBoardEEPROMInfo, error);
                 }
             }
             else
             {
                 // ActionNotSupported marks a refusal by the device, apart from a write that ran
                 // and failed.
-                throw new DaqDeviceException(DaqDeviceExceptionType.UtilFailed, DeviceError.ActionNotSupported);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateDeviceBoardEEPROMInfo, DeviceError.FeatureNotSupportedByTheDevice);
             }
         }
 
         public IPDeviceBoardEEpromInfo GetDeviceBoardEEPROMInfo()
         {
-            if (_device.IsActionAllowed(DeviceAction.WriteDeviceBoardEEPromInfo))
+            if (_device.IsActionAllowed(DeviceAction.AccessDeviceEEPROM))
             {
                 // The device fills this object in place. It is returned only on NoError, so
                 // callers never get a partly read result.
                 PDeviceBoardEEpromInfo eepromInfo = new PDeviceBoardEEpromInfo();
                 DeviceError error = _device.ReadDeviceBoardEEPROMInfo(eepromInfo);
-                if (error != DeviceError.NoError)
+                if (error != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.UtilReadFailed, error);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo, error);
                 }
 
                 return eepromInfo;
@@ -61,7 +61,7 @@ namespace SyvaVik.Sys.P
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.UtilReadFailed, DeviceError.ActionNotSupported);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo, DeviceError.FeatureNotSupportedByTheDevice);
             }
         }
 

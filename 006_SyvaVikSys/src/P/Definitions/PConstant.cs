@@ -78,6 +78,18 @@ namespace SyvaVik.Sys.P.Definitions
         /// Sensor command buffer bytes len (byte).
         /// </summary>
         internal const int COMMAND_BUFFER_BYTES_LEN = 38;
+        /// <summary>
+        /// A command frame: the command byte, an ID byte and the buffer.
+        /// </summary>
+        internal const int COMMAND_FRAME_BYTES_LEN = COMMAND_BUFFER_BYTES_LEN + 2;
+
+        /// <summary>
+        /// What FindAndInitialize is asked for, as the X receivers take it: 0 a master or else a
+        /// master-slave, 1 a slave or else a master-slave, 2 a slave.
+        /// </summary>
+        internal const int DEVICEREQ_FORCED = 0;
+        internal const int DEVICEREQ_FORCE_USB = 1;
+        internal const int DEVICEREQ_FORCE_RS232 = 2;
 
         /// <summary>
         /// Sensor command buffer bytes to compare (byte).
@@ -684,11 +696,11 @@ namespace SyvaVik.Sys.P.Definitions
             switch (emgHwGain)
             {
               // Doubling the gain range to 6600 doubles the microvolts per ADC unit.
-              case EmgHwGain.EmgHwGain6600 :
+              case EmgHwGain.g_500 :
                 EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT         = 0.20141601562; //  (=6.6/32768*1e3)
                 SyvaVik.Common.Definitions.SyvaVikConstant.EMG_CHANNEL_MAX_VALUE_MICROVOLT = 6600;
                 break;
-              case EmgHwGain.EmgHwGain3300 :
+              case EmgHwGain.g_1000 :
                 EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT         = 0.10070800781; //  (=3.3/32768*1e3)
                 SyvaVik.Common.Definitions.SyvaVikConstant.EMG_CHANNEL_MAX_VALUE_MICROVOLT = 3300;
                 break;
