@@ -128,14 +128,14 @@ namespace EmgAndMotionToolsCfgReader
 
             // The analog input arrays have their own size constant. Their defaults are set in a
             // separate loop in InitializeValues.
-            InstalledAnalogChannel = new bool[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
-            EnabledAnalogChannel = new bool[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
-            AnalogChannelName = new String[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
-            AnalogChannelUnit = new String[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
-            AnalogChannelScale = new float[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
-            AnalogChannelType = new ChannelType[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
-            AnalogChannelSide = new ChannelSide[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
-            AnalogChannelFullScale = new float[GlobalConstants.MAX_ANALOG_CHANNELS_NUM];
+            InstalledAnalogChannel = new bool[SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM];
+            EnabledAnalogChannel = new bool[SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelName = new String[SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelUnit = new String[SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelScale = new float[SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelType = new ChannelType[SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelSide = new ChannelSide[SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM];
+            AnalogChannelFullScale = new float[SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM];
 
             // InitializeValues does not touch the HD sEMG arrays, so after construction they hold
             // null names and units and zero scales and full scales.
@@ -285,9 +285,9 @@ namespace EmgAndMotionToolsCfgReader
                 AnalogOutputChannelAxis[1, i] = 0;
             }
 
-            // The analog inputs use their own length, MAX_ANALOG_CHANNELS_NUM, so they need
+            // The analog inputs use their own length, SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM, so they need
             // their own loop.
-            for (int i = 0; i < GlobalConstants.MAX_ANALOG_CHANNELS_NUM; i++)
+            for (int i = 0; i < SyvaVikConstant.MAX_ANALOG_CHANNELS_NUM; i++)
             {
                 InstalledAnalogChannel[i] = false;
                 EnabledAnalogChannel[i] = false;

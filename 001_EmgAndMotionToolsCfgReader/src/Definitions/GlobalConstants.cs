@@ -28,7 +28,6 @@ namespace EmgAndMotionToolsCfgReader.Definitions
         /// </summary>
         internal const int MAX_SENSORS_OLD_NUM = 32;
         internal const int ANALOG_OUTPUTS_NUM = 40;
-        internal const int MAX_ANALOG_CHANNELS_NUM = 32;
         internal const int INSOLES_FULL_SCALE = 800;
 
         internal const string UNIT_VOLT = "V";

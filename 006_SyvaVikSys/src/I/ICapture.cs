@@ -69,8 +69,8 @@ namespace SyvaVik.Sys.I
         {
             // Each public operation first asks the device whether the action is allowed in its
             // current state, and throws with ProcessInProgress when it is not.
-            if (!_device.IsActionAllowed(DeviceAction.StartFromSensorADC))
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StartingFromSensorADCError, DeviceError.ProcessInProgress);
+            if (!_device.IsActionAllowed(DeviceAction.StartCapturing))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             _startTriggerReq = false;
             _stopTriggerReq = false;
@@ -93,7 +93,7 @@ namespace SyvaVik.Sys.I
             {
                 _device.DataTransfer.StopCapturing();
                 StopExportingThread();
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StartError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing);
             }
 
             _device.State = DeviceState.Capturing;
@@ -101,8 +101,8 @@ namespace SyvaVik.Sys.I
 
         public void StopFromSensorADC()
         {
-            if (!_device.IsActionAllowed(DeviceAction.StopFromSensorADC))
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StoppingFromSensorADCError, DeviceError.ProcessInProgress);
+            if (!_device.IsActionAllowed(DeviceAction.StopCapturing))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             try
             {
@@ -117,7 +117,7 @@ namespace SyvaVik.Sys.I
             }
             catch
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StoppingFromSensorADCError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing);
             }
 
             _device.State = DeviceState.Idle;
@@ -128,8 +128,8 @@ namespace SyvaVik.Sys.I
         /// </summary>
         public void StartFromSensorMemory(ushort trialId)
         {
-            if (!_device.IsActionAllowed(DeviceAction.StartFromSensorMemory))
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StartingFromSensorMemoryError, DeviceError.ProcessInProgress);
+            if (!_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             try
             {
@@ -162,22 +162,22 @@ namespace SyvaVik.Sys.I
                     {
                         StopExportingThread();
                         _device.DataTransfer.StopMemoryDownloading();
-                        throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StartingFromSensorMemoryError);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading);
                     }					
 
-                    _device.State = DeviceState.DownloadingMemory;
+                    _device.State = DeviceState.ReadingSensorMemory;
                 }
             }
             catch
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StartingFromSensorMemoryError, DeviceError.GenericError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.UnspecifiedError);
             }
         }
 
         public void StopFromSensorMemory()
         {
-            if (!_device.IsActionAllowed(DeviceAction.StopFromSensorMemory))
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StoppingFromSensorMemoryError, DeviceError.ProcessInProgress);
+            if (!_device.IsActionAllowed(DeviceAction.StopReadingSensorMemory))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             try
             {				
@@ -192,7 +192,7 @@ namespace SyvaVik.Sys.I
             }
             catch
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_StoppingMemoryDownloadingError, DeviceError.GenericError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.UnspecifiedError);
             }
         }
 
@@ -256,7 +256,7 @@ namespace SyvaVik.Sys.I
                 int nPacket = 0;
                 int nAvailableSensors = 0;
 
-                for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+                for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
                 {
                     if (_device.Sensors[nSide].IsConnected)
                     {
@@ -282,7 +282,7 @@ namespace SyvaVik.Sys.I
                         ExportData();
                     }
 
-                    if (_device.State == DeviceState.DownloadingMemory)
+                    if (_device.State == DeviceState.ReadingSensorMemory)
                     {
                         ExportMemoryData();
                     }
@@ -301,12 +301,12 @@ namespace SyvaVik.Sys.I
             int nPacketSamples = 1;
             int nPacketImuSamples = SensorDataHelper.GetPacketImuSamplesNum(_captureConfiguration.Insole_BtAcqType);
 
-            float[,] InsoleSamples = new float[(int)InsoleSide.Total, (int)InsoleBtSampleType.Last + 1];
-            float[,,] AccelerationSamples = new float[(int)InsoleSide.Total, (int)VectorAxis.Last + 1, nPacketImuSamples];
-            float[,,] AngularVelocitySamples = new float[(int)InsoleSide.Total, (int)VectorAxis.Last + 1, nPacketImuSamples];
-            float[,,] QuaternionSamples = new float[(int)InsoleSide.Total, (int)WxQuaternion.Last + 1, nPacketImuSamples];
+            float[,] InsoleSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.MAX_INSOLE_SENSORS_NUM];
+            float[,,] AccelerationSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.ACC_GYRO_MAG_AXES, nPacketImuSamples];
+            float[,,] AngularVelocitySamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.ACC_GYRO_MAG_AXES, nPacketImuSamples];
+            float[,,] QuaternionSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.IMU_DATA_DIM, nPacketImuSamples];
 
-            Int16[] InsoleStates = new Int16[(int)InsoleSide.Total];
+            Int16[] InsoleStates = new Int16[SyvaVikConstant.MAX_INSOLES_NUM];
             
             var data = _device.DataTransfer.TransferDataBuffer();
             // Only the first side's buffer is tested. When it is null, no event is raised for this
@@ -314,7 +314,7 @@ namespace SyvaVik.Sys.I
             if (data[0] == null)
                 return;
 
-            for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+            for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
             {
                 if (_device.Sensors[nSide].IsConnected)
                 {
@@ -324,29 +324,29 @@ namespace SyvaVik.Sys.I
                         // stay zero and the event is still raised for the other side.
                         var result = SensorDataHelper.ConvertDataBuffer(data[nSide], _device.Sensors[nSide].BatteryLevel);
                         
-                        InsoleStates[nSide] = result.SensorInfos;
+                        InsoleStates[nSide] = result.Status;
 
-                        // This copy assumes InsoleBtSampleType.Last + 1 is at least 64 and that
-                        // result.InsoleData holds at least 64 values.
+                        // This copy assumes MAX_INSOLE_SENSORS_NUM is at least 64 and that
+                        // result.Pressure holds at least 64 values.
                         for (int i = 0; i < 64; i++)
                         {
-                            InsoleSamples[nSide, i] = result.InsoleData[i];
+                            InsoleSamples[nSide, i] = result.Pressure[i];
                         }
 
                         // When the packet carries no valid IMU data, that side's acceleration,
                         // angular velocity and quaternion values stay zero.
-                        if (result.IsImuDataPktOK > 0)
+                        if (result.Item8.packetImuSamplesNum > 0)
                         {
                             for (int imu_sample = 0; imu_sample < nPacketImuSamples; imu_sample++)
                             {
-                                for (int nAxis = 0; nAxis <= (int)VectorAxis.Last; nAxis++)
+                                for (int nAxis = 0; nAxis < SyvaVikConstant.ACC_GYRO_MAG_AXES; nAxis++)
                                 {
-                                    AccelerationSamples[nSide, nAxis, imu_sample] = result.AccelerometerVectorSamples[nAxis, imu_sample];
-                                    AngularVelocitySamples[nSide, nAxis, imu_sample] = result.GyroscopeVectorSamples[nAxis, imu_sample];
+                                    AccelerationSamples[nSide, nAxis, imu_sample] = result.Accel[nAxis, imu_sample];
+                                    AngularVelocitySamples[nSide, nAxis, imu_sample] = result.GyroVel[nAxis, imu_sample];
                                 }
-                                for(int nQuaternion = 0; nQuaternion <= (int)WxQuaternion.Last; nQuaternion++)
+                                for(int nQuaternion = 0; nQuaternion < SyvaVikConstant.IMU_DATA_DIM; nQuaternion++)
                                 {
-                                    QuaternionSamples[nSide, nQuaternion, imu_sample] = result.QuaternionSamples[nQuaternion, imu_sample];
+                                    QuaternionSamples[nSide, nQuaternion, imu_sample] = result.Quaternion[nQuaternion, imu_sample];
                                 }
                             }
                         }
@@ -362,14 +362,14 @@ namespace SyvaVik.Sys.I
                 InsoleImuScanNumber = nPacketImuSamples,
 
                 //Sensor data in 1 sample
-                InsoleSamples = new float[(int)InsoleSide.Total, (int)InsoleBtSampleType.Last + 1, nPacketSamples],
+                InsoleSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.MAX_INSOLE_SENSORS_NUM, nPacketSamples],
                 //Imu data in nPacketImuSamples samples
-                InsoleImuSamples = new float[(int)InsoleSide.Total, (int)WxQuaternion.Last + 1, nPacketImuSamples],
-                InsoleAccelerometerSamples = new float[(int)InsoleSide.Total, (int)VectorAxis.Last + 1, nPacketImuSamples],
-                InsoleGyroscopeSamples = new float[(int)InsoleSide.Total, (int)VectorAxis.Last + 1, nPacketImuSamples],
+                InsoleImuSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.IMU_DATA_DIM, nPacketImuSamples],
+                InsoleAccelerometerSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.ACC_GYRO_MAG_AXES, nPacketImuSamples],
+                InsoleGyroscopeSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.ACC_GYRO_MAG_AXES, nPacketImuSamples],
 
                 //General data infos in 1 sample
-                InsoleStates = new Int16[(int)InsoleSide.Total],
+                InsoleStates = new Int16[SyvaVikConstant.MAX_INSOLES_NUM],
                 StartInsoleTriggerDetected = false,
                 StartInsoleTriggerScan = 0,
                 StopInsoleTriggerDetected = false,
@@ -411,9 +411,9 @@ namespace SyvaVik.Sys.I
                 arg.StopInsoleImuTriggerScan = nPacketImuSamples - 1;
             }
 
-            for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+            for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
             {
-                for (int nSample = 0; nSample <= (int)InsoleBtSampleType.Last; nSample++)
+                for (int nSample = 0; nSample < SyvaVikConstant.MAX_INSOLE_SENSORS_NUM; nSample++)
                 {
                     for (int i = 0; i < nPacketSamples; i++)
                         arg.InsoleSamples[nSide, nSample, i] = InsoleSamples[nSide, nSample];
@@ -422,22 +422,22 @@ namespace SyvaVik.Sys.I
 
             for (int nSample = 0; nSample < nPacketImuSamples; nSample++)
             {
-                for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+                for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
                 {
-                    for (int nAxis = 0; nAxis <= (int)VectorAxis.Last; nAxis++)
+                    for (int nAxis = 0; nAxis < SyvaVikConstant.ACC_GYRO_MAG_AXES; nAxis++)
                     {
                         arg.InsoleAccelerometerSamples[nSide, nAxis, nSample] = AccelerationSamples[nSide, nAxis, nSample];
                         arg.InsoleGyroscopeSamples[nSide, nAxis, nSample] = AngularVelocitySamples[nSide, nAxis, nSample];
                     }
 
-                    for (int nQuaternion = 0; nQuaternion <= (int)WxQuaternion.Last; nQuaternion++)
+                    for (int nQuaternion = 0; nQuaternion < SyvaVikConstant.IMU_DATA_DIM; nQuaternion++)
                     {
                         arg.InsoleImuSamples[nSide, nQuaternion, nSample] = QuaternionSamples[nSide, nQuaternion, nSample];
                     }
                 }
             }
 
-            for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+            for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
             {
                 arg.InsoleStates[nSide] = InsoleStates[nSide];
             }
@@ -453,7 +453,7 @@ namespace SyvaVik.Sys.I
             if (IsDisposing) return;
 
             int nPacketSamples = 1;
-            short[] quatInfoSamples = new short[(int)InsoleSide.Total];
+            short[] quatInfoSamples = new short[SyvaVikConstant.MAX_INSOLES_NUM];
             bool TrialEnd = false;
 
             var data = _device.DataTransfer.TransferDataBuffer();
@@ -465,12 +465,12 @@ namespace SyvaVik.Sys.I
             InsoleBtAcqType InsoleBtAcqType = SensorDataHelper.ReadInsoleImuAcqType(data[0][7]);
             int nPacketImuSamples = SensorDataHelper.GetPacketImuSamplesNum(InsoleBtAcqType);
 
-            float[,] InsoleSamples = new float[(int)InsoleSide.Total, (int)InsoleBtSampleType.Last + 1];
-            float[,,] AccelerationSamples = new float[(int)InsoleSide.Total, (int)VectorAxis.Last + 1, nPacketImuSamples];
-            float[,,] AngularVelocitySamples = new float[(int)InsoleSide.Total, (int)VectorAxis.Last + 1, nPacketImuSamples];
-            float[,,] QuaternionSamples = new float[(int)InsoleSide.Total, (int)WxQuaternion.Last + 1, nPacketImuSamples];
+            float[,] InsoleSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.MAX_INSOLE_SENSORS_NUM];
+            float[,,] AccelerationSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.ACC_GYRO_MAG_AXES, nPacketImuSamples];
+            float[,,] AngularVelocitySamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.ACC_GYRO_MAG_AXES, nPacketImuSamples];
+            float[,,] QuaternionSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.IMU_DATA_DIM, nPacketImuSamples];
 
-            for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+            for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
             {
                 if (_device.Sensors[nSide].IsConnected)
                 {
@@ -480,7 +480,7 @@ namespace SyvaVik.Sys.I
 
                         // TrialEnd is overwritten for each connected side, so the value from the
                         // last connected side is the one reported.
-                        TrialEnd = result.Timeout;
+                        TrialEnd = result.Item8.isTrialEnd;
 
                         if (TrialEnd)
                         {
@@ -490,29 +490,29 @@ namespace SyvaVik.Sys.I
                         }
                         else
                         {
-                            quatInfoSamples[nSide] = result.SensorInfos;
+                            quatInfoSamples[nSide] = result.Status;
                             // The state is kept on the sensor so a later timeout packet can report
                             // it.
                             _device.Sensors[nSide].SensorInfos = quatInfoSamples[nSide];
 
                             for (int j = 0; j < 64; j++)
                             {
-                                InsoleSamples[nSide, j] = result.InsoleData[j];
+                                InsoleSamples[nSide, j] = result.Pressure[j];
                             }
 
-                            if (result.IsImuDataPktOK > 0)
+                            if (result.Item8.packetImuSamplesNum > 0)
                             {
                                 for (int imu_sample = 0; imu_sample < nPacketImuSamples; imu_sample++)
                                 {
-                                    for (int j = 0; j <= (int)VectorAxis.Last; j++)
+                                    for (int j = 0; j < SyvaVikConstant.ACC_GYRO_MAG_AXES; j++)
                                     {
-                                        AccelerationSamples[nSide, j, imu_sample] = result.AccelerometerVectorSamples[j, imu_sample];
-                                        AngularVelocitySamples[nSide, j, imu_sample] = result.GyroscopeVectorSamples[j, imu_sample];
+                                        AccelerationSamples[nSide, j, imu_sample] = result.Accel[j, imu_sample];
+                                        AngularVelocitySamples[nSide, j, imu_sample] = result.GyroVel[j, imu_sample];
                                     }
 
-                                    for (int j = 0; j <= (int)WxQuaternion.Last; j++)
+                                    for (int j = 0; j < SyvaVikConstant.IMU_DATA_DIM; j++)
                                     {
-                                        QuaternionSamples[nSide, j, imu_sample] = result.QuaternionSamples[j, imu_sample];
+                                        QuaternionSamples[nSide, j, imu_sample] = result.Quaternion[j, imu_sample];
                                     }
                                 }
                             }
@@ -530,20 +530,20 @@ namespace SyvaVik.Sys.I
                 InsoleScanNumber = nPacketSamples,
                 //Imu data in nPacketImuSamples samples
                 InsoleImuScanNumber = nPacketImuSamples,
-                InsoleSamples = new float[(int)InsoleSide.Total, (int)InsoleBtSampleType.Last + 1, nPacketSamples],
-                InsoleImuSamples = new float[(int)InsoleSide.Total, (int)WxQuaternion.Last + 1, nPacketImuSamples],
-                InsoleAccelerometerSamples = new float[(int)InsoleSide.Total, (int)VectorAxis.Last + 1, nPacketImuSamples],
-                InsoleGyroscopeSamples = new float[(int)InsoleSide.Total, (int)VectorAxis.Last + 1, nPacketImuSamples],
+                InsoleSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.MAX_INSOLE_SENSORS_NUM, nPacketSamples],
+                InsoleImuSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.IMU_DATA_DIM, nPacketImuSamples],
+                InsoleAccelerometerSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.ACC_GYRO_MAG_AXES, nPacketImuSamples],
+                InsoleGyroscopeSamples = new float[SyvaVikConstant.MAX_INSOLES_NUM, SyvaVikConstant.ACC_GYRO_MAG_AXES, nPacketImuSamples],
                 //General data infos in 1 sample
-                InsoleStates = new Int16[(int)InsoleSide.Total],
+                InsoleStates = new Int16[SyvaVikConstant.MAX_INSOLES_NUM],
                 TrialEnd = TrialEnd,
                 TrialId = _memoryTrialId,
                 TrialTransferredSamplesInPercent = (int)(_memoryTrialExportingPercentage * 100.0f),
             };
 
-            for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+            for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
             {
-                for (int nSample = 0; nSample <= (int)InsoleBtSampleType.Last; nSample++)
+                for (int nSample = 0; nSample < SyvaVikConstant.MAX_INSOLE_SENSORS_NUM; nSample++)
                 {
                     for (int i = 0; i < nPacketSamples; i++)
                         arg.InsoleSamples[nSide, nSample, i] = InsoleSamples[nSide, nSample];
@@ -553,15 +553,15 @@ namespace SyvaVik.Sys.I
             for (int sample = 0; sample < nPacketImuSamples; sample++)
             {
 
-                for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+                for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
                 {
 
-                    for (int nQuaternion = 0; nQuaternion <= (int)WxQuaternion.Last; nQuaternion++)
+                    for (int nQuaternion = 0; nQuaternion < SyvaVikConstant.IMU_DATA_DIM; nQuaternion++)
                     {
                         arg.InsoleImuSamples[nSide, nQuaternion, sample] = QuaternionSamples[nSide, nQuaternion, sample];
                     }
 
-                    for (int nAxis = 0; nAxis <= (int)VectorAxis.Last; nAxis++)
+                    for (int nAxis = 0; nAxis < SyvaVikConstant.ACC_GYRO_MAG_AXES; nAxis++)
                     {
                         arg.InsoleAccelerometerSamples[nSide, nAxis, sample] = AccelerationSamples[nSide, nAxis, sample];
                         arg.InsoleGyroscopeSamples[nSide, nAxis, sample] = AngularVelocitySamples[nSide, nAxis, sample];
@@ -570,7 +570,7 @@ namespace SyvaVik.Sys.I
 
             }
 
-            for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+            for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
             {
                 arg.InsoleStates[nSide] = quatInfoSamples[nSide];
             }
@@ -587,8 +587,8 @@ namespace SyvaVik.Sys.I
         /// </summary>
         public void TurnInternalTrigger_OFF()
         {
-            if (!_device.IsActionAllowed(DeviceAction.TurnCapture_TriggerOff))
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_TurnCapture_TriggerOffError, DeviceError.ProcessInProgress);
+            if (!_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             _stopTriggerReq = true;
         }
 
@@ -597,8 +597,8 @@ namespace SyvaVik.Sys.I
         /// </summary>
         public void TurnInternalTrigger_ON()
         {
-            if (!_device.IsActionAllowed(DeviceAction.TurnCapture_TriggerOff))
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_TurnCapture_TriggerOnError, DeviceError.ProcessInProgress);
+            if (!_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             _startTriggerReq = true;
         }
 
@@ -627,7 +627,7 @@ namespace SyvaVik.Sys.I
         public void Configure(ICaptureConfiguration captureConfiguration)
         {
             if (!_device.IsActionAllowed(DeviceAction.ConfigureCapture))
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_ConfigureError, DeviceError.ProcessInProgress);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             try
             {
@@ -647,9 +647,9 @@ namespace SyvaVik.Sys.I
 
                 // The insole enable flags are taken only for this protocol. With any other
                 // protocol the previously stored flags stay in place.
-                if (captureConfiguration.Insole_RfProtocol == InsoleRfProtocol.SyvaVik_Protocol)
+                if (captureConfiguration.Insole_RfProtocol == InsoleRfProtocol.PROPRIETARY_PROTOCOL)
                 {
-                    for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+                    for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
                     {
                         _captureConfiguration.EnabledInsole[nSide] = captureConfiguration.EnabledInsole[nSide];
                     }
@@ -669,14 +669,14 @@ namespace SyvaVik.Sys.I
             }
             catch
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_ConfigureError);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration);
             }
         }
 
         public ICaptureConfiguration Configuration()
         {
-            if (!_device.IsActionAllowed(DeviceAction.ReadCaptureConfiguration))
-                throw new DaqDeviceException(DaqDeviceExceptionType.Capture_ConfigurationReadingError, DeviceError.ProcessInProgress);
+            if (!_device.IsActionAllowed(DeviceAction.GetCaptureConfiguration))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             // A fresh object is returned, so changes made by the caller do not reach the stored
             // configuration.
@@ -740,12 +740,34 @@ namespace SyvaVik.Sys.I
 
             // The arrays are filled after construction because an object initializer cannot copy
             // them element by element.
-            for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+            for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
                 c.EnabledInsole[nSide] = _captureConfiguration.EnabledInsole[nSide];            
             for (int ch = 0; ch < 32; ch++)
                 c.EnabledAnalogChannel[ch] = _captureConfiguration.EnabledAnalogChannel[ch];
 			
             return c;
+        }
+
+        void Interfaces.IICapture.ConfigureToDefault() => SetDefaultConfiguration();
+
+        /// <summary>
+        /// The insoles report no version information, so both entries read 0.0.0 with
+        /// InfoAvailable false.
+        /// </summary>
+        public ISensorInfoData[] SensorsInfoData()
+        {
+            var sensorInfoData = new ISensorInfoData[SyvaVikConstant.MAX_INSOLES_NUM];
+            for (int i = 0; i < sensorInfoData.Length; i++)
+            {
+                sensorInfoData[i] = new SensorInfoData
+                {
+                    FirmwareAVersion = new Common.Definitions.Version(0, 0, 0),
+                    FirmwareBVersion = new Common.Definitions.Version(0, 0, 0),
+                    HardwareVersion = new Common.Definitions.Version(0, 0, 0),
+                    InfoAvailable = false
+                };
+            }
+            return sensorInfoData;
         }
 
         /// <summary>
@@ -758,18 +780,18 @@ namespace SyvaVik.Sys.I
             _captureConfiguration.ExternalTriggerActiveLevel = 0;
             _captureConfiguration.ExternalTriggerStopDisabled = false;
             _captureConfiguration.ExternalEventActiveLevel = 1;
-            _captureConfiguration.FootSwProtocol = FootSwProtocol.DoubleOS_DoubleSTP;
+            _captureConfiguration.FootSwProtocol = FootSwProtocol.FullFoot;
 
-            _captureConfiguration.IMU_AcqXType = ImuAcqXType.BT_4;
-            _captureConfiguration.EMG_AcqXType = EmgAcqXType.BT_DISABLED;
-            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.BT_DISABLED;
-            _captureConfiguration.IMU_AcqPType = ImuAcqPType.BT_20;
-            _captureConfiguration.EMG_AcqPType = EmgAcqPType.BT_DISABLED;
-            _captureConfiguration.IMU_AcqBType = ImuAcqBType.BT_DISABLED;
-            _captureConfiguration.EMG_AcqBType = EmgAcqBType.BT_DISABLED;
-            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.BT_50;
-            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.BT_ACQ_RF_DISABLED;
-            _captureConfiguration.Analog_AcqType = AnalogAcqType.BT_ACQ_ANALOG_DISABLED;
+            _captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
+            _captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
+            _captureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
+            _captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqBType = EmgAcqBType.Emg_1kHz;
+            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.Insole_100Hz;
+            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _captureConfiguration.Analog_AcqType = AnalogAcqType.Analog_2kHz;
 
             _captureConfiguration.FootSwATransducerEnabled.T_A = true;
             _captureConfiguration.FootSwATransducerEnabled.T_1 = true;
@@ -788,15 +810,15 @@ namespace SyvaVik.Sys.I
             _captureConfiguration.FootSwBTransducerThreshold.T_5 = 20;
             _captureConfiguration.FootSwBTransducerThreshold.T_T = 20;
 
-            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.SyvaVik_Protocol;
-            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.G_16;
-            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.DegPerSec_1000;
+            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.PROPRIETARY_PROTOCOL;
+            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.g_16;
+            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.dps_1000;
 
-            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.EachCycle19200Hz;
-            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.V_3p3;
+            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.NoTrigger;
+            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.volt_10;
             _captureConfiguration.Analog_ChannelDelay_ms = 0;
 
-            for (int nSide = 0; nSide < (int)InsoleSide.Total; nSide++)
+            for (int nSide = 0; nSide < SyvaVikConstant.MAX_INSOLES_NUM; nSide++)
                 _captureConfiguration.EnabledInsole[nSide] = false;
             for (int ch = 0; ch < 32; ch++)
                 _captureConfiguration.EnabledAnalogChannel[ch] = false;

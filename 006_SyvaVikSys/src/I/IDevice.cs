@@ -65,9 +65,9 @@ namespace SyvaVik.Sys.I
             ClearDeviceInfo();
             ResetInstalledInsoles();
             ResetDeviceType();
-            State = DeviceState.NotFoundOrAlreadyInUse;
-            Mode = DeviceMode.Unknown;
-            Error = DeviceError.ErrNone;
+            State = DeviceState.NotConnected;
+            Mode = DeviceMode.Undefined;
+            Error = DeviceError.Success;
             _readCancellationTokenSource = new CancellationTokenSource();
             _writeCancellationTokenSource = new CancellationTokenSource();
 
@@ -167,7 +167,7 @@ namespace SyvaVik.Sys.I
 
         public void DisconnectSensors()
         {
-            if (IsActionAllowed(DeviceAction.DISCONNECT_SENSORS))
+            if (IsActionAllowed(DeviceAction.DisconnectBtSensors))
             {
                 try
                 {
@@ -177,11 +177,11 @@ namespace SyvaVik.Sys.I
                 }
                 catch
                 {
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.DisconnectSensorsFailed, DeviceError.ErrCommunicationFailure);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisconnectIDevice, DeviceError.SendingCommand);
                 }
             }
             else
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.DisconnectSensorsFailed, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisconnectIDevice, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void InitializeDevice()
@@ -194,29 +194,29 @@ namespace SyvaVik.Sys.I
             {
                 State = DeviceState.Initializing;
                 DeviceError err;
-                if ((err = ReadDeviceInfo(_deviceInfo)) != DeviceError.ErrNone)
+                if ((err = ReadDeviceInfo(_deviceInfo)) != DeviceError.Success)
                 {
                     Error = err;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
                     return;
                 }
-                if ((err = SetInstalledInsoles()) != DeviceError.ErrNone)
+                if ((err = SetInstalledInsoles()) != DeviceError.Success)
                 {
                     Error = err;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
                     return;
                 }
-                if ((err = SetDeviceType()) != DeviceError.ErrNone)
+                if ((err = SetDeviceType()) != DeviceError.Success)
                 {
                     Error = err;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
                     return;
                 }
                 _deviceConditionedFunctionalities.Initialize(_extendedType,
                     new Common.Definitions.Version(_deviceInfo.FwVersionMajor, _deviceInfo.FwVersionMiddle,
                     _deviceInfo.FwVersionMinor), false, false);
                 Capture.ConfigureToDefault();
-                State = DeviceState.NotStreamingInMemoryMode;
+                State = DeviceState.Idle;
             }
             catch
             {
@@ -232,8 +232,8 @@ namespace SyvaVik.Sys.I
             IDevice insole = this;
             try
             {
-                if (!IsActionAllowed(DeviceAction.READ_MEMORY_STATUS))
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.ReadInsoleMemoryFailed, DeviceError.ErrDeviceNotInServiceMode);
+                if (!IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
                 try
                 {
                     // The transfer reader is stopped while this method reads InputStream directly,
@@ -509,7 +509,7 @@ namespace SyvaVik.Sys.I
                 }
                 catch (Exception)
                 {
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.ReadInsoleMemoryFailed, DeviceError.ErrCommunicationFailure);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, DeviceError.SendingCommand);
                 }
             }
             catch
@@ -521,7 +521,7 @@ namespace SyvaVik.Sys.I
 
         public void CalibrateImuOffset(int sensor)
         {
-            if (IsActionAllowed(DeviceAction.CALIBRATE_OFFSET_ACCEL))
+            if (IsActionAllowed(DeviceAction.CalibrateImuOffset))
             {
                 try
                 {
@@ -529,16 +529,16 @@ namespace SyvaVik.Sys.I
                 }
                 catch
                 {
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.CalibrateOffsetAccelFailed, DeviceError.ErrCommunicationFailure);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.SendingCommand);
                 }
             }
             else
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.CalibrateOffsetAccelFailed, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void CalibrateGyroOffset(int sensor)
         {
-            if (IsActionAllowed(DeviceAction.CALIBRATE_OFFSET_ACCEL))
+            if (IsActionAllowed(DeviceAction.CalibrateImuOffset))
             {
                 try
                 {
@@ -546,19 +546,19 @@ namespace SyvaVik.Sys.I
                 }
                 catch
                 {
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.CalibrateOffsetGyroFailed, DeviceError.ErrCommunicationFailure);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.SendingCommand);
                 }
             }
             else
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.CalibrateOffsetGyroFailed, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public bool GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities conditionedFunctionality)
         {
-            if (IsActionAllowed(DeviceAction.CONDITIONED_FUNCTIONALITY_AVAILABLE))
+            if (IsActionAllowed(DeviceAction.GetDeviceDependentFunctAvailability))
                 return _deviceConditionedFunctionalities.IsAvailable(conditionedFunctionality);
             else
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.DeviceIsNotConnected, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.deviceNotConnected, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -632,12 +632,12 @@ namespace SyvaVik.Sys.I
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GET_FIRMWARE_VERSION))
+                if (IsActionAllowed(DeviceAction.GetDeviceFirmwareVersion))
                 {
                     Common.Definitions.Version version = new Common.Definitions.Version(_deviceInfo.FwVersionMajor, _deviceInfo.FwVersionMiddle, _deviceInfo.FwVersionMinor);
                     return version;
                 }
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.FirmwareVersionFailed, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFirmwareVersion, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -645,12 +645,12 @@ namespace SyvaVik.Sys.I
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GET_HARDWARE_VERSION))
+                if (IsActionAllowed(DeviceAction.GetDeviceHardwareVersion))
                 {
                     Common.Definitions.Version version = new Common.Definitions.Version(_deviceInfo.HwVersionMajor, _deviceInfo.HwVersionMiddle, _deviceInfo.HwVersionMinor);
                     return version;
                 }
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.HardwareVersionFailed, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetHardwareVersion, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -658,13 +658,13 @@ namespace SyvaVik.Sys.I
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GET_DEVICE_EXTENDED_TYPE))
+                if (IsActionAllowed(DeviceAction.GetDeviceType))
                 {
                     DeviceExtendedType type = _extendedType;
                     return type;
                 }
                 else
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.ExtendedTypeFailed, DeviceError.ErrDeviceNotInServiceMode);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceType, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -676,13 +676,13 @@ namespace SyvaVik.Sys.I
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GET_INSTALLED_INSOLES))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     int insoles = _installedInsoles;
                     return insoles;
                 }
                 else
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.InstalledInsolesFailed, DeviceError.ErrDeviceNotInServiceMode);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -692,7 +692,7 @@ namespace SyvaVik.Sys.I
 
         public SensorModel[] SensorsId()
         {
-            if (IsActionAllowed(DeviceAction.GET_SENSOR_IDS))
+            if (IsActionAllowed(DeviceAction.GetDeviceSensorsId))
             {
                 SensorModel[] sets = new SensorModel[2];
                 for (int i = 0; i < 2; i++)
@@ -700,7 +700,7 @@ namespace SyvaVik.Sys.I
                 return sets;
             }
             else
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.SensorsIdFailed, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceSensorsId, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
         public InsoleSize[] GetInsoleSize()
         {
@@ -717,9 +717,9 @@ namespace SyvaVik.Sys.I
                     _installedInsoles = 2;
                     break;
                 default:
-                    return DeviceError.ErrTypeNotRecognized;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
-            return DeviceError.ErrNone;
+            return DeviceError.Success;
         }
 
         private void ResetInstalledInsoles()
@@ -734,12 +734,12 @@ namespace SyvaVik.Sys.I
             switch (_deviceInfo.Type)
             {
                 case 30:
-                    _extendedType = DeviceExtendedType.RealTimeInsole;
+                    _extendedType = DeviceExtendedType.InsoleBT;
                     break;
                 default:
-                    return DeviceError.ErrTypeNotRecognized;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
-            return DeviceError.ErrNone;
+            return DeviceError.Success;
         }
 
         private void ResetDeviceType()
@@ -776,10 +776,10 @@ namespace SyvaVik.Sys.I
         public void Remove()
         {
             // The streaming check must come first, because State is overwritten on the next lines.
-            if (State == DeviceState.StreamingInMemoryMode)
+            if (State == DeviceState.Capturing)
                 Capture.StopFromSensorADC();
-            Mode = DeviceMode.Unknown;
-            State = DeviceState.NotFoundOrAlreadyInUse;
+            Mode = DeviceMode.Undefined;
+            State = DeviceState.NotConnected;
             ClearDeviceInfo();
             ResetInstalledInsoles();
             ResetDeviceType();
@@ -790,49 +790,49 @@ namespace SyvaVik.Sys.I
 
         public void StartMemoryRecording()
         {
-            if (IsActionAllowed(DeviceAction.START_MEMORY_RECORDING))
+            if (IsActionAllowed(DeviceAction.StartSensorMemoryRecording))
             {
                 try
                 {
                     // State is switched before sending, so it stays MemoryReadingPreview even if
                     // the send fails.
-                    State = DeviceState.MemoryReadingPreview;
+                    State = DeviceState.RemoteRecording;
                     SendCommand(187, 2, 0, 0, 0, 0);
                 }
                 catch
                 {
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.StartMemoryRecordingFailed, DeviceError.ErrCommunicationFailure);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.SendingCommand);
                 }
             }
             else
             {
                 // A disallowed start also forces State back to NotStreamingInMemoryMode.
-                State = DeviceState.NotStreamingInMemoryMode;
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.StartMemoryRecordingFailed, DeviceError.ErrDeviceNotInServiceMode);
+                State = DeviceState.Idle;
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
         public void StopMemoryRecording()
         {
-            if (IsActionAllowed(DeviceAction.STOP_MEMORY_RECORDING))
+            if (IsActionAllowed(DeviceAction.StopSensorMemoryRecording))
             {
                 try
                 {
                     SendCommand(187, 3, 0, 0, 0, 0);
                     // Set once SendCommand returns, which happens at its first await, before the
                     // frame is written.
-                    State = DeviceState.NotStreamingInMemoryMode;
+                    State = DeviceState.Idle;
                 }
                 catch
                 {
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.StopMemoryRecordingFailed, DeviceError.ErrCommunicationFailure);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.SendingCommand);
                 }
             }
             else
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.StopMemoryRecordingFailed, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
         public void FormatMemory(int sensor)
         {
-            if (IsActionAllowed(DeviceAction.FORMAT_MEMORY))
+            if (IsActionAllowed(DeviceAction.FormatSensorMemory))
             {
                 try
                 {
@@ -840,11 +840,11 @@ namespace SyvaVik.Sys.I
                 }
                 catch
                 {
-                    throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.FormatMemoryFailed, DeviceError.ErrCommunicationFailure);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.SendingCommand);
                 }
             }
             else
-                throw new DaqDeviceException(Exceptions.DaqDeviceExceptionType.FormatMemoryFailed, DeviceError.ErrDeviceNotInServiceMode);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         internal bool IsDisposing
@@ -868,7 +868,7 @@ namespace SyvaVik.Sys.I
         }
         internal void ClearDeviceError()
         {
-            Error = DeviceError.ErrNone;
+            Error = DeviceError.Success;
         }
         /// <summary>
         /// Whether an action is allowed depends only on the current State.
@@ -894,7 +894,7 @@ namespace SyvaVik.Sys.I
             deviceInfo.RfChannel = 0;
             deviceInfo.AnalogOutputs = 0;
 
-            return DeviceError.ErrNone;
+            return DeviceError.Success;
         }
 
         private void ClearDeviceInfo()
@@ -941,7 +941,7 @@ namespace SyvaVik.Sys.I
             }
             if (!allDisconnected)
             {
-                State = DeviceState.NotFoundOrAlreadyInUse;
+                State = DeviceState.NotConnected;
                 ConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(false));
             }
         }
@@ -1047,7 +1047,7 @@ namespace SyvaVik.Sys.I
             {
                 sensor.Dispose();
             }
-            State = DeviceState.NotFoundOrAlreadyInUse;
+            State = DeviceState.NotConnected;
             ConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(false));
         }
 
@@ -1093,7 +1093,7 @@ namespace SyvaVik.Sys.I
                 catch
                 {
                     throw new DaqDeviceException
-                        (Exceptions.DaqDeviceExceptionType.SendCommandFailed, DeviceError.ErrCommunicationFailure);
+                        (DaqDeviceExceptionType.UnableToSendCommandToDongle, DeviceError.SendingCommand);
                 }
                 finally
                 {

@@ -6,7 +6,11 @@ namespace SyvaVik.Sys.I
 
     /// <summary>
     /// Fixed table of which DeviceAction commands may be sent in each DeviceState. The table is
-    /// built once and then only read.
+    /// built once and then only read. An action is allowed in the states in which the insole
+    /// dongle's code issues it: the dongle's facts once it is initialised; configuration, the
+    /// starts, memory status and format, calibration and disconnection while idle; stopping,
+    /// triggers and the configuration while capturing; the end of a memory download while
+    /// downloading; the end of a memory recording while recording.
     /// </summary>
     internal static class IDeviceActionAllowed
     {
@@ -36,132 +40,89 @@ namespace SyvaVik.Sys.I
         /// </summary>
         static IDeviceActionAllowed()
         {
-            // In this state the only command allowed is Exit.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreUninitialized), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.Exit)] = true;
+            #region Idle_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StartCapturing,
+                DeviceAction.ConfigureCapture,
+                DeviceAction.GetCaptureConfiguration,
+                DeviceAction.ChangeInternalTriggerStatus,
+                DeviceAction.StartReadingSensorMemory,
+                DeviceAction.GetSensorMemoryStatus,
+                DeviceAction.StartSensorMemoryRecording,
+                DeviceAction.FormatSensorMemory,
+                DeviceAction.CalibrateImuOffset,
+                DeviceAction.DisconnectBtSensors,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion Idle_DeviceState
 
-            // After a programming startup, only upgrade, version, reset, exit, cancel and
-            // bootloader commands are allowed. Configuration, memory and monitoring commands are
-            // refused.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgrammingStartup), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartApplicationUpgradeProgram)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgrammingStartup), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadFirmwareVersion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgrammingStartup), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgrammingStartup), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VerifyApplicationUpgradeCompletion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgrammingStartup), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetDeviceCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgrammingStartup), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.Exit)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgrammingStartup), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CancelScheduledCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgrammingStartup), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartBootloader)] = true;
+            #region Capturing_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StopCapturing,
+                DeviceAction.GetCaptureConfiguration,
+                DeviceAction.ChangeInternalTriggerStatus,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion Capturing_DeviceState
 
-            // Idle has the widest set of commands, including configuration, serial number,
-            // calibration, memory erase and write, and StartConditionMonitoring.
-            // StopConditionMonitoring is not allowed here.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartConditionMonitoring)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RequestForCondition)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadConfiguration)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopSensor)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VibrationReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.BatteryReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetIndicationCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DiagnosticInformationReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VolatageReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TemperatureReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadFirmwareVersion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VerifyApplicationUpgradeCompletion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConditionReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SoftResetReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetReportCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartApplicationUpgradeProgram)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WriteConfiguration)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadSerialNumber)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WriteSerialNumber)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadCalibration)] = true;
-            // Memory erase and write are allowed both here and in PreProgram. They are not allowed
-            // in Monitoring or PostProgram.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.EraseApplicationMemory)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WriteApplicationMemory)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadApplicationMemory)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VerifyApplicationMemory)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadTimeStamp)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadDeviceStatus)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WriteCalibration)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RestoreFactoryDefaults)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetDeviceCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SetDeviceIdentifier)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ClearEventLog)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SynchronizeTime)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetConditionFlagsReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.Exit)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CancelScheduledCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartBootloader)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartRawDataCapture)] = true;
+            #region ReadingSensorMemory_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StopReadingSensorMemory,
+                DeviceAction.GetCaptureConfiguration,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion ReadingSensorMemory_DeviceState
 
-            // Monitoring allows StopConditionMonitoring but not StartConditionMonitoring, which is
-            // the reverse of Idle. Configuration writes, memory commands, StartBootloader, Exit
-            // and CancelScheduledCommand are all refused while monitoring.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RequestForCondition)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopSensor)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TemperatureReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VibrationReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DiagnosticInformationReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadFirmwareVersion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConditionReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SoftResetReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetReportCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopConditionMonitoring)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadTimeStamp)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadDeviceStatus)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetDeviceCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SynchronizeTime)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetConditionFlagsReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Monitoring), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VolatageReport)] = true;
-
-            // PreProgram allows erase and write of application memory but not read or verify, and
-            // it does not allow Exit, CancelScheduledCommand or StartBootloader.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopSensor)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TemperatureReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadFirmwareVersion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConditionReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SoftResetReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetReportCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.EraseApplicationMemory)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WriteApplicationMemory)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetDeviceCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PreProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetConditionFlagsReport)] = true;
-
-            // PostProgram is the only state that allows ReadBootloaderVersion,
-            // ApplicationChecksumReport, ReadUpgradeStatus and StartIntegratedSelfTest. It allows
-            // reading and verifying application memory but not erasing or writing it, and it does
-            // not allow Exit.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadConfiguration)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadBootloaderVersion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopSensor)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ApplicationChecksumReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VibrationReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetIndicationCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VolatageReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TemperatureReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadFirmwareVersion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VerifyApplicationUpgradeCompletion)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConditionReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SoftResetReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetReportCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WriteConfiguration)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadSerialNumber)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadApplicationMemory)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VerifyApplicationMemory)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadDeviceStatus)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetDeviceCommand)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ResetConditionFlagsReport)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartBootloader)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ReadUpgradeStatus)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.PostProgram), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartIntegratedSelfTest)] = true;
+            #region RemoteRecording_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StopSensorMemoryRecording,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.RemoteRecording),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion RemoteRecording_DeviceState
         }
         #endregion
 

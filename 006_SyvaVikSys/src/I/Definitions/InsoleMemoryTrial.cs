@@ -21,7 +21,7 @@ namespace SyvaVik.Sys.I.Definitions
         /// <value>
         /// Return the InsoleMemoryTrail type BT acquisition (Mixed or Fused)
         /// </value>
-        public InsoleBtAcqType InsoleBtAcq { get; set; } = InsoleBtAcqType.RawIMU;
+        public InsoleBtAcqType InsoleBtAcq { get; set; } = InsoleBtAcqType.Insole_100Hz_RawAccGyroData_500Hz;
         /// <value>
         /// Return the InsoleMemoryTrail insole size dimention
         /// </value>
@@ -39,7 +39,7 @@ namespace SyvaVik.Sys.I.Definitions
         {
             Id = 0xFFFF;
             DurationSec = 0;
-            InsoleBtAcq = InsoleBtAcqType.RawIMU;
+            InsoleBtAcq = InsoleBtAcqType.Insole_100Hz_RawAccGyroData_500Hz;
             InsoleSize = new InsoleSize[2];
             UsedSensors = new bool[2];
         }

@@ -22,10 +22,10 @@ namespace SyvaVik.Sys.I.Helper
             ConvertDataBuffer(byte[] dataBuffer, int batteryLevOld)
         {
             // Checking data buffer
-            if (dataBuffer == null) return (0, null, 0, null, null, null, null, (0, 0, InsoleSize.Left));
+            if (dataBuffer == null) return (0, null, 0, null, null, null, null, (0, 0, InsoleSize.Undefined));
             // A zero leading byte means no data. The result has 64 zero pressures and null IMU
             // arrays, so callers must handle those nulls.
-            if (dataBuffer[0] == 0) return (0, new int[2], 0, new float[64], null, null, null, (64, 0, InsoleSize.Left));
+            if (dataBuffer[0] == 0) return (0, new int[2], 0, new float[64], null, null, null, (64, 0, InsoleSize.Undefined));
 
             // data buffer type, which id defines quantities of the data
             bool isQuaternionMode = dataBuffer[0] == 0xAA;
@@ -49,7 +49,7 @@ namespace SyvaVik.Sys.I.Helper
             int curPressSampleNum = 64;
 
             // condition for ware packed
-            int strFlag = (insoleSize == InsoleSize.Left) ? 0x0010 : 0x0110;
+            int strFlag = (insoleSize == InsoleSize.Undefined) ? 0x0010 : 0x0110;
 
             // packed insole status word
             short packedPressure = (short)((firstInfoByte << 5) | strFlag | (dataBuffer[5] >> 4));
@@ -91,7 +91,7 @@ namespace SyvaVik.Sys.I.Helper
                         // Each sample uses 12 bytes: three accelerometer words, then three
                         // gyroscope words. Each gyroscope word sits 6 bytes after the matching
                         // accelerometer word.
-                        case InsoleBtAcqType.Pressure3Acm3Gyro:
+                        case InsoleBtAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                             {
                                 
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
@@ -116,7 +116,7 @@ namespace SyvaVik.Sys.I.Helper
                             }
                         // Each sample uses 28 bytes: 12 bytes of accelerometer and gyroscope
                         // words, then 16 bytes for four quaternion components.
-                        case InsoleBtAcqType.Pressure3Acm3GyroAbsOri:
+                        case InsoleBtAcqType.Insole_100Hz_Mixed6xData_200Hz:
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
@@ -159,7 +159,7 @@ namespace SyvaVik.Sys.I.Helper
                             }
                         // Each sample uses 16 bytes of quaternion only. The accelerometer and
                         // gyroscope arrays stay all zero in this mode.
-                        case InsoleBtAcqType.Pressure3AbsOri:
+                        case InsoleBtAcqType.Insole_100Hz_Fused6xData_400Hz:
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
@@ -194,7 +194,7 @@ namespace SyvaVik.Sys.I.Helper
                     {
                         // Non-0xAA packets index each sample by its own position: offset 136 plus
                         // the sample index times the per-sample size.
-                        case InsoleBtAcqType.Pressure3Acm3Gyro:
+                        case InsoleBtAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                             {
                                 
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
@@ -213,7 +213,7 @@ namespace SyvaVik.Sys.I.Helper
 
                                 break;
                             }
-                        case InsoleBtAcqType.Pressure3Acm3GyroAbsOri:
+                        case InsoleBtAcqType.Insole_100Hz_Mixed6xData_200Hz:
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
@@ -247,7 +247,7 @@ namespace SyvaVik.Sys.I.Helper
                                 }
                                 break;
                             }
-                        case InsoleBtAcqType.Pressure3AbsOri:
+                        case InsoleBtAcqType.Insole_100Hz_Fused6xData_400Hz:
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
@@ -295,10 +295,10 @@ namespace SyvaVik.Sys.I.Helper
             ConvertMemoryDataBuffer(byte[] dataBuffer, int batteryLevOld)
         {
             // Checking data buffer
-            if (dataBuffer == null) return (0, null, 0, null, null, null, null, (0, 0, InsoleSize.Left, true));
+            if (dataBuffer == null) return (0, null, 0, null, null, null, null, (0, 0, InsoleSize.Undefined, true));
             // Same zero-packet result as the streaming decoder, but flagged as trial end so
             // readers stop.
-            if (dataBuffer[0] == 0) return (0, new int[2], 0, new float[64], null, null, null, (64, 0, InsoleSize.Left, true));
+            if (dataBuffer[0] == 0) return (0, new int[2], 0, new float[64], null, null, null, (64, 0, InsoleSize.Undefined, true));
 
             // Trial end is tested before anything else is decoded. A marker packet returns only
             // its packet number, with null battery and data.
@@ -312,7 +312,7 @@ namespace SyvaVik.Sys.I.Helper
 
             // The battery level is not computed for marker packets, so callers must keep their
             // previous value.
-            if (isTrialEnd == true) return (packetNum, null, 0, null, null, null, null, (0, 0, InsoleSize.Left, true));
+            if (isTrialEnd == true) return (packetNum, null, 0, null, null, null, null, (0, 0, InsoleSize.Undefined, true));
 
             // battery level
             int[] batteryLevel = ComputeBatteryLevel(dataBuffer[5], batteryLevOld);
@@ -363,7 +363,7 @@ namespace SyvaVik.Sys.I.Helper
 
                     switch (imuAcqType)
                     {
-                        case InsoleBtAcqType.Pressure3Acm3Gyro:
+                        case InsoleBtAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                             {
 
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
@@ -382,7 +382,7 @@ namespace SyvaVik.Sys.I.Helper
 
                                 break;
                             }
-                        case InsoleBtAcqType.Pressure3Acm3GyroAbsOri:
+                        case InsoleBtAcqType.Insole_100Hz_Mixed6xData_200Hz:
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
@@ -416,7 +416,7 @@ namespace SyvaVik.Sys.I.Helper
                                 }
                                 break;
                             }
-                        case InsoleBtAcqType.Pressure3AbsOri:
+                        case InsoleBtAcqType.Insole_100Hz_Fused6xData_400Hz:
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
@@ -450,7 +450,7 @@ namespace SyvaVik.Sys.I.Helper
                     {
                         // The memory and streaming paths must keep identical offsets, or stored
                         // trials and live data would decode differently.
-                        case InsoleBtAcqType.Pressure3Acm3Gyro:
+                        case InsoleBtAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                             {
 
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
@@ -469,7 +469,7 @@ namespace SyvaVik.Sys.I.Helper
 
                                 break;
                             }
-                        case InsoleBtAcqType.Pressure3Acm3GyroAbsOri:
+                        case InsoleBtAcqType.Insole_100Hz_Mixed6xData_200Hz:
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
@@ -503,7 +503,7 @@ namespace SyvaVik.Sys.I.Helper
                                 }
                                 break;
                             }
-                        case InsoleBtAcqType.Pressure3AbsOri:
+                        case InsoleBtAcqType.Insole_100Hz_Fused6xData_400Hz:
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
@@ -663,12 +663,12 @@ namespace SyvaVik.Sys.I.Helper
             // Only the low 3 bits count. Values 5-7 fall back to Left, the same as 0.
             switch (sensorInfo & 0x7)
             {
-                case 0x0: { insoleSize = InsoleSize.Left; break; }
-                case 0x1: { insoleSize = InsoleSize.Right; break; }
-                case 0x2: { insoleSize = InsoleSize.Ankle_Left; break; }
-                case 0x3: { insoleSize = InsoleSize.Ankle_Right; break; }
-                case 0x4: { insoleSize = InsoleSize.Ankle_All; break; }
-                default: { insoleSize = InsoleSize.Left; break; }
+                case 0x0: { insoleSize = InsoleSize.Undefined; break; }
+                case 0x1: { insoleSize = InsoleSize.Small; break; }
+                case 0x2: { insoleSize = InsoleSize.Medium; break; }
+                case 0x3: { insoleSize = InsoleSize.Large; break; }
+                case 0x4: { insoleSize = InsoleSize.ExtraLarge; break; }
+                default: { insoleSize = InsoleSize.Undefined; break; }
             }
 
             return insoleSize;
@@ -685,10 +685,10 @@ namespace SyvaVik.Sys.I.Helper
             // packet.
             switch (sensorInfo & 0x03)
             {
-                case 0x03: { insoleImuAcqType = InsoleBtAcqType.Pressure3AbsOri; break; }
-                case 0x02: { insoleImuAcqType = InsoleBtAcqType.Pressure3Acm3GyroAbsOri; break; }
-                case 0x01: { insoleImuAcqType = InsoleBtAcqType.Pressure3Acm3Gyro; break; }
-                default: { insoleImuAcqType = InsoleBtAcqType._3PressMode; break; }
+                case 0x03: { insoleImuAcqType = InsoleBtAcqType.Insole_100Hz_Fused6xData_400Hz; break; }
+                case 0x02: { insoleImuAcqType = InsoleBtAcqType.Insole_100Hz_Mixed6xData_200Hz; break; }
+                case 0x01: { insoleImuAcqType = InsoleBtAcqType.Insole_100Hz_RawAccGyroData_500Hz; break; }
+                default: { insoleImuAcqType = InsoleBtAcqType.Insole_100Hz; break; }
             }
 
             return insoleImuAcqType;
@@ -706,19 +706,19 @@ namespace SyvaVik.Sys.I.Helper
             switch ((sensorInfo & 0x0c) >> 2)
             {
                 case 0x03: { accelSampleRate = AccelerometerFullScale.g_16; break; }
-                case 0x02: { accelSampleRate = AccelerometerFullScale.g_04; break; }
-                case 0x01: { accelSampleRate = AccelerometerFullScale.g_08; break; }
-                default: { accelSampleRate = AccelerometerFullScale.g_02; break; }
+                case 0x02: { accelSampleRate = AccelerometerFullScale.g_4; break; }
+                case 0x01: { accelSampleRate = AccelerometerFullScale.g_8; break; }
+                default: { accelSampleRate = AccelerometerFullScale.g_2; break; }
             }
 
             GyroscopeFullScale gyroSampleRate;
             // Higher codes mean a smaller range here: 0 maps to 2048 dps and 3 maps to 128 dps.
             switch ((sensorInfo & 0x30) >> 4)
             {
-                case 0x03: { gyroSampleRate = GyroscopeFullScale.Dps_128; break; }
-                case 0x02: { gyroSampleRate = GyroscopeFullScale.Dps_512; break; }
-                case 0x01: { gyroSampleRate = GyroscopeFullScale.Dps_1024; break; }
-                default: { gyroSampleRate = GyroscopeFullScale.Dps_2048; break; }
+                case 0x03: { gyroSampleRate = GyroscopeFullScale.dps_250; break; }
+                case 0x02: { gyroSampleRate = GyroscopeFullScale.dps_500; break; }
+                case 0x01: { gyroSampleRate = GyroscopeFullScale.dps_1000; break; }
+                default: { gyroSampleRate = GyroscopeFullScale.dps_2000; break; }
             }
 
             return new SensorConfiguration { AccelerometerFullScale = accelSampleRate, GyroscopeFullScale = gyroSampleRate };
@@ -734,10 +734,10 @@ namespace SyvaVik.Sys.I.Helper
             // packet must be at least that long past 136.
             return value switch
             {
-                InsoleBtAcqType._3PressMode => 0,
-                InsoleBtAcqType.Pressure3Acm3Gyro => 5,
-                InsoleBtAcqType.Pressure3AbsOri => 4,
-                InsoleBtAcqType.Pressure3Acm3GyroAbsOri => 2,
+                InsoleBtAcqType.Insole_100Hz => 0,
+                InsoleBtAcqType.Insole_100Hz_RawAccGyroData_500Hz => 5,
+                InsoleBtAcqType.Insole_100Hz_Fused6xData_400Hz => 4,
+                InsoleBtAcqType.Insole_100Hz_Mixed6xData_200Hz => 2,
                 _ => 0,
             };
         }

@@ -1,0 +1,63 @@
+using System.Linq;
+using SyvaVik.Common.Definitions;
+using SyvaVik.Common.Exceptions;
+using SyvaVik.Sys.I;
+using SyvaVik.Sys.I.Helper;
+using Xunit;
+
+namespace SyvaVik.Tests
+{
+    /// <summary>
+    /// The insole dongle is connected only through the WPF dispatcher, which Mono does not
+    /// implement; what runs without it is tested here.
+    /// </summary>
+    public class ITests
+    {
+        [Fact]
+        public void WithoutADongleNothingIsFoundAndActionsAreRefused()
+        {
+            var dev = new IDevice();
+            Assert.Equal(DeviceState.NotConnected, dev.State);
+            var found = dev.FindAndInitialize(out bool enabled, true, 5);
+            Assert.False(enabled);
+            Assert.Equal(new[] { false, false }, found);
+
+            var e = Assert.Throws<DaqDeviceException>(() => dev.Capture.StartFromSensorADC(DataAvailableEventPeriod.ms_100));
+            Assert.Equal("Unable to start capturing [3DA37]", e.Message);
+            Assert.Throws<DaqDeviceException>(() => dev.StartMemoryRecording());
+
+            var info = dev.Capture.SensorsInfoData();
+            Assert.Equal(2, info.Length);
+            Assert.All(info, i => Assert.False(i.InfoAvailable));
+            dev.Dispose();
+        }
+
+        [Fact]
+        public void LiveInsolePacketGivesPressuresAndImuSamples()
+        {
+            var packet = new byte[200];
+            packet[0] = 0xDD;
+            packet[2] = 7; packet[3] = 1;            // packet 263
+            packet[5] = 200;                         // battery reading
+            packet[6] = 0x02;                        // medium insole
+            packet[7] = 0x01 | (0x02 << 2) | (0x01 << 4); // raw IMU, 4 g, 1000 dps
+            packet[8] = 0x01; packet[9] = 0x00;      // first pressure: raw 256
+            packet[8 + 2 * 63 + 1] = 10;             // last pressure: raw 10
+            for (int s = 0; s < 5; s++)
+            {
+                int at = 136 + 12 * s;
+                packet[at] = 0x90; packet[at + 1] = (byte)s;       // acc x = 0x9000 + s
+                packet[at + 6] = 0x70; packet[at + 7] = 0x00;      // gyro x = 0x7000
+            }
+
+            var r = SensorDataHelper.ConvertDataBuffer(packet, 210);
+            Assert.Equal(263, r.PackNum);
+            Assert.Equal(InsoleSize.Medium, r.Item8.Insole);
+            Assert.Equal(5, r.Item8.packetImuSamplesNum);
+            Assert.Equal(3.125f, r.Pressure[0]);
+            Assert.Equal(10 * 0.01220703125f, r.Pressure[63]);
+            Assert.Equal((0x9003 - 32768) * 4 * 3.051850947599e-05, r.Accel[0, 3], 5);
+            Assert.Equal((0x7000 - 32768) * 1000 * 3.051850947599e-05, r.GyroVel[0, 4], 3);
+        }
+    }
+}
