@@ -10,6 +10,8 @@ namespace SyvaVik.Common.Definitions
         Emg = 0,
         ImuGyroscope = 4,
         ImuMagnetometer = 5,
-        ImuAccelerometer = 8
+        ImuAccelerometer = 8,
+        A6xAngles = 9,
+        A6xQuad = 10
     }
 }

@@ -219,8 +219,8 @@ namespace SyvaVik.Sys.X
 			{
 				// Both USB methods share one layout: zero header, 20 EMG samples in 3..22, IMU
 				// slots zeroed.
-				case Definitions.EmgImuAcqXType.NONE_EMG_USB_LONG_METHOD:
-				case Definitions.EmgImuAcqXType.NONE_EMG_USB_SHORT_METHOD:
+				case Common.Definitions.EmgImuAcqXType.Emg_2kHz:
+				case Common.Definitions.EmgImuAcqXType.Emg_4kHz:
 					// Header - 0x38 0x35 0x31
 					sensorPacketBuffer[sensor, 0] = 0;
 					sensorPacketBuffer[sensor, 1] = 0;
@@ -292,7 +292,7 @@ namespace SyvaVik.Sys.X
 				// advances. Slots 29..31 (acc) and 0..2 (gyro) are then read from that same
 				// advanced step, so together they form a second sample. The final increment moves
 				// the ramp to the step for the next packet, two steps per call in total.
-				case Definitions.EmgImuAcqXType.IMU_EMG_USB_ALL_ACC_GYRO:
+				case Common.Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
 
 					// EMG - AI0-19
 					sensorPacketBuffer[sensor, 3] = (ushort)_emg[sensor];
@@ -367,7 +367,7 @@ namespace SyvaVik.Sys.X
 				
 				// Carries one acc/gyro sample and one mag sample after the 20 EMG samples. Each
 				// ramp advances once per packet.
-				case Definitions.EmgImuAcqXType.IMU_EMG_USB_ACC_GYRO_MAG_SET0:
+				case Common.Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
 				
 					// Header - 0x38 0x35 0x31
 					sensorPacketBuffer[sensor, 0] = 0;
@@ -443,7 +443,7 @@ namespace SyvaVik.Sys.X
 				
 				// Slot 23 is 1 and the remaining IMU slots are 0, so this packet differs from the
 				// NONE_EMG layout only in that slot.
-				case Definitions.EmgImuAcqXType.IMU_EMG_USB_ONLY_ACCEL:
+				case Common.Definitions.EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
 
 					// Header - 0x38 0x35 0x31
 					sensorPacketBuffer[sensor, 0] = 0;
@@ -516,7 +516,7 @@ namespace SyvaVik.Sys.X
 				// 6..8 and again at 29..31, with 21..22 zeroed. The acc/gyro ramp advances after
 				// each frame, four times per packet. Mag advances after its first use, so 29..31
 				// show the next mag step after 6..8.
-				case Definitions.EmgImuAcqXType.IMU_EMG_USB_ALL_ACC_GYRO_MAG_SET1:				
+				case Common.Definitions.EmgImuAcqXType.RawAccGyroMagData_400Hz:				
 					
 					// ACC-GYRO, MAG - AI0-8
 					sensorPacketBuffer[sensor, 0] = (ushort)_accX[sensor];
@@ -575,7 +575,7 @@ namespace SyvaVik.Sys.X
 				// Five acc/gyro frames fill 0..29. The ramp advances after each of the first four
 				// frames only, so the next packet's first frame repeats the values in 24..29. Mag
 				// is advanced even though no mag value is written here.
-				case Definitions.EmgImuAcqXType.IMU_EMG_USB_MAG_ACCEL:
+				case Common.Definitions.EmgImuAcqXType.RawAccGyroData_500Hz:
 
 					// ACC-GYRO - five frames
 					sensorPacketBuffer[sensor, 0] = (ushort)_accX[sensor];
@@ -631,8 +631,8 @@ namespace SyvaVik.Sys.X
 
 				// Slots 0, 8, 16 and 24 are 1 and everything else up to 31 is 0. No ramp state
 				// changes for these types.
-				case Definitions.EmgImuAcqXType.IMU_EMG_USB_MAG_ONLY: 
-				case Definitions.EmgImuAcqXType.IMU_USB_NONE_EMG:
+				case Common.Definitions.EmgImuAcqXType.Fused6xData_400Hz: 
+				case Common.Definitions.EmgImuAcqXType.Fused9xData_400Hz:
 
 					// Small markers at the start of each frame, rest zeroed
 					sensorPacketBuffer[sensor, 0] = (ushort)1;
@@ -679,8 +679,8 @@ namespace SyvaVik.Sys.X
 				// Real acc/gyro data appears only in the first frame (0..5) and the last (23..28),
 				// with mag in 29..31. Slots 6 and 14 are 1 between them. The acc/gyro ramp
 				// advances twice per packet and mag advances once.
-				case Definitions.EmgImuAcqXType.IMU_USB_ONLY_ACCEL:
-				case Definitions.EmgImuAcqXType.IMU_USB_ACCEL_GYRO_MAG:
+				case Common.Definitions.EmgImuAcqXType.Mixed6xData_200Hz:
+				case Common.Definitions.EmgImuAcqXType.Mixed9xData_200Hz:
 
 					// ACC-GYRO - first frame
 					sensorPacketBuffer[sensor, 0] = (ushort)_accX[sensor];
@@ -751,7 +751,7 @@ namespace SyvaVik.Sys.X
 				// Layout matches IMU_EMG_USB_ALL_ACC_GYRO_MAG_SET1: four acc/gyro frames, mag at
 				// 6..8 and 29..31, zeros at 21..22. Acc/gyro advances four times per call and mag
 				// twice.
-				case Definitions.ImuAcqXType.IMU_USB_LONG_METHOD:
+				case Common.Definitions.ImuAcqXType.RawAccGyroMagData_400Hz:
 					// Encode data along predetermined test waveforms
 
 					// ACC-GYRO, MAG - AI0-8
@@ -812,7 +812,7 @@ namespace SyvaVik.Sys.X
 
 				// Five acc/gyro frames, advanced after the first four only, so the next packet's
 				// first frame repeats slots 24..29. Mag advances although no mag value is written.
-				case Definitions.ImuAcqXType.IMU_USB_SHORT_METHOD:
+				case Common.Definitions.ImuAcqXType.RawAccGyroData_500Hz:
 
 					// Encode data along predetermined test waveforms
 
@@ -872,8 +872,8 @@ namespace SyvaVik.Sys.X
 
 				// Marker value 1 at slots 0, 8, 16 and 24, with zeros elsewhere up to 31. No ramp
 				// state changes.
-				case Definitions.ImuAcqXType.IMU_USB_LONG_METHOD_HEADER_ONLY:
-				case Definitions.ImuAcqXType.IMU_USB_SHORT_METHOD_HEADER_ONLY:
+				case Common.Definitions.ImuAcqXType.Fused6xData_400Hz:
+				case Common.Definitions.ImuAcqXType.Fused9xData_400Hz:
 					// Small markers at the start of each frame, rest zeroed
 
 					sensorPacketBuffer[sensor, 0] = (ushort)1;
@@ -925,8 +925,8 @@ namespace SyvaVik.Sys.X
 
 				// Same layout as the IMU_USB_ONLY_ACCEL case above: data in the first and last
 				// frames, 1 at slots 6 and 14, mag in 29..31.
-				case Definitions.ImuAcqXType.IMU_USB_LONG_METHOD_MIXED:
-				case Definitions.ImuAcqXType.IMU_USB_SHORT_METHOD_MIXED:
+				case Common.Definitions.ImuAcqXType.Mixed6xData_200Hz:
+				case Common.Definitions.ImuAcqXType.Mixed9xData_200Hz:
 
 					// ACC-GYRO - first frame
 					sensorPacketBuffer[sensor, 0] = (ushort)_accX[sensor];

@@ -76,12 +76,12 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public IAnalogOutputsConfiguration Configuration()
         {
-            if (_device.IsActionAllowed(DeviceAction.GetConfiguration))
+            if (_device.IsActionAllowed(DeviceAction.GetAnalogOutputsConfiguration))
             {
                 return _analogOutputsConfiguration;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.GetConfiguration, DeviceError.UnallowedAction);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetAnalogOutputsConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void CheckAndConfigure(IAnalogOutputsConfiguration analogOutputsConfiguration)
         {
-            if (_device.IsActionAllowed(DeviceAction.SetConfiguration))
+            if (_device.IsActionAllowed(DeviceAction.ConfigureAnalogOutputs))
             {
                 // Invalid slots are cleared in the caller's configuration before it is copied. A
                 // rejected routing never reaches the stored copy.
@@ -100,29 +100,29 @@ namespace SyvaVik.Sys.X
                 _analogOutputsConfiguration.CopyFromSource(analogOutputsConfiguration);
 
                 DeviceError deviceError = SendAnalogOutputsConfiguration();
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SetConfiguration, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetAnalogOutputsConfiguration, deviceError);
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.SetConfiguration, DeviceError.UnallowedAction);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetAnalogOutputsConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
         public void SetDefaultConfiguration()
         {
-            if (_device.IsActionAllowed(DeviceAction.SetConfiguration))
+            if (_device.IsActionAllowed(DeviceAction.ConfigureAnalogOutputs))
             {
                 // The defaults overwrite the stored routing before sending. A failed send does not
                 // bring back the previous routing.
                 SetDefaultAnalogOutputsConfiguration();
                 DeviceError deviceError = SendAnalogOutputsConfiguration();
-                if (deviceError != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SetConfiguration, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetAnalogOutputsConfiguration, deviceError);
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.SetConfiguration, DeviceError.UnallowedAction);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetAnalogOutputsConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -163,7 +163,7 @@ namespace SyvaVik.Sys.X
                     //Sets each AO with its corresponding value from address table
                     switch (channelType)
                     {
-                        case AnalogOutputChannelType.SensorForces:
+                        case AnalogOutputChannelType.Emg:
                             // Every position of a SensorForces slot gets its own table entry,
                             // offsets 3..22. Example: slot 5 routed to sensor 2 puts 67 at index
                             // 5, 68 at 45, and so on up to 86 at index 765.
@@ -171,17 +171,17 @@ namespace SyvaVik.Sys.X
                                 aoValues[configCounter + SLOTS_TOTAL * byteCounter] =
                                     _addressTable[sensorNum, ADDRESS_TABLE_EMG_OFFSET + byteCounter];
                             break;
-                        case AnalogOutputChannelType.ImuAccel:
+                        case AnalogOutputChannelType.ImuAccelerometer:
                             switch (_sensorType[sensorNum])
                             {
-                                case SensorMode.IMU:
+                                case SensorMode.INERTIAL_SENSOR:
                                     switch (captureConfiguration.IMU_AcqXType)
                                     {
                                         // This mode places the accel axis at table offsets 0, 9,
                                         // 15 and 23, and each one fills 5 positions. Example:
                                         // sensor 1, axis 2 gives 34 for positions 0..4, 43 for
                                         // 5..9, 49 for 10..14 and 57 for 15..19.
-                                        case ImuAcqXType.ACC_GYRO_MAG:
+                                        case ImuAcqXType.RawAccGyroMagData_400Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, channelAxis];
                                             for (int byteAux = 0; byteAux < 5; byteAux++)
@@ -210,8 +210,8 @@ namespace SyvaVik.Sys.X
                                             break;
                                         // These modes use only offsets 0 and 23, with 10 positions
                                         // each.
-                                        case ImuAcqXType.ACCEL_ANGLE_QUAT:
-                                        case ImuAcqXType.GYRO_ACCEL:
+                                        case ImuAcqXType.Mixed6xData_200Hz:
+                                        case ImuAcqXType.RawAccGyroData_500Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, channelAxis];
                                             for (int byteAux = 0; byteAux < 10; byteAux++)
@@ -228,10 +228,10 @@ namespace SyvaVik.Sys.X
                                             break;
                                     }
                                     break;
-                                case SensorMode.EMG_IMU:
+                                case SensorMode.EMG_INERTIAL_SENSOR:
                                     switch (captureConfiguration.EMG_IMU_AcqXType)
                                     {
-                                        case EmgImuAcqXType.EmgImu_Y0X0_Angles:
+                                        case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, channelAxis];
                                             for (int byteAux = 0; byteAux < 5; byteAux++)
@@ -258,8 +258,8 @@ namespace SyvaVik.Sys.X
                                                 byteCounter++;
                                             }
                                             break;
-                                        case EmgImuAcqXType.EmgImu_AcqX_AccAngles:
-                                        case EmgImuAcqXType.EmgImu_AcqX_GyroAcc:
+                                        case EmgImuAcqXType.Mixed6xData_200Hz:
+                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, channelAxis];
                                             for (int byteAux = 0; byteAux < 10; byteAux++)
@@ -276,7 +276,7 @@ namespace SyvaVik.Sys.X
                                             break;
                                         // Only offset 23 is used, so all 20 positions repeat one
                                         // address.
-                                        case EmgImuAcqXType.EmgImu_AcqX_Angles:
+                                        case EmgImuAcqXType.Fused6xData_400Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 23 + channelAxis];
                                             for (int byteAux = 0; byteAux < 20; byteAux++)
@@ -289,16 +289,16 @@ namespace SyvaVik.Sys.X
                                     break;
                             }
                             break;
-                        case AnalogOutputChannelType.ImuGyros:
+                        case AnalogOutputChannelType.ImuGyroscope:
                             switch (_sensorType[sensorNum])
                             {
-                                case SensorMode.IMU:
+                                case SensorMode.INERTIAL_SENSOR:
                                     switch (captureConfiguration.IMU_AcqXType)
                                     {
                                         // The gyro axis sits three offsets after accel in every
                                         // block: 3, 12, 18 and 26. The block pattern matches the
                                         // ImuAccel case for the same mode.
-                                        case ImuAcqXType.ACC_GYRO_MAG:
+                                        case ImuAcqXType.RawAccGyroMagData_400Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, 3 + channelAxis];
                                             for (int byteAux = 0; byteAux < 5; byteAux++)
@@ -325,8 +325,8 @@ namespace SyvaVik.Sys.X
                                                 byteCounter++;
                                             }
                                             break;
-                                        case ImuAcqXType.ACCEL_ANGLE_QUAT:
-                                        case ImuAcqXType.GYRO_ACCEL:
+                                        case ImuAcqXType.Mixed6xData_200Hz:
+                                        case ImuAcqXType.RawAccGyroData_500Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 3 + channelAxis];
                                             for (int byteAux = 0; byteAux < 10; byteAux++)
@@ -343,10 +343,10 @@ namespace SyvaVik.Sys.X
                                             break;
                                     }
                                     break;
-                                case SensorMode.EMG_IMU:
+                                case SensorMode.EMG_INERTIAL_SENSOR:
                                     switch (captureConfiguration.EMG_IMU_AcqXType)
                                     {
-                                        case EmgImuAcqXType.EmgImu_Y0X0_Angles:
+                                        case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, 3 + channelAxis];
                                             for (int byteAux = 0; byteAux < 5; byteAux++)
@@ -373,8 +373,8 @@ namespace SyvaVik.Sys.X
                                                 byteCounter++;
                                             }
                                             break;
-                                        case EmgImuAcqXType.EmgImu_AcqX_AccAngles:
-                                        case EmgImuAcqXType.EmgImu_AcqX_GyroAcc:
+                                        case EmgImuAcqXType.Mixed6xData_200Hz:
+                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 3 +
                                                                                 channelAxis];
@@ -390,7 +390,7 @@ namespace SyvaVik.Sys.X
                                                 byteCounter++;
                                             }
                                             break;
-                                        case EmgImuAcqXType.EmgImu_AcqX_Angles:
+                                        case EmgImuAcqXType.Fused6xData_400Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 26 + channelAxis];
                                             for (int byteAux = 0; byteAux < 20; byteAux++)
@@ -403,16 +403,16 @@ namespace SyvaVik.Sys.X
                                     break;
                             }
                             break;
-                        case AnalogOutputChannelType.ImuAngles:
+                        case AnalogOutputChannelType.ImuMagnetometer:
                             switch (_sensorType[sensorNum])
                             {
-                                case SensorMode.IMU:
+                                case SensorMode.INERTIAL_SENSOR:
                                     switch (captureConfiguration.IMU_AcqXType)
                                     {
                                         // The angle axis appears only at offsets 6 and 29. Even
                                         // the mode that splits accel and gyro four ways uses two
                                         // halves of 10 here.
-                                        case ImuAcqXType.ACC_GYRO_MAG:
+                                        case ImuAcqXType.RawAccGyroMagData_400Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, 6
                                                                                     + channelAxis];
@@ -428,8 +428,8 @@ namespace SyvaVik.Sys.X
                                                 byteCounter++;
                                             }
                                             break;
-                                        case ImuAcqXType.ACCEL_ANGLE_QUAT:
-                                        case ImuAcqXType.GYRO_ACCEL:
+                                        case ImuAcqXType.Mixed6xData_200Hz:
+                                        case ImuAcqXType.RawAccGyroData_500Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 29 + channelAxis];
                                             for (int byteAux = 0; byteAux < 20; byteAux++)
@@ -440,10 +440,10 @@ namespace SyvaVik.Sys.X
                                             break;
                                     }
                                     break;
-                                case SensorMode.EMG_IMU:
+                                case SensorMode.EMG_INERTIAL_SENSOR:
                                     switch (captureConfiguration.EMG_IMU_AcqXType)
                                     {
-                                        case EmgImuAcqXType.EmgImu_Y0X0_Angles:
+                                        case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, 6 + channelAxis];
                                             for (int byteAux = 0; byteAux < 10; byteAux++)
@@ -458,12 +458,12 @@ namespace SyvaVik.Sys.X
                                                 byteCounter++;
                                             }
                                             break;
-                                        case EmgImuAcqXType.EmgImu_AcqX_AccAngles:
-                                        case EmgImuAcqXType.EmgImu_AcqX_GyroAcc:
+                                        case EmgImuAcqXType.Mixed6xData_200Hz:
+                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
                                         // Angles take the same single offset for all three of
                                         // these modes. ImuAccel and ImuGyros treat
                                         // EmgImu_AcqX_Angles differently.
-                                        case EmgImuAcqXType.EmgImu_AcqX_Angles:
+                                        case EmgImuAcqXType.Fused6xData_400Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 29 + channelAxis];
                                             for (int byteAux = 0; byteAux < 20; byteAux++)
@@ -609,23 +609,23 @@ namespace SyvaVik.Sys.X
                 switch (_sensorType[sensorCounter])
                 {
                 //Linear and EMG don't have this function
-                    case SensorMode.Linear:
-                    case SensorMode.EMG:
+                    case SensorMode.ANALOG_GP_SENSOR:
+                    case SensorMode.EMG_SENSOR:
                         break;
                 //IMU has it by default
-                    case SensorMode.IMU:
+                    case SensorMode.INERTIAL_SENSOR:
                         valueBuffer |= mask;
                         break;
                 //EMG_IMU
-                    case SensorMode.EMG_IMU:
+                    case SensorMode.EMG_INERTIAL_SENSOR:
                         switch (captureConfiguration.EMG_IMU_AcqXType)
                         {
-                            case EmgImuAcqXType.EmgImu_Y0X0_Angles:
-                            case EmgImuAcqXType.EmgImu_Y0X0_AccGyroMag:
-                            case EmgImuAcqXType.EmgImu_AcqX_AccGyroMagAngle:
-                            case EmgImuAcqXType.EmgImu_AcqX_AccGyroMagQuat:
-                            case EmgImuAcqXType.EmgImu_AcqX_AccAngles:
-                            case EmgImuAcqXType.EmgImu_AcqX_GyroAcc:
+                            case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
+                            case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
+                            case EmgImuAcqXType.Mixed9xData_200Hz:
+                            case EmgImuAcqXType.Fused9xData_400Hz:
+                            case EmgImuAcqXType.Mixed6xData_200Hz:
+                            case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
                                 valueBuffer |= mask;
                                 break;
                         }
@@ -653,12 +653,12 @@ namespace SyvaVik.Sys.X
                 {
                     // A6xAngles and A6xQuad have no case, so their bit stays clear like None and
                     // SensorForces.
-                    case AnalogOutputChannelType.None:
-                    case AnalogOutputChannelType.SensorForces:
+                    case AnalogOutputChannelType.Undefined:
+                    case AnalogOutputChannelType.Emg:
                         break;
-                    case AnalogOutputChannelType.ImuAccel:
-                    case AnalogOutputChannelType.ImuGyros:
-                    case AnalogOutputChannelType.ImuAngles:
+                    case AnalogOutputChannelType.ImuAccelerometer:
+                    case AnalogOutputChannelType.ImuGyroscope:
+                    case AnalogOutputChannelType.ImuMagnetometer:
                         valueBuffer |= mask;
                         break;
                 }
@@ -682,7 +682,7 @@ namespace SyvaVik.Sys.X
 
                 deviceError = _device.SendAnalogOutputsConfiguration(ref aoConfigurationPackageValues);
 
-                if (deviceError != DeviceError.NoError)
+                if (deviceError != DeviceError.Success)
                     return deviceError;
 
                 // A successful send is only accepted if the package returned matches Buff byte for
@@ -691,7 +691,7 @@ namespace SyvaVik.Sys.X
 
                 return deviceError;
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -718,11 +718,11 @@ namespace SyvaVik.Sys.X
                 if (configurationPackagedData1[i] != configurationPackagedData2[i])
                 {
                     // Failure
-                    return DeviceError.NotAllowedValue;
+                    return DeviceError.ReadingBackAnalogOutputsConfiguration;
                 }
             }
             //Success
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -734,7 +734,7 @@ namespace SyvaVik.Sys.X
             for (int counter = 0; counter < 40; counter++)
             {
                 _analogOutputsConfiguration.AnalogOutputs[counter].ChannelAxis = 0;
-                _analogOutputsConfiguration.AnalogOutputs[counter].ChannelType = AnalogOutputChannelType.None;
+                _analogOutputsConfiguration.AnalogOutputs[counter].ChannelType = AnalogOutputChannelType.Undefined;
                 _analogOutputsConfiguration.AnalogOutputs[counter].SensorNum = 0;
             }
         }
@@ -766,76 +766,76 @@ namespace SyvaVik.Sys.X
                         switch (_sensorType[sensorNum])
                         {
                             // In EmgNotch capture, an EMG sensor cannot be routed at all.
-                            case SensorMode.EMG:
-                                if (captureConfiguration.EMG_AcqXType == EmgAcqXType.EmgNotch)
+                            case SensorMode.EMG_SENSOR:
+                                if (captureConfiguration.EMG_AcqXType == EmgAcqXType.Emg_4kHz)
                                 {
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].SensorNum = 0;
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].ChannelAxis = 0;
                                     analogOutputsConfiguration.AnalogOutputs
-                                        [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                        [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                 }
                                 break;
                             // These IMU capture modes allow no routing for IMU sensors.
-                            case SensorMode.IMU:
-                                if ((captureConfiguration.IMU_AcqXType == ImuAcqXType.ACC_GYRO_MAG_ANGLE ||
-                                      captureConfiguration.IMU_AcqXType == ImuAcqXType.ACC_GYRO_MAG_QUAT ) ||
-                                    captureConfiguration.IMU_AcqXType == ImuAcqXType.GYRO_ACCEL_ANGLE_QUAT)
+                            case SensorMode.INERTIAL_SENSOR:
+                                if ((captureConfiguration.IMU_AcqXType == ImuAcqXType.Mixed9xData_200Hz ||
+                                      captureConfiguration.IMU_AcqXType == ImuAcqXType.Fused9xData_400Hz ) ||
+                                    captureConfiguration.IMU_AcqXType == ImuAcqXType.Fused6xData_400Hz)
                                 {
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].SensorNum = 0;
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].ChannelAxis = 0;
                                     analogOutputsConfiguration.AnalogOutputs
-                                        [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                        [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                 }
                                 break;
                             // For EMG_IMU, the first mode list clears every channel type. The
                             // second list clears only SensorForces. EmgOnly clears only the IMU
                             // channel types.
-                            case SensorMode.EMG_IMU:
-                                if ((captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgImu_AcqX_AccGyroMagAngle ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgImu_AcqX_AccGyroMagQuat ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgImu_Y0X0_AccGyroMag ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgEnhanced) ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgClassic)
+                            case SensorMode.EMG_INERTIAL_SENSOR:
+                                if ((captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Mixed9xData_200Hz ||
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Fused9xData_400Hz ||
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz ||
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_4kHz) ||
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.RawAccGyroData_500Hz)
                                 {
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].SensorNum = 0;
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].ChannelAxis = 0;
                                     analogOutputsConfiguration.AnalogOutputs
-                                        [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                        [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                 }
 
-                                if ((captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgImu_AcqX_AccAngles ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgImu_AcqX_GyroAcc) ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgImu_Y0X0_Angles)
+                                if ((captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Mixed6xData_200Hz ||
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz) ||
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)
                                 {
-                                    if (channelType == AnalogOutputChannelType.SensorForces)
+                                    if (channelType == AnalogOutputChannelType.Emg)
                                     {
                                         analogOutputsConfiguration.AnalogOutputs
                                             [configCounter].SensorNum = 0;
                                         analogOutputsConfiguration.AnalogOutputs
                                             [configCounter].ChannelAxis = 0;
                                         analogOutputsConfiguration.AnalogOutputs
-                                            [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                            [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                     }
                                 }
 
-                                if (captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EmgOnly)
+                                if (captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_2kHz)
                                 {
-                                    if (channelType == AnalogOutputChannelType.ImuAccel ||
-                                        channelType == AnalogOutputChannelType.ImuGyros ||
-                                        channelType == AnalogOutputChannelType.ImuAngles)
+                                    if (channelType == AnalogOutputChannelType.ImuAccelerometer ||
+                                        channelType == AnalogOutputChannelType.ImuGyroscope ||
+                                        channelType == AnalogOutputChannelType.ImuMagnetometer)
                                     {
                                         analogOutputsConfiguration.AnalogOutputs
                                             [configCounter].SensorNum = 0;
                                         analogOutputsConfiguration.AnalogOutputs
                                             [configCounter].ChannelAxis = 0;
                                         analogOutputsConfiguration.AnalogOutputs
-                                            [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                            [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                     }
                                 }
                                 break;
@@ -847,18 +847,18 @@ namespace SyvaVik.Sys.X
                         {
                             // SensorForces needs axis 0 and a sensor that is neither IMU nor
                             // LinearAndIMU.
-                            case AnalogOutputChannelType.SensorForces:
+                            case AnalogOutputChannelType.Emg:
                                 if (channelAxis == 0)
                                 {
-                                    if (_sensorType[sensorNum] == SensorMode.IMU ||
-                                        _sensorType[sensorNum] == SensorMode.LinearAndIMU)
+                                    if (_sensorType[sensorNum] == SensorMode.INERTIAL_SENSOR ||
+                                        _sensorType[sensorNum] == SensorMode.EMG_ACC_SENSOR)
                                     {
                                         analogOutputsConfiguration.AnalogOutputs
                                             [configCounter].SensorNum = 0;
                                         analogOutputsConfiguration.AnalogOutputs
                                             [configCounter].ChannelAxis = 0;
                                         analogOutputsConfiguration.AnalogOutputs
-                                            [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                            [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                     }
                                 }
                                 else
@@ -868,27 +868,27 @@ namespace SyvaVik.Sys.X
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].ChannelAxis = 0;
                                     analogOutputsConfiguration.AnalogOutputs
-                                        [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                        [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                 }
                                 break;
                             // IMU channel types need axis 0..2 on a sensor that is IMU or EMG_IMU,
                             // or any type not listed below.
-                            case AnalogOutputChannelType.ImuAccel:
-                            case AnalogOutputChannelType.ImuGyros:
-                            case AnalogOutputChannelType.ImuAngles:
+                            case AnalogOutputChannelType.ImuAccelerometer:
+                            case AnalogOutputChannelType.ImuGyroscope:
+                            case AnalogOutputChannelType.ImuMagnetometer:
                                 if (channelAxis < 3)
                                 {
-                                    if ((_sensorType[sensorNum] == SensorMode.LinearAndIMU ||
-                                          _sensorType[sensorNum] == SensorMode.EMG ||
-                                          _sensorType[sensorNum] == SensorMode.A6X) ||
-                                          _sensorType[sensorNum] == SensorMode.Linear)
+                                    if ((_sensorType[sensorNum] == SensorMode.EMG_ACC_SENSOR ||
+                                          _sensorType[sensorNum] == SensorMode.EMG_SENSOR ||
+                                          _sensorType[sensorNum] == SensorMode.FSW_SENSOR) ||
+                                          _sensorType[sensorNum] == SensorMode.ANALOG_GP_SENSOR)
                                     {
                                         analogOutputsConfiguration.AnalogOutputs
                                             [configCounter].SensorNum = 0;
                                         analogOutputsConfiguration.AnalogOutputs
                                             [configCounter].ChannelAxis = 0;
                                         analogOutputsConfiguration.AnalogOutputs
-                                            [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                            [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                     }
                                 }
                                 else
@@ -898,17 +898,17 @@ namespace SyvaVik.Sys.X
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].ChannelAxis = 0;
                                     analogOutputsConfiguration.AnalogOutputs
-                                        [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                        [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                 }
                                 break;
                             // A None slot always ends with sensor 0 and axis 0.
-                            case AnalogOutputChannelType.None:
+                            case AnalogOutputChannelType.Undefined:
                                 analogOutputsConfiguration.AnalogOutputs
                                     [configCounter].SensorNum = 0;
                                 analogOutputsConfiguration.AnalogOutputs
                                     [configCounter].ChannelAxis = 0;
                                 analogOutputsConfiguration.AnalogOutputs
-                                    [configCounter].ChannelType = AnalogOutputChannelType.None;
+                                    [configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                                 break;
                         }
                     }
@@ -918,14 +918,14 @@ namespace SyvaVik.Sys.X
                         // _enabledSensors index is never reached for such values.
                         analogOutputsConfiguration.AnalogOutputs[configCounter].SensorNum = 0;
                         analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelAxis = 0;
-                        analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelType = AnalogOutputChannelType.None;
+                        analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                     }
                 }
                 else
                 {
                     analogOutputsConfiguration.AnalogOutputs[configCounter].SensorNum = 0;
                     analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelAxis = 0;
-                    analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelType = AnalogOutputChannelType.None;
+                    analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelType = AnalogOutputChannelType.Undefined;
                 }
 
             }
@@ -949,7 +949,7 @@ namespace SyvaVik.Sys.X
                 // Every slot starts as None, so slots past the last default stay unrouted.
                 _analogOutputsConfiguration.AnalogOutputs[configCounter].SensorNum = 0;
                 _analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelAxis = 0;
-                _analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelType = AnalogOutputChannelType.None;
+                _analogOutputsConfiguration.AnalogOutputs[configCounter].ChannelType = AnalogOutputChannelType.Undefined;
             }
 
             int AOslot = 0;
@@ -962,39 +962,39 @@ namespace SyvaVik.Sys.X
                 if (_enabledSensors[sensorNumber])
                 {
                     //Introduces EMG as default
-                    if (_sensorType[sensorNumber] == SensorMode.EMG)
+                    if (_sensorType[sensorNumber] == SensorMode.EMG_SENSOR)
                     {
                         // An EMG sensor gets a force slot on axis 0 unless capture is EmgNotch.
-                        if (captureConfiguration.EMG_AcqXType != EmgAcqXType.EmgNotch)
+                        if (captureConfiguration.EMG_AcqXType != EmgAcqXType.Emg_4kHz)
                         {
                             _analogOutputsConfiguration.
                                 AnalogOutputs[AOslot].SensorNum = sensorNumber;
                             _analogOutputsConfiguration.
                                 AnalogOutputs[AOslot].ChannelAxis = 0;
                             _analogOutputsConfiguration.
-                                AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.SensorForces;
+                                AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.Emg;
                             AOslot++;
                         }
                     }
 
                     // An EMG_IMU sensor gets a force slot only in capture modes outside this list.
-                    if (_sensorType[sensorNumber] == SensorMode.EMG_IMU)
+                    if (_sensorType[sensorNumber] == SensorMode.EMG_INERTIAL_SENSOR)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_AcqX_AccGyroMagAngle &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_AcqX_AccGyroMagQuat &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_AcqX_AccAngles &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_AcqX_GyroAcc &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_Y0X0_AccGyroMag &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_Y0X0_Angles &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgClassic
-                            && captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgEnhanced)
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Mixed9xData_200Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused9xData_400Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Mixed6xData_200Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroData_500Hz
+                            && captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz)
                         {
                             _analogOutputsConfiguration.
                                 AnalogOutputs[AOslot].SensorNum = sensorNumber;
                             _analogOutputsConfiguration.
                                 AnalogOutputs[AOslot].ChannelAxis = 0;
                             _analogOutputsConfiguration.
-                                AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.SensorForces;
+                                AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.Emg;
                             AOslot++;
                         }
                     }
@@ -1010,11 +1010,11 @@ namespace SyvaVik.Sys.X
             {
                 if (_enabledSensors[sensorNumber])
                 {
-                    if (_sensorType[sensorNumber] == SensorMode.IMU)
+                    if (_sensorType[sensorNumber] == SensorMode.INERTIAL_SENSOR)
                     {
-                        if (captureConfiguration.IMU_AcqXType != ImuAcqXType.ACC_GYRO_MAG_ANGLE &&
-                            captureConfiguration.IMU_AcqXType != ImuAcqXType.ACC_GYRO_MAG_QUAT &&
-                            captureConfiguration.IMU_AcqXType != ImuAcqXType.GYRO_ACCEL_ANGLE_QUAT)
+                        if (captureConfiguration.IMU_AcqXType != ImuAcqXType.Mixed9xData_200Hz &&
+                            captureConfiguration.IMU_AcqXType != ImuAcqXType.Fused9xData_400Hz &&
+                            captureConfiguration.IMU_AcqXType != ImuAcqXType.Fused6xData_400Hz)
                         {
                             // Each of the nine assignments checks the limit on its own, so a
                             // sensor can be cut off partway through its accel, gyro and angle
@@ -1026,7 +1026,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 0;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccel;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccelerometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1036,7 +1036,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 1;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccel;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccelerometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1046,7 +1046,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 2;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccel;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccelerometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1056,7 +1056,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 0;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyros;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyroscope;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1066,7 +1066,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 1;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyros;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyroscope;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1076,7 +1076,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 2;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyros;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyroscope;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1086,7 +1086,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 0;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAngles;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuMagnetometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1096,7 +1096,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 1;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAngles;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuMagnetometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1106,7 +1106,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 2;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAngles;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuMagnetometer;
                                 AOslot++;
                             }
                         }
@@ -1114,14 +1114,14 @@ namespace SyvaVik.Sys.X
                     // EMG_IMU gets the same nine IMU slots. The excluded modes differ from the
                     // force pass: EmgOnly is excluded here, while the accel-angles, gyro-accel and
                     // Y0X0 angle modes are allowed.
-                    if (_sensorType[sensorNumber] == SensorMode.EMG_IMU)
+                    if (_sensorType[sensorNumber] == SensorMode.EMG_INERTIAL_SENSOR)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_AcqX_AccGyroMagAngle &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_AcqX_AccGyroMagQuat &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgImu_Y0X0_AccGyroMag &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgEnhanced &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgOnly && 
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EmgClassic)
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Mixed9xData_200Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused9xData_400Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz && 
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroData_500Hz)
                         {
                             if (AOslot < 40)
                             {
@@ -1130,7 +1130,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 0;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccel;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccelerometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1140,7 +1140,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 1;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccel;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccelerometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1150,7 +1150,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 2;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccel;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAccelerometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1160,7 +1160,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 0;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyros;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyroscope;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1170,7 +1170,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 1;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyros;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyroscope;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1180,7 +1180,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 2;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyros;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuGyroscope;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1190,7 +1190,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 0;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAngles;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuMagnetometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1200,7 +1200,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 1;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAngles;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuMagnetometer;
                                 AOslot++;
                             }
                             if (AOslot < 40)
@@ -1210,7 +1210,7 @@ namespace SyvaVik.Sys.X
                                 _analogOutputsConfiguration.
                                     AnalogOutputs[AOslot].ChannelAxis = 2;
                                 _analogOutputsConfiguration.
-                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuAngles;
+                                    AnalogOutputs[AOslot].ChannelType = AnalogOutputChannelType.ImuMagnetometer;
                                 AOslot++;
                             }
                         }

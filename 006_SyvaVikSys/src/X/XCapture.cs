@@ -44,7 +44,7 @@ namespace SyvaVik.Sys.X
         /// <param name="samplingRate"></param>
         public void StartFromSensorADC(DataAvailableEventPeriod dataAvailableEventPeriod, SamplingRate samplingRate)
         {
-            if (_device.IsActionAllowed(DeviceAction.StartCaptureFromSensorADC))
+            if (_device.IsActionAllowed(DeviceAction.StartCapturing))
             {
                 // Both transfers are stopped before the start command so neither keeps running
                 // into the new capture. This happens even if the start then fails.
@@ -60,7 +60,7 @@ namespace SyvaVik.Sys.X
                 var deviceError = _device.SendCommand(233, ref bff);
                 if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartCaptureFromSensorADCFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, deviceError);
                 }
 
                 _device._sensor.GetEnabledSensors(_enabledSensors);
@@ -78,11 +78,11 @@ namespace SyvaVik.Sys.X
                 // State changes only after both the start command and the transfer succeed. If
                 // either throws, State keeps its old value even though both transfers were already
                 // stopped above.
-                _device.State = DeviceState.CapturingDataFromSensorADC;
+                _device.State = DeviceState.Capturing;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.StartCaptureFromSensorADCFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -91,7 +91,7 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void StopFromSensorADC()
         {
-            if (_device.IsActionAllowed(DeviceAction.StopCaptureFromSensorADC))
+            if (_device.IsActionAllowed(DeviceAction.StopCapturing))
             {
                 // This stops only the host-side live transfer and sends no device command. State
                 // returns to Idle whatever the device does.
@@ -100,7 +100,7 @@ namespace SyvaVik.Sys.X
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.StopCaptureFromSensorADCFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -111,7 +111,7 @@ namespace SyvaVik.Sys.X
         /// <param name="outputRate"></param>
         public void StartFromSensorMemory(int trialId, SamplingRate outputRate)
         {
-            if (_device.IsActionAllowed(DeviceAction.StartAcquisitionFromSensorMem))
+            if (_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
             {
                 _device.DataTransfer.Stop();
                 _device.SensorMemoryDataTransfer.Stop();
@@ -126,7 +126,7 @@ namespace SyvaVik.Sys.X
                 var deviceError = _device.SendCommand(233, ref bff);
                 if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ErrorStartingCaptureFromSensors, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCaptureDataTransfer, deviceError);
                 }
 
                 // The external event level and insole gyroscope range come from the stored
@@ -135,12 +135,12 @@ namespace SyvaVik.Sys.X
 
                 // When this throws, the start command has already reached the device, but State is
                 // left unchanged.
-                if (error != DeviceError.Success) throw new DaqDeviceException(DaqDeviceExceptionType.libStartReadingSensor, error);
-                _device.State = DeviceState.CapturingDataFromSensorMemory;
+                if (error != DeviceError.Success) throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, error);
+                _device.State = DeviceState.ReadingSensorMemory;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.StartReadingSensorMemoryFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -151,7 +151,7 @@ namespace SyvaVik.Sys.X
         /// <param name="isFromRestartCall"></param>
         public void StopFromSensorMemory(bool isFromRestartCall)
         {
-            if (_device.IsActionAllowed(DeviceAction.StopAcquisitionFromSensorMem))
+            if (_device.IsActionAllowed(DeviceAction.StopReadingSensorMemory))
             {
                 // Only the sensor memory transfer is stopped here. The live DataTransfer is not
                 // touched.
@@ -160,7 +160,7 @@ namespace SyvaVik.Sys.X
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.StopReadingSensorMemoryFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -178,7 +178,7 @@ namespace SyvaVik.Sys.X
                 // Configuration() still use the previous settings.
                 var error = SendConfiguration(captureConfiguration);
 
-                if (error != DeviceError.Success) throw new DaqDeviceException(DaqDeviceExceptionType.ConfigureCaptureFailed, error);
+                if (error != DeviceError.Success) throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, error);
 
                 // Members are copied one by one rather than keeping the caller's object, so later
                 // edits to the caller's instance have no effect. A property added to
@@ -245,7 +245,7 @@ namespace SyvaVik.Sys.X
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.ConfigureCaptureFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -300,7 +300,7 @@ namespace SyvaVik.Sys.X
                 }
                 return capconf;
             }
-            else throw new DaqDeviceException(DaqDeviceExceptionType.GetCaptureConfigurationFailed, DeviceError.ActionNotAllowed);
+            else throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -308,16 +308,16 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void TurnInternalTrigger_OFF()
         {
-            if (_device.IsActionAllowed(DeviceAction.TurnInternalTriggerOffAndOn))
+            if (_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
             {
                 // A null buffer means the command carries no payload.
                 byte[] bff = null;
 
                 var eResult = _device.SendCommand(216, ref bff);
                 if (eResult != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.TurnTriggerOffOnError, eResult);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, eResult);
             }
-            else throw new DaqDeviceException(DaqDeviceExceptionType.TurnTriggerOffOnError, DeviceError.ActionNotAllowed);
+            else throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -325,15 +325,15 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void TurnInternalTrigger_ON()
         {
-            if (_device.IsActionAllowed(DeviceAction.TurnInternalTriggerOffAndOn))
+            if (_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
             {
                 byte[] bff = null;
 
                 var eResult = _device.SendCommand(215, ref bff);
                 if (eResult != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.TurnTriggerOnError, eResult);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, eResult);
             }
-            else throw new DaqDeviceException(DaqDeviceExceptionType.TurnTriggerOnError, DeviceError.ActionNotAllowed);
+            else throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -378,20 +378,20 @@ namespace SyvaVik.Sys.X
             }
             // The settings from here on apply whatever the value of _deviceReq.
             _captureConfiguration.ExternalEventActiveLevel = 1;
-            _captureConfiguration.FootSwProtocol = FootSwProtocol.IpositionLab;
+            _captureConfiguration.FootSwProtocol = FootSwProtocol.FullFoot;
 
-            _captureConfiguration.IMU_AcqXType = ImuAcqXType.ax_NoImu;
-            _captureConfiguration.EMG_AcqXType = EmgAcqXType.ax_NoEmg;
-            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.ux_NoEmgImu;
+            _captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
 
-            _captureConfiguration.IMU_AcqPType = ImuAcqPType.p_NoImu;
-            _captureConfiguration.EMG_AcqPType = EmgAcqPType.pE_NoEmg;
+            _captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
+            _captureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
 
-            _captureConfiguration.IMU_AcqBType = ImuAcqBType.bAndroid1Imu;
-            _captureConfiguration.EMG_AcqBType = EmgAcqBType.bAndroid1Emg;
-            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.iT_2025;
-            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.rAndroidNoImu;
-            _captureConfiguration.Analog_AcqType = AnalogAcqType.aT1Mini_4ch;
+            _captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqBType = EmgAcqBType.Emg_1kHz;
+            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.Insole_100Hz;
+            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _captureConfiguration.Analog_AcqType = AnalogAcqType.Analog_2kHz;
 
             _captureConfiguration.FootSwATransducerEnabled.T_A = true;
             _captureConfiguration.FootSwATransducerEnabled.T_1 = true;
@@ -412,12 +412,12 @@ namespace SyvaVik.Sys.X
             _captureConfiguration.FootSwBTransducerThreshold.T_1 = 20;
             _captureConfiguration.FootSwBTransducerThreshold.T_5 = 20;
             _captureConfiguration.FootSwBTransducerThreshold.T_T = 20;
-            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.TriX_IP;
+            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.BT_PROTOCOL;
 
-            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale._4_g;
-            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale._1000dps;
-            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.tmAD7363;
-            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale._5V;
+            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.g_4;
+            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.dps_2000;
+            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.NoTrigger;
+            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.volt_5;
             _captureConfiguration.Analog_ChannelDelay_ms = 0;
 
             //We are not using insole or analog but if the configuration is not complete (no enable channels) the hardware will report error

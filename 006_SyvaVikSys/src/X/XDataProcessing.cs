@@ -724,7 +724,7 @@ namespace SyvaVik.Sys.X
                 // The mode is read from the transfer object on every call, so a slot's mode
                 // applies per block. Slots in other modes keep whatever table entries they last
                 // had.
-                if ((_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawEventBased) || (_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawAndEventBased))
+                if ((_dataTransfer._sensorType[cnum] == SensorMode.INERTIAL_SENSOR) || (_dataTransfer._sensorType[cnum] == SensorMode.EMG_INERTIAL_SENSOR))
                 {
                     bool firstValueFoundTrue = false; // cambio per avere previsione lineare dell'interpolazione
                     int currIndx = 0;
@@ -862,7 +862,7 @@ namespace SyvaVik.Sys.X
         {
             for (int cnum = 0; cnum < 18; cnum++)
             {
-                if ((_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawEventBased) || (_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawAndEventBased))
+                if ((_dataTransfer._sensorType[cnum] == SensorMode.INERTIAL_SENSOR) || (_dataTransfer._sensorType[cnum] == SensorMode.EMG_INERTIAL_SENSOR))
                 {
                     bool lastValueFoundTrue = false; // cambio per avere previsione lineare dell'interpolazione
                     // When ScanNumber is 0, the start index is -1 and the loop is skipped, so the
@@ -995,7 +995,7 @@ namespace SyvaVik.Sys.X
         {
             for (int cnum = 0; cnum < 18; cnum++)
             {
-                if ((_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawEventBased) || (_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawAndEventBased))
+                if ((_dataTransfer._sensorType[cnum] == SensorMode.INERTIAL_SENSOR) || (_dataTransfer._sensorType[cnum] == SensorMode.EMG_INERTIAL_SENSOR))
                 {
                     bool firstValueFoundTrue = false; // cambio per avere previsione lineare dell'interpolazione
                     int currIndx = 0;
@@ -1118,7 +1118,7 @@ namespace SyvaVik.Sys.X
         {
             for (int cnum = 0; cnum < 18; cnum++)
             {
-                if ((_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawEventBased) || (_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawAndEventBased))
+                if ((_dataTransfer._sensorType[cnum] == SensorMode.INERTIAL_SENSOR) || (_dataTransfer._sensorType[cnum] == SensorMode.EMG_INERTIAL_SENSOR))
                 {
                     bool lastValueFoundTrue = false; // cambio per avere previsione lineare dell'interpolazione
                     int currIndx = _procBuffScanNumber2 - 1;
@@ -1245,7 +1245,7 @@ namespace SyvaVik.Sys.X
         {
             for (int cnum = 0; cnum < 18; cnum++)
             {
-                if ((_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawEventBased) || (_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawAndEventBased))
+                if ((_dataTransfer._sensorType[cnum] == SensorMode.INERTIAL_SENSOR) || (_dataTransfer._sensorType[cnum] == SensorMode.EMG_INERTIAL_SENSOR))
                 {
                     for (int cx = 0; cx < 3; cx++)
                     {
@@ -1341,7 +1341,7 @@ namespace SyvaVik.Sys.X
         {
             for (int cnum = 0; cnum < 18; cnum++)
             {
-                if ((_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawEventBased) || (_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawAndEventBased))
+                if ((_dataTransfer._sensorType[cnum] == SensorMode.INERTIAL_SENSOR) || (_dataTransfer._sensorType[cnum] == SensorMode.EMG_INERTIAL_SENSOR))
                 {
                     for (int cx = 0; cx < 3; cx++)
                     {
@@ -1427,7 +1427,7 @@ namespace SyvaVik.Sys.X
         {
             for (int cnum = 0; cnum < 18; cnum++)
             {
-                if ((_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawEventBased) || (_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawAndEventBased))
+                if ((_dataTransfer._sensorType[cnum] == SensorMode.INERTIAL_SENSOR) || (_dataTransfer._sensorType[cnum] == SensorMode.EMG_INERTIAL_SENSOR))
                 {
                     for (int cx = 0; cx < 3; cx++)
                     {
@@ -1549,7 +1549,7 @@ namespace SyvaVik.Sys.X
         {
             for (int cnum = 0; cnum < 18; cnum++)
             {
-                if ((_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawEventBased) || (_dataTransfer._sensorType[cnum] == SensorMode.SensorModeRawAndEventBased))
+                if ((_dataTransfer._sensorType[cnum] == SensorMode.INERTIAL_SENSOR) || (_dataTransfer._sensorType[cnum] == SensorMode.EMG_INERTIAL_SENSOR))
                 {
                     for (int cx = 0; cx < 3; cx++)
                     {

@@ -398,7 +398,7 @@ namespace SyvaVik.Sys.X
                                 {
                                     // For protocols other than Insole3d, all 18 slots decode as
                                     // ordinary sensors.
-                                    if (_insoleRfProtocol != Definitions.InsoleRfProtocol.Insole3d)
+                                    if (_insoleRfProtocol != Common.Definitions.InsoleRfProtocol.PROPRIETARY_PROTOCOL)
                                     {
                                         for (int i = 0; i < 18; i++)
                                         {
@@ -414,7 +414,7 @@ namespace SyvaVik.Sys.X
                                         // its slot, and a disabled side falls back to it.
                                         switch (_insoleRfAcqType)
                                         {
-                                            case InsoleRfAcqType.Emg:
+                                            case InsoleRfAcqType.Insole_100Hz:
                                                 for (int i = 0; i < 14; i++)
                                                 {
                                                     if (_enabledSensor[i])
@@ -431,7 +431,7 @@ namespace SyvaVik.Sys.X
                                                 else { if (_enabledSensor[(int)Sensor.S18]) DecodeSensorData((int)Sensor.S18, isSensorValidPackets); }
                                                 break;
 
-                                            case InsoleRfAcqType.ImuRaw_EmgImu:
+                                            case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
                                                 for (int i = 0; i < 14; i++)
                                                 {
                                                     if (_enabledSensor[i])
@@ -450,7 +450,7 @@ namespace SyvaVik.Sys.X
                                                 else { if (_enabledSensor[(int)Sensor.S18]) DecodeSensorData((int)Sensor.S18, isSensorValidPackets); }
                                                 break;
 
-                                            case InsoleRfAcqType.ImuFused:
+                                            case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
                                                 for (int i = 0; i < 14; i++)
                                                 {
                                                     if (_enabledSensor[i])
@@ -466,7 +466,7 @@ namespace SyvaVik.Sys.X
                                                 else { if (_enabledSensor[(int)Sensor.S18]) DecodeSensorData((int)Sensor.S18, isSensorValidPackets); }
                                                 break;
 
-                                            case InsoleRfAcqType.ImuRaw:
+                                            case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                                                 for (int i = 0; i < 14; i++)
                                                 {
                                                     if (_enabledSensor[i])
@@ -482,7 +482,7 @@ namespace SyvaVik.Sys.X
                                                 else { if (_enabledSensor[(int)Sensor.S18]) DecodeSensorData((int)Sensor.S18, isSensorValidPackets); }
                                                 break;
 
-                                            case InsoleRfAcqType.heartRateOnly:
+                                            case InsoleRfAcqType.InsoleHighRes_100Hz:
                                                 for (int i = 0; i < 14; i++)
                                                 {
                                                     if (_enabledSensor[i])
@@ -682,13 +682,13 @@ namespace SyvaVik.Sys.X
         {
             switch (_sensorType[sensor])
             {
-                case SensorMode.EMG:          
+                case SensorMode.EMG_SENSOR:          
                     EmgSensorDataPacketDecoder(sensor, _samplesNumber, isValidPackets[sensor], true, ref _emgSamples, ref _sensorStates);
                     break;
-                case SensorMode.EMG_IMU:             
+                case SensorMode.EMG_INERTIAL_SENSOR:             
                     EmgImuSensorDataPacketDecoder(sensor, _samplesNumber, isValidPackets[sensor], true, ref _emgSamples, ref _accelerometerSamples, ref _gyroscopeSamples, ref _magnetometerSamples, ref _imuSamples, ref _imuSampleChecked, ref _sensorStates, ref _reserved_A);
                     break;
-                case SensorMode.IMU:              
+                case SensorMode.INERTIAL_SENSOR:              
                     ImuSensorDataPacketDecoder(sensor, _samplesNumber, isValidPackets[sensor], true, ref _accelerometerSamples, ref _gyroscopeSamples, ref _magnetometerSamples, ref _imuSamples, ref _imuSampleChecked, ref _sensorStates, ref _reserved_A);
                     break;
             }
@@ -701,13 +701,13 @@ namespace SyvaVik.Sys.X
         {
             switch (_sensorType[sensor])
             {
-                case SensorMode.EMG:  
+                case SensorMode.EMG_SENSOR:  
                     EmgSensorDataPacketDecoder(sensor, sampleNumber, isValidPacket, duplicateLastValue, ref emgSamples, ref sensorStates);
                     break;
-                case SensorMode.EMG_IMU:                  
+                case SensorMode.EMG_INERTIAL_SENSOR:                  
                     EmgImuSensorDataPacketDecoder(sensor, sampleNumber, isValidPacket, duplicateLastValue, ref emgSamples, ref accelerometerSamples, ref gyroscopeSamples, ref magnetometerSamples, ref imuSamples, ref imuSamplesChecked, ref sensorStates, ref reserved_A);
                     break;
-                case SensorMode.IMU:              
+                case SensorMode.INERTIAL_SENSOR:              
                     ImuSensorDataPacketDecoder(sensor, sampleNumber, isValidPacket, duplicateLastValue, ref accelerometerSamples, ref gyroscopeSamples, ref magnetometerSamples, ref imuSamples, ref imuSamplesChecked, ref sensorStates, ref reserved_A);
                     break;
             }

@@ -1,6 +1,5 @@
 using System;
 using SyvaVik.Common.Definitions;
-using SyvaVik.Common.Com;
 using CyUSB;
 
 namespace SyvaVik.Sys.X
@@ -509,7 +508,7 @@ namespace SyvaVik.Sys.X
                 // Without the extended insole protocol, all 18 slots are treated as ordinary
                 // sensors. With it, slots 14-17 are shared: each goes to the insole decoder when
                 // its insole is enabled, and to DecodeSensorData otherwise.
-                if (_insoleRfProtocol != InsoleRfProtocol.Extended)
+                if (_insoleRfProtocol != InsoleRfProtocol.PROPRIETARY_PROTOCOL)
                 {
                     for (int sensorCounter = 0; sensorCounter < 18; sensorCounter++)
                     {
@@ -523,7 +522,7 @@ namespace SyvaVik.Sys.X
                 {
                     switch (_insoleRfAcqType)
                     {
-                        case InsoleRfAcqType.Raw_AddImuRaw:
+                        case InsoleRfAcqType.Insole_100Hz:
                             {
                                 for (int sensorCounter = 0; sensorCounter < 14; sensorCounter++)
                                 {
@@ -570,7 +569,7 @@ namespace SyvaVik.Sys.X
                             }
                             break;
 
-                        case InsoleRfAcqType.Hr_AddImuMixed:
+                        case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
                             {
                                 for (int sensorCounter = 0; sensorCounter < 14; sensorCounter++)
                                 {
@@ -630,7 +629,7 @@ namespace SyvaVik.Sys.X
                             }
                             break;
 
-                        case InsoleRfAcqType.Hr_AddImuFused:
+                        case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
                             {
                                 for (int sensorCounter = 0; sensorCounter < 14; sensorCounter++)
                                 {
@@ -690,7 +689,7 @@ namespace SyvaVik.Sys.X
                             }
                             break;
 
-                        case InsoleRfAcqType.Hr_AddImuRaw:
+                        case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                             {
                                 for (int sensorCounter = 0; sensorCounter < 14; sensorCounter++)
                                 {
@@ -750,7 +749,7 @@ namespace SyvaVik.Sys.X
                             }
                             break;
 
-                        case InsoleRfAcqType.Hr:
+                        case InsoleRfAcqType.InsoleHighRes_100Hz:
                             {
                                 for (int sensorCounter = 0; sensorCounter < 14; sensorCounter++)
                                 {

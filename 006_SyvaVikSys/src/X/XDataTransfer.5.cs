@@ -1,13 +1,9 @@
 using System;
 using System.Linq;
 using System.Windows;
-using WelvoRo.DaqSys;
 using SyvaVik.Common;
-using SyvaVik.Sys.X.Emd;
-using SyvaVik.Sys.X.Emg;
 
 using SysDef =  SyvaVik.Sys.X.Definitions.XConstant;
-using NationalInstruments.DAQmx;
 
 namespace SyvaVik.Sys.X
 {
@@ -585,28 +581,28 @@ namespace SyvaVik.Sys.X
 
             switch (_emgAcqType)
             {
-                case SyvaVik.Common.Definitions.EmgAcqXType.Raw:
+                case SyvaVik.Common.Definitions.EmgAcqXType.Emg_2kHz:
                     if (isValidPacket == true)
                     {
-                        // Buffer words 3 to 22 hold the 20 samples of one packet. emgSamples must
-                        // have room for startSampleNumber through startSampleNumber + 19.
-                        for (int j = 0; j < 20; j++)
+                        // Buffer words 3 to 22 hold the 20 samples of one packet. They are spread
+                        // over the _scanPerDevicePacket scans of the output rate.
+                        for (int j = 0; j < _scanPerDevicePacket; j++)
                         {
                             // Raw words are offset binary: subtracting 32768 centers them on zero
                             // before scaling to microvolts. 32768 gives 0, and 65535 gives 32767
                             // units.
-                            emgSamples[sensor, startSampleNumber + counter] = (float)((_sensorPacketBuffer[sensor, 3 + counter] - 32768) * SysDef.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT);
+                            emgSamples[sensor, startSampleNumber + counter] = (float)((_sensorPacketBuffer[sensor, 3 + counter * 20 / _scanPerDevicePacket] - 32768) * SysDef.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT);
                             counter++;
                         }
 
                     }
                     else
                     {
-                        // For an invalid packet, the 20 output samples are filled with one
+                        // For an invalid packet, the output samples are filled with one
                         // constant value so that the sample count stays aligned.
                         if (duplicateLastValue == true)
                         {
-                            for (int j = 0; j < 20; j++)
+                            for (int j = 0; j < _scanPerDevicePacket; j++)
                             {
                                 // Word 22 is the last sample slot of the buffer.
                                 emgSamples[sensor, startSampleNumber + counter] = (float)((_sensorPacketBuffer[sensor, 22] - 32768) * SysDef.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT);
@@ -615,7 +611,7 @@ namespace SyvaVik.Sys.X
                         }
                         else
                         {
-                            for (int j = 0; j < 20; j++)
+                            for (int j = 0; j < _scanPerDevicePacket; j++)
                             {
                                 // Word 3 is the first sample slot of the buffer.
                                 emgSamples[sensor, startSampleNumber + counter] = (float)((_sensorPacketBuffer[sensor, 3] - 32768) * SysDef.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT);
@@ -627,7 +623,7 @@ namespace SyvaVik.Sys.X
 
                     break;
 
-                case SyvaVik.Common.Definitions.EmgAcqXType.Filtered:
+                case SyvaVik.Common.Definitions.EmgAcqXType.Emg_4kHz:
                     // Filtered mode writes no samples here; those emgSamples entries are left as
                     // they were.
                     break;

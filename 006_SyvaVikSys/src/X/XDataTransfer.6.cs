@@ -1,6 +1,5 @@
 using System;
 
-using WelvoRo.DaqSys;
 
 using SyvaVik.Common;
 using SyvaVik.Common.Definitions;
@@ -49,18 +48,18 @@ namespace SyvaVik.Sys.X
                 // in 9-14, sample 3 in 15-20, sample 4 in 23-28 and magnetometer 2 in 29-31. Words
                 // 21 and 22 are not read here. imuSamples and imuSampleChecked are not touched in
                 // this mode.
-                case ImuAcqXType.OriginalImus_X3SlowRawData:
+                case ImuAcqXType.RawAccGyroMagData_400Hz:
                     switch (_samplingRate)
                     {
                         // At ODR400 nothing is written in this mode. The sample arrays keep
                         // whatever they already held at these slots, and only the status update at
                         // the end runs. Any rate without a case here behaves the same way.
-                        case SamplingRate.ODR400:
+                        case SamplingRate.Hz_500:
                             break;
 
                         // At ODR200 a packet covers 20 slots. The four samples go to slots 0, 5,
                         // 10 and 15, each followed by four filler slots.
-                        case SamplingRate.ODR200:
+                        case SamplingRate.Hz_1000:
                             //1st Sample
                             if (isValidPacket)
                             {
@@ -425,7 +424,7 @@ namespace SyvaVik.Sys.X
                         // At ODR100 the four samples fill four consecutive slots with no filler
                         // between them. The magnetometer below alternates reading and filler over
                         // the same four slots.
-                        case SamplingRate.ODR100:
+                        case SamplingRate.Hz_400:
                             //1st Sample
                             if (isValidPacket)
                             {
@@ -665,18 +664,18 @@ namespace SyvaVik.Sys.X
                 // The magnetometer and quaternion arrays are not written. The last sample, and the
                 // duplicate source with it, start at word 24, one word later than in
                 // OriginalImus_X3SlowRawData.
-                case ImuAcqXType.OriginalImus_X3FastRawData:
+                case ImuAcqXType.RawAccGyroData_500Hz:
                     switch (_samplingRate)
                     {
                         // At ODR400 nothing is written in this mode. Only the status update at the
                         // end runs.
-                        case SamplingRate.ODR400:
+                        case SamplingRate.Hz_500:
                             break;
 
                         // At ODR200 a packet covers 20 slots. The five samples go to slots 0, 4,
                         // 8, 12 and 16, each followed by three filler slots. Example with
                         // startSampleNumber 100: samples land at 100, 104, 108, 112 and 116.
-                        case SamplingRate.ODR200:
+                        case SamplingRate.Hz_1000:
                             //1st Sample
                             if (isValidPacket)
                             {
@@ -997,7 +996,7 @@ namespace SyvaVik.Sys.X
 
                         // ODR125 is decoded only in this mode. The five samples fill five
                         // consecutive slots with no filler, so a packet covers 5 slots.
-                        case SamplingRate.ODR125:
+                        case SamplingRate.Hz_4000:
                             //1st Sample
                             if (isValidPacket)
                             {
@@ -1220,19 +1219,19 @@ namespace SyvaVik.Sys.X
                 // in words 0-7, 8-15, 16-23 and 24-31. Each component is a pair of 16-bit words,
                 // in x, y, z, w order. Only imuSamples and imuSampleChecked are written; the
                 // accelerometer, gyroscope and magnetometer arrays are left as they were.
-                case ImuAcqXType.CurrentImus_X5_QuaternionsHires:
-                case ImuAcqXType.CurrentImus_X6_QuaternionsHires:
+                case ImuAcqXType.Fused6xData_400Hz:
+                case ImuAcqXType.Fused9xData_400Hz:
                     switch (_samplingRate)
                     {
                         // At ODR400 nothing is written and imuSampleChecked keeps its previous
                         // value.
-                        case SamplingRate.ODR400:
+                        case SamplingRate.Hz_500:
                             break;
 
                         // At ODR200 each of the four quaternions is held for five slots (0-4, 5-9,
                         // 10-14 and 15-19) instead of being followed by filler. Quaternion slots
                         // therefore always hold a real value, never 100000.
-                        case SamplingRate.ODR200:
+                        case SamplingRate.Hz_1000:
                             if (isValidPacket)
                             {
                                 // Each quaternion component spans two 16-bit words, high word
@@ -1573,7 +1572,7 @@ namespace SyvaVik.Sys.X
 
                         // At ODR100 each quaternion takes one slot, so a packet covers four slots
                         // with no repeats.
-                        case SamplingRate.ODR100:
+                        case SamplingRate.Hz_400:
                             if (isValidPacket)
                             {
                                 int_32 = (int)_sensorPacketBuffer[sensor, 0];
@@ -1861,19 +1860,19 @@ namespace SyvaVik.Sys.X
                 // gyroscope sample 2 in 23-28 and the magnetometer in 29-31. Word 22 is not read.
                 // All four output streams are written, each starting again at slot 0 of this
                 // packet.
-                case ImuAcqXType.CurrentImus_X4_Quaternions_All:
-                case ImuAcqXType.CurrentImus_X5_Quaternions_All:
+                case ImuAcqXType.Mixed6xData_200Hz:
+                case ImuAcqXType.Mixed9xData_200Hz:
                     switch (_samplingRate)
                     {
                         // At ODR400 nothing is written in these types. Only the status update at
                         // the end runs.
-                        case SamplingRate.ODR400:
+                        case SamplingRate.Hz_500:
                             break;
 
                         // At ODR200 every stream covers 20 slots. Two accelerometer and gyroscope
                         // samples sit at slots 0 and 10, one magnetometer reading at slot 0, and
                         // two quaternions are held for ten slots each.
-                        case SamplingRate.ODR200:
+                        case SamplingRate.Hz_1000:
                             if (isValidPacket)
                             {
                                 accelerometerSamples[sensor, 0, startSampleNumber + i] = (float)(((_sensorPacketBuffer[sensor, 0]) - 32768) * _imuAccelerometerADCunitToG[sensor]);
@@ -2144,7 +2143,7 @@ namespace SyvaVik.Sys.X
 
                         // At ODR100 the accelerometer and gyroscope take slots 0 and 2 with filler
                         // at 1 and 3, and the two quaternions take two slots each (0-1 and 2-3).
-                        case SamplingRate.ODR100:
+                        case SamplingRate.Hz_400:
                             if (isValidPacket)
                             {
                                 accelerometerSamples[sensor, 0, startSampleNumber + i] = (float)(((_sensorPacketBuffer[sensor, 0]) - 32768) * _imuAccelerometerADCunitToG[sensor]);
@@ -2411,7 +2410,7 @@ namespace SyvaVik.Sys.X
                         // and gyroscope samples go into two consecutive slots with no filler. The
                         // magnetometer reading goes to slot 0 with filler at slot 1, and each
                         // quaternion takes one slot.
-                        case SamplingRate.ODR50:
+                        case SamplingRate.Hz_200:
                             if (isValidPacket)
                             {
                                 // Slot 0 gets the first raw sample. On a lost packet it is

@@ -35,10 +35,10 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 			switch (_emgImuAcqType)
 			{
 			// For this type only the 512 rate is decoded. At any other rate nothing is written.
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqDataPacketType:
+			case Common.Definitions.EmgImuAcqXType.Emg_2kHz:
 				switch (_samplingRate)
 				{
-				case Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_1000:
 					if (isValidPacket)
 					{
 						for (int t = 0; t < 20; t++)
@@ -81,10 +81,10 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 				}
 				break;
 			// This mode adds one inertial and magnetometer sample to each 20-sample EMG packet.
-			case Common.Definitions.EmgImuAcqXType.eEmgAcsp020512LpAccelValueHp:
+			case Common.Definitions.EmgImuAcqXType.Emg_4kHz:
 				switch (_samplingRate)
 				{
-				case Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_1000:
 					if (isValidPacket)
 					{
 						for (int t = 0; t < 20; t++)
@@ -154,10 +154,10 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 				}
 				break;
 			// This mode adds two inertial samples to each EMG packet but no magnetometer values.
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqLpAccelValueHp:
+			case Common.Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
 				switch (_samplingRate)
 				{
-				case Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_1000:
 					if (isValidPacket)
 					{
 						for (int t = 0; t < 20; t++)
@@ -264,10 +264,10 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 				}
 				break;
 			// This mode adds one orientation quaternion to each EMG packet.
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqHiResAccelNormQuatLpAccelValueHp:
+			case Common.Definitions.EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
 				switch (_samplingRate)
 				{
-				case Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_1000:
 					if (isValidPacket)
 					{
 						for (int t = 0; t < 20; t++)
@@ -364,10 +364,10 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 			// At the 512 rate this mode writes four inertial samples at slots 0, 5, 10 and 15,
 			// each followed by 4 placeholders (4 × 5 = 20). Magnetometer values go at slots 0 and
 			// 10.
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqLpAccelValueLocalRead:
+			case Common.Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
 				switch (_samplingRate)
 				{
-				case Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_1000:
 					if (isValidPacket)
 					{
 						// The valid layout is accelerometer and gyroscope in words 0–5,
@@ -586,7 +586,7 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 					break;
 				// At the 400 rate the same four inertial samples fill four consecutive slots with
 				// no placeholders between them.
-				case Common.Definitions.SamplingRate.eImu0400LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_400:
 					if (isValidPacket)
 					{
 						accelerometerSamples[sensor, 0, startSampleNumber + ibuffer] = (float)(((int)_sensorPacketBuffer[sensor, 0] - 32768) * _imuAccelerometerADCunitToG[sensor]);
@@ -742,14 +742,14 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 				break;
 			// This mode has five groups of six words: accelerometer x, y, z, then gyroscope x, y,
 			// z.
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqLpAccelHiResAccelGyroLocalRead:
+			case Common.Definitions.EmgImuAcqXType.RawAccGyroData_500Hz:
 				switch (_samplingRate)
 				{
-				case Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile:
-				case Common.Definitions.SamplingRate.eImu0500LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_1000:
+				case Common.Definitions.SamplingRate.Hz_4000:
 					// At 512 each group is followed by 3 placeholders, giving 5 × 4 = 20 slots. At
 					// 500 there are none, giving 5 consecutive slots.
-					int inertialFillCount = (_samplingRate == Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile) ? 3 : 0;
+					int inertialFillCount = (_samplingRate == Common.Definitions.SamplingRate.Hz_1000) ? 3 : 0;
 
 					for (int group = 0; group < 5; group++)
 					{
@@ -799,15 +799,15 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 				break;
 
 			// This mode has four quaternions of eight words each, at words 0, 8, 16 and 24.
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqDiagAccelNormQuatAccelGyroMag0512LoadProfile:
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqDiagAccelNormQuatAccelGyroMag0512LocalRead:
+			case Common.Definitions.EmgImuAcqXType.Fused6xData_400Hz:
+			case Common.Definitions.EmgImuAcqXType.Fused9xData_400Hz:
 				switch (_samplingRate)
 				{
-				case Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile:
-				case Common.Definitions.SamplingRate.eImu0400LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_1000:
+				case Common.Definitions.SamplingRate.Hz_400:
 					// At 512 each quaternion fills 5 slots (4 × 5 = 20). At 400 each fills 1 slot
 					// (4 slots in total).
-					int quaternionSampleCount = (_samplingRate == Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile) ? 5 : 1;
+					int quaternionSampleCount = (_samplingRate == Common.Definitions.SamplingRate.Hz_1000) ? 5 : 1;
 
 					for (int group = 0; group < 4; group++)
 					{
@@ -868,26 +868,26 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 					break;
 				}
 				break;
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqDiagAccelAccelGyroMag0512LoadProfile:
-			case Common.Definitions.EmgImuAcqXType.eEmgAcqDiagAccelAccelGyroMag0512LocalRead:
+			case Common.Definitions.EmgImuAcqXType.RawAccGyroMagData_400Hz:
+			case Common.Definitions.EmgImuAcqXType.Mixed9xData_200Hz:
 				switch (_samplingRate)
 				{
-				case Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile:
-				case Common.Definitions.SamplingRate.eImu0400LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_1000:
+				case Common.Definitions.SamplingRate.Hz_400:
 				// The counts below set how many slots each part of the packet covers at each rate.
-				case Common.Definitions.SamplingRate.eImu0200LoadProfile:
+				case Common.Definitions.SamplingRate.Hz_200:
 					int imuFillCount;
 					int magnetometerFillCount;
 					int orientationSampleCount;
 					// At 512 the inertial values take 2 × (1 + 9) = 20 slots, the magnetometer 1 +
 					// 19 = 20 slots and the orientation 2 × 10 = 20 slots.
-					if (_samplingRate == Common.Definitions.SamplingRate.eEmgAcq0512LoadProfile)
+					if (_samplingRate == Common.Definitions.SamplingRate.Hz_1000)
 					{
 						imuFillCount = 9;
 						magnetometerFillCount = 19;
 						orientationSampleCount = 10;
 					}
-					else if (_samplingRate == Common.Definitions.SamplingRate.eImu0400LoadProfile)
+					else if (_samplingRate == Common.Definitions.SamplingRate.Hz_400)
 					{
 						// At 400 the inertial values take 2 × (1 + 1) = 4 slots and the
 						// orientation 2 × 2 = 4 slots.

@@ -19,27 +19,27 @@ namespace SyvaVik.Sys.X
             //Remote Control Decoder
             switch (_samplingRate)
             {
-                case SamplingRate._32k:
+                case SamplingRate.Hz_500:
                     for (int c = 0; c < 40; c++)
                         remoteControlEvents[startSampleNumber + c] = 0;
                     break;
-                case SamplingRate._16k:
+                case SamplingRate.Hz_1000:
                     for (int c = 0; c < 20; c++)
                         remoteControlEvents[startSampleNumber + c] = 0;
                     break;
-                case SamplingRate._8k:
+                case SamplingRate.Hz_2000:
                     for (int c = 0; c < 10; c++)
                         remoteControlEvents[startSampleNumber + c] = 0;
                     break;
-                case SamplingRate._4k:
+                case SamplingRate.Hz_4000:
                     for (int c = 0; c < 5; c++)
                         remoteControlEvents[startSampleNumber + c] = 0;
                     break;
-                case SamplingRate._3k2:
+                case SamplingRate.Hz_400:
                     for (int c = 0; c < 4; c++)
                         remoteControlEvents[startSampleNumber + c] = 0;
                     break;
-                case SamplingRate._1k6:
+                case SamplingRate.Hz_200:
                     for (int c = 0; c < 2; c++)
                         remoteControlEvents[startSampleNumber + c] = 0;
                     break;
@@ -56,10 +56,10 @@ namespace SyvaVik.Sys.X
             {
                 // At 32k nothing is decoded. The 40 slots stay zero and the filter state does not
                 // advance.
-                case SamplingRate._32k:
+                case SamplingRate.Hz_500:
                     break;
 
-                case SamplingRate._16k:
+                case SamplingRate.Hz_1000:
                     // mask is declared in this section. Switch sections share one scope, so the
                     // later sections reuse it and assign it before use.
                     ushort mask = 0x0001;
@@ -157,7 +157,7 @@ namespace SyvaVik.Sys.X
                     }
                     break;
 
-                case SamplingRate._8k:
+                case SamplingRate.Hz_2000:
                     mask = 0x0001;
                     for (int eventCount = 0; eventCount < 6; eventCount++)
                     {
@@ -233,7 +233,7 @@ namespace SyvaVik.Sys.X
                     }
                     break;
 
-                case SamplingRate._4k:
+                case SamplingRate.Hz_4000:
                     mask = 0x0001;
                     for (int eventCount = 0; eventCount < 6; eventCount++)
                     {
@@ -313,7 +313,7 @@ namespace SyvaVik.Sys.X
 
 
 
-                case SamplingRate._3k2:
+                case SamplingRate.Hz_400:
                     mask = 0x0001;
                     for (int eventCount = 0; eventCount < 6; eventCount++)
                     {
@@ -392,7 +392,7 @@ namespace SyvaVik.Sys.X
                     break;
 
 
-                case SamplingRate._1k6:
+                case SamplingRate.Hz_200:
                     mask = 0x0001;
                     for (int eventCount = 0; eventCount < 6; eventCount++)
                     {
@@ -500,7 +500,7 @@ namespace SyvaVik.Sys.X
             {
                 // The endpoint is only touched while the device is not Disconnected. Pending
                 // transfers are aborted before Reset, then command 0xD5 is sent with no payload.
-                if (_device.State != XDeviceState.Disconnected)
+                if (_device.State != DeviceState.NotConnected)
                 {
                     _device.DataEndPoint.Abort();
                     _device.DataEndPoint.Reset();

@@ -179,12 +179,12 @@ namespace SyvaVik.Sys.X
             State = XDataTransferState.Idle;
             _device = device;
 
-            _imuAcqType = ImuAcqXType.PS2;
-            _emgAcqType = EmgAcqXType.EMG;
-            _emgImuAcqType = EmgImuAcqXType.EmgPS2IMU;
-            _insoleRfProtocol = InsoleRfProtocol.Enable;
-            _insoleRfAcqType = InsoleRfAcqType.InternalProcUnfilt;
-            _insoleBtAcqType = InsoleBtAcqType.Disable;
+            _imuAcqType = ImuAcqXType.RawAccGyroData_500Hz;
+            _emgAcqType = EmgAcqXType.Emg_2kHz;
+            _emgImuAcqType = EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz;
+            _insoleRfProtocol = InsoleRfProtocol.PROPRIETARY_PROTOCOL;
+            _insoleRfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _insoleBtAcqType = InsoleBtAcqType.Insole_100Hz;
 
             _scanRatePeriod = 1d;
             _absoluteSyncValue = false;
@@ -194,7 +194,7 @@ namespace SyvaVik.Sys.X
             _insoleScanPerDevicePacket = 1;
             _insoleImuScanPerDevicePacket = 2;
 
-            _samplingRate = SamplingRate.Sample1000Hz;
+            _samplingRate = SamplingRate.Hz_1000;
 
             _dataPacketStartSeqBuff = new ushort[3];
             _dataPacketStartSeqIndex = 0;
@@ -217,7 +217,7 @@ namespace SyvaVik.Sys.X
             // without touching any buffers.
             if (State != XDataTransferState.Idle)
             {
-                return DeviceError.InvalidOperation;
+                return DeviceError.ActionNotAllowedInTheCurrentDataTransferState;
             }
 
             _emgAcqType = captureConfiguration.EMG_AcqXType;
@@ -243,14 +243,14 @@ namespace SyvaVik.Sys.X
             for (int i = 0; i < 18; i++)
                 _enabledSensorForInsoleRfTransmission[i] = false;
 
-            if (_insoleRfProtocol == InsoleRfProtocol.Enable)
+            if (_insoleRfProtocol == InsoleRfProtocol.PROPRIETARY_PROTOCOL)
             {
                 switch (_insoleRfAcqType)
                 {
-                    case InsoleRfAcqType.RawDataFilt:
-                    case InsoleRfAcqType.RawDataUnfilt:
-                    case InsoleRfAcqType.RawDataWithProcFilt:
-                    case InsoleRfAcqType.RawDataWithProcUnfilt:
+                    case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
+                    case InsoleRfAcqType.InsoleHighRes_100Hz:
+                    case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
+                    case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
                         if (_enabledInsole[0])
                         {
                             _enabledSensorForInsoleRfTransmission[14] = true;
@@ -262,7 +262,7 @@ namespace SyvaVik.Sys.X
                             _enabledSensorForInsoleRfTransmission[17] = true;
                         }
                         break;
-                    case InsoleRfAcqType.InternalProcUnfilt:
+                    case InsoleRfAcqType.Insole_100Hz:
                         if (_enabledInsole[0])
                             _enabledSensorForInsoleRfTransmission[16] = true;
                         if (_enabledInsole[1])
@@ -276,27 +276,27 @@ namespace SyvaVik.Sys.X
             // packet holds.
             switch (sampleRate)
             {
-                case SamplingRate.Sample500Hz:
+                case SamplingRate.Hz_500:
                     _scanPerDevicePacket = 40;
                     _eventFilterScanDelay = (_scanPerDevicePacket + 1);
                     break;
-                case SamplingRate.Sample1000Hz:
+                case SamplingRate.Hz_1000:
                     _scanPerDevicePacket = 20;
                     _eventFilterScanDelay = (_scanPerDevicePacket + 1);
                     break;
-                case SamplingRate.Sample2000Hz:
+                case SamplingRate.Hz_2000:
                     _scanPerDevicePacket = 10;
                     _eventFilterScanDelay = (_scanPerDevicePacket + 1);
                     break;
-                case SamplingRate.Sample4000Hz:
+                case SamplingRate.Hz_4000:
                     _scanPerDevicePacket = 5;
                     _eventFilterScanDelay = (_scanPerDevicePacket + 1);
                     break;
-                case SamplingRate.Sample6000Hz:
+                case SamplingRate.Hz_400:
                     _scanPerDevicePacket = 4;
                     _eventFilterScanDelay = (_scanPerDevicePacket + 1);
                     break;
-                case SamplingRate.Sample10000Hz:
+                case SamplingRate.Hz_200:
                     _scanPerDevicePacket = 2;
                     _eventFilterScanDelay = (_scanPerDevicePacket + 1);
                     break;
@@ -305,20 +305,20 @@ namespace SyvaVik.Sys.X
             // A type not listed here leaves the previous insole scan counts in place.
             switch (captureConfiguration.Insole_RfAcqType)
             {
-                case InsoleRfAcqType.RawDataUnfilt:
-                case InsoleRfAcqType.InternalProcUnfilt:
+                case InsoleRfAcqType.InsoleHighRes_100Hz:
+                case InsoleRfAcqType.Insole_100Hz:
                     _insoleScanPerDevicePacket = 1;
                     _insoleImuScanPerDevicePacket = 0;
                     break;
-                case InsoleRfAcqType.RawDataWithProcFilt:
+                case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                     _insoleScanPerDevicePacket = 1;
                     _insoleImuScanPerDevicePacket = 5;
                     break;
-                case InsoleRfAcqType.RawDataWithProcUnfilt:
+                case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
                     _insoleScanPerDevicePacket = 1;
                     _insoleImuScanPerDevicePacket = 2;
                     break;
-                case InsoleRfAcqType.RawDataFilt:
+                case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
                     _insoleScanPerDevicePacket = 1;
                     _insoleImuScanPerDevicePacket = 4;
                     break;
@@ -326,7 +326,7 @@ namespace SyvaVik.Sys.X
 
             // Magnetometer interpolation in mixed IMU acquisition is turned off only for the 128-
             // and 256-scan event periods.
-            if (dataAvailableEventPeriod == DataAvailableEventPeriod.EventPeriod128Scan || dataAvailableEventPeriod == DataAvailableEventPeriod.EventPeriod256Scan)
+            if (dataAvailableEventPeriod == DataAvailableEventPeriod.ms_25 || dataAvailableEventPeriod == DataAvailableEventPeriod.ms_10)
                 _magInterpolationInImuMixedAcq = false;
             else
                 _magInterpolationInImuMixedAcq = true;
@@ -388,22 +388,22 @@ namespace SyvaVik.Sys.X
             {
                 // Only the 285-scan period keeps _executeSleep. The 128- and 256-scan periods use
                 // shorter transfers (3 or 2 scans per event) with a queue of 256 slots.
-                case DataAvailableEventPeriod.EventPeriod285Scan:
+                case DataAvailableEventPeriod.ms_100:
                     scanPerEvent = 14;
                     _endPointBufferQueueLen = 128;
                     _executeSleep = true;
                     break;
-                case DataAvailableEventPeriod.EventPeriod143Scan:
+                case DataAvailableEventPeriod.ms_50:
                     scanPerEvent = 7;
                     _endPointBufferQueueLen = 128;
                     _executeSleep = false;
                     break;
-                case DataAvailableEventPeriod.EventPeriod128Scan:
+                case DataAvailableEventPeriod.ms_25:
                     scanPerEvent = 3;
                     _endPointBufferQueueLen = 256;
                     _executeSleep = false;
                     break;
-                case DataAvailableEventPeriod.EventPeriod256Scan:
+                case DataAvailableEventPeriod.ms_10:
                     scanPerEvent = 2;
                     _endPointBufferQueueLen = 256;
                     _executeSleep = false;
@@ -472,17 +472,17 @@ namespace SyvaVik.Sys.X
 
             bool imuRawDataAcq = false, emgImuRawDataAcq = false;
 
-            if (_imuAcqType == ImuAcqXType.IMU ||
-                _imuAcqType == ImuAcqXType.PS2 ||
-                _imuAcqType == ImuAcqXType.IMU10 ||
-                _imuAcqType == ImuAcqXType.IMU3WithFOOTSW)
+            if (_imuAcqType == ImuAcqXType.RawAccGyroMagData_400Hz ||
+                _imuAcqType == ImuAcqXType.RawAccGyroData_500Hz ||
+                _imuAcqType == ImuAcqXType.Mixed6xData_200Hz ||
+                _imuAcqType == ImuAcqXType.Mixed9xData_200Hz)
                 imuRawDataAcq = true;
 
-            if (_emgImuAcqType == EmgImuAcqXType.EmgIMU ||
-                _emgImuAcqType == EmgImuAcqXType.EmgPS2IMU ||
-                _emgImuAcqType == EmgImuAcqXType.EmgPS3IMU ||
-                _emgImuAcqType == EmgImuAcqXType.EmgPS4IMU ||
-                _emgImuAcqType == EmgImuAcqXType.EmgIMUWithFOOTSW)
+            if (_emgImuAcqType == EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz ||
+                _emgImuAcqType == EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz ||
+                _emgImuAcqType == EmgImuAcqXType.RawAccGyroMagData_400Hz ||
+                _emgImuAcqType == EmgImuAcqXType.RawAccGyroData_500Hz ||
+                _emgImuAcqType == EmgImuAcqXType.Mixed6xData_200Hz)
                 emgImuRawDataAcq = true;
 
             _imuRawDataAcq = imuRawDataAcq || emgImuRawDataAcq;
@@ -605,7 +605,7 @@ namespace SyvaVik.Sys.X
                 System.Threading.Thread.Sleep(10); x++;
             }
             // After a timeout, State is not set to Transfering and stays as it was.
-            if (x >= 200) return DeviceError.ThreadError;
+            if (x >= 200) return DeviceError.DataTransferThreadStartingTimeout;
 
             // State changes only after the thread has signalled that it is listening.
             State = XDataTransferState.Transfering;

@@ -85,12 +85,12 @@ namespace SyvaVik.Sys.X
         {
             _disposed = false;
             IsDisposing = false;
-            _rfChannel = RFChannel.Channel0;
+            _rfChannel = RFChannel.RFChannel_0;
             _analogOutputAvailable = false;
             RemoteRecordingInProgress = false;
             _remoteRecordingStatusAvailable = false;
             _fixedMemoryId = 0;
-            State = DeviceState.Disconnected;
+            State = DeviceState.NotConnected;
             Error = DeviceError.Success;
 
             _deviceInfo = new XDeviceInfo();
@@ -106,11 +106,11 @@ namespace SyvaVik.Sys.X
             Sensor = new XSensor(this);
             Utils = new XUtils(this);
 
-            _sensorMemoryTrialId = new byte[SyvaVikSysConstants.DATA_SENSOR_MEMORY_STATUS_LEN];
-            _sensorMemoryTrialLen = new byte[SyvaVikSysConstants.DATA_SENSOR_MEMORY_STATUS_LEN];
-            _sensorMemoryTrialProtocol = new byte[SyvaVikSysConstants.DATA_SENSOR_MEMORY_STATUS_LEN];
+            _sensorMemoryTrialId = new byte[XConstant.COMMAND_SENSOR_MEMORY_STATUS_BUFFER_BYTES_LEN];
+            _sensorMemoryTrialLen = new byte[XConstant.COMMAND_SENSOR_MEMORY_STATUS_BUFFER_BYTES_LEN];
+            _sensorMemoryTrialProtocol = new byte[XConstant.COMMAND_SENSOR_MEMORY_STATUS_BUFFER_BYTES_LEN];
 
-            _sensorInfo = new byte[SyvaVikSysConstants.DATA_SENSOR_INFO_LEN];
+            _sensorInfo = new byte[XConstant.COMMAND_SENSOR_INFO_BUFFER_BYTES_LEN];
         }
 
         #endregion
@@ -127,6 +127,9 @@ namespace SyvaVik.Sys.X
         {
             deviceEnabled = false;
             var find = false;
+            // The capture defaults depend on the request.
+            _deviceReq = deviceReq;
+            ((XCapture) Capture).SetDefaultConfiguration();
 
             switch (deviceReq)
             {
@@ -296,13 +299,13 @@ namespace SyvaVik.Sys.X
                 if (anyError)
                 {
                     Error = firstError;
-                    State = DeviceState.InitializedError;
+                    State = DeviceState.InitializingError;
                 }
                 else
                 {
                     // If the receiver reported a remote recording in progress, initialization ends
                     // in Recording rather than Initialized.
-                    State = RemoteRecordingInProgress ? DeviceState.Recording : DeviceState.Initialized;
+                    State = RemoteRecordingInProgress ? DeviceState.RemoteRecording : DeviceState.Idle;
                 }
             }
             catch
@@ -321,12 +324,12 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public bool GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities conditionedFunctionality)
         {
-            if (IsActionAllowed(DeviceAction.GetDeviceDependentFunctionalityAvailability))
+            if (IsActionAllowed(DeviceAction.GetDeviceDependentFunctAvailability))
             {
                 return _deviceConditionedFunctionalities.IsAvailable(conditionedFunctionality);
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.GenericError, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceDependentFunctAvailability, DeviceError.WrongDeviceState);
         }
 
         #endregion
@@ -437,13 +440,13 @@ namespace SyvaVik.Sys.X
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetFirmwareVersion))
+                if (IsActionAllowed(DeviceAction.GetDeviceFirmwareVersion))
                 {
                     IVersion version = new Version(_deviceInfo.FwVersionMajor, _deviceInfo.FwVersionMiddle, _deviceInfo.FwVersionMinor);
                     return version;
                 }
 
-                throw new DaqDeviceException(DaqDeviceExceptionType.FmwVersionFailed, DeviceError.IllegalDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFirmwareVersion, DeviceError.WrongDeviceState);
             }
         }
 
@@ -455,13 +458,13 @@ namespace SyvaVik.Sys.X
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetHardwareVersion))
+                if (IsActionAllowed(DeviceAction.GetDeviceHardwareVersion))
                 {
                     IVersion version = new Version(_deviceInfo.HwVersionMajor, _deviceInfo.HwVersionMiddle, _deviceInfo.HwVersionMinor);
                     return version;
                 }
 
-                throw new DaqDeviceException(DaqDeviceExceptionType.HwVersionFailed, DeviceError.IllegalDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetHardwareVersion, DeviceError.WrongDeviceState);
             }
         }
 
@@ -479,7 +482,7 @@ namespace SyvaVik.Sys.X
                     return res;
                 }
 
-                throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetDeviceType, DeviceError.IllegalDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceType, DeviceError.WrongDeviceState);
             }
 
             private set { _type = value; }
@@ -493,12 +496,12 @@ namespace SyvaVik.Sys.X
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetRfChannel))
+                if (IsActionAllowed(DeviceAction.GetDeviceRFChannel))
                 {
-                    byte[] dataBuffer = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
+                    byte[] dataBuffer = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
                     DeviceError res;
-                    if ((res = SendCommand(SyvaVikSysConstants.CMD_GET_WIRELESS_CHANNEL, ref dataBuffer)) != DeviceError.Success)
-                        throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetRfChannel, res);
+                    if ((res = SendCommand(XCommand.CMD_GET_DEVICE_RF_CHANNEL, ref dataBuffer)) != DeviceError.Success)
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, res);
 
                     // Each read queries the receiver and refreshes the cached channel. The
                     // byte-to-channel mapping must match SetDeviceRfChannel and ChangeRFChannel:
@@ -506,20 +509,20 @@ namespace SyvaVik.Sys.X
                     // Channel8 and Channel9.
                     switch (dataBuffer[0])
                     {
-                        case SyvaVikSysConstants.DATA_WIRELESS_2400_CHANNEL0:
-                            _rfChannel = RFChannel.Channel0;
+                        case XConstant.BIT_MASK_RF_CHAN_0:
+                            _rfChannel = RFChannel.RFChannel_0;
                             break;
-                        case SyvaVikSysConstants.DATA_WIRELESS_2400_CHANNEL2:
-                            _rfChannel = RFChannel.Channel2;
+                        case XConstant.BIT_MASK_RF_CHAN_2:
+                            _rfChannel = RFChannel.RFChannel_2;
                             break;
-                        case SyvaVikSysConstants.DATA_WIRELESS_900_CHANNEL0:
-                            _rfChannel = RFChannel.Channel8;
+                        case XConstant.BIT_MASK_RF_CHAN_8:
+                            _rfChannel = RFChannel.RFChannel_8;
                             break;
-                        case SyvaVikSysConstants.DATA_WIRELESS_900_CHANNEL2:
-                            _rfChannel = RFChannel.Channel9;
+                        case XConstant.BIT_MASK_RF_CHAN_9:
+                            _rfChannel = RFChannel.RFChannel_9;
                             break;
                         default:
-                            throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetRfChannel, DeviceError.DeviceRfChannelUnexpectedResponseToCmd);
+                            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.WrongDeviceRFChannelFromDevice);
                     }
 
                     var rfChannel = _rfChannel;
@@ -527,7 +530,7 @@ namespace SyvaVik.Sys.X
                     return rfChannel;
                 }
 
-                throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetRfChannel, DeviceError.IllegalDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.WrongDeviceState);
             }
 
             private set { _rfChannel = value; }
@@ -539,23 +542,23 @@ namespace SyvaVik.Sys.X
 
         public int GetCurrentTrialId()
         {
-            if (IsActionAllowed(DeviceAction.GetCurrentTrialId))
+            if (IsActionAllowed(DeviceAction.GetDeviceCurrentTrialId))
             {
-                byte[] dataBuffer = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
+                byte[] dataBuffer = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
                 DeviceError res;
-                if ((res = SendCommand(SyvaVikSysConstants.CMD_READ_SENSORS_CURRENT_TRIAL_ID, ref dataBuffer)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetCurrentTrialId, res);
+                if ((res = SendCommand(XCommand.CMD_GET_DEVICE_CURRENT_TRIAL_ID, ref dataBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceCurrentTrialId, res);
 
                 // The trial id is little-endian. For example, bytes 0x05 and 0x01 give 261. The
                 // values 0 and 0xFFFF are rejected as "no trial".
                 var id = (dataBuffer[0] + (dataBuffer[1] * 256));
                 if ((id == 0) || (id == 0xFFFF))
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetCurrentTrialId, DeviceError.FailedReadSensorsCurrentTrialId);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceCurrentTrialId, DeviceError.WrongDeviceCurrentTrialIdFromDevice);
 
                 return id;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetCurrentTrialId, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceCurrentTrialId, DeviceError.WrongDeviceState);
         }
 
         #endregion
@@ -580,17 +583,17 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void EnableWiFi()
         {
-            if (IsActionAllowed(DeviceAction.DisableSensorsAndEnableWifi))
+            if (IsActionAllowed(DeviceAction.EnableDeviceWiFi))
             {
                 DeviceError res;
                 byte[] dataBuffer = null;
-                if ((res = SendCommand(SyvaVikSysConstants.CMD_DISABLE_SENSORS_AND_ENABLE_WIFI, ref dataBuffer)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedEnableSensorsWifi, res);
+                if ((res = SendCommand(XCommand.CMD_ENABLE_DEVICE_WIFI, ref dataBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableDeviceWiFi, res);
 
                 return;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedEnableSensorsWifi, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableDeviceWiFi, DeviceError.WrongDeviceState);
         }
 
         /// <summary>
@@ -598,32 +601,32 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void DisableSensorsWiFi()
         {
-            if (IsActionAllowed(DeviceAction.EnableSensorsAndDisableWifi))
+            if (IsActionAllowed(DeviceAction.DisableWiFi))
             {
                 byte[] dataBuffer = null;
                 DeviceError res;
-                if ((res = SendCommand(SyvaVikSysConstants.CMD_ENABLE_SENSORS_AND_DISABLE_WIFI, ref dataBuffer)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedDisableSensorsWifi, res);
+                if ((res = SendCommand(XCommand.CMD_DISABLE_DEVICE_WIFI, ref dataBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi, res);
 
                 return;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedDisableSensorsWifi, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi, DeviceError.WrongDeviceState);
         }
 
         public void DisableWiFi()
         {
-            if (IsActionAllowed(DeviceAction.EnableSensorsAndDisableWifi))
+            if (IsActionAllowed(DeviceAction.DisableWiFi))
             {
                 byte[] dataBuffer = null;
                 DeviceError res;
-                if ((res = SendCommand(SyvaVikSysConstants.CMD_DISABLE_WIFI, ref dataBuffer)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedDisableWifi, res);
+                if ((res = SendCommand(XCommand.CMD_DISABLE_SENSOR_WIFI, ref dataBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableDeviceWiFi, res);
 
                 return;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedDisableWifi, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableDeviceWiFi, DeviceError.WrongDeviceState);
         }
 
         #endregion
@@ -634,13 +637,13 @@ namespace SyvaVik.Sys.X
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetInstalledSensors))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     var res = _installedSensors;
                     return res;
                 }
 
-                throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetInstalledSensors, DeviceError.IllegalDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.WrongDeviceState);
             }
             private set
             {
@@ -659,13 +662,13 @@ namespace SyvaVik.Sys.X
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetInstalledSensors))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     var res = _installedFootSwSensors;
                     return res;
                 }
 
-                throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetInstalledSensors, DeviceError.IllegalDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.WrongDeviceState);
             }
             private set
             {
@@ -681,13 +684,13 @@ namespace SyvaVik.Sys.X
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.GetFixedMemoryId))
+                if (IsActionAllowed(DeviceAction.GetDeviceFixedMemoryId))
                 {
                     var res = _fixedMemoryId;
                     return res;
                 }
 
-                throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetFixedMemoryId, DeviceError.IllegalDeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFixedMemoryId, DeviceError.WrongDeviceState);
             }
             private set
             {
@@ -704,25 +707,25 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public SensorModel[] SensorsId()
         {
-            if (IsActionAllowed(DeviceAction.GetSensorsId))
+            if (IsActionAllowed(DeviceAction.GetDeviceSensorsId))
             {
-                var devSensorId = new SensorModel[SyvaVikSysConstants.MAX_NUM_SENSORS];
-                for (var i = 0; i < SyvaVikSysConstants.MAX_NUM_SENSORS; i++)
-                    devSensorId[i] = SensorModel.None;
+                var devSensorId = new SensorModel[XConstant.MAX_DEVICE_SENSORS_NUM];
+                for (var i = 0; i < XConstant.MAX_DEVICE_SENSORS_NUM; i++)
+                    devSensorId[i] = SensorModel.Undefined;
 
-                var sensorIdData = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
+                var sensorIdData = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
 
                 DeviceError res;
                 if ((res = GetSensorId(ref sensorIdData)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetSensorId, res);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorId, res);
 
-                for (var i = 0; i < SyvaVikSysConstants.MAX_NUM_SENSORS; i++)
+                for (var i = 0; i < XConstant.MAX_DEVICE_SENSORS_NUM; i++)
                     devSensorId[i] = SensorModelHelper.FromByteToSensorModel(sensorIdData[i]);
 
                 return devSensorId;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetSensorsId, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceSensorsId, DeviceError.WrongDeviceState);
         }
 
         #region Private 
@@ -733,45 +736,45 @@ namespace SyvaVik.Sys.X
         /// </summary>
         private DeviceError GetSensorId(ref byte[] dataBuffer)
         {
-            if (State == DeviceState.Disconnected)
-                return DeviceError.NoDeviceFound;
+            if (State == DeviceState.NotConnected)
+                return DeviceError.DeviceNotConnected;
 
             lock (_endPointAccessCodeLocher)
             {
                 if ((CmdOutEndPoint == null) || (CmdInEndPoint == null))
-                    return DeviceError.NoDeviceFound;
+                    return DeviceError.DeviceNotConnected;
 
-                var xmitbuffer = new byte[SyvaVikSysConstants.USB_CMD_XFER_LEN];
-                var xmitbuffer_length = SyvaVikSysConstants.USB_CMD_XFER_LEN;
-                xmitbuffer[0] = SyvaVikSysConstants.CMD_GET_SENSORS_ID;
-                xmitbuffer[1] = SyvaVikSysConstants.CMD_TERMINATOR_SEQ;
+                var xmitbuffer = new byte[XConstant.USB_CMD_XFER_LEN];
+                var xmitbuffer_length = XConstant.USB_CMD_XFER_LEN;
+                xmitbuffer[0] = XCommand.CMD_GET_SENSOR_ID;
+                xmitbuffer[1] = XConstant.CMD_TERMINATOR_SEQ;
 
-                for (var ix = 0; ix < SyvaVikSysConstants.USB_CMD_DATA_LEN; ix++)
+                for (var ix = 0; ix < XConstant.COMMAND_BUFFER_BYTES_LEN; ix++)
                 {
-                    xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX] = dataBuffer[ix];
+                    xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN] = dataBuffer[ix];
                 }
 
-                CmdInEndPoint.TimeOut = SyvaVikSysConstants.CMD_IN_ENDPOINT_TIMEOUT_MSEC;
+                CmdInEndPoint.TimeOut = XConstant.ENDPOINT_TIMEOUT;
                 if (!CmdOutEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                 {
                     CmdOutEndPoint.Abort();
                     CmdOutEndPoint.Reset();
-                    return DeviceError.DeviceSensorsIdXMitFailed;
+                    return DeviceError.SendingSensorIdRequest;
                 }
 
                 if (!CmdInEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                 {
                     CmdInEndPoint.Abort();
                     CmdInEndPoint.Reset();
-                    return DeviceError.DeviceSensorsIdRecvFailed;
+                    return DeviceError.ReceivingSensorIdReply;
                 }
 
-                if ((xmitbuffer[0] != SyvaVikSysConstants.CMD_GET_SENSORS_ID) || (xmitbuffer[1] != 0x00))
-                    return DeviceError.DeviceSensorsIdWrongResponse;
+                if ((xmitbuffer[0] != XCommand.CMD_GET_SENSOR_ID) || (xmitbuffer[1] != 0x00))
+                    return DeviceError.ExecutingSensorIdRequest;
 
-                for (var ix = 0; ix < SyvaVikSysConstants.USB_CMD_DATA_LEN; ix++)
+                for (var ix = 0; ix < XConstant.COMMAND_BUFFER_BYTES_LEN; ix++)
                 {
-                    dataBuffer[ix] = xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX];
+                    dataBuffer[ix] = xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN];
                 }
 
                 return DeviceError.Success;
@@ -795,10 +798,10 @@ namespace SyvaVik.Sys.X
             imuSensorGroupEnabled = false;
             emgImuSensorGroupEnabled = false;
 
-            var enableSensors = new bool[SyvaVikSysConstants.MAX_NUM_SENSORS];
+            var enableSensors = new bool[XConstant.MAX_DEVICE_SENSORS_NUM];
             _sensor.GetEnabledSensors(enableSensors);
 
-            var sensorMode = new SensorMode[SyvaVikSysConstants.MAX_NUM_SENSORS];
+            var sensorMode = new SensorMode[XConstant.MAX_DEVICE_SENSORS_NUM];
             _sensor.GetSensorType(sensorMode);
 
             for (var i = 0; i < InstalledSensors; i++)
@@ -807,19 +810,19 @@ namespace SyvaVik.Sys.X
                 {
                     switch (sensorMode[i])
                     {
-                            case SensorMode.EmgGreen:
-                            case SensorMode.EmgBlue:
-                            case SensorMode.EmgRed:
-                            case SensorMode.EmgMedicalGrade:
+                            case SensorMode.EMG_SENSOR:
+                            case SensorMode.ANALOG_GP_SENSOR:
+                            case SensorMode.EMG_ACC_SENSOR:
+                            case SensorMode.FSW_SENSOR:
 
                                 emgSensorGroupEnabled = true;
                                 break;
 
-                            case SensorMode.Imu:
+                            case SensorMode.INERTIAL_SENSOR:
                                 imuSensorGroupEnabled = true;
                                 break;
 
-                            case SensorMode.EmgImu:
+                            case SensorMode.EMG_INERTIAL_SENSOR:
                                 emgImuSensorGroupEnabled = true;
                                 break;
                     }
@@ -841,26 +844,26 @@ namespace SyvaVik.Sys.X
             imuSensorGroupUsed = false;
             emgImuSensorGroupUsed = false;
 
-            var sensorMode = new SensorMode[SyvaVikSysConstants.MAX_NUM_SENSORS];
+            var sensorMode = new SensorMode[XConstant.MAX_DEVICE_SENSORS_NUM];
             _sensor.GetSensorType(sensorMode);
 
             for (var i = 0; i < InstalledSensors; i++)
             {
                 switch (sensorMode[i])
                 {
-                        case SensorMode.EmgGreen:
-                        case SensorMode.EmgBlue:
-                        case SensorMode.EmgRed:
-                        case SensorMode.EmgMedicalGrade:
+                        case SensorMode.EMG_SENSOR:
+                        case SensorMode.ANALOG_GP_SENSOR:
+                        case SensorMode.EMG_ACC_SENSOR:
+                        case SensorMode.FSW_SENSOR:
 
                             emgSensorGroupUsed = true;
                             break;
 
-                        case SensorMode.Imu:
+                        case SensorMode.INERTIAL_SENSOR:
                             imuSensorGroupUsed = true;
                             break;
 
-                        case SensorMode.EmgImu:
+                        case SensorMode.EMG_INERTIAL_SENSOR:
                             emgImuSensorGroupUsed = true;
                             break;
                 }
@@ -875,7 +878,7 @@ namespace SyvaVik.Sys.X
         {
             DeviceError res;
             byte[] dataBuffer = null;
-            if ((res = SendCommand(SyvaVikSysConstants.CMD_SET_OUTPUT_SYNC_SIGNALS, ref dataBuffer)) != DeviceError.Success)
+            if ((res = SendCommand(XCommand.CMD_INT_SYNC_OUT_EN, ref dataBuffer)) != DeviceError.Success)
                 return res;
 
             return DeviceError.Success;
@@ -896,12 +899,12 @@ namespace SyvaVik.Sys.X
 
             switch (_deviceInfo.Type)
             {
-                case SyvaVikSysConstants.DEVICE_SW_TYPE_CYRERIA_DAQ0_19_CH:
+                case XConstant.DEVICE_TYPE_SYVAVIK_18CH:
                     _installedSensors = 18;
                     _installedFootSwSensors = 0;
                     break;
                 default:
-                    return DeviceError.FailedDetermineInstalledSensors;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
 
             return DeviceError.Success;
@@ -926,11 +929,11 @@ namespace SyvaVik.Sys.X
             Type = DeviceType.Undefined;
             switch (_deviceInfo.Type)
             {
-                case SyvaVikSysConstants.DEVICE_SW_TYPE_CYRERIA_DAQ0_19_CH:
-                    Type = DeviceType.Wx6S_IMU;
+                case XConstant.DEVICE_TYPE_SYVAVIK_18CH:
+                    Type = DeviceType.SyvaVik;
                     break;
                 default:
-                    return DeviceError.FailedDetermineInstalledSensors;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
             return DeviceError.Success;
         }
@@ -950,30 +953,30 @@ namespace SyvaVik.Sys.X
         /// </summary>
         private DeviceError SetDeviceRfChannel()
         {
-            _rfChannel = RFChannel.Channel0;
+            _rfChannel = RFChannel.RFChannel_0;
             switch (_deviceInfo.RfChannel)
             {
-                case SyvaVikSysConstants.DATA_WIRELESS_2400_CHANNEL0:
-                    _rfChannel = RFChannel.Channel0;
+                case XConstant.BIT_MASK_RF_CHAN_0:
+                    _rfChannel = RFChannel.RFChannel_0;
                     break;
-                case SyvaVikSysConstants.DATA_WIRELESS_2400_CHANNEL2:
-                    _rfChannel = RFChannel.Channel2;
+                case XConstant.BIT_MASK_RF_CHAN_2:
+                    _rfChannel = RFChannel.RFChannel_2;
                     break;
-                case SyvaVikSysConstants.DATA_WIRELESS_900_CHANNEL0:
-                    _rfChannel = RFChannel.Channel8;
+                case XConstant.BIT_MASK_RF_CHAN_8:
+                    _rfChannel = RFChannel.RFChannel_8;
                     break;
-                case SyvaVikSysConstants.DATA_WIRELESS_900_CHANNEL2:
-                    _rfChannel = RFChannel.Channel9;
+                case XConstant.BIT_MASK_RF_CHAN_9:
+                    _rfChannel = RFChannel.RFChannel_9;
                     break;
                 default:
-                    return DeviceError.DeviceRfChannelUnexpectedResponseToCmd;
+                    return DeviceError.WrongDeviceRFChannelFromDevice;
             }
             return DeviceError.Success;
         }
 
         private void ResetDeviceRfChannel()
         {
-            RfChannel = RFChannel.Channel0;
+            RfChannel = RFChannel.RFChannel_0;
         }
 
         #endregion
@@ -985,27 +988,27 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void GetSensorsMemoryStatus_Read(XStrobeCommandData strobeCommandData)
         {
-            if (IsActionAllowed(DeviceAction.GetSensorsMemoryStatus))
+            if (IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
             {
                 DeviceError res;
                 switch (strobeCommandData)
                 {
                     case XStrobeCommandData.TrialId:
                         if ((res = GetSensorMemoryStatus(ref _sensorMemoryTrialId)) != DeviceError.Success)
-                            throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetSensorsMemoryStatus, res);
+                            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, res);
                         break;
                     case XStrobeCommandData.TrialLen:
                         if ((res = GetSensorMemoryStatus(ref _sensorMemoryTrialLen)) != DeviceError.Success)
-                            throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetSensorsMemoryStatus, res);
+                            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, res);
                         break;
                     case XStrobeCommandData.TrialProtocol:
                         if ((res = GetSensorMemoryStatus(ref _sensorMemoryTrialProtocol)) != DeviceError.Success)
-                            throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetSensorsMemoryStatus, res);
+                            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, res);
                         break;
                 }
                 return;
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetSensorsMemoryStatus, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, DeviceError.WrongDeviceState);
 
         }
         /// <summary>
@@ -1024,9 +1027,9 @@ namespace SyvaVik.Sys.X
             // The layout is MAX_NUM_SENSORS_PLUS_ONE sensor blocks, each of
             // MAX_TRIALS_NUM_PER_SENSOR_PLUS_ONE two-byte entries. DATA_SENSOR_MEMORY_STATUS_LEN
             // must cover sensors × entries × 2 bytes.
-            for (var sensorId = 0; sensorId < SyvaVikSysConstants.MAX_NUM_SENSORS_PLUS_ONE; sensorId++)
+            for (var sensorId = 0; sensorId < XConstant.SENSOR_MEMORY_STATUS_BLOCKS; sensorId++)
             {
-                for (var trialNum = 0; trialNum < SyvaVikSysConstants.MAX_TRIALS_NUM_PER_SENSOR_PLUS_ONE; trialNum++)
+                for (var trialNum = 0; trialNum < XConstant.SENSOR_MEMORY_STATUS_SLOTS; trialNum++)
                 {
                     // Ids and lengths are little-endian. For example, bytes 0x34 and 0x12 give
                     // 0x1234, which is 4660.
@@ -1037,11 +1040,11 @@ namespace SyvaVik.Sys.X
                     var protocol = _sensorMemoryTrialProtocol[dataOffset + 1];
                     // One entry per sensor is not a trial but a status record. It holds the
                     // percentage of memory used, the sensor model and the battery level.
-                    if (trialNum != SyvaVikSysConstants.SENSOR_USED_MEMORY_PERCENT_MAX_TRIAL_NUM)
+                    if (trialNum != XConstant.SENSOR_MEMORY_STATUS_USAGE_SLOT)
                     {
                         // Ids 0 and 0xFFFF mark empty slots. Once MAX_TRIALS_TOTAL_NUM trials
                         // exist, new ids are dropped, but an id already in the list still merges.
-                        if ((id != 0xFFFF) && (id != 0x0000) && (total_found_trials < SyvaVikSysConstants.MAX_TRIALS_TOTAL_NUM))
+                        if ((id != 0xFFFF) && (id != 0x0000) && (total_found_trials < XConstant.SENSOR_MEMORY_MAX_TRIALS_EXTENDED_NUMBER))
                         {
                             int trialNumber;
                             if (IsTrialIdAlreadyPresent(sensorMemoryStatus, id, out trialNumber))
@@ -1093,15 +1096,15 @@ namespace SyvaVik.Sys.X
         public void GetSensorsInfo_Read()
         {
             // Permission for the info read uses the same action as the memory status read.
-            if (IsActionAllowed(DeviceAction.GetSensorsMemoryStatus))
+            if (IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
             {
                 DeviceError res;
                 if ((res = GetSensorInfo(ref _sensorInfo)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetSensorsInfo, res);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, res);
 
                 return;
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedGetSensorsInfo, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, DeviceError.WrongDeviceState);
         }
 
         /// <summary>
@@ -1111,14 +1114,14 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void GetSensorsInfo(ref ISensorInfoData[] sensorInfoData)
         {
-            sensorInfoData = new ISensorInfoData[SyvaVikSysConstants.MAX_NUM_SENSORS_PLUS_ONE];
-            for (var sensorId = 0; sensorId < SyvaVikSysConstants.MAX_NUM_SENSORS_PLUS_ONE; sensorId++)
+            sensorInfoData = new ISensorInfoData[XConstant.SENSOR_MEMORY_STATUS_BLOCKS];
+            for (var sensorId = 0; sensorId < XConstant.SENSOR_MEMORY_STATUS_BLOCKS; sensorId++)
             {
                 sensorInfoData[sensorId] = new SensorInfoData();
-                var dataOffset = (sensorId)*(SyvaVikSysConstants.MAX_TRIALS_NUM_PER_SENSOR_PLUS_ONE)*2;
+                var dataOffset = (sensorId)*(XConstant.SENSOR_MEMORY_STATUS_SLOTS)*2;
                 // Sensors without the available status get 0.0.0 for every version and
                 // InfoAvailable false.
-                if (_sensorInfo[dataOffset + 67] == SyvaVikSysConstants.DATA_SENSOR_INFO_STATUS_AVAILABLE)
+                if (_sensorInfo[dataOffset + 67] == XConstant.DATA_SENSOR_INFO_STATUS_AVAILABLE)
                 {
                     sensorInfoData[sensorId].FirmwareAVersion = new Version(_sensorInfo[dataOffset], _sensorInfo[dataOffset + 2], _sensorInfo[dataOffset + 4]);
                     sensorInfoData[sensorId].FirmwareBVersion = new Version(_sensorInfo[dataOffset+6], _sensorInfo[dataOffset + 8], _sensorInfo[dataOffset + 10]);
@@ -1169,43 +1172,43 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void ChangeRFChannel(RFChannel rfChannel)
         {
-            if (IsActionAllowed(DeviceAction.ChangeRfChannel))
+            if (IsActionAllowed(DeviceAction.ChangeDeviceRFChannel))
             {
-                var dataBuffer = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
+                var dataBuffer = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
                 switch (rfChannel)
                 {
-                    case RFChannel.Channel0:
-                        dataBuffer[0] = SyvaVikSysConstants.DATA_WIRELESS_2400_CHANNEL0;
-                        _rfChannel = RFChannel.Channel0;
+                    case RFChannel.RFChannel_0:
+                        dataBuffer[0] = XConstant.BIT_MASK_RF_CHAN_0;
+                        _rfChannel = RFChannel.RFChannel_0;
                         break;
 
-                    case RFChannel.Channel2:
-                        dataBuffer[0] = SyvaVikSysConstants.DATA_WIRELESS_2400_CHANNEL2;
-                        _rfChannel = RFChannel.Channel2;
+                    case RFChannel.RFChannel_2:
+                        dataBuffer[0] = XConstant.BIT_MASK_RF_CHAN_2;
+                        _rfChannel = RFChannel.RFChannel_2;
                         break;
 
-                    case RFChannel.Channel8:
-                        dataBuffer[0] = SyvaVikSysConstants.DATA_WIRELESS_900_CHANNEL0;
-                        _rfChannel = RFChannel.Channel8;
+                    case RFChannel.RFChannel_8:
+                        dataBuffer[0] = XConstant.BIT_MASK_RF_CHAN_8;
+                        _rfChannel = RFChannel.RFChannel_8;
                         break;
 
-                    case RFChannel.Channel9:
-                        dataBuffer[0] = SyvaVikSysConstants.DATA_WIRELESS_900_CHANNEL2;
-                        _rfChannel = RFChannel.Channel9;
+                    case RFChannel.RFChannel_9:
+                        dataBuffer[0] = XConstant.BIT_MASK_RF_CHAN_9;
+                        _rfChannel = RFChannel.RFChannel_9;
                         break;
 
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.FailedChangeRfChannel, DeviceError.RequestRfChannelNotValid);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel, DeviceError.WrongRFChannel);
                 }
 
                 DeviceError res;
-                if ((res = SendCommand(SyvaVikSysConstants.CMD_SET_WIRELESS_CHANNEL, ref dataBuffer)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedChangeRfChannel, res);
+                if ((res = SendCommand(XCommand.CMD_CHANGE_DEVICE_RF_CHANNEL, ref dataBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel, res);
 
                 return;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedChangeRfChannel, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel, DeviceError.WrongDeviceState);
         }
 
         #endregion
@@ -1353,7 +1356,7 @@ namespace SyvaVik.Sys.X
             CmdInEndPoint = null;
             DataEndPoint = null;
             Mode = DeviceMode.Undefined;
-            State = DeviceState.Disconnected;
+            State = DeviceState.NotConnected;
 
             // The handler is unhooked before Dispose so that Capture gets no data from a transfer
             // being disposed.
@@ -1411,14 +1414,14 @@ namespace SyvaVik.Sys.X
 
                 foreach (CyUSBDevice device in usbDevice)
                 {
-                    if ((device.VendorID == SyvaVikSysConstants.SYVAVIK_VENDOR_ID) &&
-                        (device.ProductID == SyvaVikSysConstants.SYVAVIK_PRODUCT_ID))
+                    if ((device.VendorID == XConstant.VENDOR_ID) &&
+                        (device.ProductID == XConstant.PRODUCT_ID))
                     {
                         CyBulkEndPoint dataEPtr = null;
                         CyBulkEndPoint cmdInEPtr = null;
                         CyBulkEndPoint cmdOutEPtr = null;
 
-                        var ept = device.EndPointOf(SyvaVikSysConstants.USB_CMD_OUT_ENDPOINT);
+                        var ept = device.EndPointOf(XConstant.USB_CMD_OUT_ENDPOINT);
                         // In the USB standard, transfer type 2 in the endpoint attributes is bulk,
                         // so an endpoint of any other type leaves its pointer null and the device
                         // is skipped.
@@ -1427,13 +1430,13 @@ namespace SyvaVik.Sys.X
                             cmdOutEPtr = ept as CyBulkEndPoint;
                         }
 
-                        ept = device.EndPointOf(SyvaVikSysConstants.USB_DATA_IN_ENDPOINT);
+                        ept = device.EndPointOf(XConstant.USB_DATA_IN_ENDPOINT);
                         if (ept != null && ept.Attributes == 2)
                         {
                             dataEPtr = ept as CyBulkEndPoint;
                         }
 
-                        ept = device.EndPointOf(SyvaVikSysConstants.USB_CMD_IN_ENDPOINT);
+                        ept = device.EndPointOf(XConstant.USB_CMD_IN_ENDPOINT);
                         if (ept != null && ept.Attributes == 2)
                         {
                             cmdInEPtr = ept as CyBulkEndPoint;
@@ -1463,10 +1466,10 @@ namespace SyvaVik.Sys.X
                             // The probe talks to the endpoints directly instead of going through
                             // SendCommand. SendCommand refuses while State is Disconnected and
                             // while no endpoints are stored, and both hold at this point.
-                            var xmitbuffer = new byte[SyvaVikSysConstants.USB_CMD_XFER_LEN];
-                            var xmitbuffer_length = SyvaVikSysConstants.USB_CMD_XFER_LEN;
-                            xmitbuffer[0] = SyvaVikSysConstants.CMD_READ_DEV_BOARD_EEPROM;
-                            xmitbuffer[1] = SyvaVikSysConstants.CMD_TERMINATOR_SEQ;
+                            var xmitbuffer = new byte[XConstant.USB_CMD_XFER_LEN];
+                            var xmitbuffer_length = XConstant.USB_CMD_XFER_LEN;
+                            xmitbuffer[0] = XCommand.CMD_GET_DEVICE_INFO;
+                            xmitbuffer[1] = XConstant.CMD_TERMINATOR_SEQ;
 
                             if (!cmdOutEPtr.XferData(ref xmitbuffer, ref xmitbuffer_length))
                             {
@@ -1482,7 +1485,7 @@ namespace SyvaVik.Sys.X
                                 }
                                 else
                                 {
-                                    if ((xmitbuffer[0] == SyvaVikSysConstants.CMD_READ_DEV_BOARD_EEPROM) && (xmitbuffer[1] == 0x00))
+                                    if ((xmitbuffer[0] == XCommand.CMD_GET_DEVICE_INFO) && (xmitbuffer[1] == 0x00))
                                     {
                                         // A receiver that answers correctly but reports a
                                         // different mode is passed over, and its endpoints are not
@@ -1499,13 +1502,13 @@ namespace SyvaVik.Sys.X
                                             switch (deviceMode)
                                             {
                                                 case 0:
-                                                    Mode = DeviceMode.SyncConnect;
+                                                    Mode = DeviceMode.Master;
                                                     break;
                                                 case 2:
-                                                    Mode = DeviceMode.FsyncConnect;
+                                                    Mode = DeviceMode.MasterSlave;
                                                     break;
                                                 case 1:
-                                                    Mode = DeviceMode.AsyncConnect;
+                                                    Mode = DeviceMode.Slave;
                                                     break;
                                             }
 
@@ -1590,7 +1593,7 @@ namespace SyvaVik.Sys.X
                     SensorMemoryDataTransfer.Dispose();
                 
                 // USB end points
-                if (State != DeviceState.Disconnected)
+                if (State != DeviceState.NotConnected)
                 {
                     lock (_endPointAccessCodeLocher)
                     {
@@ -1618,10 +1621,10 @@ namespace SyvaVik.Sys.X
 
         internal DeviceError GetFPGAConfiguredFlag(out bool isConfigured)
         {
-            var dataBuffer = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
+            var dataBuffer = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
             isConfigured = false;
             DeviceError res;
-            if ((res = SendCommand(SyvaVikSysConstants.CMD_GET_FPGA_CONFIGURED_FLAG, ref dataBuffer)) != DeviceError.Success)
+            if ((res = SendCommand(XCommand.CMD_GET_FPGA_CONFIGURED_FLAG, ref dataBuffer)) != DeviceError.Success)
                 return res;
 
             // Only 0x01 means configured. Any other value returns Success with isConfigured false.
@@ -1644,13 +1647,13 @@ namespace SyvaVik.Sys.X
         /// </summary>
         internal DeviceError SendCommand(byte cmd, ref byte[] dataBuffer)
         {
-            if (State == DeviceState.Disconnected)
-                return DeviceError.NoDeviceFound;
+            if (State == DeviceState.NotConnected)
+                return DeviceError.DeviceNotConnected;
 
             lock (_endPointAccessCodeLocher)
             {
                 if ((CmdOutEndPoint == null) || (CmdInEndPoint == null))
-                    return DeviceError.NoDeviceFound;
+                    return DeviceError.DeviceNotConnected;
 
                 byte[] xmitbuffer;
 
@@ -1659,26 +1662,26 @@ namespace SyvaVik.Sys.X
                 // all other commands use the normal one.
                 switch (cmd)
                 {
-                    case SyvaVikSysConstants.CMD_DISABLE_SENSORS_AND_ENABLE_WIFI:
-                        CmdInEndPoint.TimeOut = SyvaVikSysConstants.CMD_IN_ENDPOINT_EXTENDED_TIMEOUT_MSEC;
+                    case XCommand.CMD_ENABLE_DEVICE_WIFI:
+                        CmdInEndPoint.TimeOut = XConstant.ENDPOINT_ENABLE_DEVICE_WIFI_TIMEOUT;
                         break;
                     default:
-                        CmdInEndPoint.TimeOut = SyvaVikSysConstants.CMD_IN_ENDPOINT_TIMEOUT_MSEC;
+                        CmdInEndPoint.TimeOut = XConstant.ENDPOINT_TIMEOUT;
                         break;
                 }
 
-                xmitbuffer = new byte[SyvaVikSysConstants.USB_CMD_XFER_LEN];
+                xmitbuffer = new byte[XConstant.USB_CMD_XFER_LEN];
 
                 // A null dataBuffer sends an all-zero payload and drops the reply payload. A
                 // non-null buffer must hold at least USB_CMD_DATA_LEN bytes, and it is overwritten
                 // only when the reply is accepted.
                 if (dataBuffer == null)
                 {
-                    var xmitbuffer_length = SyvaVikSysConstants.USB_CMD_XFER_LEN;
+                    var xmitbuffer_length = XConstant.USB_CMD_XFER_LEN;
                     xmitbuffer[0] = cmd;
-                    xmitbuffer[1] = SyvaVikSysConstants.CMD_TERMINATOR_SEQ;
-                    for (var ix = 0; ix < SyvaVikSysConstants.USB_CMD_DATA_LEN; ix++)
-                        xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX] = 0x00;
+                    xmitbuffer[1] = XConstant.CMD_TERMINATOR_SEQ;
+                    for (var ix = 0; ix < XConstant.COMMAND_BUFFER_BYTES_LEN; ix++)
+                        xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN] = 0x00;
 
                     if (!CmdOutEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                     {
@@ -1687,48 +1690,48 @@ namespace SyvaVik.Sys.X
                         // half-finished exchange.
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
-                        return DeviceError.DeviceCmdXMitFailed;
+                        return DeviceError.SendingCommand;
                     }
 
                     if (!CmdInEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                     {
                         CmdInEndPoint.Abort();
                         CmdInEndPoint.Reset();
-                        return DeviceError.DeviceCmdRecvFailed;
+                        return DeviceError.ReceivingCommandReply;
                     }
 
                     if ((xmitbuffer[0] != cmd) || (xmitbuffer[1] != 0x00))
-                        return DeviceError.DeviceCmdWrongResponse;
+                        return DeviceError.DeviceErrorExecutingCommand;
                 }
                 else
                 {
-                    var xmitbuffer_length = SyvaVikSysConstants.USB_CMD_XFER_LEN;
+                    var xmitbuffer_length = XConstant.USB_CMD_XFER_LEN;
                     xmitbuffer[0] = cmd;
-                    xmitbuffer[1] = SyvaVikSysConstants.CMD_TERMINATOR_SEQ;
-                    for (var ix = 0; ix < SyvaVikSysConstants.USB_CMD_DATA_LEN; ix++)
-                        xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX] = dataBuffer[ix];
+                    xmitbuffer[1] = XConstant.CMD_TERMINATOR_SEQ;
+                    for (var ix = 0; ix < XConstant.COMMAND_BUFFER_BYTES_LEN; ix++)
+                        xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN] = dataBuffer[ix];
 
                     if (!CmdOutEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                     {
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
-                        return DeviceError.DeviceCmdXMitFailed;
+                        return DeviceError.SendingCommand;
                     }
 
                     if (!CmdInEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                     {
                         CmdInEndPoint.Abort();
                         CmdInEndPoint.Reset();
-                        return DeviceError.DeviceCmdRecvFailed;
+                        return DeviceError.ReceivingCommandReply;
                     }
 
                     // On a wrong echo the caller's buffer keeps what it sent, because the
                     // copy-back below is skipped.
                     if ((xmitbuffer[0] != cmd) || (xmitbuffer[1] != 0x00))
-                        return DeviceError.DeviceCmdWrongResponse;
+                        return DeviceError.DeviceErrorExecutingCommand;
 
-                    for (var ix = 0; ix < SyvaVikSysConstants.USB_CMD_DATA_LEN; ix++)
-                        dataBuffer[ix] = xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX];
+                    for (var ix = 0; ix < XConstant.COMMAND_BUFFER_BYTES_LEN; ix++)
+                        dataBuffer[ix] = xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN];
                 }
                 return DeviceError.Success;
             }
@@ -1744,50 +1747,50 @@ namespace SyvaVik.Sys.X
         /// </summary>
         internal DeviceError SendAnalogOutputsConfiguration(ref byte[] dataBuffer)
         {
-            if (State == DeviceState.Disconnected)
-                return DeviceError.NoDeviceFound;
+            if (State == DeviceState.NotConnected)
+                return DeviceError.DeviceNotConnected;
 
             lock (_endPointAccessCodeLocher)
             {
                 if ((CmdOutEndPoint == null) || (CmdInEndPoint == null))
-                    return DeviceError.NoDeviceFound;
+                    return DeviceError.DeviceNotConnected;
 
-                var xmitbuffer = new byte[SyvaVikSysConstants.DATA_ANALOG_OUTPUT_STATUS_LEN+
-                                          SyvaVikSysConstants.DATA_ANALOG_OUTPUT_EN_LEN+
-                                          SyvaVikSysConstants.USB_CMD_XFER_LEN_MIN];
-                var xmitbuffer_length = SyvaVikSysConstants.DATA_ANALOG_OUTPUT_STATUS_LEN +
-                                          SyvaVikSysConstants.DATA_ANALOG_OUTPUT_EN_LEN +
-                                          SyvaVikSysConstants.USB_CMD_XFER_LEN_MIN;
-                xmitbuffer[0] = SyvaVikSysConstants.CMD_SET_DEBUG_DATA_MONITORING_TEST;
-                xmitbuffer[1] = SyvaVikSysConstants.CMD_TERMINATOR_SEQ;
+                var xmitbuffer = new byte[XConstant.DATA_ANALOG_OUTPUT_STATUS_LEN+
+                                          XConstant.DATA_ANALOG_OUTPUT_EN_LEN+
+                                          XConstant.USB_CMD_XFER_LEN_MIN];
+                var xmitbuffer_length = XConstant.DATA_ANALOG_OUTPUT_STATUS_LEN +
+                                          XConstant.DATA_ANALOG_OUTPUT_EN_LEN +
+                                          XConstant.USB_CMD_XFER_LEN_MIN;
+                xmitbuffer[0] = XCommand.CMD_CONFIGURE_ANALOG_OUTPUTS;
+                xmitbuffer[1] = XConstant.CMD_TERMINATOR_SEQ;
 
-                for (var ix = 0; ix < SyvaVikSysConstants.DATA_ANALOG_OUTPUT_STATUS_LEN + SyvaVikSysConstants.DATA_ANALOG_OUTPUT_EN_LEN; ix++)
+                for (var ix = 0; ix < XConstant.DATA_ANALOG_OUTPUT_STATUS_LEN + XConstant.DATA_ANALOG_OUTPUT_EN_LEN; ix++)
                 {
-                    xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX] = dataBuffer[ix];
+                    xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN] = dataBuffer[ix];
                 }
 
-                CmdInEndPoint.TimeOut = SyvaVikSysConstants.CMD_IN_ENDPOINT_TIMEOUT_MSEC;
+                CmdInEndPoint.TimeOut = XConstant.ENDPOINT_TIMEOUT;
                 
                 if (!CmdOutEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                 {
                     CmdOutEndPoint.Abort();
                     CmdOutEndPoint.Reset();
-                    return DeviceError.DeviceAnalogOutputsXMitFailed;
+                    return DeviceError.SendingAnalogOutputsConfiguration;
                 }
 
                 if (!CmdInEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                 {
                     CmdInEndPoint.Abort();
                     CmdInEndPoint.Reset();
-                    return DeviceError.DeviceAnalogOutputsRecvFailed;
+                    return DeviceError.ReceivingAnalogOutputsConfigurationReply;
                 }
 
-                if ((xmitbuffer[0] != SyvaVikSysConstants.CMD_SET_DEBUG_DATA_MONITORING_TEST) || (xmitbuffer[1] != 0x00))
-                    return DeviceError.DeviceAnalogOutputsWrongResponse;
+                if ((xmitbuffer[0] != XCommand.CMD_CONFIGURE_ANALOG_OUTPUTS) || (xmitbuffer[1] != 0x00))
+                    return DeviceError.DeviceErrorSendingAnalogOutputsConfiguration;
 
-                for (var ix = 0; ix < SyvaVikSysConstants.DATA_ANALOG_OUTPUT_STATUS_LEN + SyvaVikSysConstants.DATA_ANALOG_OUTPUT_EN_LEN; ix++)
+                for (var ix = 0; ix < XConstant.DATA_ANALOG_OUTPUT_STATUS_LEN + XConstant.DATA_ANALOG_OUTPUT_EN_LEN; ix++)
                 {
-                    dataBuffer[ix] = xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX];
+                    dataBuffer[ix] = xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN];
                 }
 
                 return DeviceError.Success;
@@ -1804,47 +1807,47 @@ namespace SyvaVik.Sys.X
         /// </summary>
         internal DeviceError GetSensorMemoryStatus(ref byte[] dataBuffer)
         {
-            if (State == DeviceState.Disconnected)
-                return DeviceError.NoDeviceFound;
+            if (State == DeviceState.NotConnected)
+                return DeviceError.DeviceNotConnected;
 
             lock (_endPointAccessCodeLocher)
             {
                 if ((CmdOutEndPoint == null) || (CmdInEndPoint == null))
-                    return DeviceError.NoDeviceFound;
+                    return DeviceError.DeviceNotConnected;
 
-                var xmitbuffer = new byte[SyvaVikSysConstants.DATA_SENSOR_MEMORY_STATUS_LEN +
-                                          SyvaVikSysConstants.USB_CMD_XFER_LEN_MIN];
-                var xmitbuffer_length = SyvaVikSysConstants.DATA_SENSOR_MEMORY_STATUS_LEN +
-                                          SyvaVikSysConstants.USB_CMD_XFER_LEN_MIN;
-                xmitbuffer[0] = SyvaVikSysConstants.CMD_READ_SENSORS_MEMORY_STATUS;
-                xmitbuffer[1] = SyvaVikSysConstants.CMD_TERMINATOR_SEQ;
+                var xmitbuffer = new byte[XConstant.COMMAND_SENSOR_MEMORY_STATUS_BUFFER_BYTES_LEN +
+                                          XConstant.USB_CMD_XFER_LEN_MIN];
+                var xmitbuffer_length = XConstant.COMMAND_SENSOR_MEMORY_STATUS_BUFFER_BYTES_LEN +
+                                          XConstant.USB_CMD_XFER_LEN_MIN;
+                xmitbuffer[0] = XCommand.CMD_GET_SENSOR_MEMORY_STATUS;
+                xmitbuffer[1] = XConstant.CMD_TERMINATOR_SEQ;
 
-                for (var ix = 0; ix < SyvaVikSysConstants.DATA_SENSOR_MEMORY_STATUS_LEN; ix++)
+                for (var ix = 0; ix < XConstant.COMMAND_SENSOR_MEMORY_STATUS_BUFFER_BYTES_LEN; ix++)
                 {
-                    xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX] = dataBuffer[ix];
+                    xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN] = dataBuffer[ix];
                 }
-                CmdInEndPoint.TimeOut = SyvaVikSysConstants.CMD_IN_ENDPOINT_TIMEOUT_MSEC;
+                CmdInEndPoint.TimeOut = XConstant.ENDPOINT_TIMEOUT;
 
                 if (!CmdOutEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                 {
                     CmdOutEndPoint.Abort();
                     CmdOutEndPoint.Reset();
-                    return DeviceError.DeviceMemoryStatusXMitFailed;
+                    return DeviceError.SendingSensorMemoryStatusRequest;
                 }
 
                 if (!CmdInEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                 {
                     CmdInEndPoint.Abort();
                     CmdInEndPoint.Reset();
-                    return DeviceError.DeviceMemoryStatusRecvFailed;
+                    return DeviceError.ReceivingSensorMemoryStatusReply;
                 }
 
-                if ((xmitbuffer[0] != SyvaVikSysConstants.CMD_READ_SENSORS_MEMORY_STATUS) || (xmitbuffer[1] != 0x00))
-                    return DeviceError.DeviceMemoryStatusWrongResponse;
+                if ((xmitbuffer[0] != XCommand.CMD_GET_SENSOR_MEMORY_STATUS) || (xmitbuffer[1] != 0x00))
+                    return DeviceError.ExecutingSensorMemoryStatusRequest;
 
-                for (var ix = 0; ix < SyvaVikSysConstants.DATA_SENSOR_MEMORY_STATUS_LEN; ix++)
+                for (var ix = 0; ix < XConstant.COMMAND_SENSOR_MEMORY_STATUS_BUFFER_BYTES_LEN; ix++)
                 {
-                    dataBuffer[ix] = xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX];
+                    dataBuffer[ix] = xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN];
                 }
 
                 return DeviceError.Success;
@@ -1859,47 +1862,47 @@ namespace SyvaVik.Sys.X
         /// </summary>
         internal DeviceError GetSensorInfo(ref byte[] dataBuffer)
         {
-            if (State == DeviceState.Disconnected)
-                return DeviceError.NoDeviceFound;
+            if (State == DeviceState.NotConnected)
+                return DeviceError.DeviceNotConnected;
 
             lock (_endPointAccessCodeLocher)
             {
                 if ((CmdOutEndPoint == null) || (CmdInEndPoint == null))
-                    return DeviceError.NoDeviceFound;
+                    return DeviceError.DeviceNotConnected;
 
-                var xmitbuffer = new byte[SyvaVikSysConstants.DATA_SENSOR_INFO_LEN +
-                                          SyvaVikSysConstants.USB_CMD_XFER_LEN_MIN];
-                var xmitbuffer_length = SyvaVikSysConstants.DATA_SENSOR_INFO_LEN +
-                                          SyvaVikSysConstants.USB_CMD_XFER_LEN_MIN;
-                xmitbuffer[0] = SyvaVikSysConstants.CMD_READ_SENSORS_INFO;
-                xmitbuffer[1] = SyvaVikSysConstants.CMD_TERMINATOR_SEQ;
+                var xmitbuffer = new byte[XConstant.COMMAND_SENSOR_INFO_BUFFER_BYTES_LEN +
+                                          XConstant.USB_CMD_XFER_LEN_MIN];
+                var xmitbuffer_length = XConstant.COMMAND_SENSOR_INFO_BUFFER_BYTES_LEN +
+                                          XConstant.USB_CMD_XFER_LEN_MIN;
+                xmitbuffer[0] = XCommand.CMD_GET_SENSOR_INFO;
+                xmitbuffer[1] = XConstant.CMD_TERMINATOR_SEQ;
 
-                for (var ix = 0; ix < SyvaVikSysConstants.DATA_SENSOR_INFO_LEN; ix++)
+                for (var ix = 0; ix < XConstant.COMMAND_SENSOR_INFO_BUFFER_BYTES_LEN; ix++)
                 {
-                    xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX] = dataBuffer[ix];
+                    xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN] = dataBuffer[ix];
                 }
-                CmdInEndPoint.TimeOut = SyvaVikSysConstants.CMD_IN_ENDPOINT_TIMEOUT_MSEC;
+                CmdInEndPoint.TimeOut = XConstant.ENDPOINT_TIMEOUT;
 
                 if (!CmdOutEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                 {
                     CmdOutEndPoint.Abort();
                     CmdOutEndPoint.Reset();
-                    return DeviceError.DeviceMemoryStatusXMitFailed;
+                    return DeviceError.SendingSensorMemoryStatusRequest;
                 }
 
                 if (!CmdInEndPoint.XferData(ref xmitbuffer, ref xmitbuffer_length))
                 {
                     CmdInEndPoint.Abort();
                     CmdInEndPoint.Reset();
-                    return DeviceError.DeviceMemoryStatusRecvFailed;
+                    return DeviceError.ReceivingSensorMemoryStatusReply;
                 }
 
-                if ((xmitbuffer[0] != SyvaVikSysConstants.CMD_READ_SENSORS_INFO) || (xmitbuffer[1] != 0x00))
-                    return DeviceError.DeviceMemoryStatusWrongResponse;
+                if ((xmitbuffer[0] != XCommand.CMD_GET_SENSOR_INFO) || (xmitbuffer[1] != 0x00))
+                    return DeviceError.ExecutingSensorMemoryStatusRequest;
 
-                for (var ix = 0; ix < SyvaVikSysConstants.DATA_SENSOR_INFO_LEN; ix++)
+                for (var ix = 0; ix < XConstant.COMMAND_SENSOR_INFO_BUFFER_BYTES_LEN; ix++)
                 {
-                    dataBuffer[ix] = xmitbuffer[ix + SyvaVikSysConstants.CMD_DATA_START_INDEX];
+                    dataBuffer[ix] = xmitbuffer[ix + XConstant.USB_CMD_XFER_LEN_MIN];
                 }
 
                 return DeviceError.Success;
@@ -1943,18 +1946,18 @@ namespace SyvaVik.Sys.X
         /// </summary>
         private DeviceError DeviceCommunicationTest()
         {
-            var dataBuffer = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
-            for (var ix = 0; ix < SyvaVikSysConstants.DEVICE_COMM_TEST_LENGTH; ix++)
+            var dataBuffer = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
+            for (var ix = 0; ix < XConstant.COMMUNICATION_TEST_BYTES_NUM; ix++)
                 dataBuffer[ix] = (byte)ix;
 
             DeviceError res;
-            if ((res = SendCommand(SyvaVikSysConstants.CMD_DEVICE_COMM_TEST, ref dataBuffer)) != DeviceError.Success)
+            if ((res = SendCommand(XCommand.CMD_COMMUNICATION_TEST, ref dataBuffer)) != DeviceError.Success)
                 return res;
 
-            for (var ix = 0; ix < SyvaVikSysConstants.DEVICE_COMM_TEST_LENGTH; ix++)
+            for (var ix = 0; ix < XConstant.COMMUNICATION_TEST_BYTES_NUM; ix++)
             {
                 if (dataBuffer[ix] != ix)
-                    return DeviceError.DeviceCommTestUnexpectedResponseToCommand;
+                    return DeviceError.ReadingBackCommunicationTestData;
             }
 
             return DeviceError.Success;
@@ -1964,7 +1967,7 @@ namespace SyvaVik.Sys.X
         {
             byte[] dataBuffer = null;
 
-            var res = SendCommand(SyvaVikSysConstants.CMD_RESET_FIFO, ref dataBuffer);
+            var res = SendCommand(XCommand.CMD_EXT_FIFO_RESET_EN, ref dataBuffer);
 
             return res;
         }
@@ -1973,7 +1976,7 @@ namespace SyvaVik.Sys.X
         {
             byte[] dataBuffer = null;
 
-            var res = SendCommand(SyvaVikSysConstants.CMD_RESET_INTERNAL_TRIGGER, ref dataBuffer);
+            var res = SendCommand(XCommand.CMD_INT_TRIGGER_OFF, ref dataBuffer);
 
             return res;
         }
@@ -1987,18 +1990,18 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void SaveCurrentConfiguration()
         {
-            if (IsActionAllowed(DeviceAction.SaveCurrentConfiguration))
+            if (IsActionAllowed(DeviceAction.SaveConfigurationOnDevice))
             {
-                var dataBuffer = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
+                var dataBuffer = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
 
                 DeviceError res;
-                if ((res = SendCommand(SyvaVikSysConstants.CMD_SAVE_CURRENT_CONFIGURATION, ref dataBuffer)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FailedSaveCurrentConfiguration, res);
+                if ((res = SendCommand(XCommand.CMD_SAVE_CURRENT_CONFIGURATION, ref dataBuffer)) != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveConfigurationOnXDevice, res);
 
                 return;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.FailedSaveCurrentConfiguration, DeviceError.IllegalDeviceState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveConfigurationOnXDevice, DeviceError.WrongDeviceState);
         }
 
         #endregion
@@ -2057,9 +2060,9 @@ namespace SyvaVik.Sys.X
         /// </summary>
         internal DeviceError ReadDeviceBoardEEPROMInfo(IXDeviceBoardEEpromInfo eepromInfo)
         {
-            var dataBuffer = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
+            var dataBuffer = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
 
-            var res = SendCommand(SyvaVikSysConstants.CMD_READ_DEV_BOARD_EEPROM, ref dataBuffer);
+            var res = SendCommand(XCommand.CMD_GET_DEVICE_INFO, ref dataBuffer);
             if (res != DeviceError.Success)
             {
                 eepromInfo.HwVersionMajor = 0;
@@ -2078,31 +2081,31 @@ namespace SyvaVik.Sys.X
                 return res;
             }
 
-            eepromInfo.RfChannel = dataBuffer[SyvaVikSysConstants.EEPROM_RFCHANNEL_INDEX];
-            if (dataBuffer[SyvaVikSysConstants.EEPROM_REMOTE_RECORDING_FLAG_AVAILABLE_INDEX] != 0)
+            eepromInfo.RfChannel = dataBuffer[XConstant.EEPROM_RFCHANNEL_INDEX];
+            if (dataBuffer[XConstant.EEPROM_REMOTE_RECORDING_FLAG_AVAILABLE_INDEX] != 0)
                 eepromInfo.RemoteRecordingFlagAvailable = 1;
             else
                 eepromInfo.RemoteRecordingFlagAvailable = 0;
-            eepromInfo.HwVersionMajor = dataBuffer[SyvaVikSysConstants.EEPROM_HW_VER_MAJOR_INDEX];
-            eepromInfo.HwVersionMiddle = dataBuffer[SyvaVikSysConstants.EEPROM_HW_VER_MIDDLE_INDEX];
-            eepromInfo.HwVersionMinor = dataBuffer[SyvaVikSysConstants.EEPROM_HW_VER_MINOR_INDEX];
-            eepromInfo.FwVersionMajor = dataBuffer[SyvaVikSysConstants.EEPROM_FW_VER_MAJOR_INDEX];
-            eepromInfo.FwVersionMiddle = dataBuffer[SyvaVikSysConstants.EEPROM_FW_VER_MIDDLE_INDEX];
-            eepromInfo.FwVersionMinor = dataBuffer[SyvaVikSysConstants.EEPROM_FW_VER_MINOR_INDEX];
-            eepromInfo.Mode = dataBuffer[SyvaVikSysConstants.EEPROM_MODE_INDEX];
-            eepromInfo.Type = dataBuffer[SyvaVikSysConstants.EEPROM_TYPE_INDEX];
-            if ((dataBuffer[SyvaVikSysConstants.EEPROM_CAPABILITIES_NEW_INDEX] & SyvaVikSysConstants.EEPROM_ANALOGOUTPUTS_INMASK) != 0)
+            eepromInfo.HwVersionMajor = dataBuffer[XConstant.EEPROM_HW_VER_MAJOR_INDEX];
+            eepromInfo.HwVersionMiddle = dataBuffer[XConstant.EEPROM_HW_VER_MIDDLE_INDEX];
+            eepromInfo.HwVersionMinor = dataBuffer[XConstant.EEPROM_HW_VER_MINOR_INDEX];
+            eepromInfo.FwVersionMajor = dataBuffer[XConstant.EEPROM_FW_VER_MAJOR_INDEX];
+            eepromInfo.FwVersionMiddle = dataBuffer[XConstant.EEPROM_FW_VER_MIDDLE_INDEX];
+            eepromInfo.FwVersionMinor = dataBuffer[XConstant.EEPROM_FW_VER_MINOR_INDEX];
+            eepromInfo.Mode = dataBuffer[XConstant.EEPROM_MODE_INDEX];
+            eepromInfo.Type = dataBuffer[XConstant.EEPROM_TYPE_INDEX];
+            if ((dataBuffer[XConstant.EEPROM_CAPABILITIES_INDEX] & XConstant.EEPROM_ANALOGOUTPUTS_INMASK) != 0)
                 eepromInfo.AnalogOutputs = 1;
             else
                 eepromInfo.AnalogOutputs = 0;
             // In progress is reported only when the flag-available byte is nonzero and the mask
             // bit is set in the capabilities byte.
-            if ((dataBuffer[SyvaVikSysConstants.EEPROM_REMOTE_RECORDING_FLAG_AVAILABLE_INDEX] != 0) &&
-                (dataBuffer[SyvaVikSysConstants.EEPROM_CAPABILITIES_NEW_INDEX] & SyvaVikSysConstants.EEPROM_REMOTE_RECORDING_IN_PROGRESS_MASK) != 0)
+            if ((dataBuffer[XConstant.EEPROM_REMOTE_RECORDING_FLAG_AVAILABLE_INDEX] != 0) &&
+                (dataBuffer[XConstant.EEPROM_CAPABILITIES_INDEX] & XConstant.EEPROM_REMOTE_RECORDING_IN_PROGRESS_MASK) != 0)
             eepromInfo.RemoteRecordingInProgress = 1;
             else
                 eepromInfo.RemoteRecordingInProgress = 0;
-            eepromInfo.FixedMemoryId = dataBuffer[SyvaVikSysConstants.EEPROM_FIXED_MEMORY_ID_INDEX];
+            eepromInfo.FixedMemoryId = dataBuffer[XConstant.EEPROM_FIXED_MEMORY_ID_INDEX];
 
             return DeviceError.Success;
         }
@@ -2114,27 +2117,27 @@ namespace SyvaVik.Sys.X
         /// </summary>
         internal DeviceError WriteDeviceBoardEEPROMInfo(IXDeviceBoardEEpromInfo eepromInfo)
         {
-            var dataBuffer = new byte[SyvaVikSysConstants.USB_CMD_DATA_LEN];
+            var dataBuffer = new byte[XConstant.COMMAND_BUFFER_BYTES_LEN];
 
-            dataBuffer[SyvaVikSysConstants.EEPROM_RFCHANNEL_INDEX] = eepromInfo.RfChannel;
-            dataBuffer[SyvaVikSysConstants.EEPROM_REMOTE_RECORDING_FLAG_AVAILABLE_INDEX] = eepromInfo.RemoteRecordingFlagAvailable;
-            dataBuffer[SyvaVikSysConstants.EEPROM_HW_VER_MAJOR_INDEX] = eepromInfo.HwVersionMajor;
-            dataBuffer[SyvaVikSysConstants.EEPROM_HW_VER_MIDDLE_INDEX] = eepromInfo.HwVersionMiddle;
-            dataBuffer[SyvaVikSysConstants.EEPROM_HW_VER_MINOR_INDEX] = eepromInfo.HwVersionMinor;
-            dataBuffer[SyvaVikSysConstants.EEPROM_FW_VER_MAJOR_INDEX] = eepromInfo.FwVersionMajor;
-            dataBuffer[SyvaVikSysConstants.EEPROM_FW_VER_MIDDLE_INDEX] = eepromInfo.FwVersionMiddle;
-            dataBuffer[SyvaVikSysConstants.EEPROM_FW_VER_MINOR_INDEX] = eepromInfo.FwVersionMinor;
-            dataBuffer[SyvaVikSysConstants.EEPROM_MODE_INDEX] = eepromInfo.Mode;
-            dataBuffer[SyvaVikSysConstants.EEPROM_TYPE_INDEX] = eepromInfo.Type;
+            dataBuffer[XConstant.EEPROM_RFCHANNEL_INDEX] = eepromInfo.RfChannel;
+            dataBuffer[XConstant.EEPROM_REMOTE_RECORDING_FLAG_AVAILABLE_INDEX] = eepromInfo.RemoteRecordingFlagAvailable;
+            dataBuffer[XConstant.EEPROM_HW_VER_MAJOR_INDEX] = eepromInfo.HwVersionMajor;
+            dataBuffer[XConstant.EEPROM_HW_VER_MIDDLE_INDEX] = eepromInfo.HwVersionMiddle;
+            dataBuffer[XConstant.EEPROM_HW_VER_MINOR_INDEX] = eepromInfo.HwVersionMinor;
+            dataBuffer[XConstant.EEPROM_FW_VER_MAJOR_INDEX] = eepromInfo.FwVersionMajor;
+            dataBuffer[XConstant.EEPROM_FW_VER_MIDDLE_INDEX] = eepromInfo.FwVersionMiddle;
+            dataBuffer[XConstant.EEPROM_FW_VER_MINOR_INDEX] = eepromInfo.FwVersionMinor;
+            dataBuffer[XConstant.EEPROM_MODE_INDEX] = eepromInfo.Mode;
+            dataBuffer[XConstant.EEPROM_TYPE_INDEX] = eepromInfo.Type;
             if (eepromInfo.AnalogOutputs != 0)
-                dataBuffer[SyvaVikSysConstants.EEPROM_CAPABILITIES_NEW_INDEX] = (byte)((dataBuffer[SyvaVikSysConstants.EEPROM_CAPABILITIES_NEW_INDEX])|(SyvaVikSysConstants.EEPROM_ANALOGOUTPUTS_INMASK));
+                dataBuffer[XConstant.EEPROM_CAPABILITIES_INDEX] = (byte)((dataBuffer[XConstant.EEPROM_CAPABILITIES_INDEX])|(XConstant.EEPROM_ANALOGOUTPUTS_INMASK));
             // Save Info only if the RemoteRecording functionality is available
             if ((eepromInfo.RemoteRecordingInProgress != 0) && (eepromInfo.RemoteRecordingFlagAvailable != 0))
-                dataBuffer[SyvaVikSysConstants.EEPROM_CAPABILITIES_NEW_INDEX] = (byte)((dataBuffer[SyvaVikSysConstants.EEPROM_CAPABILITIES_NEW_INDEX]) | (SyvaVikSysConstants.EEPROM_REMOTE_RECORDING_IN_PROGRESS_MASK));
-            dataBuffer[SyvaVikSysConstants.EEPROM_FIXED_MEMORY_ID_INDEX] = eepromInfo.FixedMemoryId;
+                dataBuffer[XConstant.EEPROM_CAPABILITIES_INDEX] = (byte)((dataBuffer[XConstant.EEPROM_CAPABILITIES_INDEX]) | (XConstant.EEPROM_REMOTE_RECORDING_IN_PROGRESS_MASK));
+            dataBuffer[XConstant.EEPROM_FIXED_MEMORY_ID_INDEX] = eepromInfo.FixedMemoryId;
 
             DeviceError res;
-            if ((res = SendCommand(SyvaVikSysConstants.CMD_WRITE_DEV_BOARD_EEPROM, ref dataBuffer)) != DeviceError.Success)
+            if ((res = SendCommand(XCommand.CMD_SET_DEVICE_INFO, ref dataBuffer)) != DeviceError.Success)
                 return res;
 
             return DeviceError.Success;

@@ -35,7 +35,7 @@ namespace SyvaVik.Sys.X
             {
                 // Any enabled transducer strictly above its threshold sets the full level 0x5555.
                 // Extra presses change nothing, so order does not matter here.
-                case FootSwProtocol.Standard:
+                case FootSwProtocol.FullFoot:
                     if (captureConfiguration.FootSwATransducerEnabled.T_A)
                         if (footSwAValueA > captureConfiguration.FootSwATransducerThreshold.T_A)
                             footSwAEncodedData = 0x5555;
@@ -66,7 +66,7 @@ namespace SyvaVik.Sys.X
                 // A, 1 and 5 each assign 0x38f6 rather than add it, so any number of them gives
                 // the same level. T adds 0x1c5f on top: T alone gives 0x1c5f, T with any other
                 // gives 0x38f6 + 0x1c5f = 0x5555.
-                case FootSwProtocol.APA2:
+                case FootSwProtocol.HalfFoot:
                     if (captureConfiguration.FootSwATransducerEnabled.T_A)
                         if (footSwAValueA > captureConfiguration.FootSwATransducerThreshold.T_A)
                             footSwAEncodedData = 0x38f6;
@@ -100,7 +100,7 @@ namespace SyvaVik.Sys.X
                 // combination gives a different level. All four together sum to 0x5555, which fits
                 // in a short, so the casts never wrap. Here the order of the checks does not
                 // matter.
-                case FootSwProtocol.APA3:
+                case FootSwProtocol.QuarterFoot:
                     if (captureConfiguration.FootSwATransducerEnabled.T_A)
                         if (footSwAValueA > captureConfiguration.FootSwATransducerThreshold.T_A)
                             footSwAEncodedData = (short)(footSwAEncodedData + 0x2d81);

@@ -201,8 +201,8 @@ namespace SyvaVik.Sys.X
             _procBuffDataAvailable1 = false;
             _procBuffDataAvailable2 = false;
 
-            _procBuffInsoleSize1 = InsoleSize.INSOLE_SIZE_UNKNOWN;
-            _procBuffInsoleSize2 = InsoleSize.INSOLE_SIZE_UNKNOWN;
+            _procBuffInsoleSize1 = InsoleSize.Undefined;
+            _procBuffInsoleSize2 = InsoleSize.Undefined;
         }
 
         #endregion CONSTRUCTORS

@@ -83,10 +83,10 @@ namespace SyvaVik.Sys.X
             {
                 _enabledSensor[i] = false;
                 _commandEnabledSensor[i] = false;
-                _sensorType[i] = SensorMode.X_EMG;
-                _sensorId[i] = SensorModel.NoSensor;
-                _accelerometerFullScale[i] = AccelerometerFullScale.Accelerometer_2G;
-                _gyroscopeFullScale[i] = GyroscopeFullScale.Gyroscope_1000Dps;
+                _sensorType[i] = SensorMode.EMG_SENSOR;
+                _sensorId[i] = SensorModel.Undefined;
+                _accelerometerFullScale[i] = AccelerometerFullScale.g_2;
+                _gyroscopeFullScale[i] = GyroscopeFullScale.dps_1000;
                 _sensorUsedByInsole[i] = false;
             }
 
@@ -98,16 +98,16 @@ namespace SyvaVik.Sys.X
             {
                 _enabledInsole[i] = false;
                 _commandEnabledInsole[i] = false;
-                _insoleId[i] = SensorModel.NoSensor;
+                _insoleId[i] = SensorModel.Undefined;
             }
 
-            _emgAcqType = EmgAcqXType.SEMG;
-            _imuAcqType = ImuAcqXType.RAW_Acc_Gyr_Hmg_At_25;
-            _emgImuAcqType = EmgImuAcqXType.SEMG_MADGWICK_Q_25;
-            _insoleRfAcqType = InsoleRfAcqType.Default;
-            _insoleAccelerometerFullScale = AccelerometerFullScale.Accelerometer_2G;
-            _insoleGyroscopeFullScale = GyroscopeFullScale.Gyroscope_1000Dps;
-            _insoleRfProtocol = InsoleRfProtocol.StandardPairingProtocol;
+            _emgAcqType = EmgAcqXType.Emg_2kHz;
+            _imuAcqType = ImuAcqXType.RawAccGyroMagData_400Hz;
+            _emgImuAcqType = EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz;
+            _insoleRfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _insoleAccelerometerFullScale = AccelerometerFullScale.g_2;
+            _insoleGyroscopeFullScale = GyroscopeFullScale.dps_1000;
+            _insoleRfProtocol = InsoleRfProtocol.BT_PROTOCOL;
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void EnableFastSleepMode()
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableFastSleep))
+            if (_device.IsActionAllowed(DeviceAction.SetSensorSleepMode))
             {
                 // The flag is set before sending and is not rolled back if the send fails, so
                 // every later buffer, resets included, carries the new sleep bit.
@@ -139,11 +139,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FastSleepModeFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetSensorSleepMode, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.FastSleepModeFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetSensorSleepMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void DisableFastSleepMode()
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableFastSleep))
+            if (_device.IsActionAllowed(DeviceAction.SetSensorSleepMode))
             {
                 // The flag is cleared before sending and is not restored on failure.
                 _fastSleepEnabled = false;
@@ -171,11 +171,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FastSleepModeFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetSensorSleepMode, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.FastSleepModeFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetSensorSleepMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -224,11 +224,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorEnableFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorEnableFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -276,11 +276,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorDisableFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorDisableFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -322,21 +322,21 @@ namespace SyvaVik.Sys.X
                 // right. Semg, Acc, Gyro and Fsw also take 14 (left) and 15 (right). Under any
                 // other protocol no slot is reserved. This table is repeated in
                 // SetCaptureConfigurationParameters, and the two copies must agree.
-                if (_insoleRfProtocol == InsoleRfProtocol._15PerformancePairingProtocol)
+                if (_insoleRfProtocol == InsoleRfProtocol.PROPRIETARY_PROTOCOL)
                 {
                     switch (_insoleRfAcqType)
                     {
-                        case InsoleRfAcqType.Default:
+                        case InsoleRfAcqType.Insole_100Hz:
                             if (_enabledInsole[0])
                                 _sensorUsedByInsole[16] = true;
 
                             if (_enabledInsole[1])
                                 _sensorUsedByInsole[17] = true;
                             break;
-                        case InsoleRfAcqType.Semg:
-                        case InsoleRfAcqType.Acc:
-                        case InsoleRfAcqType.Gyro:
-                        case InsoleRfAcqType.Fsw:
+                        case InsoleRfAcqType.InsoleHighRes_100Hz:
+                        case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
+                        case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
+                        case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
                             if (_enabledInsole[0])
                             {
                                 _sensorUsedByInsole[14] = true;
@@ -373,11 +373,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableInsole, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableInsole, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -424,11 +424,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.InsoleDisableFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableInsole, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.InsoleDisableFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableInsole, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -454,11 +454,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.RemoteControllerEnableFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableRemoteControl, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.RemoteControllerEnableFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableRemoteControl, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -484,11 +484,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.RemoteControllerDisableFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableRemoteControl, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.RemoteControllerDisableFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableRemoteControl, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -514,11 +514,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandDisplayConfigurationBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
         }
 
@@ -538,81 +538,81 @@ namespace SyvaVik.Sys.X
                 //Set Sensor Model
                 switch (sensorConfiguration.SensorModel)
                 {
-                    case SensorModel.NoSensor:
+                    case SensorModel.Undefined:
                         break;
-                    case SensorModel.Trigno_EMG10:
+                    case SensorModel.PicoLite:
                         break;
-                    case SensorModel.Trigno_EMG20:
+                    case SensorModel.Pico_EmgImu:
                         break;
-                    case SensorModel.Sensor_md3:
+                    case SensorModel.Mini_EmgImu:
                         // Sensor_md3 and sXc_EMG are accepted but stored as NoSensor. The change
                         // is written back into the caller's configuration object.
-                        sensorConfiguration.SensorModel = SensorModel.NoSensor;
+                        sensorConfiguration.SensorModel = SensorModel.Undefined;
                         break;
-                    case SensorModel.Trigno_IM:
+                    case SensorModel.Imu:
                         break;
-                    case SensorModel.Trigno_Gyro:
+                    case SensorModel.MiniPicoImuWavePlus:
                         break;
-                    case SensorModel.IM_16G:
+                    case SensorModel.Fsw:
                         break;
-                    case SensorModel.EEG:
+                    case SensorModel.Gp_Analog:
                         break;
-                    case SensorModel.sXc_EMG:
-                        sensorConfiguration.SensorModel = SensorModel.NoSensor;
+                    case SensorModel.PicoBT_Emg:
+                        sensorConfiguration.SensorModel = SensorModel.Undefined;
                         break;
-                    case SensorModel.Trigno_Insole:
+                    case SensorModel.Insole:
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationFail, DeviceError.WrongSensorModelConfiguration);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationSensorId);
                 }
 
 
                 switch (sensorConfiguration.SensorMode)
                 {
-                    case SensorMode.X_IM:
+                    case SensorMode.INERTIAL_SENSOR:
                         break;
-                    case SensorMode.X_EMG:
+                    case SensorMode.EMG_SENSOR:
                         break;
-                    case SensorMode.RAW:
+                    case SensorMode.FSW_SENSOR:
                         // RAW is accepted but stored as X_EMG, and the caller's object is changed
                         // to match.
-                        sensorConfiguration.SensorMode = SensorMode.X_EMG;
+                        sensorConfiguration.SensorMode = SensorMode.EMG_SENSOR;
                         break;
-                    case SensorMode.X_EEG:
+                    case SensorMode.ANALOG_GP_SENSOR:
                         break;
-                    case SensorMode.EMG_IM:
+                    case SensorMode.EMG_INERTIAL_SENSOR:
                         break;
-                    case SensorMode.EMG_EEG:
+                    case SensorMode.EMG_ACC_SENSOR:
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationFail, DeviceError.NotValidSensorMode);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationSensorType);
                 }
 
                 switch (sensorConfiguration.AccelerometerFullScale)
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationFail, DeviceError.NotValidAccelerometerFullScale);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationAccelerometerFullScale);
                 }
                 switch (sensorConfiguration.GyroscopeFullScale)
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationFail, DeviceError.NotValidGyroscopeFullScale);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationGyroscopeFullScale);
                 }
 
                 // The enum values are validated before the sensor number, so a bad value throws
@@ -659,11 +659,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -698,16 +698,16 @@ namespace SyvaVik.Sys.X
                     // defaults, so it cannot be mistaken for an unconfigured slot.
                     ISensorConfiguration sensorConfiguration = new SensorConfiguration
                     {
-                        SensorModel = SensorModel.NoSensor,
-                        SensorMode = SensorMode.RAW,
-                        AccelerometerFullScale = AccelerometerFullScale.Accelerometer_2G,
-                        GyroscopeFullScale = GyroscopeFullScale.Gyroscope_250Dps
+                        SensorModel = SensorModel.Undefined,
+                        SensorMode = SensorMode.FSW_SENSOR,
+                        AccelerometerFullScale = AccelerometerFullScale.g_2,
+                        GyroscopeFullScale = GyroscopeFullScale.dps_250
                     };
                     return sensorConfiguration;
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetConfigurationFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -716,12 +716,12 @@ namespace SyvaVik.Sys.X
         /// <param name="sensor">Sensor number.0=All Sensors, x=only the xth sensor</param>
         public void CheckElectrodeImpedance_Start(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ImpedanceCheckSensors))
+            if (_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorsCommandFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -733,17 +733,17 @@ namespace SyvaVik.Sys.X
         /// <returns>Each positon of the returned array is the attachment report for the associated sensor</returns>
         public SensorCheckReport[] CheckElectrodeImpedance_Check(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.ImpedanceCheckSensors))
+            if (_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
                 //SyvaVik doesn't have the impedance check functionality so the only valid value for all the position of the array is SensorCheckReport.NoDetected (Higher than 700K ohms)
                 SensorCheckReport[] sensorCommandReports = new SensorCheckReport[18];
                 for (int i = 0; i < 18; i++)
-                    sensorCommandReports[i] = SensorCheckReport.NotDetected;
+                    sensorCommandReports[i] = SensorCheckReport.NotExecuted;
 
                 return sensorCommandReports;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorsCommandFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -751,12 +751,12 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void CheckElectrodeImpedance_Reset()
         {
-            if (_device.IsActionAllowed(DeviceAction.ImpedanceCheckSensors))
+            if (_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorsCommandFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         private DeviceError CheckSensorsCommandReports(int sensor, SensorCheckReport[] sensorCommandReports)
@@ -768,14 +768,14 @@ namespace SyvaVik.Sys.X
             bool attemptSucceed = true;
 
             for (int i = 0; i < 18; i++)
-                sensorCommandReports[i] = SensorCheckReport.NotDetected;
+                sensorCommandReports[i] = SensorCheckReport.NotExecuted;
 
             // Only a failed send ends the polling early. Otherwise it runs all 30 rounds, 100 ms
             // apart, about 3 s in total. The reports array ends up holding the result of the last
             // round.
             do
             {
-                if ((digitalCommandDataReport = _device.SendCommand(224, ref sensorCommandBuffer)) != DeviceError.NoError)
+                if ((digitalCommandDataReport = _device.SendCommand(224, ref sensorCommandBuffer)) != DeviceError.Success)
                     return digitalCommandDataReport;
 
                 IsCommandProperlyExecuted(sensorCommandBuffer, sensor, sensorCommandReports);
@@ -786,7 +786,7 @@ namespace SyvaVik.Sys.X
                 if (attemps >= 30) attemptSucceed = false;
             } while (attemptSucceed);
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         private bool IsCommandProperlyExecuted(byte[] sensorCommandBuffer, int sensor, SensorCheckReport[] sensorCommandReports)
@@ -823,10 +823,10 @@ namespace SyvaVik.Sys.X
                     if ((sensorCommandBuffer[30] & bitToCheck) == 0)
                     {
                         isSended = false;
-                        sensorCommandReports[j] = SensorCheckReport.DataNotConfirmed;
+                        sensorCommandReports[j] = SensorCheckReport.Failed;
                     }
                     else
-                        sensorCommandReports[j] = SensorCheckReport.NoError;
+                        sensorCommandReports[j] = SensorCheckReport.Passed;
                 }
 
                 bitToCheck <<= 1;
@@ -842,10 +842,10 @@ namespace SyvaVik.Sys.X
                     if ((sensorCommandBuffer[31] & bitToCheck) == 0)
                     {
                         isSended = false;
-                        sensorCommandReports[j] = SensorCheckReport.DataNotConfirmed;
+                        sensorCommandReports[j] = SensorCheckReport.Failed;
                     }
                     else
-                        sensorCommandReports[j] = SensorCheckReport.NoError;
+                        sensorCommandReports[j] = SensorCheckReport.Passed;
                 }
 
                 bitToCheck <<= 1;
@@ -862,7 +862,7 @@ namespace SyvaVik.Sys.X
         {
             // The targets copy the enabled state of the installed sensors, the remote and both
             // insoles. Slots above the installed count are not addressed even if enabled.
-            if (_device.IsActionAllowed(DeviceAction.GetMemoryStatus))
+            if (_device.IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -906,11 +906,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GetMemoryStatusFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorMemoryStatus, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetMemoryStatusFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorMemoryStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -918,14 +918,14 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void GetMemoryStatus_Reset()
         {
-            if (_device.IsActionAllowed(DeviceAction.GetMemoryStatus))
+            if (_device.IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
             {
                 var digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GetMemoryStatusFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorMemoryStatus, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetMemoryStatusFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorMemoryStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -964,11 +964,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GetSensorInfoFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorInfo, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetSensorInfoFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorInfo, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -979,11 +979,11 @@ namespace SyvaVik.Sys.X
             if (_device.IsActionAllowed(DeviceAction.GetSensorInfo))
             {
                 var digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GetSensorInfoFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorInfo, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetSensorInfoFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorInfo, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -992,12 +992,12 @@ namespace SyvaVik.Sys.X
         /// <param name="sensor">Sensor number.0=All Sensors, x=only the xth sensor</param>
         public void TurnLedOn(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.TurnLedOn))
+            if (_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.TurnLedsOnFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnSensorLedOn, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1005,12 +1005,12 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void TurnAllLedsOff()
         {
-            if (_device.IsActionAllowed(DeviceAction.TurnLedOn))
+            if (_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.TurnLedsOffFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnAllSensorLedsOff, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1018,7 +1018,7 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void StartMemoryRecording()
         {
-            if (_device.IsActionAllowed(DeviceAction.StartMemoryRecording))
+            if (_device.IsActionAllowed(DeviceAction.StartSensorMemoryRecording))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1049,10 +1049,10 @@ namespace SyvaVik.Sys.X
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
                 // The reset is attempted to clear the strobe, but its result is dropped so the
                 // exception carries the original send error.
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartMemoryRecordingFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, digitalCommandBuffReport);
                 }
 
                 // The strobe is left active for 2 s before being reset to NoOperation. Resetting
@@ -1060,17 +1060,17 @@ namespace SyvaVik.Sys.X
                 Thread.Sleep(2000);
 
                 digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartMemoryRecordingFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, digitalCommandBuffReport);
                 }
 
                 // The state changes only after both the send and the reset succeed. Any failure
                 // leaves the previous state.
-                _device.State = DeviceState.TriggeredMemoryRecording;
+                _device.State = DeviceState.RemoteRecording;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.StartMemoryRecordingFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1078,7 +1078,7 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void StopMemoryRecording()
         {
-            if (_device.IsActionAllowed(DeviceAction.StopMemoryRecording))
+            if (_device.IsActionAllowed(DeviceAction.StopSensorMemoryRecording))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1107,25 +1107,25 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StopMemoryRecordingFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, digitalCommandBuffReport);
                 }
 
                 Thread.Sleep(2000);
 
                 digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StopMemoryRecordingFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, digitalCommandBuffReport);
                 }
 
                 // As in StartMemoryRecording, the state only moves on after the reset succeeds.
-                _device.State = DeviceState.CaptureFinished;
+                _device.State = DeviceState.Idle;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.StopMemoryRecordingFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1137,7 +1137,7 @@ namespace SyvaVik.Sys.X
             // Targets are cleared first, so a single-sensor format addresses that sensor alone: no
             // remote and no insoles. Only sensor 0 also addresses the remote and the enabled
             // insoles.
-            if (_device.IsActionAllowed(DeviceAction.FormatMemory))
+            if (_device.IsActionAllowed(DeviceAction.FormatSensorMemory))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1195,22 +1195,22 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FormatMemoryFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, digitalCommandBuffReport);
                 }
 
                 Thread.Sleep(2000);
 
                 digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FormatMemoryFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, digitalCommandBuffReport);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.FormatMemoryFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1223,7 +1223,7 @@ namespace SyvaVik.Sys.X
         /// <param name="sensor">Sensor number. 0=All Sensors, x=only the xth sensor</param>
         public void GoToSystemOff(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.GoToSystemOff))
+            if (_device.IsActionAllowed(DeviceAction.GoToSensorSystemOff))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1281,22 +1281,22 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GoToSystemOffFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGoToSensorSystemOff, digitalCommandBuffReport);
                 }
 
                 Thread.Sleep(2000);
 
                 digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GoToSystemOffFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGoToSensorSystemOff, digitalCommandBuffReport);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GoToSystemOffFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGoToSensorSystemOff, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1305,7 +1305,7 @@ namespace SyvaVik.Sys.X
         /// <param name="sensor">Sensor number.0=All Sensors, x=only the xth sensor</param>
         public void CalibrateEmgOffset(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.CalibrateEMG))
+            if (_device.IsActionAllowed(DeviceAction.CalibrateEmgOffset))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1360,22 +1360,22 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateEmgFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorEmg, digitalCommandBuffReport);
                 }
 
                 Thread.Sleep(2000);
 
                 digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateEmgFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorEmg, digitalCommandBuffReport);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateEmgFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorEmg, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1387,7 +1387,7 @@ namespace SyvaVik.Sys.X
         /// <param name="sensor">Sensor number.0=All Sensors, x=only the xth sensor, 19=Remote controller</param>
         public void EnableWiFi(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.SensorsCommand))
+            if (_device.IsActionAllowed(DeviceAction.EnableSensorWiFi))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1468,11 +1468,11 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.EnableWiFiConnectionFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorWiFi, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.EnableWiFiConnectionFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorWiFi, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1480,16 +1480,16 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void DisableWiFi()
         {
-            if (_device.IsActionAllowed(DeviceAction.DisableWiFiConnection))
+            if (_device.IsActionAllowed(DeviceAction.DisableWiFi))
             {
                 // This does not send a separate disable command. It only resets the strobe to
                 // NoOperation with no targets, which ends the EnableWiFi request.
                 var digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DisableWiFiConnectionFail, digitalCommandBuffReport);
+                if (digitalCommandBuffReport != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi, digitalCommandBuffReport);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DisableWiFiConnectionFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1498,7 +1498,7 @@ namespace SyvaVik.Sys.X
         /// <param name="sensor">Sensor number.0=All Sensors, x=only the xth sensor</param>
         public void CalibrateImuOffset(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.CalibrateIMU))
+            if (_device.IsActionAllowed(DeviceAction.CalibrateImuOffset))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1570,22 +1570,22 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateAccFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, digitalCommandBuffReport);
                 }
 
                 Thread.Sleep(2000);
 
                 digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateAccFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, digitalCommandBuffReport);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateAccFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1594,7 +1594,7 @@ namespace SyvaVik.Sys.X
         /// <param name="sensor">Sensor number.0=All Sensors, x=only the xth sensor</param>
         public void CalibrateGyroOffset(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.CalibrateIMU))
+            if (_device.IsActionAllowed(DeviceAction.CalibrateImuOffset))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1665,22 +1665,22 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateGyroFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, digitalCommandBuffReport);
                 }
 
                 Thread.Sleep(2000);
 
                 digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateGyroFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, digitalCommandBuffReport);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateGyroFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1691,8 +1691,8 @@ namespace SyvaVik.Sys.X
         {
             // Availability is checked before permission, so a device without this feature reports
             // FunctionNotAvailable even when the action would otherwise be allowed.
-            if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SaveMPCondition))
-                throw new DaqDeviceException(DaqDeviceExceptionType.SaveMPStatusFail, DeviceError.FunctionNotAvailable);
+            if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.MPLStatusSaving))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.FunctionNotAvailable);
 
             if (_device.IsActionAllowed(DeviceAction.SaveMPStatus))
             {
@@ -1716,7 +1716,7 @@ namespace SyvaVik.Sys.X
                 //Verify Parameters
                 if (sensor > installedSensors || sensor < 0)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SaveMPStatusFail, DeviceError.WrongConfigurationParameter);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.SaveMPStatusNotAvailable);
                 }
 
                 DeviceError err;
@@ -1733,26 +1733,26 @@ namespace SyvaVik.Sys.X
                     intentos++;
 
                     //Wait to try again
-                    if ((intentos < 5) && (err != DeviceError.NoError))
+                    if ((intentos < 5) && (err != DeviceError.Success))
                     {
                         Thread.Sleep(200);
                     }
-                } while (intentos < 5 && err != DeviceError.NoError);
+                } while (intentos < 5 && err != DeviceError.Success);
 
-                if (err != DeviceError.NoError)
+                if (err != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SaveMPStatusFail, err);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, err);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SaveMPStatusFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         private DeviceError ExecuteSaveMPStatusCmd(byte[] sensorCommandBuffer, int sensor)
         {
             DeviceError digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
 
-            if (digitalCommandBuffReport != DeviceError.NoError)
+            if (digitalCommandBuffReport != DeviceError.Success)
                 return digitalCommandBuffReport;
 
             // This array is filled by the polling. Its final contents are not used to decide the
@@ -1760,22 +1760,22 @@ namespace SyvaVik.Sys.X
             SensorCheckReport[] sensorCommandReports = new SensorCheckReport[18];
             digitalCommandBuffReport = CheckSensorsCommandReports(sensor, sensorCommandReports);
 
-            if (digitalCommandBuffReport != DeviceError.NoError)
+            if (digitalCommandBuffReport != DeviceError.Success)
             {
                 ResetSensorCommand();
 
                 // DataNotConfirmed is not returned from here. The code goes on to a second reset,
                 // and that reset's result decides the outcome.
-                if (digitalCommandBuffReport != DeviceError.DataNotConfirmed)
+                if (digitalCommandBuffReport != DeviceError.CommandNotExecutedByAllTheSensors)
                     return digitalCommandBuffReport;
             }
 
             digitalCommandBuffReport = ResetSensorCommand();
 
-            if (digitalCommandBuffReport != DeviceError.NoError)
+            if (digitalCommandBuffReport != DeviceError.Success)
                 return digitalCommandBuffReport;
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1786,7 +1786,7 @@ namespace SyvaVik.Sys.X
         /// <param name="rfChannel">Frequency to change</param>
         public void ChangeSensorsRFChannel(RFChannel rfChannel)
         {
-            if (_device.IsActionAllowed(DeviceAction.ChangeRFChannel))
+            if (_device.IsActionAllowed(DeviceAction.ChangeSensorRFChannel))
             {
                 //Verify Sensors Enabled
                 for (int i = 0; i < 18; i++)
@@ -1810,20 +1810,20 @@ namespace SyvaVik.Sys.X
                 // the echo, so the device has to hand the same code back.
                 switch (rfChannel)
                 {
-                    case RFChannel.Frequency_Lower:
+                    case RFChannel.RFChannel_0:
                         sensorCommandBuffer[18] = 0x02;
                         break;
-                    case RFChannel.Frequency_M1:
+                    case RFChannel.RFChannel_2:
                         sensorCommandBuffer[18] = 0x12;
                         break;
-                    case RFChannel.Frequency_M2:
+                    case RFChannel.RFChannel_8:
                         sensorCommandBuffer[18] = 0x42;
                         break;
-                    case RFChannel.Frequency_Upper:
+                    case RFChannel.RFChannel_9:
                         sensorCommandBuffer[18] = 0x50;
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.ChangeSensorsRFChannelFail, DeviceError.WrongRFChannel);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, DeviceError.WrongRFChannel);
                 }
 
                 EncodeSleepModeBits(sensorCommandBuffer);
@@ -1836,22 +1836,22 @@ namespace SyvaVik.Sys.X
                 EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
                 var digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ChangeSensorsRFChannelFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, digitalCommandBuffReport);
                 }
 
                 Thread.Sleep(2000);
 
                 digitalCommandBuffReport = ResetSensorCommand();
-                if (digitalCommandBuffReport != DeviceError.NoError)
+                if (digitalCommandBuffReport != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ChangeSensorsRFChannelFail, digitalCommandBuffReport);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, digitalCommandBuffReport);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ChangeSensorsRFChannelFail, DeviceError.FunctionNotPermittedNow);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1895,21 +1895,21 @@ namespace SyvaVik.Sys.X
             // This rebuilds the same reservation table as EnableInsole. The slot indices here must
             // match the insole mapping in EnableWiFi, CalibrateImuOffset and CalibrateGyroOffset
             // (14/16 left, 15/17 right).
-            if (_insoleRfProtocol == InsoleRfProtocol._15PerformancePairingProtocol)
+            if (_insoleRfProtocol == InsoleRfProtocol.PROPRIETARY_PROTOCOL)
             {
                 switch (_insoleRfAcqType)
                 {
-                    case InsoleRfAcqType.Default:
+                    case InsoleRfAcqType.Insole_100Hz:
                         if (_enabledInsole[0])
                             _sensorUsedByInsole[16] = true;
 
                         if (_enabledInsole[1])
                             _sensorUsedByInsole[17] = true;
                         break;
-                    case InsoleRfAcqType.Semg:
-                    case InsoleRfAcqType.Acc:
-                    case InsoleRfAcqType.Gyro:
-                    case InsoleRfAcqType.Fsw:
+                    case InsoleRfAcqType.InsoleHighRes_100Hz:
+                    case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
+                    case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
+                    case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
                         if (_enabledInsole[0])
                         {
                             _sensorUsedByInsole[14] = true;
@@ -1929,8 +1929,8 @@ namespace SyvaVik.Sys.X
             // call is what sends the new acquisition types and insole full scales to the device.
             // Reserved slots are left out of bytes 1-3 by the encoder even if _enabledSensor still
             // has them set.
-            if ((digitalCommandDataReport = ResetSensorCommand()) != DeviceError.NoError)
-                throw new DaqDeviceException(DaqDeviceExceptionType.AcquisitionConfigurationFail, digitalCommandDataReport);
+            if ((digitalCommandDataReport = ResetSensorCommand()) != DeviceError.Success)
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, digitalCommandDataReport);
         }
 
         /// <summary>
@@ -1972,7 +1972,7 @@ namespace SyvaVik.Sys.X
                 // The buffer is sent as a copy because the device writes its own view back into
                 // the array it is given. The untouched original is then needed for the comparison
                 // below. Reusing one array for both would make the comparison always match.
-                if ((digitalCommandDataReport = _device.SendCommand(210, ref sensorCommandBufferReadBack)) != DeviceError.NoError)
+                if ((digitalCommandDataReport = _device.SendCommand(210, ref sensorCommandBufferReadBack)) != DeviceError.Success)
                     return digitalCommandDataReport;
 
                 digitalCommandDataReport = CompareSensorCommandBufferValues(sensorCommandBuffer, sensorCommandBufferReadBack);
@@ -1980,7 +1980,7 @@ namespace SyvaVik.Sys.X
                 return digitalCommandDataReport;
             }
             else
-                return DeviceError.NoError;
+                return DeviceError.Success;
         }
 
         private DeviceError ResetSensorCommand()
@@ -2003,11 +2003,11 @@ namespace SyvaVik.Sys.X
                 // settings.
                 EncodeStrobeCommandBits(sensorCommandBuffer, XStrobeCommand.NoOperation, XStrobeCommandData.NoData);
 
-                if ((digitalCommandDataReport = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.NoError)
+                if ((digitalCommandDataReport = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
                     return digitalCommandDataReport;
             }
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2022,11 +2022,11 @@ namespace SyvaVik.Sys.X
             {
                 if (sensorCommandBuffer1[i] != sensorCommandBuffer2[i])
                 {
-                    return DeviceError.SensorCommandBufferErrors;
+                    return DeviceError.ReadingBackSensorCommandBuffer;
                 }
             }
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2062,10 +2062,10 @@ namespace SyvaVik.Sys.X
             EncodeStrobeCommandEnabledSensorBits(sensorCommandBuffer);
 
             DeviceError digitalCommandBuffReport = SendSensorCommandBuffer(sensorCommandBuffer);
-            if (digitalCommandBuffReport != DeviceError.NoError)
+            if (digitalCommandBuffReport != DeviceError.Success)
                 return digitalCommandBuffReport;
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         //Bytes 17,18
@@ -2166,7 +2166,7 @@ namespace SyvaVik.Sys.X
             for (int i = 0; i < 18; i++)
             {
                 if (_sensorUsedByInsole[i])
-                    sensorType[i] = SensorModelHelper.FromSensorModelToByte(SensorModel.Trigno_Insole);
+                    sensorType[i] = SensorModelHelper.FromSensorModelToByte(SensorModel.Insole);
                 else
                     sensorType[i] = SensorModelHelper.FromSensorModelToByte(_sensorId[i]);
             }
@@ -2235,22 +2235,22 @@ namespace SyvaVik.Sys.X
 
                     switch (_sensorType[i * 2])
                     {
-                        case SensorMode.X_EMG:
+                        case SensorMode.EMG_SENSOR:
                             temp = (byte)(EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType) & 0x0F);
                             break;
-                        case SensorMode.RAW:
+                        case SensorMode.FSW_SENSOR:
                             temp = (byte)(EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType) & 0x0F);
                             break;
-                        case SensorMode.X_EEG:
+                        case SensorMode.ANALOG_GP_SENSOR:
                             temp = (byte)(EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType) & 0x0F);
                             break;
-                        case SensorMode.X_IM:
+                        case SensorMode.INERTIAL_SENSOR:
                             temp = (byte)(ImuAcqXTypeHelper.ConvertEnumToUShort(_imuAcqType) & 0x0F);
                             break;
-                        case SensorMode.EMG_IM:
+                        case SensorMode.EMG_INERTIAL_SENSOR:
                             temp = (byte)(EmgImuAcqXTypeHelper.ConvertEnumToUShort(_emgImuAcqType) & 0x0F);
                             break;
-                        case SensorMode.EMG_EEG:
+                        case SensorMode.EMG_ACC_SENSOR:
                             temp = (byte)(EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType) & 0x0F);
                             break;
                     }
@@ -2270,22 +2270,22 @@ namespace SyvaVik.Sys.X
 
                     switch (_sensorType[(i * 2) + 1])
                     {
-                        case SensorMode.X_EMG:
+                        case SensorMode.EMG_SENSOR:
                             temp = (byte)(EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType) & 0x0F);
                             break;
-                        case SensorMode.RAW:
+                        case SensorMode.FSW_SENSOR:
                             temp = (byte)(EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType) & 0x0F);
                             break;
-                        case SensorMode.X_EEG:
+                        case SensorMode.ANALOG_GP_SENSOR:
                             temp = (byte)(EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType) & 0x0F);
                             break;
-                        case SensorMode.X_IM:
+                        case SensorMode.INERTIAL_SENSOR:
                             temp = (byte)(ImuAcqXTypeHelper.ConvertEnumToUShort(_imuAcqType) & 0x0F);
                             break;
-                        case SensorMode.EMG_IM:
+                        case SensorMode.EMG_INERTIAL_SENSOR:
                             temp = (byte)(EmgImuAcqXTypeHelper.ConvertEnumToUShort(_emgImuAcqType) & 0x0F);
                             break;
-                        case SensorMode.EMG_EEG:
+                        case SensorMode.EMG_ACC_SENSOR:
                             temp = (byte)(EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType) & 0x0F);
                             break;
                     }
@@ -2405,16 +2405,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsAccel)
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2439,16 +2439,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsAccel)
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2473,16 +2473,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsAccel)
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2507,16 +2507,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsAccel)
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2541,16 +2541,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsAccel)
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2585,16 +2585,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsGyro)
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -2619,16 +2619,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsGyro)
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -2653,16 +2653,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsGyro)
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -2687,16 +2687,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsGyro)
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -2721,16 +2721,16 @@ namespace SyvaVik.Sys.X
 
                 switch (sensorIMUFsGyro)
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -2757,16 +2757,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_accelerometerFullScale[sensorPos])
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2785,16 +2785,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_accelerometerFullScale[sensorPos])
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2810,16 +2810,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_accelerometerFullScale[sensorPos])
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2835,16 +2835,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_accelerometerFullScale[sensorPos])
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2860,16 +2860,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_accelerometerFullScale[sensorPos])
                 {
-                    case AccelerometerFullScale.Accelerometer_2G:
+                    case AccelerometerFullScale.g_2:
                         temp = 0x00;
                         break;
-                    case AccelerometerFullScale.Accelerometer_4G:
+                    case AccelerometerFullScale.g_4:
                         temp = 0x01;
                         break;
-                    case AccelerometerFullScale.Accelerometer_8G:
+                    case AccelerometerFullScale.g_8:
                         temp = 0x02;
                         break;
-                    case AccelerometerFullScale.Accelerometer_16G:
+                    case AccelerometerFullScale.g_16:
                         temp = 0x03;
                         break;
                 }
@@ -2886,16 +2886,16 @@ namespace SyvaVik.Sys.X
             temp = 0x00;
             switch (_insoleAccelerometerFullScale)
             {
-                case AccelerometerFullScale.Accelerometer_2G:
+                case AccelerometerFullScale.g_2:
                     temp = 0x03;
                     break;
-                case AccelerometerFullScale.Accelerometer_4G:
+                case AccelerometerFullScale.g_4:
                     temp = 0x02;
                     break;
-                case AccelerometerFullScale.Accelerometer_8G:
+                case AccelerometerFullScale.g_8:
                     temp = 0x01;
                     break;
-                case AccelerometerFullScale.Accelerometer_16G:
+                case AccelerometerFullScale.g_16:
                     temp = 0x00;
                     break;
             }
@@ -2918,16 +2918,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_gyroscopeFullScale[sensorPos])
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -2945,16 +2945,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_gyroscopeFullScale[sensorPos])
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -2970,16 +2970,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_gyroscopeFullScale[sensorPos])
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -2995,16 +2995,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_gyroscopeFullScale[sensorPos])
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -3020,16 +3020,16 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_gyroscopeFullScale[sensorPos])
                 {
-                    case GyroscopeFullScale.Gyroscope_250Dps:
+                    case GyroscopeFullScale.dps_250:
                         temp = 0x00;
                         break;
-                    case GyroscopeFullScale.Gyroscope_500Dps:
+                    case GyroscopeFullScale.dps_500:
                         temp = 0x01;
                         break;
-                    case GyroscopeFullScale.Gyroscope_1000Dps:
+                    case GyroscopeFullScale.dps_1000:
                         temp = 0x02;
                         break;
-                    case GyroscopeFullScale.Gyroscope_2000Dps:
+                    case GyroscopeFullScale.dps_2000:
                         temp = 0x03;
                         break;
                 }
@@ -3045,16 +3045,16 @@ namespace SyvaVik.Sys.X
             temp = 0x00;
             switch (_insoleGyroscopeFullScale)
             {
-                case GyroscopeFullScale.Gyroscope_250Dps:
+                case GyroscopeFullScale.dps_250:
                     temp = 0x03;
                     break;
-                case GyroscopeFullScale.Gyroscope_500Dps:
+                case GyroscopeFullScale.dps_500:
                     temp = 0x02;
                     break;
-                case GyroscopeFullScale.Gyroscope_1000Dps:
+                case GyroscopeFullScale.dps_1000:
                     temp = 0x01;
                     break;
-                case GyroscopeFullScale.Gyroscope_2000Dps:
+                case GyroscopeFullScale.dps_2000:
                     temp = 0x00;
                     break;
             }
@@ -3071,10 +3071,10 @@ namespace SyvaVik.Sys.X
             // byte untouched, which is zero in a fresh buffer.
             switch (_emgAcqType)
             {
-                case EmgAcqXType.SEMG:
+                case EmgAcqXType.Emg_2kHz:
                     sensorCommandBuffer[004] = 0x00;
                     break;
-                case EmgAcqXType.HYPER:
+                case EmgAcqXType.Emg_4kHz:
                     sensorCommandBuffer[004] = 0x01;
                     break;
             }
@@ -3083,22 +3083,22 @@ namespace SyvaVik.Sys.X
             #region IMU ACQ TYPE for only for IM sensors
             switch (_imuAcqType)
             {
-                case ImuAcqXType.RAW_Acc_Gyr_Hmg_At_25:
+                case ImuAcqXType.RawAccGyroMagData_400Hz:
                     sensorCommandBuffer[005] = 0x05; //5 Default;
                     break;
-                case ImuAcqXType.MADGWICK_Q_At_25:
+                case ImuAcqXType.RawAccGyroData_500Hz:
                     sensorCommandBuffer[005] = 0x06; //6
                     break;
-                case ImuAcqXType.RAW_Acc_Gyr_Hmg_At_50:
+                case ImuAcqXType.Fused6xData_400Hz:
                     sensorCommandBuffer[005] = 0x07; //7
                     break;
-                case ImuAcqXType.MADGWICK_Q_At_50:
+                case ImuAcqXType.Fused9xData_400Hz:
                     sensorCommandBuffer[005] = 0x08; //8
                     break;
-                case ImuAcqXType.RAW_Acc_Gyr_Hmg_At_100:
+                case ImuAcqXType.Mixed6xData_200Hz:
                     sensorCommandBuffer[005] = 0x09; //9
                     break;
-                case ImuAcqXType.MADGWICK_Q_At_100:
+                case ImuAcqXType.Mixed9xData_200Hz:
                     sensorCommandBuffer[005] = 0x0A; //10
                     break;
             }
@@ -3107,37 +3107,37 @@ namespace SyvaVik.Sys.X
             #region EMG_IMU ACQ TYPE only for EMG_IM sensors
             switch (_emgImuAcqType)
             {
-                case EmgImuAcqXType.SEMG_RAW_Acc_Gyr_25:
+                case EmgImuAcqXType.Emg_2kHz:
                     sensorCommandBuffer[006] = 0x00;
                     break;
-                case EmgImuAcqXType.Hyper_RAW_Acc_Gyr_25:
+                case EmgImuAcqXType.Emg_4kHz:
                     sensorCommandBuffer[006] = 0x01;
                     break;
-                case EmgImuAcqXType.SEMG_MADGWICK_Q_25:
+                case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
                     sensorCommandBuffer[006] = 0x02;
                     break;
-                case EmgImuAcqXType.Hyper_MADGWICK_Q_25:
+                case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
                     sensorCommandBuffer[006] = 0x03;
                     break;
-                case EmgImuAcqXType.SEMG_RAW_Acc_Gyr_50:
+                case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
                     sensorCommandBuffer[006] = 0x04;
                     break;
-                case EmgImuAcqXType.Hyper_RAW_Acc_Gyr_50:
+                case EmgImuAcqXType.RawAccGyroMagData_400Hz:
                     sensorCommandBuffer[006] = 0x05;
                     break;
-                case EmgImuAcqXType.SEMG_MADGWICK_Q_50:
+                case EmgImuAcqXType.RawAccGyroData_500Hz:
                     sensorCommandBuffer[006] = 0x06;
                     break;
-                case EmgImuAcqXType.Hyper_MADGWICK_Q_50:
+                case EmgImuAcqXType.Fused6xData_400Hz:
                     sensorCommandBuffer[006] = 0x07;
                     break;
-                case EmgImuAcqXType.SEMG_RAW_Acc_Gyr_100:
+                case EmgImuAcqXType.Fused9xData_400Hz:
                     sensorCommandBuffer[006] = 0x08;
                     break;
-                case EmgImuAcqXType.Hyper_RAW_Acc_Gyr_100:
+                case EmgImuAcqXType.Mixed6xData_200Hz:
                     sensorCommandBuffer[006] = 0x09;
                     break;
-                case EmgImuAcqXType.SEMG_MADGWICK_Q_100:
+                case EmgImuAcqXType.Mixed9xData_200Hz:
                     sensorCommandBuffer[006] = 0x0A;
                     break;
             }
@@ -3148,19 +3148,19 @@ namespace SyvaVik.Sys.X
             // RF acquisition type is not reported.
             switch (_insoleRfAcqType)
             {
-                case InsoleRfAcqType.Default:
+                case InsoleRfAcqType.Insole_100Hz:
                     sensorCommandBuffer[034] = 0x00;
                     break;
-                case InsoleRfAcqType.Semg:
+                case InsoleRfAcqType.InsoleHighRes_100Hz:
                     sensorCommandBuffer[034] = 0x01;
                     break;
-                case InsoleRfAcqType.Acc:
+                case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                     sensorCommandBuffer[034] = 0x02;
                     break;
-                case InsoleRfAcqType.Gyro:
+                case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
                     sensorCommandBuffer[034] = 0x03;
                     break;
-                case InsoleRfAcqType.Fsw:
+                case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
                     sensorCommandBuffer[034] = 0x04;
                     break;
             }
@@ -3181,22 +3181,22 @@ namespace SyvaVik.Sys.X
                 // (2) have their own codes; X_EMG, RAW, X_EEG and EMG_EEG all send 0.
                 switch (_sensorType[sensorPos])
                 {
-                    case SensorMode.X_EMG:
+                    case SensorMode.EMG_SENSOR:
                         temp = 0x00;
                         break;
-                    case SensorMode.X_IM:
+                    case SensorMode.INERTIAL_SENSOR:
                         temp = 0x01;
                         break;
-                    case SensorMode.EMG_IM:
+                    case SensorMode.EMG_INERTIAL_SENSOR:
                         temp = 0x02;
                         break;
-                    case SensorMode.RAW:
+                    case SensorMode.FSW_SENSOR:
                         temp = 0x00;
                         break;
-                    case SensorMode.X_EEG:
+                    case SensorMode.ANALOG_GP_SENSOR:
                         temp = 0x00;
                         break;
-                    case SensorMode.EMG_EEG:
+                    case SensorMode.EMG_ACC_SENSOR:
                         temp = 0x00;
                         break;
                 }
@@ -3212,22 +3212,22 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_sensorType[sensorPos])
                 {
-                    case SensorMode.X_EMG:
+                    case SensorMode.EMG_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.X_IM:
+                    case SensorMode.INERTIAL_SENSOR:
                         temp = (byte)0x01;
                         break;
-                    case SensorMode.EMG_IM:
+                    case SensorMode.EMG_INERTIAL_SENSOR:
                         temp = (byte)0x02;
                         break;
-                    case SensorMode.RAW:
+                    case SensorMode.FSW_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.X_EEG:
+                    case SensorMode.ANALOG_GP_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.EMG_EEG:
+                    case SensorMode.EMG_ACC_SENSOR:
                         temp = (byte)0x00;
                         break;
                 }
@@ -3243,22 +3243,22 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_sensorType[sensorPos])
                 {
-                    case SensorMode.X_EMG:
+                    case SensorMode.EMG_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.X_IM:
+                    case SensorMode.INERTIAL_SENSOR:
                         temp = (byte)0x01;
                         break;
-                    case SensorMode.EMG_IM:
+                    case SensorMode.EMG_INERTIAL_SENSOR:
                         temp = (byte)0x02;
                         break;
-                    case SensorMode.RAW:
+                    case SensorMode.FSW_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.X_EEG:
+                    case SensorMode.ANALOG_GP_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.EMG_EEG:
+                    case SensorMode.EMG_ACC_SENSOR:
                         temp = (byte)0x00;
                         break;
                 }
@@ -3274,22 +3274,22 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_sensorType[sensorPos])
                 {
-                    case SensorMode.X_EMG:
+                    case SensorMode.EMG_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.X_IM:
+                    case SensorMode.INERTIAL_SENSOR:
                         temp = (byte)0x01;
                         break;
-                    case SensorMode.EMG_IM:
+                    case SensorMode.EMG_INERTIAL_SENSOR:
                         temp = (byte)0x02;
                         break;
-                    case SensorMode.RAW:
+                    case SensorMode.FSW_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.X_EEG:
+                    case SensorMode.ANALOG_GP_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.EMG_EEG:
+                    case SensorMode.EMG_ACC_SENSOR:
                         temp = (byte)0x00;
                         break;
                 }
@@ -3305,22 +3305,22 @@ namespace SyvaVik.Sys.X
                 temp = 0x00;
                 switch (_sensorType[sensorPos])
                 {
-                    case SensorMode.X_EMG:
+                    case SensorMode.EMG_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.X_IM:
+                    case SensorMode.INERTIAL_SENSOR:
                         temp = (byte)0x01;
                         break;
-                    case SensorMode.EMG_IM:
+                    case SensorMode.EMG_INERTIAL_SENSOR:
                         temp = (byte)0x02;
                         break;
-                    case SensorMode.RAW:
+                    case SensorMode.FSW_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.X_EEG:
+                    case SensorMode.ANALOG_GP_SENSOR:
                         temp = (byte)0x00;
                         break;
-                    case SensorMode.EMG_EEG:
+                    case SensorMode.EMG_ACC_SENSOR:
                         temp = (byte)0x00;
                         break;
                 }

@@ -170,11 +170,11 @@ namespace SyvaVik.Sys.X
             State = XDataTransferState.Idle;
             _device = device;
 
-            _outputRate = SamplingRate._15Hz;
+            _outputRate = SamplingRate.Hz_15;
             // 21 is the delay Start uses for 15 Hz, matching the default rate above.
             _eventFilterScanDelay = 21;
             _trialId = 0;
-            _deviceError = DeviceError.DE_SUCCESS;
+            _deviceError = DeviceError.Success;
 
             _dataPacketStartSeqBuff = new ushort[] { 0, 0, 0 };
             _dataPacketStartSeqIndex = 0;
@@ -184,10 +184,10 @@ namespace SyvaVik.Sys.X
             _dataTransferredByte = 0;
             _insoleSampleNumber = 0;
             _insoleImuSampleNumber = 0;
-            _insoleGyroscopeFullScale = GyroscopeFullScale._500dps;
+            _insoleGyroscopeFullScale = GyroscopeFullScale.dps_1000;
             // One slot per sensor number, where sensor n uses slot n - 1; Start writes only the
             // first SENSORS_NUMBER slots.
-            _sensorGyroscopeFullScale = new GyroscopeFullScale[Definitions.XConstant.SENSORS_NUMBER + 1];
+            _sensorGyroscopeFullScale = new GyroscopeFullScale[Definitions.XConstant.MAX_DEVICE_SENSORS_NUM + 1];
         }
 
         #endregion
@@ -209,39 +209,39 @@ namespace SyvaVik.Sys.X
                 // Hz 5, 100 Hz 3. A rate not listed keeps the previous delay.
                 switch (_outputRate)
                 {
-                    case SamplingRate._10Hz:
+                    case SamplingRate.Hz_10:
                         _eventFilterScanDelay = 41;
                         break;
 
-                    case SamplingRate._15Hz:
+                    case SamplingRate.Hz_15:
                         _eventFilterScanDelay = 21;
                         break;
 
-                    case SamplingRate._25Hz:
+                    case SamplingRate.Hz_25:
                         _eventFilterScanDelay = 11;
                         break;
 
-                    case SamplingRate._50Hz:
+                    case SamplingRate.Hz_50:
                         _eventFilterScanDelay = 6;
                         break;
 
-                    case SamplingRate._60Hz:
+                    case SamplingRate.Hz_60:
                         _eventFilterScanDelay = 5;
                         break;
 
-                    case SamplingRate._100Hz:
+                    case SamplingRate.Hz_100:
                         _eventFilterScanDelay = 3;
                         break;
                 }
                 _externalEventActiveLevel = externalEventActiveLevel;
                 _insoleGyroscopeFullScale = insoleGyroscopeFullScale;
 
-                for (int i = 0; i < XConstant.SENSORS_NUMBER; i++) _sensorGyroscopeFullScale[i] = sensorGyroscopeFullScale[i];
+                for (int i = 0; i < XConstant.MAX_DEVICE_SENSORS_NUM; i++) _sensorGyroscopeFullScale[i] = sensorGyroscopeFullScale[i];
                 var deviceError = callStart();
-                if (deviceError != DeviceError.DE_SUCCESS) return deviceError;
+                if (deviceError != DeviceError.Success) return deviceError;
             }
-            else return DeviceError.DE_ERROR_DEVICE_ALREADY_IN_USE;
-            return DeviceError.DE_SUCCESS;
+            else return DeviceError.ActionNotAllowedInTheCurrentDataTransferState;
+            return DeviceError.Success;
         }
 
         #endregion
@@ -315,7 +315,7 @@ namespace SyvaVik.Sys.X
             _dataPacketStartSeqIndex = 0;
             _startSequenceCounter = 0;
 
-            _deviceError = DeviceError.DE_SUCCESS;
+            _deviceError = DeviceError.Success;
             _packetLengthCounter = 0;
             _dataPacketCounterRef = 0;
             _dataTransferredByte = 0;
@@ -365,11 +365,11 @@ namespace SyvaVik.Sys.X
                 DeviceError deviceError;
                 // A failed start command throws rather than returning its code, and by then State
                 // is already Transfering.
-                if (DeviceError.DE_SUCCESS != (deviceError = _device.SendCommand((byte)DeviceCommand.DC_START_DATA_TRANSFER, ref data)))
-                    throw new DaqDeviceException(DaqDeviceExceptionType.RunningOperationError, deviceError);
-                return DeviceError.DE_SUCCESS;
+                if (DeviceError.Success != (deviceError = _device.SendCommand(XCommand.CMD_SET_SENSOR_MEMORY_TRIAL_ID, ref data)))
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryDataTransfer, deviceError);
+                return DeviceError.Success;
             }
-            else return DeviceError.DE_MEMORY_DATA_TRANSFER_ERROR;
+            else return DeviceError.DataTransferThreadStartingTimeout;
         }
 
         /// <summary>
@@ -590,8 +590,8 @@ namespace SyvaVik.Sys.X
                                 byte rawByte_L = (byte)(fullScaleByte & 3);
                                 byte rawByte_M = (byte)((fullScaleByte >> 5) & 7);
 
-                                AccelerometerFullScale acclrmFullScale = AccelerometerFullScale._2G;
-                                GyroscopeFullScale gyroFullScale = GyroscopeFullScale._500dps;
+                                AccelerometerFullScale acclrmFullScale = AccelerometerFullScale.g_2;
+                                GyroscopeFullScale gyroFullScale = GyroscopeFullScale.dps_1000;
                                 // Request numbers 20-24 use the insole tables. There the
                                 // accelerometer codes run in the opposite order to the other
                                 // sensors, and gyroscope code 0 means the insole range passed to
@@ -607,19 +607,19 @@ namespace SyvaVik.Sys.X
                                             switch (rawByte_L)
                                             {
                                                 case 0:
-                                                    acclrmFullScale = AccelerometerFullScale._16G;
+                                                    acclrmFullScale = AccelerometerFullScale.g_16;
                                                     break;
 
                                                 case 1:
-                                                    acclrmFullScale = AccelerometerFullScale._8G;
+                                                    acclrmFullScale = AccelerometerFullScale.g_8;
                                                     break;
 
                                                 case 2:
-                                                    acclrmFullScale = AccelerometerFullScale._4G;
+                                                    acclrmFullScale = AccelerometerFullScale.g_4;
                                                     break;
 
                                                 case 3:
-                                                    acclrmFullScale = AccelerometerFullScale._2G;
+                                                    acclrmFullScale = AccelerometerFullScale.g_2;
                                                     break;
                                             }
 
@@ -632,19 +632,19 @@ namespace SyvaVik.Sys.X
                                                     break;
 
                                                 case 4:
-                                                    gyroFullScale = GyroscopeFullScale._125dps;
+                                                    gyroFullScale = GyroscopeFullScale.dps_250;
                                                     break;
 
                                                 case 3:
-                                                    gyroFullScale = GyroscopeFullScale._250dps;
+                                                    gyroFullScale = GyroscopeFullScale.dps_500;
                                                     break;
 
                                                 case 2:
-                                                    gyroFullScale = GyroscopeFullScale._500dps;
+                                                    gyroFullScale = GyroscopeFullScale.dps_1000;
                                                     break;
 
                                                 case 1:
-                                                    gyroFullScale = GyroscopeFullScale._1000dps;
+                                                    gyroFullScale = GyroscopeFullScale.dps_2000;
                                                     break;
                                             }
                                             break;
@@ -654,19 +654,19 @@ namespace SyvaVik.Sys.X
                                             switch (rawByte_L)
                                             {
                                                 case 0:
-                                                    acclrmFullScale = AccelerometerFullScale._2G;
+                                                    acclrmFullScale = AccelerometerFullScale.g_2;
                                                     break;
 
                                                 case 1:
-                                                    acclrmFullScale = AccelerometerFullScale._4G;
+                                                    acclrmFullScale = AccelerometerFullScale.g_4;
                                                     break;
 
                                                 case 2:
-                                                    acclrmFullScale = AccelerometerFullScale._8G;
+                                                    acclrmFullScale = AccelerometerFullScale.g_8;
                                                     break;
 
                                                 case 3:
-                                                    acclrmFullScale = AccelerometerFullScale._16G;
+                                                    acclrmFullScale = AccelerometerFullScale.g_16;
                                                     break;
                                             }
 
@@ -676,24 +676,24 @@ namespace SyvaVik.Sys.X
                                                     // Code 0 takes the range passed to Start for this
                                                     // sensor. For sensor numbers outside
                                                     // 1..SENSORS_NUMBER it stays at 500 dps.
-                                                    if ((_sensor > 0) && (_sensor <= Definitions.XConstant.SENSORS_NUMBER))
+                                                    if ((_sensor > 0) && (_sensor <= Definitions.XConstant.MAX_DEVICE_SENSORS_NUM))
                                                         gyroFullScale = _sensorGyroscopeFullScale[_sensor - 1];
                                                     break;
 
                                                 case 1:
-                                                    gyroFullScale = GyroscopeFullScale._125dps;
+                                                    gyroFullScale = GyroscopeFullScale.dps_250;
                                                     break;
 
                                                 case 2:
-                                                    gyroFullScale = GyroscopeFullScale._250dps;
+                                                    gyroFullScale = GyroscopeFullScale.dps_500;
                                                     break;
 
                                                 case 3:
-                                                    gyroFullScale = GyroscopeFullScale._500dps;
+                                                    gyroFullScale = GyroscopeFullScale.dps_1000;
                                                     break;
 
                                                 case 4:
-                                                    gyroFullScale = GyroscopeFullScale._1000dps;
+                                                    gyroFullScale = GyroscopeFullScale.dps_2000;
                                                     break;
                                             }
                                             break;
@@ -766,31 +766,31 @@ namespace SyvaVik.Sys.X
                                 InsoleSize insoleSize = InsoleSizeHelper.ConvertUShortToEnum(triggerDelay_L);
                                 // For sensors, the delay byte is scaled up by a factor for each
                                 // rate, so a byte of 3 at 15 Hz becomes 60.
-                                if ((_sensor > 0) && (_sensor <= Definitions.XConstant.SENSORS_NUMBER))
+                                if ((_sensor > 0) && (_sensor <= Definitions.XConstant.MAX_DEVICE_SENSORS_NUM))
                                 {
                                     switch (_outputRate)
                                     {
-                                        case SamplingRate._10Hz:
+                                        case SamplingRate.Hz_10:
                                             trialStartDelay = trialStartDelay * 40;
                                             break;
 
-                                        case SamplingRate._15Hz:
+                                        case SamplingRate.Hz_15:
                                             trialStartDelay = trialStartDelay * 20;
                                             break;
 
-                                        case SamplingRate._25Hz:
+                                        case SamplingRate.Hz_25:
                                             trialStartDelay = trialStartDelay * 10;
                                             break;
 
-                                        case SamplingRate._50Hz:
+                                        case SamplingRate.Hz_50:
                                             trialStartDelay = trialStartDelay * 5;
                                             break;
 
-                                        case SamplingRate._60Hz:
+                                        case SamplingRate.Hz_60:
                                             trialStartDelay = trialStartDelay * 4;
                                             break;
 
-                                        case SamplingRate._100Hz:
+                                        case SamplingRate.Hz_100:
                                             trialStartDelay = trialStartDelay * 2;
                                             break;
                                     }
@@ -799,31 +799,31 @@ namespace SyvaVik.Sys.X
                                 // instead: x2 at 10 Hz, unchanged at 15 Hz, then /2, /4, /5 and
                                 // /10. Math.Round rounds halves to even, so a byte of 5 at 25 Hz
                                 // gives 2 and a byte of 7 gives 4.
-                                if (_sensor == Definitions.XConstant.SENSORS_NUMBER + 1)
+                                if (_sensor == Definitions.XConstant.MAX_DEVICE_SENSORS_NUM + 1)
                                 {
                                     double trialStartDelayd = trialStartDelay;
                                     switch (_outputRate)
                                     {
-                                        case SamplingRate._10Hz:
+                                        case SamplingRate.Hz_10:
                                             trialStartDelay = trialStartDelay * 2;
                                             break;
 
-                                        case SamplingRate._15Hz:
+                                        case SamplingRate.Hz_15:
                                             break;
 
-                                        case SamplingRate._25Hz:
+                                        case SamplingRate.Hz_25:
                                             trialStartDelay = (int)Math.Round(trialStartDelayd / 2);
                                             break;
 
-                                        case SamplingRate._50Hz:
+                                        case SamplingRate.Hz_50:
                                             trialStartDelay = (int)Math.Round(trialStartDelayd / 4);
                                             break;
 
-                                        case SamplingRate._60Hz:
+                                        case SamplingRate.Hz_60:
                                             trialStartDelay = (int)Math.Round(trialStartDelayd / 5);
                                             break;
 
-                                        case SamplingRate._100Hz:
+                                        case SamplingRate.Hz_100:
                                             trialStartDelay = (int)Math.Round(trialStartDelayd / 10);
                                             break;
                                     }
@@ -863,7 +863,7 @@ namespace SyvaVik.Sys.X
                                 // data, and SENSORS_NUMBER + 1 is the remote control. Any other
                                 // number decodes nothing. Such a packet still counts toward loss
                                 // tracking and still raises an event with zero samples.
-                                if ((_sensor > 0) && (_sensor <= Definitions.XConstant.SENSORS_NUMBER))
+                                if ((_sensor > 0) && (_sensor <= Definitions.XConstant.MAX_DEVICE_SENSORS_NUM))
                                 {
                                     switch (sensorNumber)
                                     {
@@ -884,7 +884,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG0_IMU0, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Emg_2kHz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = false;
@@ -905,7 +905,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG1_IMU1, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Emg_4kHz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = false;
@@ -929,7 +929,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG0_IMU_AccMag, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 // This layout leaves placeholder slots between
@@ -954,7 +954,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG1_IMU_AccOnly, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = true;
@@ -975,7 +975,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG0_IMUOnly, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = false;
@@ -996,7 +996,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG1_IMU, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.RawAccGyroMagData_400Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = true;
@@ -1017,7 +1017,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG0_IMU_AccOnly, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.RawAccGyroData_500Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = true;
@@ -1038,7 +1038,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG1_IMUOnly, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Fused6xData_400Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = false;
@@ -1059,7 +1059,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.IMUOnly, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Fused9xData_400Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = false;
@@ -1080,7 +1080,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG0_IMU_AccMag_MagGyr2, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Mixed6xData_200Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = true;
@@ -1101,7 +1101,7 @@ namespace SyvaVik.Sys.X
                                                 }
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    SensorDataPacketDecoder(EmgImuAcqXType.EMG1_IMU_AccMag_MagGyr2, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
+                                                    SensorDataPacketDecoder(EmgImuAcqXType.Mixed9xData_200Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS, out imuSamplesLength);
                                                     decodedSamplesNumber += imuSamplesLength;
                                                 }
                                                 _dataInterpolationEnabled = true;
@@ -1132,7 +1132,7 @@ namespace SyvaVik.Sys.X
                                                     // decodedSamplesNumber, so SamplesNumber stays 0 for
                                                     // insoles. Listeners read InsoleScanNumber and
                                                     // InsoleImuScanNumber instead.
-                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_20_21_22_23_24, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);                                                    
+                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_100Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);                                                    
                                                 }
                                                 _dataInterpolationEnabled = false;
                                                 _magDataInterpolationEnabled = false;
@@ -1155,7 +1155,7 @@ namespace SyvaVik.Sys.X
                                                 _insoleImuSampleNumber = 0;
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_20_21_22_23_24_12Bit, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);
+                                                    InsoleDataPacketDecoder(InsoleRfAcqType.InsoleHighRes_100Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);
                                                 }
                                                 _dataInterpolationEnabled = false;
                                                 _magDataInterpolationEnabled = false;
@@ -1178,7 +1178,7 @@ namespace SyvaVik.Sys.X
                                                 _insoleImuSampleNumber = 0;
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_20_21_22_23_24_IMU, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);
+                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);
                                                 }
                                                 _dataInterpolationEnabled = false;
                                                 _magDataInterpolationEnabled = false;
@@ -1201,7 +1201,7 @@ namespace SyvaVik.Sys.X
                                                 _insoleImuSampleNumber = 0;
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_20_21_22_23_24_IMU_Q, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);
+                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);
                                                 }
                                                 _dataInterpolationEnabled = false;
                                                 _magDataInterpolationEnabled = false;
@@ -1224,7 +1224,7 @@ namespace SyvaVik.Sys.X
                                                 _insoleImuSampleNumber = 0;
                                                 for (int j = 0; j < samplesNumber; j++)
                                                 {
-                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_20_21_22_23_24_IMU_AccGyr_Q, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);
+                                                    InsoleDataPacketDecoder(InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz, j, imuAccelerometerAdcUnitToG, imuGyroscopeAdcUnitToDPS);
                                                 }
                                                 _dataInterpolationEnabled = false;
                                                 _magDataInterpolationEnabled = false;
@@ -1236,7 +1236,7 @@ namespace SyvaVik.Sys.X
                                 }
                                 // Remote control: 32 subpackets of 20 words each, with the same
                                 // 40-byte partial-payload rule as the first sensor layout.
-                                if (_sensor == Definitions.XConstant.SENSORS_NUMBER + 1)
+                                if (_sensor == Definitions.XConstant.MAX_DEVICE_SENSORS_NUM + 1)
                                 {
                                     samplesNumber = 32;
                                     if (isSensorForceMemoryRSSI)
@@ -1296,7 +1296,7 @@ namespace SyvaVik.Sys.X
                                 // event reports this code in place of the error code read from the
                                 // packet header.
                                 if (_lostDataPackets > 0)
-                                    _deviceError = DeviceError.DE_MEMORY_DATA_PACKETS_LOST;
+                                    _deviceError = DeviceError.DataPacketLost;
 
                                 // Raising memory data available event
                                 if (MemoryDataAvailable != null && TransferInProgress)
@@ -1425,14 +1425,14 @@ namespace SyvaVik.Sys.X
             {
                 #region Write EMG0_IMU0
 
-                case EmgImuAcqXType.EMG0_IMU0:
+                case EmgImuAcqXType.Emg_2kHz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 {
                                     // This layout uses 20-word subpackets, so 32 of them fill the
                                     // 640 EMG slots.
@@ -1446,16 +1446,16 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 break;
 
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 break;
 
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 break;
                         }
                         break;
@@ -1463,26 +1463,26 @@ namespace SyvaVik.Sys.X
                 #endregion
                 #region Write EMG1_IMU1
 
-                case EmgImuAcqXType.EMG1_IMU1:
+                case EmgImuAcqXType.Emg_4kHz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 break;
 
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 break;
 
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 break;
 
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 break;
                         }
                         break;
@@ -1490,14 +1490,14 @@ namespace SyvaVik.Sys.X
                 #endregion
                 #region Write EMG0_IMU_AccMag
 
-                case EmgImuAcqXType.EMG0_IMU_AccMag:
+                case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 {
                                     startIndex2 = packetNumber * 20;
                                     // Each 32-word subpacket holds 20 EMG samples in words 3-22
@@ -1544,16 +1544,16 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 break;
 
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 break;
 
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 break;
                         }
                         break;
@@ -1561,14 +1561,14 @@ namespace SyvaVik.Sys.X
                 #endregion
                 #region Write EMG1_IMU_AccOnly
 
-                case EmgImuAcqXType.EMG1_IMU_AccOnly:
+                case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 {
                                     startIndex2 = packetNumber * 20;
                                     startIndex = packetNumber * 32;
@@ -1623,16 +1623,16 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 break;
 
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 break;
 
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 break;
                         }
                         break;
@@ -1640,14 +1640,14 @@ namespace SyvaVik.Sys.X
                 #endregion
                 #region Write EMG0_IMU - Q
 
-                case EmgImuAcqXType.EMG0_IMUOnly:
+                case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 {
                                     startIndex2 = packetNumber * 20;
                                     startIndex = packetNumber * 32;
@@ -1696,16 +1696,16 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 break;
 
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 break;
 
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 break;
                         }
                         break;
@@ -1713,14 +1713,14 @@ namespace SyvaVik.Sys.X
                 #endregion
                 #region Write EMG1_IMU - AG + M
 
-                case EmgImuAcqXType.EMG1_IMU:
+                case EmgImuAcqXType.RawAccGyroMagData_400Hz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 {
                                     // Each 32-word subpacket holds four accelerometer/gyroscope
                                     // readings (words 0-5, 9-14, 15-20 and 23-28) and two
@@ -1834,13 +1834,13 @@ namespace SyvaVik.Sys.X
                                     break;
                                 }
 
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 break;
 
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 {
                                     startIndex = packetNumber * 32;
                                     // At 60 Hz each subpacket maps to 4 output slots, with no
@@ -1901,7 +1901,7 @@ namespace SyvaVik.Sys.X
                                     break;
                                 }
 
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 break;
                         }
                         break;
@@ -1909,14 +1909,14 @@ namespace SyvaVik.Sys.X
                 #endregion
                 #region Write EMG0_IMU_AccOnly - AG
 
-                case EmgImuAcqXType.EMG0_IMU_AccOnly:
+                case EmgImuAcqXType.RawAccGyroData_500Hz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 {
                                     // Five accelerometer/gyroscope readings are packed back to
                                     // back in words 0-29.
@@ -2020,10 +2020,10 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 {
                                     startIndex = packetNumber * 32;
                                     // At 50 Hz the five readings fill 5 slots per subpacket, so 20
@@ -2070,10 +2070,10 @@ namespace SyvaVik.Sys.X
                                     acquisitionDataIndex++;
                                     break;
                                 }
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 break;
 
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 break;
                         }
                         break;
@@ -2081,15 +2081,15 @@ namespace SyvaVik.Sys.X
                 #endregion
                 #region Write IMU - Q
 
-                case EmgImuAcqXType.EMG1_IMUOnly:
-                case EmgImuAcqXType.IMUOnly:
+                case EmgImuAcqXType.Fused6xData_400Hz:
+                case EmgImuAcqXType.Fused9xData_400Hz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 {
                                     // Four quaternions per subpacket, in words 0-7, 8-15, 16-23
                                     // and 24-31. At 15 Hz each is repeated over 5 of the 20 slots;
@@ -2182,13 +2182,13 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 break;
 
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 {
                                     startIndex = packetNumber * 32;
                                     startIndex2 = packetNumber * 4;
@@ -2268,7 +2268,7 @@ namespace SyvaVik.Sys.X
 
                                     break;
                                 }
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 break;
                         }
                         break;
@@ -2276,15 +2276,15 @@ namespace SyvaVik.Sys.X
                 #endregion
                 #region Write IMU - AG + M + Q
 
-                case EmgImuAcqXType.EMG0_IMU_AccMag_MagGyr2:
-                case EmgImuAcqXType.EMG1_IMU_AccMag_MagGyr2:
+                case EmgImuAcqXType.Mixed6xData_200Hz:
+                case EmgImuAcqXType.Mixed9xData_200Hz:
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate._10Hz:
+                            case SamplingRate.Hz_10:
                                 break;
 
-                            case SamplingRate._15Hz:
+                            case SamplingRate.Hz_15:
                                 {
                                     startIndex = packetNumber * 32;
                                     // Layout: words 0-5 and 23-28 are accelerometer/gyroscope,
@@ -2391,13 +2391,13 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate._25Hz:
+                            case SamplingRate.Hz_25:
                                 break;
 
-                            case SamplingRate._50Hz:
+                            case SamplingRate.Hz_50:
                                 break;
 
-                            case SamplingRate._60Hz:
+                            case SamplingRate.Hz_60:
                                 {
                                     startIndex = packetNumber * 32;
                                     startIndex2 = packetNumber * 4;
@@ -2497,7 +2497,7 @@ namespace SyvaVik.Sys.X
                                     acquisitionDataIndex++;
                                     break;
                                 }
-                            case SamplingRate._100Hz:
+                            case SamplingRate.Hz_100:
                                 {
                                     startIndex = packetNumber * 32;
                                     // At 100 Hz each subpacket maps to 2 output slots.
@@ -2594,7 +2594,7 @@ namespace SyvaVik.Sys.X
             int startIndex;
             switch (insoleRfAcqType)
             {
-                case InsoleRfAcqType.Insole_20_21_22_23_24:
+                case InsoleRfAcqType.Insole_100Hz:
                     {
                         startIndex = packetNumber * 32;
                         int j = 0;
@@ -2614,7 +2614,7 @@ namespace SyvaVik.Sys.X
                         _insoleSampleNumber++;
                         break;
                     }
-                case InsoleRfAcqType.Insole_20_21_22_23_24_12Bit:
+                case InsoleRfAcqType.InsoleHighRes_100Hz:
                     {
                         startIndex = packetNumber * 32;
                         // The 12-bit mode spreads one 64-channel scan over two subpackets. Even
@@ -2645,7 +2645,7 @@ namespace SyvaVik.Sys.X
                         }
                         break;
                     }
-                case InsoleRfAcqType.Insole_20_21_22_23_24_IMU:
+                case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                     {
                         startIndex = packetNumber * 32;
                         switch (packetNumber % 2)
@@ -2712,7 +2712,7 @@ namespace SyvaVik.Sys.X
                         }
                         break;
                     }
-                case InsoleRfAcqType.Insole_20_21_22_23_24_IMU_Q:
+                case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
                     {
                         startIndex = packetNumber * 32;
                         switch (packetNumber % 2)
@@ -2811,7 +2811,7 @@ namespace SyvaVik.Sys.X
                         }
                         break;
                     }
-                case InsoleRfAcqType.Insole_20_21_22_23_24_IMU_AccGyr_Q:
+                case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
                     {
                         startIndex = packetNumber * 32;
                         switch (packetNumber % 2)
@@ -2909,31 +2909,31 @@ namespace SyvaVik.Sys.X
 
             switch (_outputRate)
             {
-                case SamplingRate._10Hz:
+                case SamplingRate.Hz_10:
                     break;
 
-                case SamplingRate._15Hz:
+                case SamplingRate.Hz_15:
                     // Output slots are cleared first, because flags are OR-ed into them below.
                     startIndex2 = packetNumber * 20;
                     for (int j = 0; j < 20; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
 
-                case SamplingRate._25Hz:
+                case SamplingRate.Hz_25:
                     startIndex2 = packetNumber * 10;
                     for (int j = 0; j < 10; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
 
-                case SamplingRate._50Hz:
+                case SamplingRate.Hz_50:
                     startIndex2 = packetNumber * 5;
                     for (int j = 0; j < 5; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
 
-                case SamplingRate._60Hz:
+                case SamplingRate.Hz_60:
                     startIndex2 = packetNumber * 4;
                     for (int j = 0; j < 4; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
 
-                case SamplingRate._100Hz:
+                case SamplingRate.Hz_100:
                     startIndex2 = packetNumber * 2;
                     for (int j = 0; j < 2; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
@@ -2947,10 +2947,10 @@ namespace SyvaVik.Sys.X
             samplesNumber = 0;
             switch (_outputRate)
             {
-                case SamplingRate._10Hz:
+                case SamplingRate.Hz_10:
                     break;
 
-                case SamplingRate._15Hz:
+                case SamplingRate.Hz_15:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
@@ -3023,7 +3023,7 @@ namespace SyvaVik.Sys.X
                     samplesNumber = 20;
                     break;
 
-                case SamplingRate._25Hz:
+                case SamplingRate.Hz_25:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
@@ -3084,7 +3084,7 @@ namespace SyvaVik.Sys.X
                     samplesNumber = 10;
                     break;
 
-                case SamplingRate._50Hz:
+                case SamplingRate.Hz_50:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
@@ -3145,7 +3145,7 @@ namespace SyvaVik.Sys.X
                     samplesNumber = 5;
                     break;
 
-                case SamplingRate._60Hz:
+                case SamplingRate.Hz_60:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
@@ -3206,7 +3206,7 @@ namespace SyvaVik.Sys.X
                     samplesNumber = 4;
                     break;
 
-                case SamplingRate._100Hz:
+                case SamplingRate.Hz_100:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {

@@ -36,19 +36,19 @@ namespace SyvaVik.Sys.X
         {
             // A refusal and a failed write raise the same exception type; only the carried error,
             // ActionNotAllowed or the device's own code, tells them apart.
-            if (_device.IsActionAllowed(DeviceAction.UpdateDeviceEEPRomInfo))
+            if (_device.IsActionAllowed(DeviceAction.AccessDeviceEEPROM))
             {
                 DeviceError error = _device.WriteDeviceBoardEEPROMInfo(eepromInfo);
 
-                if (error != DeviceError.None)
+                if (error != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceEEPROMInfoWriteFailure, error);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateDeviceBoardEEPROMInfo, error);
                 }
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceEEPROMInfoWriteFailure,
-                    DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateDeviceBoardEEPROMInfo,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -61,23 +61,23 @@ namespace SyvaVik.Sys.X
         {
             // Reading is gated by the same update action as writing, so a device that refuses
             // updates also refuses reads.
-            if (_device.IsActionAllowed(DeviceAction.UpdateDeviceEEPRomInfo))
+            if (_device.IsActionAllowed(DeviceAction.AccessDeviceEEPROM))
             {
                 IXDeviceBoardEEpromInfo deviceBoardEEpromInfo = new XDeviceBoardEEpromInfo();
                 // The device fills this fresh object in place; on failure it is discarded and
                 // never returned.
                 DeviceError error = _device.ReadDeviceBoardEEPROMInfo(deviceBoardEEpromInfo);
 
-                if (error != DeviceError.None)
+                if (error != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceEEPROMInfoReadFailure, error);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo, error);
                 }
 
                 return deviceBoardEEpromInfo;
             }
 
-            throw new DaqDeviceException(DaqDeviceExceptionType.DeviceEEPROMInfoReadFailure,
-                DeviceError.ActionNotAllowed);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo,
+                DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -86,14 +86,14 @@ namespace SyvaVik.Sys.X
         /// <exception cref="DaqDeviceException"></exception>
         public void UpdateFPGAFirmware()
         {
-            if (_device.IsActionAllowed(DeviceAction.UpdateFPGAFirmware))
+            if (_device.IsActionAllowed(DeviceAction.UpDateDeviceFirmware))
             {
             }
             else
             {
                 // Refusal is the only outcome that raises here; an allowed update returns
                 // normally.
-                throw new DaqDeviceException(DaqDeviceExceptionType.FirmwareUpdateFailure, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateFirmware, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 

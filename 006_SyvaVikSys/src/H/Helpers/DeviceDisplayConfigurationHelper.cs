@@ -19,9 +19,9 @@ namespace SyvaVik.Sys.H.Helpers
             // Each case returns a device channel code. The codes 10 to 14 are never produced here.
             switch (analogOutputChannelType)
             {
-                case AnalogOutputChannelType.None:
+                case AnalogOutputChannelType.Undefined:
                     return 0; // NONE
-                case AnalogOutputChannelType.Accelerometer:
+                case AnalogOutputChannelType.ImuAccelerometer:
                     switch (channelAxis)
                     {
                         case 0:
@@ -34,7 +34,7 @@ namespace SyvaVik.Sys.H.Helpers
                     // An axis outside 0 to 2 breaks out and falls through to the final return, so
                     // it yields the SMG code 15 rather than an error.
                     break;
-                case AnalogOutputChannelType.Gyroscope:
+                case AnalogOutputChannelType.ImuGyroscope:
                     switch (channelAxis)
                     {
                         case 0:
@@ -45,7 +45,7 @@ namespace SyvaVik.Sys.H.Helpers
                             return 6; // Fusion_z
                     }
                     break;
-                case AnalogOutputChannelType.EulerAngle:
+                case AnalogOutputChannelType.ImuMagnetometer:
                     switch (channelAxis)
                     {
                         case 0:
@@ -56,7 +56,7 @@ namespace SyvaVik.Sys.H.Helpers
                             return 9; // Quaternion_z
                     }
                     break;
-                case AnalogOutputChannelType.SMG:
+                case AnalogOutputChannelType.Emg:
                     return 15; // SMG
                 default: break;
             }

@@ -55,6 +55,52 @@ namespace SyvaVik.Sys.X.Definitions
         internal const int COMMAND_BUFFER_BYTES_LEN = 181;
         internal const int COMMAND_SENSOR_MEMORY_STATUS_BUFFER_BYTES_LEN = 1330;
         internal const int COMMAND_SENSOR_INFO_BUFFER_BYTES_LEN = 1330;
+
+        /// <summary>
+        /// Command frames, as the H hub's: the command, a terminator byte, then the payload from
+        /// index 2 (COMMAND_BUFFER_BYTES_LEN bytes in an ordinary frame). The command endpoints and
+        /// the data endpoint are at the H hub's addresses.
+        /// </summary>
+        internal const byte USB_CMD_OUT_ENDPOINT = 0x02;
+        internal const byte USB_DATA_IN_ENDPOINT = 0x81;
+        internal const byte USB_CMD_IN_ENDPOINT = 0x82;
+        internal const byte CMD_TERMINATOR_SEQ = 0x00;
+        internal const int USB_CMD_XFER_LEN_MIN = 2;
+        internal const int USB_CMD_XFER_LEN = USB_CMD_XFER_LEN_MIN + COMMAND_BUFFER_BYTES_LEN;
+        /// <summary>
+        /// The analog-output package: 1000 routing bytes and 6 flag bytes.
+        /// </summary>
+        internal const int DATA_ANALOG_OUTPUT_STATUS_LEN = 1000;
+        internal const int DATA_ANALOG_OUTPUT_EN_LEN = 6;
+
+        /// <summary>
+        /// Memory status and sensor info replies: one block per sensor plus one, each of 35 two-byte
+        /// slots; slot 33 holds the memory usage, and 7 at byte 67 of a block marks info present.
+        /// </summary>
+        internal const int SENSOR_MEMORY_STATUS_BLOCKS = MAX_DEVICE_SENSORS_NUM + 1;
+        internal const int SENSOR_MEMORY_STATUS_SLOTS = 35;
+        internal const int SENSOR_MEMORY_STATUS_USAGE_SLOT = 33;
+        internal const byte DATA_SENSOR_INFO_STATUS_AVAILABLE = 7;
+
+        /// <summary>
+        /// Positions in the board EEPROM payload: RF channel, remote-recording flag, hardware and
+        /// firmware versions, mode, type, capability bits (analog outputs, recording in progress)
+        /// and the fixed memory id.
+        /// </summary>
+        internal const int EEPROM_RFCHANNEL_INDEX = 0;
+        internal const int EEPROM_REMOTE_RECORDING_FLAG_AVAILABLE_INDEX = 12;
+        internal const int EEPROM_HW_VER_MAJOR_INDEX = 19;
+        internal const int EEPROM_HW_VER_MIDDLE_INDEX = 20;
+        internal const int EEPROM_HW_VER_MINOR_INDEX = 21;
+        internal const int EEPROM_FW_VER_MAJOR_INDEX = 22;
+        internal const int EEPROM_FW_VER_MIDDLE_INDEX = 23;
+        internal const int EEPROM_FW_VER_MINOR_INDEX = 24;
+        internal const int EEPROM_MODE_INDEX = 25;
+        internal const int EEPROM_TYPE_INDEX = 26;
+        internal const int EEPROM_CAPABILITIES_INDEX = 27;
+        internal const byte EEPROM_ANALOGOUTPUTS_INMASK = 0x01;
+        internal const byte EEPROM_REMOTE_RECORDING_IN_PROGRESS_MASK = 0x02;
+        internal const int EEPROM_FIXED_MEMORY_ID_INDEX = 28;
         /// <summary>
         /// Only this many leading bytes of the sensor command buffer are compared when checking
         /// whether a command changed.
@@ -474,13 +520,13 @@ namespace SyvaVik.Sys.X.Definitions
         {
             switch (emgHwGain)
             {
-                case EmgHwGain.Gain1:
+                case EmgHwGain.g_500:
                     {
                         EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT = 2.0141601562e-1;
                         SyvaVikConstant.EMG_CHANNEL_MAX_VALUE_MICROVOLT = 6600;
                         break;
                     }
-                case EmgHwGain.Gain2:
+                case EmgHwGain.g_1000:
                     {
                         EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT = 1.0070800781e-1;
                         SyvaVikConstant.EMG_CHANNEL_MAX_VALUE_MICROVOLT = 3300;

@@ -14,8 +14,8 @@ namespace SyvaVik.Sys.X.Helpers
             // channel.
             switch (analogOutputChannelType)
             {
-                case AnalogOutputChannelType.AnalogOutputChannelNone: return 0;
-                case AnalogOutputChannelType.AnalogOutputChannelEmg:
+                case AnalogOutputChannelType.Undefined: return 0;
+                case AnalogOutputChannelType.Emg:
                     switch (channelAxis)
                     {
                         case 0: return 1;
@@ -24,7 +24,7 @@ namespace SyvaVik.Sys.X.Helpers
                         default: break;
                     }
                     break;
-                case AnalogOutputChannelType.AnalogOutputChannelImuAccelerometer:
+                case AnalogOutputChannelType.ImuAccelerometer:
                     switch (channelAxis)
                     {
                         case 0: return 4;
@@ -33,7 +33,7 @@ namespace SyvaVik.Sys.X.Helpers
                         default: break;
                     }
                     break;
-                case AnalogOutputChannelType.AnalogOutputChannelImuGyroscope:
+                case AnalogOutputChannelType.ImuGyroscope:
                     switch (channelAxis)
                     {
                         case 0: return 7;
@@ -42,7 +42,7 @@ namespace SyvaVik.Sys.X.Helpers
                         default: break;
                     }
                     break;
-                case AnalogOutputChannelType.AnalogOutputChannelInsole: return 15;
+                case AnalogOutputChannelType.ImuMagnetometer: return 15;
             }
             // Reached by any unlisted channel type and by an out-of-range axis.
             return 15;

@@ -12,16 +12,16 @@ namespace SyvaVik.Sys.X.Helpers
         {
             switch (errCode)
             {
-                case 0: return DeviceError.DeviceErrorNone;
-                case 1: return DeviceError.DeviceErrorMemoryReadingSensorInfoFailed;
-                case 2: return DeviceError.DeviceErrorMemoryReadingNotAvailable;
-                case 3: return DeviceError.DeviceErrorMemoryReadingHeaderFailed;
-                case 4: return DeviceError.DeviceErrorMemoryReadingHeaderWrongMarker;
-                case 5: return DeviceError.DeviceErrorMemoryReadingTrialDataFailed;
-                case 6: return DeviceError.DeviceErrorMemoryReadingTrialNumberChanged;
-                case 7: return DeviceError.DeviceErrorMemoryReadingTrialDataWrongSize;
-                case 8: return DeviceError.DeviceErrorMemoryReadingTrialDataTooMuch;
-                default: return DeviceError.DeviceErrorMemoryReadingFailed;
+                case 0: return DeviceError.Success;
+                case 1: return DeviceError.WiFiMemoryReadingError1;
+                case 2: return DeviceError.WiFiMemoryReadingError2;
+                case 3: return DeviceError.WiFiMemoryReadingError3;
+                case 4: return DeviceError.WiFiMemoryReadingError4;
+                case 5: return DeviceError.WiFiMemoryReadingError5;
+                case 6: return DeviceError.WiFiMemoryReadingError6;
+                case 7: return DeviceError.WiFiMemoryReadingError7;
+                case 8: return DeviceError.WiFiMemoryReadingError8;
+                default: return DeviceError.UnspecifiedError;
             }
         }
     }

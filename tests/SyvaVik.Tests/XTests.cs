@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyUSB;
+using SyvaVik.Common.Definitions;
+using SyvaVik.Common.Exceptions;
+using SyvaVik.Sys.X;
+using SyvaVik.Sys.X.Definitions;
+using Xunit;
+
+namespace SyvaVik.Tests
+{
+    /// <summary>An X receiver (18 sensors) played through the CyUSB stand-in.</summary>
+    internal class PlayedX : PlayedUsb
+    {
+        internal PlayedX(byte mode = 0) : base(0x01AA, 0x02, 0x82, 0x81)
+        {
+            Reply = frame =>
+            {
+                var reply = (byte[])frame.Clone();
+                reply[1] = 0;
+                switch (frame[0])
+                {
+                    case 0xD0: // EEPROM: RF channel 0, hw 3.2.1, fw 1.5.0, mode, type 18 channels, analog outputs
+                        reply[2] = 0x02;
+                        new byte[] { 3, 2, 1, 1, 5, 0, mode, 0x14, 0x01 }.CopyTo(reply, 2 + 19);
+                        break;
+                    case 0xDF: // FPGA configured
+                        reply[2] = 1;
+                        break;
+                }
+                return reply;
+            };
+        }
+
+        /// <summary>One 692-word packet: start words, 18 sensor slots, an invalid remote-control slot, 5 trailer words.</summary>
+        internal static IEnumerable<ushort> Packet(int counter, System.Func<int, int, int> word)
+        {
+            yield return 0x2211;
+            yield return 0xBBAA;
+            yield return 0x9016;
+            for (int s = 0; s < 18; s++)
+            {
+                yield return 0;
+                for (int w = 0; w < 35; w++) yield return (ushort)(32768 + word(s, w));
+            }
+            yield return 1;
+            for (int w = 0; w < 35; w++) yield return 0;
+            for (int w = 0; w < 4; w++) yield return 0;
+            yield return (ushort)counter;
+        }
+    }
+
+    public class XTests
+    {
+        /// <summary>Streams batches of three packets until the handler has collected enough scans.</summary>
+        static List<float[]> Capture(PlayedX x, XDevice dev, SamplingRate rate, System.Func<int, int, int> word, System.Func<DataAvailableEventArgs, int, float[]> take, int scans)
+        {
+            var got = new List<float[]>();
+            dev.Capture.DataAvailable += (s, e) => { lock (got) for (int i = 0; i < e.ScanNumber; i++) got.Add(take(e, i)); };
+            dev.Capture.StartFromSensorADC(DataAvailableEventPeriod.ms_100, rate);
+            Assert.Equal(DeviceState.Capturing, dev.State);
+            for (int batch = 0; batch < 6; batch++)
+                x.Stream(Enumerable.Range(batch * 3, 3).SelectMany(p => PlayedX.Packet(p, word)));
+            Played.WaitUntil(() => { lock (got) return got.Count >= scans; }, "X samples");
+            dev.Capture.StopFromSensorADC();
+            Assert.Equal(DeviceState.Idle, dev.State);
+            return got;
+        }
+
+        static XDevice Initialise(USBDeviceList list)
+        {
+            var dev = new XDevice();
+            dev.FindAndInitialize(list, 0, out bool enabled);
+            Assert.True(enabled);
+            return dev;
+        }
+
+        [Fact]
+        public void InitialiseAndCaptureEmg()
+        {
+            using (var x = new PlayedX())
+            using (var list = new USBDeviceList(CyConst.DEVICES_CYUSB))
+            {
+                XConstant.Initialize(EmgHwGain.g_500);
+                var dev = Initialise(list);
+                Assert.Equal(DeviceState.Idle, dev.State);
+                Assert.Equal(DeviceMode.Master, dev.Mode);
+                Assert.Equal(DeviceType.SyvaVik, dev.Type);
+                Assert.Equal(18, dev.InstalledSensors);
+                Assert.Equal(new[] { 1, 5, 0 }, new[] { dev.FirmwareVersion.Major, dev.FirmwareVersion.Middle, dev.FirmwareVersion.Minor });
+                Assert.Equal(3, dev.HardwareVersion.Major);
+                Assert.True(dev.GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs));
+
+                // 2000 Hz takes 10 scans from each packet's 20 EMG words: every other one
+                var emg = Capture(x, dev, SamplingRate.Hz_2000, (s, w) => 100 * s + w, (e, i) => new[] { e.EmgSamples[0, i], e.EmgSamples[7, i] }, 30);
+                for (int i = 0; i < 30; i++)
+                {
+                    Assert.Equal((3 + 2 * (i % 10)) * 0.20141601562, emg[i][0], 3);
+                    Assert.Equal((703 + 2 * (i % 10)) * 0.20141601562, emg[i][1], 3);
+                }
+                dev.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ImuCaptureScalesByFullScale()
+        {
+            using (var x = new PlayedX())
+            using (var list = new USBDeviceList(CyConst.DEVICES_CYUSB))
+            {
+                var dev = Initialise(list);
+                dev.Sensor.Configure(new SensorConfiguration { SensorModel = SensorModel.Imu, SensorMode = SensorMode.INERTIAL_SENSOR, AccelerometerFullScale = AccelerometerFullScale.g_4, GyroscopeFullScale = GyroscopeFullScale.dps_500 }, 0);
+                Assert.Equal(SensorMode.INERTIAL_SENSOR, dev.Sensor.Configuration(2).SensorMode);
+
+                // at 1000 Hz a packet's four samples (words 0, 9, 15, 23) land on scans 0, 5, 10, 15
+                var imu = Capture(x, dev, SamplingRate.Hz_1000, (s, w) => 1000 * s + 10 * w,
+                    (e, i) => new[] { e.AccelerometerSamples[1, 0, i], e.GyroscopeSamples[1, 2, i] }, 40);
+                var start = new[] { 0, 9, 15, 23 };
+                for (int k = 0; k < 8; k++)
+                {
+                    int w = start[k % 4];
+                    Assert.Equal((1000 + 10 * w) * 4.0 / 32767, imu[5 * k][0], 4);
+                    Assert.Equal((1000 + 10 * (w + 5)) * 500.0 / 32767, imu[5 * k][1], 2);
+                }
+                dev.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AnalogOutputsRoundTripAndRules()
+        {
+            using (var x = new PlayedX())
+            using (var list = new USBDeviceList(CyConst.DEVICES_CYUSB))
+            {
+                var dev = Initialise(list);
+                dev.Sensor.Disable(5);
+                var config = new AnalogOutputsConfiguration();
+                config.AnalogOutputs[0].SensorNum = 2;
+                config.AnalogOutputs[0].ChannelType = AnalogOutputChannelType.Emg;
+                // a slot routed to a disabled sensor is cleared
+                config.AnalogOutputs[1].SensorNum = 4;
+                config.AnalogOutputs[1].ChannelType = AnalogOutputChannelType.Emg;
+                dev.AnalogOutputs.CheckAndConfigure(config);
+                var sent = x.Sent(0xE2).Last();
+                Assert.Equal(1008, sent.Length);
+                Assert.Equal(2, dev.AnalogOutputs.Configuration().AnalogOutputs[0].SensorNum);
+                Assert.Equal(AnalogOutputChannelType.Emg, dev.AnalogOutputs.Configuration().AnalogOutputs[0].ChannelType);
+                Assert.Equal(AnalogOutputChannelType.Undefined, dev.AnalogOutputs.Configuration().AnalogOutputs[1].ChannelType);
+
+                // a receiver that echoes other values is refused
+                var echo = x.Reply;
+                x.Reply = f => { var r = echo(f); if (f[0] == 0xE2) r[10] ^= 1; return r; };
+                Assert.Throws<DaqDeviceException>(() => dev.AnalogOutputs.SetDefaultConfiguration());
+
+                // while capturing, sensor commands are refused
+                x.Reply = echo;
+                dev.Capture.StartFromSensorADC(DataAvailableEventPeriod.ms_100, SamplingRate.Hz_1000);
+                Assert.Throws<DaqDeviceException>(() => dev.Sensor.TurnLedOn(1));
+                dev.Capture.StopFromSensorADC();
+                dev.Sensor.TurnLedOn(1);
+                dev.Dispose();
+            }
+        }
+    }
+}
