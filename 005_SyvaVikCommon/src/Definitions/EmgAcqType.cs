@@ -47,6 +47,8 @@ namespace SyvaVik.Common.Definitions
         Fused6xData_400Hz = 7,
         Fused9xData_400Hz = 8,
         Mixed6xData_200Hz = 9,
-        Mixed9xData_200Hz = 10
+        Mixed9xData_200Hz = 10,
+        SENSORDATA_START_PACKET = 11,
+        SENSORDATA_MIDDLE_PACKET = 12
     }
 }

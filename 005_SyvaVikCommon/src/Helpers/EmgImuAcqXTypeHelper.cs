@@ -13,8 +13,9 @@ namespace SyvaVik.Common.Helpers {
         /// <param name="value">The ushort value to convert.</param>
         /// <returns>An EmgImuAcqXType value.</returns>
         public static EmgImuAcqXType ConvertUShortToEnum(UInt16 value) {
-            // Codes 0 to 10 map in order to the eleven EMG and motion-sensor modes. Code 11 and
-            // above throw. The code is a protocol value, so existing codes must keep their
+            // Codes 0 to 10 map in order to the eleven EMG and motion-sensor modes, 11 and 12 to
+            // the memory packet kinds. Code 13 and above throw. The code is a protocol value, so
+            // existing codes must keep their
             // meaning. ConvertEnumToUShort must mirror this table exactly so a mode written and
             // read back is unchanged.
             switch (value) {
@@ -60,6 +61,14 @@ namespace SyvaVik.Common.Helpers {
 
                 case 10: {
                         return EmgImuAcqXType.Mixed9xData_200Hz;
+                    }
+
+                case 11: {
+                        return EmgImuAcqXType.SENSORDATA_START_PACKET;
+                    }
+
+                case 12: {
+                        return EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET;
                     }
 
                 default: {
@@ -119,6 +128,14 @@ namespace SyvaVik.Common.Helpers {
 
                 case EmgImuAcqXType.Mixed9xData_200Hz: {
                         return 10;
+                    }
+
+                case EmgImuAcqXType.SENSORDATA_START_PACKET: {
+                        return 11;
+                    }
+
+                case EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET: {
+                        return 12;
                     }
 
                 default: {
@@ -182,6 +199,14 @@ namespace SyvaVik.Common.Helpers {
                         return "Mixed9xData 200Hz";
                     }
 
+                case EmgImuAcqXType.SENSORDATA_START_PACKET: {
+                        return "Sensor data start packet";
+                    }
+
+                case EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET: {
+                        return "Sensor data middle packet";
+                    }
+
                 default: {
                         throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationEmgImuAcqXType);
                     }
@@ -240,6 +265,14 @@ namespace SyvaVik.Common.Helpers {
 
                 case "Mixed9xData 200Hz": {
                         return EmgImuAcqXType.Mixed9xData_200Hz;
+                    }
+
+                case "Sensor data start packet": {
+                        return EmgImuAcqXType.SENSORDATA_START_PACKET;
+                    }
+
+                case "Sensor data middle packet": {
+                        return EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET;
                     }
 
                 default: {

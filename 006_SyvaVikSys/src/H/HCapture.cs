@@ -74,7 +74,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void StartFromSensorADC(DataAvailableEventPeriod dataAvailableEventPeriod)
         {
-            if (_device.IsActionAllowed(DeviceAction.AdcCaptureStart))
+            if (_device.IsActionAllowed(DeviceAction.StartCapturing))
             {
                 // Both transfers are stopped before starting, so only one acquisition path runs
                 // whichever was active before.
@@ -90,32 +90,32 @@ namespace SyvaVik.Sys.H
                 DeviceError result = _device.DataTransfer.Start(_captureConfiguration, dataAvailableEventPeriod);
                 if (result != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.AdcCaptureStartFailed, result);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, result);
                 }
 
                 // State changes only after a successful start. On failure both transfers are
                 // already stopped, but State keeps its previous value.
-                _device.State = DeviceState.Captured;
+                _device.State = DeviceState.Capturing;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.AcquisitionModesAreNotSupported, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
         public void StopFromSensorADC()
         {
-            if (_device.IsActionAllowed(DeviceAction.AdcCaptureStop))
+            if (_device.IsActionAllowed(DeviceAction.StopCapturing))
             {
                 // Stops only the live transfer. A running sensor-memory transfer is left
                 // untouched.
                 _device.DataTransfer.Stop();
 
-                _device.State = DeviceState.Configured;
+                _device.State = DeviceState.Idle;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.AdcCaptureStopFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -129,7 +129,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void StartFromSensorMemory(int trialId, SamplingRate outputRate)
         {
-            if (_device.IsActionAllowed(DeviceAction.SensorMemoryCaptureStart))
+            if (_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
             {
                 _device.DataTransfer.Stop();
                 _device.SensorMemoryDataTransfer.Stop();
@@ -146,14 +146,14 @@ namespace SyvaVik.Sys.H
 
                 if (result != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorMemoryCaptureStartFailed, result);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, result);
                 }
 
-                _device.State = DeviceState.SensorMemoryCaptured;
+                _device.State = DeviceState.ReadingSensorMemory;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorMemoryAcquisitionModesAreNotSupported, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -161,16 +161,16 @@ namespace SyvaVik.Sys.H
 
         public void StopFromSensorMemory(bool isFromRestartCall)
         {
-            if (_device.IsActionAllowed(DeviceAction.SensorMemoryCaptureStop))
+            if (_device.IsActionAllowed(DeviceAction.StopReadingSensorMemory))
             {
                 // Stops only the memory transfer and always returns State to Configured.
                 _device.SensorMemoryDataTransfer.Stop();
 
-                _device.State = DeviceState.Configured;
+                _device.State = DeviceState.Idle;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorMemoryCaptureStopFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -186,13 +186,13 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void Configure(ICaptureConfiguration captureConfiguration)
         {
-            if (_device.IsActionAllowed(DeviceAction.CaptureConfigure))
+            if (_device.IsActionAllowed(DeviceAction.ConfigureCapture))
             {
                 DeviceError result = SendConfiguration(captureConfiguration);
 
                 if (result != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.CaptureConfigureFailed, result);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, result);
                 }
 
                 _captureConfiguration.ExternalTriggerEnabled = captureConfiguration.ExternalTriggerEnabled;
@@ -248,7 +248,7 @@ namespace SyvaVik.Sys.H
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.CaptureConfigureFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -259,7 +259,7 @@ namespace SyvaVik.Sys.H
         public ICaptureConfiguration Configuration()
         {
 
-            if (_device.IsActionAllowed(DeviceAction.CaptureConfigurationGet))
+            if (_device.IsActionAllowed(DeviceAction.GetCaptureConfiguration))
             {
                 ICaptureConfiguration cc = new CaptureConfiguration();
 
@@ -310,7 +310,7 @@ namespace SyvaVik.Sys.H
                 return cc;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.CaptureConfigurationGetFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
         }
 
@@ -323,17 +323,17 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void TurnInternalTrigger_OFF()
         {
-            if (_device.IsActionAllowed(DeviceAction.ExternalTriggerControl))
+            if (_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
             {
                 _device.DataTransfer._isStopTriggerRequested = true;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.TurnInternalTriggerOffFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void TurnInternalTrigger_ON()
         {
-            if (_device.IsActionAllowed(DeviceAction.ExternalTriggerControl))
+            if (_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
             {
                 // The start flag is set before command 215 is sent, and it is not cleared if the
                 // send fails.
@@ -346,10 +346,10 @@ namespace SyvaVik.Sys.H
                 DeviceError result = _device.SendCommand(215, ref inDataBuffer);
 
                 if (result != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.TurnInternalTriggerOnFailed, result);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, result);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.TurnInternalTriggerOnFailed, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
 
@@ -366,9 +366,14 @@ namespace SyvaVik.Sys.H
 
 
 
+        /// <summary>
+        /// Batches without scans, and all batches once disposal has begun, are dropped.
+        /// </summary>
         internal void DataTransferDataAvailable(object sender, DataAvailableEventArgs e)
         {
-
+            if (e.ScanNumber <= 0 || IsDisposing)
+                return;
+            DataAvailable?.Invoke(this, e);
         }
 
         /// <summary>
@@ -403,19 +408,19 @@ namespace SyvaVik.Sys.H
             _captureConfiguration.ExternalTriggerActiveLevel = 0;
             _captureConfiguration.ExternalTriggerStopDisabled = false;
             _captureConfiguration.ExternalEventActiveLevel = 1;
-            _captureConfiguration.FootSwProtocol = FootSwProtocol.F_55_OFF_TO_30_ON_TO_60_HOLD;
+            _captureConfiguration.FootSwProtocol = FootSwProtocol.FullFoot;
 
-            _captureConfiguration.IMU_AcqXType = ImuAcqXType.I_DF_500HZ_F_62HZ_OUTPUT_QUATERNION;
-            _captureConfiguration.EMG_AcqXType = EmgAcqXType.E_DF_500HZ_F_10_400HZ_OUTPUT_RAW;
-            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EI_DF_63HZ_OUTPUT_RAW;
+            _captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
 
-            _captureConfiguration.IMU_AcqPType = ImuAcqPType.I_500HZ_F_10HZ;
-            _captureConfiguration.EMG_AcqPType = EmgAcqPType.E_500HZ_F_10_400HZ;
-            _captureConfiguration.IMU_AcqBType = ImuAcqBType.I_DF_500HZ_BW_21HZ;
-            _captureConfiguration.EMG_AcqBType = EmgAcqBType.E_DF_500HZ_BW_400HZ;
-            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.IN_100Hz_OUTPUT_2_RAW_4_LOG_ENA_8_LOG_PRESSURE;
-            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.IN_DF_OUTPUT_100HZ_4_RAW_8_LOG_ENA_PRESSURE;
-            _captureConfiguration.Analog_AcqType = AnalogAcqType.A_500Hz_4SEC_100SPS_FfT;
+            _captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
+            _captureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
+            _captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqBType = EmgAcqBType.Emg_1kHz;
+            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.Insole_100Hz;
+            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _captureConfiguration.Analog_AcqType = AnalogAcqType.Analog_2kHz;
 
             _captureConfiguration.FootSwATransducerEnabled.T_A = true;
             _captureConfiguration.FootSwATransducerEnabled.T_1 = true;
@@ -435,12 +440,12 @@ namespace SyvaVik.Sys.H
             _captureConfiguration.FootSwBTransducerThreshold.T_5 = 20;
             _captureConfiguration.FootSwBTransducerThreshold.T_T = 20;
 
-            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.IN_1_x_MEAS_x_1_ACQ;
-            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.IA_2G;
-            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.IG_250DPS;
+            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.BT_PROTOCOL;
+            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.g_2;
+            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.dps_250;
 
-            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.A_LOG;
-            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.A_2_5;
+            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.NoTrigger;
+            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.volt_5;
             _captureConfiguration.Analog_ChannelDelay_ms = 0;
 
             for (int i = 0; i < 2; i++)

@@ -587,7 +587,7 @@ namespace SyvaVik.Sys.H
 
             for (int k = 0; k < 4; ++k)
             {
-                if (_dataTransfer._sensorType[k] == SensorMode.ACC_GYRO_MAG_MODE || _dataTransfer._sensorType[k] == SensorMode.ACCELEROMETER_MODE)
+                if (_dataTransfer._sensorType[k] == SensorMode.INERTIAL_SENSOR || _dataTransfer._sensorType[k] == SensorMode.EMG_INERTIAL_SENSOR)
                 {
                     bool notFound = false;
                     int seqNum = 0;
@@ -697,7 +697,7 @@ namespace SyvaVik.Sys.H
 
             for (int k = 0; k < 4; ++k)
             {
-                if (_dataTransfer._sensorType[k] == SensorMode.ACC_GYRO_MAG_MODE || _dataTransfer._sensorType[k] == SensorMode.ACCELEROMETER_MODE)
+                if (_dataTransfer._sensorType[k] == SensorMode.INERTIAL_SENSOR || _dataTransfer._sensorType[k] == SensorMode.EMG_INERTIAL_SENSOR)
                 {
                     bool notFound = false;
                     int seqNum = _procBuffScanNumber1 - 1;
@@ -800,7 +800,7 @@ namespace SyvaVik.Sys.H
 
             for (int k = 0; k < 4; ++k)
             {
-                if (_dataTransfer._sensorType[k] == SensorMode.ACC_GYRO_MAG_MODE || _dataTransfer._sensorType[k] == SensorMode.ACCELEROMETER_MODE)
+                if (_dataTransfer._sensorType[k] == SensorMode.INERTIAL_SENSOR || _dataTransfer._sensorType[k] == SensorMode.EMG_INERTIAL_SENSOR)
                 {
                     bool notFound = false;
                     int seqNum = 0;
@@ -903,7 +903,7 @@ namespace SyvaVik.Sys.H
 
             for (int k = 0; k < 4; ++k)
             {
-                if (_dataTransfer._sensorType[k] == SensorMode.ACC_GYRO_MAG_MODE || _dataTransfer._sensorType[k] == SensorMode.ACCELEROMETER_MODE)
+                if (_dataTransfer._sensorType[k] == SensorMode.INERTIAL_SENSOR || _dataTransfer._sensorType[k] == SensorMode.EMG_INERTIAL_SENSOR)
                 {
                     bool notFound = false;
                     int seqNum = _procBuffScanNumber2 - 1;
@@ -1007,7 +1007,7 @@ namespace SyvaVik.Sys.H
             // use first sample (which is stored in the class) and last sample  to interpolate the non-significant samples (which may be from either buffer)
             for (int k = 0; k < 4; ++k)
             {
-                if (_dataTransfer._sensorType[k] == SensorMode.ACC_GYRO_MAG_MODE || _dataTransfer._sensorType[k] == SensorMode.ACCELEROMETER_MODE)
+                if (_dataTransfer._sensorType[k] == SensorMode.INERTIAL_SENSOR || _dataTransfer._sensorType[k] == SensorMode.EMG_INERTIAL_SENSOR)
                 {
                     for (int i = 0; i < 3; ++i)
                     {
@@ -1093,7 +1093,7 @@ namespace SyvaVik.Sys.H
             // use first sample (which is stored in the class) and last sample  to interpolate the non-significant samples (which may be from either buffer)
             for (int k = 0; k < 4; ++k)
             {
-                if (_dataTransfer._sensorType[k] == SensorMode.ACC_GYRO_MAG_MODE || _dataTransfer._sensorType[k] == SensorMode.ACCELEROMETER_MODE)
+                if (_dataTransfer._sensorType[k] == SensorMode.INERTIAL_SENSOR || _dataTransfer._sensorType[k] == SensorMode.EMG_INERTIAL_SENSOR)
                 {
                     for (int i = 0; i < 3; ++i)
                     {
@@ -1163,7 +1163,7 @@ namespace SyvaVik.Sys.H
             // interpolate the discovered non-significant sequences with the real samples
             for (int k = 0; k < 4; ++k)
             {
-                if (_dataTransfer._sensorType[k] == SensorMode.ACC_GYRO_MAG_MODE || _dataTransfer._sensorType[k] == SensorMode.ACCELEROMETER_MODE)
+                if (_dataTransfer._sensorType[k] == SensorMode.INERTIAL_SENSOR || _dataTransfer._sensorType[k] == SensorMode.EMG_INERTIAL_SENSOR)
                 {
                     for (int i = 0; i < 3; ++i)
                     {
@@ -1257,7 +1257,7 @@ namespace SyvaVik.Sys.H
             // interpolate the discovered non-significant sequences with the real samples
             for (int k = 0; k < 4; ++k)
             {
-                if (_dataTransfer._sensorType[k] == SensorMode.ACC_GYRO_MAG_MODE || _dataTransfer._sensorType[k] == SensorMode.ACCELEROMETER_MODE)
+                if (_dataTransfer._sensorType[k] == SensorMode.INERTIAL_SENSOR || _dataTransfer._sensorType[k] == SensorMode.EMG_INERTIAL_SENSOR)
                 {
                     for (int i = 0; i < 3; ++i)
                     {

@@ -5,6 +5,7 @@ using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Helpers;
 using SyvaVik.Common.Interfaces;
 using SyvaVik.Sys.H;
+using SyvaVik.Sys.H.Definitions;
 
 namespace SyvaVik.Sys.H
 {
@@ -24,6 +25,7 @@ namespace SyvaVik.Sys.H
 
 		private UInt16[,] _sensorPacketBuffer;
 		private float[,,] _hDsEmgSamples;
+		private float[,] _emgSamples;
 
 		private short[] _sensorStates;
 		private int[] _sensorRFLostPackets;
@@ -116,11 +118,11 @@ namespace SyvaVik.Sys.H
 			_istListenInProgress = false;
 			State = HDataTransferState.Idle;
 			_device = device;
-			_hDsEmgAcqType = HDsEmgAcqType.vHDsEmg4presGSA_G1_270;
+			_hDsEmgAcqType = HDsEmgAcqType.HDsEmg_2kHz;
 			_scanRatePeriod = 1;
 			_scanPerDevicePacket = 20;
 			_eventFilterScanDelay = 21;
-			_samplingRate = SyvaVik.Common.Definitions.SamplingRate.vSamplingRate2048;
+			_samplingRate = SyvaVik.Common.Definitions.SamplingRate.Hz_2000;
 			_dataPacketStartSeqBuff = new UInt16[3];
 			_dataPacketStartSeqIndex = 0;
 			_dataPacketCounter = 0;
@@ -144,15 +146,15 @@ namespace SyvaVik.Sys.H
 			// running session untouched.
 			if (this.State == HDataTransferState.Idle)
 			{
-				SyvaVik.Common.Definitions.SamplingRate dataXferRate = Common.Definitions.SamplingRate.vSamplingRate2048;
+				SyvaVik.Common.Definitions.SamplingRate dataXferRate = Common.Definitions.SamplingRate.Hz_2000;
 
 				switch (_hDsEmgAcqType)
 				{
-				case Common.Definitions.HDsEmgAcqType.vHDsEmg4presGSA_G1_270:
+				case Common.Definitions.HDsEmgAcqType.HDsEmg_2kHz:
 					{
 						_scanPerDevicePacket = 20;
 						_eventFilterScanDelay = 21;
-						dataXferRate = Common.Definitions.SamplingRate.vSamplingRate2048;
+						dataXferRate = Common.Definitions.SamplingRate.Hz_2000;
 						break;
 					}
 				}
@@ -177,12 +179,12 @@ namespace SyvaVik.Sys.H
 				_usbLowPerformance = false;
 
 				DeviceError ret = callStart(dataAvailableEventPeriod);
-				if (ret != DeviceError.vErrorNone)
+				if (ret != DeviceError.Success)
 					return ret;
 			}
 			else
-				return DeviceError.vErrorNotIdle;
-			return DeviceError.vErrorNone;
+				return DeviceError.ActionNotAllowedInTheCurrentDataTransferState;
+			return DeviceError.Success;
 		}
 
 		private DeviceError callStart(SyvaVik.Common.Definitions.DataAvailableEventPeriod dataAvailableEventPeriod)
@@ -196,28 +198,28 @@ namespace SyvaVik.Sys.H
 
 			switch (dataAvailableEventPeriod)
 			{
-			case SyvaVik.Common.Definitions.DataAvailableEventPeriod.vReceiveInterrupt_16384_LowPerformance:
+			case SyvaVik.Common.Definitions.DataAvailableEventPeriod.ms_100:
 				{
 					multiplier = 14;
 					_endPointBufferQueueLen = 128;
 					_executeSleep = true;
 					break;
 				}
-			case SyvaVik.Common.Definitions.DataAvailableEventPeriod.vReceiveInterrupt_8192_HighPerformance:
+			case SyvaVik.Common.Definitions.DataAvailableEventPeriod.ms_50:
 				{
 					multiplier = 7;
 					_endPointBufferQueueLen = 128;
 					_executeSleep = false;
 					break;
 				}
-			case SyvaVik.Common.Definitions.DataAvailableEventPeriod.vReceiveInterrupt_4096_HighPerformance:
+			case SyvaVik.Common.Definitions.DataAvailableEventPeriod.ms_25:
 				{
 					multiplier = 3;
 					_endPointBufferQueueLen = 256;
 					_executeSleep = false;
 					break;
 				}
-			case SyvaVik.Common.Definitions.DataAvailableEventPeriod.vReceiveInterrupt_2048_HighPerformance:
+			case SyvaVik.Common.Definitions.DataAvailableEventPeriod.ms_10:
 				{
 					multiplier = 2;
 					_endPointBufferQueueLen = 256;
@@ -238,6 +240,9 @@ namespace SyvaVik.Sys.H
 			_circularBuffer = new UInt16[_circularBufferSize];
 			_sensorPacketBuffer = new UInt16[5, 35];
 			_hDsEmgSamples = new float[4, 32, scanNumberInDataBuffer];
+			_emgSamples = new float[4, scanNumberInDataBuffer];
+			_enabledHDsEmg = new bool[4];
+			_device._sensor.GetEnabledSensors(_enabledHDsEmg);
 			_sensorStates = new short[4];
 			_sensorRFLostPackets = new int[4];
 			_sensorReceivedRFPackets = new long[4];
@@ -317,10 +322,10 @@ namespace SyvaVik.Sys.H
 				timeout++;
 			}
 			if (timeout >= 200)
-				return DeviceError.vErrorTimeOut;
+				return DeviceError.DataTransferThreadStartingTimeout;
 			State = HDataTransferState.Transfering;
 
-			return DeviceError.vErrorNone;
+			return DeviceError.Success;
 		}
 
 		private void XferThread()
@@ -504,6 +509,27 @@ namespace SyvaVik.Sys.H
 							// transfers still counts.
 							if (_packetLengthCounter == 692)
 							{
+								// That packet: 18 slots of 36 words (a status word whose bit 0 marks a
+								// lost packet, then 35 data words), the remote-control slot, then the
+								// trigger words. The hub's four sensors are slots 0 to 3.
+								var isValidPackets = new bool[4];
+								for (int s = 0; s < 4; s++)
+								{
+									isValidPackets[s] = (Word(_packetIndex + 1 + 36 * s) & 0x1) == 0;
+									if (isValidPackets[s])
+										for (int j = 0; j < 35; j++)
+											_sensorPacketBuffer[s, j] = Word(_packetIndex + 2 + 36 * s + j);
+									if (_enabledHDsEmg[s])
+										DecodeSensorData(s, isValidPackets);
+								}
+								intTriggerLowWord = Word(_packetIndex + 1 + 36 * 19);
+								intTriggerHighWord = (UInt16)(Word(_packetIndex + 2 + 36 * 19) & 0x000F);
+								exTriggerLowWord = Word(_packetIndex + 3 + 36 * 19);
+								exTriggerHighWord = (UInt16)(Word(_packetIndex + 4 + 36 * 19) & 0x000F);
+								if (IsExternalTriggerEnabled)
+									DetectExternalAndMixedTriggerActivation(exTriggerLowWord, exTriggerHighWord, intTriggerLowWord, intTriggerHighWord, ref startTriggerDetected, ref stopTriggerDetected, ref startTriggerScan, ref stopTriggerScan);
+								else
+									DetectInternalTriggerActivation(intTriggerLowWord, intTriggerHighWord, ref startTriggerDetected, ref stopTriggerDetected, ref startTriggerScan, ref stopTriggerScan);
 								_samplesNumber = _samplesNumber + _scanPerDevicePacket;
 							}
 							_packetLengthCounter = 1;
@@ -550,8 +576,8 @@ namespace SyvaVik.Sys.H
 					{
 						SyvaVik.Common.Definitions.DataAvailableEventArgs args = new SyvaVik.Common.Definitions.DataAvailableEventArgs
 						{
-							ScanNumber = 0,
-							EmgSamples = null,
+							ScanNumber = _samplesNumber,
+							EmgSamples = _emgSamples,
 							ImuSamples = null,
 							FootSwSamples = null,
 							FootSwRawSamples = null,
@@ -559,7 +585,7 @@ namespace SyvaVik.Sys.H
 							GyroscopeSamples = null,
 							MagnetometerSamples = null,
 							SyncSamples = null,
-							SensorStates = null,
+							SensorStates = _sensorStates,
 							FootSwSensorStates = null,
 							StartTriggerDetected = startTriggerDetected,
 							StopTriggerDetected = stopTriggerDetected,
@@ -631,8 +657,22 @@ namespace SyvaVik.Sys.H
 			}
 		} // {XferData(byte[][] commandsBuffer, byte[][] XferBuffer, byte[][] oLaps)}
 
+		/// <summary>
+		/// Writes the sensor's 20 EMG words (data words 3 to 22, offset binary) as scans from
+		/// _samplesNumber on, in microvolts, and its state: the low four bits of data word 32 with
+		/// 0x10 for a valid packet. A lost packet repeats the last EMG word of the sensor's last valid
+		/// packet, and its state is 0.
+		/// </summary>
 		private void DecodeSensorData(int sensor, bool[] isValidPackets)
 		{
+			for (int j = 0; j < _scanPerDevicePacket; j++)
+				_emgSamples[sensor, _samplesNumber + j] = (float)(((isValidPackets[sensor] ? _sensorPacketBuffer[sensor, 3 + j] : _sensorPacketBuffer[sensor, 22]) - 32768) * HConstant.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT);
+			_sensorStates[sensor] = (short)(isValidPackets[sensor] ? (_sensorPacketBuffer[sensor, 32] & 0x0F) | 0x10 : 0);
+		}
+
+		private UInt16 Word(long index)
+		{
+			return _circularBuffer[index % _circularBufferSize];
 		}
 
 		/// <summary>
@@ -1210,7 +1250,7 @@ namespace SyvaVik.Sys.H
 			try
 			{
 				// Checks the device's state, not this object's.
-				if (_device.State != HDataTransferState.Idle)
+				if (_device.State != DeviceState.NotConnected)
 				{
 					_device.DataEndPoint.Abort();
 					_device.DataEndPoint.Reset();

@@ -166,12 +166,12 @@ namespace SyvaVik.Sys.H
         {
             _disposed = false;
             IsDisposing = false;
-            _rfChannel = RFChannel.RFChannel_Device;
+            _rfChannel = RFChannel.RFChannel_0;
             _analogOutputAvailable = false;
             RemoteRecordingInProgress = false;
             _remoteRecordingStatusAvailable = false;
             _fixedMemoryId = 0;
-            State = DeviceState.ConnectedNone;
+            State = DeviceState.NotConnected;
             Error = DeviceError.Success;
             // _deviceInfo must exist before ClearDeviceInfo below fills it.
             _deviceInfo = new HDeviceInfo();
@@ -267,7 +267,7 @@ namespace SyvaVik.Sys.H
                 Error = DeviceError.Success;
 
                 // Nuevo estado del dispositivo tenemos USB.
-                State = DeviceState.ConnectedUsb;
+                State = DeviceState.Initializing;
 
                 // Chequeando comunicación con el dispositivo.
                 if ((deviceError = DeviceCommunicationTest()) != DeviceError.Success)
@@ -404,14 +404,14 @@ namespace SyvaVik.Sys.H
                 if (error)
                 {
                     Error = tmpDeviceError;
-                    State = DeviceState.Error;
+                    State = DeviceState.InitializingError;
                 }
                 else
                 {
                     if (RemoteRecordingInProgress)
                         State = DeviceState.RemoteRecording;
                     else
-                        State = DeviceState.Ready;
+                        State = DeviceState.Idle;
                 }
             }
             catch
@@ -427,12 +427,12 @@ namespace SyvaVik.Sys.H
         public bool GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities conditionedFunctionality)
         {
             // Acción permitida en este estado del dispositivo ??
-            if (IsActionAllowed(DeviceAction.GetConditionedFunctionalityAvailability))
+            if (IsActionAllowed(DeviceAction.GetDeviceDependentFunctAvailability))
             {
                 return _deviceConditionedFunctionalities.IsAvailable(conditionedFunctionality);
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetConditionedFunctionalityAvailabilityError,
-                DeviceError.ActionNotAllowedInCurrentState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceDependentFunctAvailability,
+                DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         //-----------------------------------------------------------------
@@ -532,14 +532,14 @@ namespace SyvaVik.Sys.H
             get
             {
                 // Acción permitida en este estado del dispositivo ??
-                if (IsActionAllowed(DeviceAction.GetFirmwareVersion))
+                if (IsActionAllowed(DeviceAction.GetDeviceFirmwareVersion))
                 {
                     var result = new Common.Definitions.Version(_deviceInfo.FwVersionMajor, _deviceInfo.FwVersionMiddle,
                         _deviceInfo.FwVersionMinor);
                     return result;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetFirmwareVersionError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFirmwareVersion,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -550,14 +550,14 @@ namespace SyvaVik.Sys.H
             get
             {
                 // Acción permitida en este estado del dispositivo ??
-                if (IsActionAllowed(DeviceAction.GetHardwareVersion))
+                if (IsActionAllowed(DeviceAction.GetDeviceHardwareVersion))
                 {
                     var result = new Common.Definitions.Version(_deviceInfo.HwVersionMajor, _deviceInfo.HwVersionMiddle,
                         _deviceInfo.HwVersionMinor);
                     return result;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetHardwareVersionError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetHardwareVersion,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -568,13 +568,13 @@ namespace SyvaVik.Sys.H
             get
             {
                 // Acción permitida en este estado del dispositivo ??
-                if (IsActionAllowed(DeviceAction.GetDeviceExtendedType))
+                if (IsActionAllowed(DeviceAction.GetDeviceType))
                 {
                     var result = _extendedType;
                     return result;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetDeviceExtendedTypeError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceType,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -589,7 +589,7 @@ namespace SyvaVik.Sys.H
             get
             {
                 // Acción permitida en este estado del dispositivo ??
-                if (IsActionAllowed(DeviceAction.GetAccessoryRFChannel))
+                if (IsActionAllowed(DeviceAction.GetDeviceRFChannel))
                 {
                     var tmpBuffer = new byte[HDevice.DefaultBufferSize];
                     DeviceError deviceError;
@@ -598,14 +598,14 @@ namespace SyvaVik.Sys.H
                     // as it was.
                     if ((deviceError = SendCommand(HDevice.ReadDeviceConfigCmd, ref tmpBuffer)) != DeviceError.Success)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetAccessoryRFChannelError,
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel,
                             deviceError);
                     }
 
                     switch (tmpBuffer[0])
                     {
                         case HDevice.RFChannel_Device:
-                            _rfChannel = RFChannel.RFChannel_Device;
+                            _rfChannel = RFChannel.RFChannel_0;
                             break;
                         case HDevice.RFChannel_2:
                             _rfChannel = RFChannel.RFChannel_2;
@@ -617,15 +617,15 @@ namespace SyvaVik.Sys.H
                             _rfChannel = RFChannel.RFChannel_9;
                             break;
                         default:
-                            throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetAccessoryRFChannelError,
-                                DeviceError.AccessoryRFChannelNotSupported);
+                            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel,
+                                DeviceError.WrongDeviceRFChannelFromDevice);
                     }
 
                     var result = _rfChannel;
                     return result;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetAccessoryRFChannelError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -638,27 +638,27 @@ namespace SyvaVik.Sys.H
         public int GetCurrentTrialId()
         {
             // Acción permitida en este estado del dispositivo ??
-            if (IsActionAllowed(DeviceAction.QueryConfiguredTrialId))
+            if (IsActionAllowed(DeviceAction.GetDeviceCurrentTrialId))
             {
                 var sensorsInfo = new byte[HDevice.DefaultBufferSize];
                 DeviceError deviceError;
 
                 if ((deviceError = SendCommand(HDevice.ReadSetupCmd, ref sensorsInfo)) != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceQueryConfiguredTrialIdError, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceCurrentTrialId, deviceError);
                 }
 
                 // The id is a little-endian 16-bit value. For example, bytes 0x34, 0x12 give
                 // 0x1234 = 4660. Both 0 and 0xFFFF are reported as DeviceNotCalibrated.
                 int id = sensorsInfo[0] + 256 * sensorsInfo[1];
                 if ((id == 0) || (id == 0xFFFF))
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceQueryConfiguredTrialIdError,
-                        DeviceError.DeviceNotCalibrated);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceCurrentTrialId,
+                        DeviceError.WrongDeviceCurrentTrialIdFromDevice);
 
                 return id;
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.DeviceQueryConfiguredTrialIdError,
-                DeviceError.ActionNotAllowedInCurrentState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceCurrentTrialId,
+                DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         //-----------------------------------------------------------------------------
@@ -671,7 +671,7 @@ namespace SyvaVik.Sys.H
 
         public void EnableWiFi()
         {
-            if (IsActionAllowed(DeviceAction.EnableWiFi))
+            if (IsActionAllowed(DeviceAction.EnableDeviceWiFi))
             {
                 DeviceError dE;
                 byte[] dataBuffer = null;
@@ -679,12 +679,12 @@ namespace SyvaVik.Sys.H
                 // gets the 5000 ms read timeout in SendCommand.
                 if ((dE = SendCommand(HDevice.WIFI_ENABLE, ref dataBuffer)) != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceEnableWiFiSensorsError, dE);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableDeviceWiFi, dE);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceEnableWiFiSensorsError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableDeviceWiFi,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void DisableSensorsWiFi()
@@ -698,13 +698,13 @@ namespace SyvaVik.Sys.H
                 if ((deviceError = SendCommand(HDevice.READ_DEVICE_SENSORS_NETWORK, ref dataBuffer)) !=
                     DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceDisableSensorsWiFiSensorsError,
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi,
                         deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceDisableSensorsWiFiSensorsError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void DisableWiFi()
@@ -715,12 +715,12 @@ namespace SyvaVik.Sys.H
                 DeviceError deviceError;
                 if ((deviceError = SendCommand(HDevice.DISABLED_NETWORK, ref dataBuffer)) != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceDisableWiFiSensorsError, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableDeviceWiFi, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceDisableWiFiSensorsError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableDeviceWiFi,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         //-----------------------------------------------------------------
@@ -730,13 +730,13 @@ namespace SyvaVik.Sys.H
             get
             {
                 // Acción permitida en este estado del dispositivo ??
-                if (IsActionAllowed(DeviceAction.GetInstalledSensors))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     var result = _installedSensors;
                     return result;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetInstalledSesnsorsError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -750,13 +750,13 @@ namespace SyvaVik.Sys.H
             get
             {
                 // Acción permitida en este estado del dispositivo ??
-                if (IsActionAllowed(DeviceAction.GetDeviceMemoryId))
+                if (IsActionAllowed(DeviceAction.GetDeviceFixedMemoryId))
                 {
                     var result = _fixedMemoryId;
                     return result;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetFixedMemoryIdError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFixedMemoryId,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -768,17 +768,17 @@ namespace SyvaVik.Sys.H
         public SensorModel[] SensorsId()
         {
             // Acción permitida en este estado del dispositivo ??
-            if (IsActionAllowed(DeviceAction.GetSensorsId))
+            if (IsActionAllowed(DeviceAction.GetDeviceSensorsId))
             {
                 var result = new SensorModel[HDevice.AllInstallableSensors];
                 for (var i = 0; i < HDevice.AllInstallableSensors; i++)
-                    result[i] = SensorModel.NO_SENSOR;
+                    result[i] = SensorModel.Undefined;
 
                 var buffer = new byte[HDevice.DefaultBufferSize];
                 DeviceError tmpDeviceError;
 
                 if ((tmpDeviceError = GetSensorId(ref buffer)) != DeviceError.Success)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetSensorError,
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceSensorsId,
                         tmpDeviceError);
 
                 // Only the first four reply bytes are used, one sensor model per installable slot.
@@ -787,8 +787,8 @@ namespace SyvaVik.Sys.H
 
                 return result;
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.DeviceGetSensorsIdError,
-                DeviceError.ActionNotAllowedInCurrentState);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceSensorsId,
+                DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -797,7 +797,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         private DeviceError GetSensorId(ref byte[] dataBuffer)
         {
-            if (State == DeviceState.ConnectedNone)
+            if (State == DeviceState.NotConnected)
             {
                 return DeviceError.DeviceNotConnected;
             }
@@ -823,19 +823,19 @@ namespace SyvaVik.Sys.H
                 {
                     CmdOutEndPoint.Abort();
                     CmdOutEndPoint.Reset();
-                    return DeviceError.SensorIdWriteError;
+                    return DeviceError.SendingSensorIdRequest;
                 }
 
                 if (!CmdInEndPoint.XferData(ref aux, ref count))
                 {
                     CmdInEndPoint.Abort();
                     CmdInEndPoint.Reset();
-                    return DeviceError.SensorIdReadError;
+                    return DeviceError.ReceivingSensorIdReply;
                 }
 
                 if ((aux[0] != READ_SENSDET_COMMAND) || (aux[1] != HDevice.CommonCommandParameter))
                 {
-                    return DeviceError.SensorIdCommunicationLost;
+                    return DeviceError.ExecutingSensorIdRequest;
                 }
 
                 for (var i = 0; i < HDevice.DefaultBufferSize; i++)
@@ -898,7 +898,7 @@ namespace SyvaVik.Sys.H
                     InstalledSensors = HDevice.AllInstallableSensors;
                     break;
                 default:
-                    return DeviceError.DeviceTypeNotSupported;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
             return DeviceError.Success;
         }
@@ -913,7 +913,7 @@ namespace SyvaVik.Sys.H
         //----------------------------------------------------------------------
         private DeviceError SetDeviceType()
         {
-            ExtendedType = DeviceExtendedType.Default;
+            ExtendedType = DeviceExtendedType.Undefined;
 
             const int H = 20;
 
@@ -922,10 +922,10 @@ namespace SyvaVik.Sys.H
             switch (_deviceInfo.Type)
             {
                 case H:
-                    ExtendedType = DeviceExtendedType.Device; // Device.
+                    ExtendedType = DeviceExtendedType.HDsEmg; // Device.
                     break;
                 default:
-                    return DeviceError.DeviceTypeNotSupported;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
             return DeviceError.Success;
         }
@@ -933,13 +933,13 @@ namespace SyvaVik.Sys.H
         //----------------------------------------------------------------------
         private void ResetDeviceType()
         {
-            ExtendedType = DeviceExtendedType.Default;
+            ExtendedType = DeviceExtendedType.Undefined;
         }
 
         //----------------------------------------------------------------------
         private DeviceError SetDeviceRfChannel()
         {
-            _rfChannel = RFChannel.RFChannel_Device;
+            _rfChannel = RFChannel.RFChannel_0;
 
             // The value comes from payload byte 0 of the board info. After a failed read it is 0,
             // which matches no case. That returns AccessoryRFChannelNotSupported, with the cache
@@ -947,7 +947,7 @@ namespace SyvaVik.Sys.H
             switch (_deviceInfo.RfChannel)
             {
                 case RFChannel_Device:
-                    _rfChannel = RFChannel.RFChannel_Device;
+                    _rfChannel = RFChannel.RFChannel_0;
                     break;
                 case RFChannel_2:
                     _rfChannel = RFChannel.RFChannel_2;
@@ -959,7 +959,7 @@ namespace SyvaVik.Sys.H
                     _rfChannel = RFChannel.RFChannel_9;
                     break;
                 default:
-                    return DeviceError.AccessoryRFChannelNotSupported;
+                    return DeviceError.WrongDeviceRFChannelFromDevice;
             }
             return DeviceError.Success;
         }
@@ -969,7 +969,7 @@ namespace SyvaVik.Sys.H
         {
             // This goes through the private setter, which writes the cache only. Unlike the
             // getter, it sends nothing to the hub.
-            RfChannel = RFChannel.RFChannel_Device;
+            RfChannel = RFChannel.RFChannel_0;
         }
 
         //-----------------------------------------------------------------------
@@ -978,7 +978,7 @@ namespace SyvaVik.Sys.H
         public void GetSensorsMemoryStatus_Read(HStrobeCommandData strobeCommandData)
         {
             // Acción permitida en este estado del dispositivo ??
-            if (IsActionAllowed(DeviceAction.QuerySensorsMemoryStatus))
+            if (IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
             {
                 DeviceError deviceError;
 
@@ -990,24 +990,24 @@ namespace SyvaVik.Sys.H
                     case HStrobeCommandData.TrialId:
                         if ((deviceError = GetSensorMemoryStatus(ref _sensorMemoryTrialId)) != DeviceError.Success)
                             throw new DaqDeviceException(
-                                DaqDeviceExceptionType.DeviceQuerySensorsMemoryStatusTrialIdError, deviceError);
+                                DaqDeviceExceptionType.unableToGetSensorMemoryStatus, deviceError);
                         break;
                     case HStrobeCommandData.TrialLen:
                         if ((deviceError = GetSensorMemoryStatus(ref _sensorMemoryTrialLen)) != DeviceError.Success)
                             throw new DaqDeviceException(
-                                DaqDeviceExceptionType.DeviceQuerySensorsMemoryStatusTrialIdError, deviceError);
+                                DaqDeviceExceptionType.unableToGetSensorMemoryStatus, deviceError);
                         break;
                     case HStrobeCommandData.TrialProtocol:
                         if ((deviceError = GetSensorMemoryStatus(ref _sensorMemoryTrialProtocol)) !=
                             DeviceError.Success)
                             throw new DaqDeviceException(
-                                DaqDeviceExceptionType.DeviceQuerySensorsMemoryStatusTrialIdError, deviceError);
+                                DaqDeviceExceptionType.unableToGetSensorMemoryStatus, deviceError);
                         break;
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceQuerySensorsMemoryStatusTrialIdError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         //-----------------------------------------------------------------------
@@ -1109,18 +1109,18 @@ namespace SyvaVik.Sys.H
         public void GetSensorsInfo_Read()
         {
             // Acción permitida en este estado del dispositivo ??
-            if (IsActionAllowed(DeviceAction.QuerySensorsMemoryStatus))
+            if (IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
             {
                 DeviceError deviceError;
 
                 if ((deviceError = GetSensorInfo(ref _sensorInfo)) != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceQuerySensorsInfoError, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceQuerySensorsInfoError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         //-----------------------------------------------------------------------
@@ -1186,7 +1186,7 @@ namespace SyvaVik.Sys.H
         public void ChangeRFChannel(RFChannel rfChannel)
         {
             // Acción permitida en este estado del dispositivo ??
-            if (IsActionAllowed(DeviceAction.ChangeAccessoryRFChannel))
+            if (IsActionAllowed(DeviceAction.ChangeDeviceRFChannel))
             {
                 var dataBuffer = new byte[HDevice.DefaultBufferSize];
 
@@ -1194,9 +1194,9 @@ namespace SyvaVik.Sys.H
                 // leaves _rfChannel on the requested channel.
                 switch (rfChannel)
                 {
-                    case RFChannel.RFChannel_Device:
+                    case RFChannel.RFChannel_0:
                         dataBuffer[0] = HDevice.RFChannel_Device;
-                        _rfChannel = RFChannel.RFChannel_Device;
+                        _rfChannel = RFChannel.RFChannel_0;
                         break;
                     case RFChannel.RFChannel_2:
                         dataBuffer[0] = HDevice.RFChannel_2;
@@ -1211,20 +1211,20 @@ namespace SyvaVik.Sys.H
                         _rfChannel = RFChannel.RFChannel_9;
                         break;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DeviceChangeAccessoryRFChannelError,
-                            DeviceError.InvalidAccessoryRFChannel);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel,
+                            DeviceError.WrongRFDeviceChannel);
                 }
 
                 DeviceError deviceError;
                 if ((deviceError = SendCommand(HDevice.WriteDeviceConfigCmd, ref dataBuffer)) != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceChangeAccessoryRFChannelError,
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel,
                         deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceChangeAccessoryRFChannelError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         //-----------------------------------------------------------------------
@@ -1355,10 +1355,10 @@ namespace SyvaVik.Sys.H
             CmdOutEndPoint = null;
             CmdInEndPoint = null;
             DataEndPoint = null;
-            Mode = DeviceMode.NoInitializedMode;
+            Mode = DeviceMode.Undefined;
             // State goes to ConnectedNone before the transfer objects are torn down. From here on,
             // commands through SendCommand return DeviceNotConnected.
-            State = DeviceState.ConnectedNone;
+            State = DeviceState.NotConnected;
 
             // Eliminación del objeto de transferencia de datos.
             if (DataTransfer != null)
@@ -1404,7 +1404,7 @@ namespace SyvaVik.Sys.H
                 CmdOutEndPoint = null;
                 CmdInEndPoint = null;
                 DataEndPoint = null;
-                Mode = DeviceMode.NoInitializedMode;
+                Mode = DeviceMode.Undefined;
 
                 // Si no hay dispositivos USB conectados devolvemos... no dispositivo.
                 if (usbDevice.Count == 0) return false;
@@ -1493,13 +1493,13 @@ namespace SyvaVik.Sys.H
                     switch (deviceMode)
                     {
                         case DeviceRunModeCode:
-                            Mode = DeviceMode.NormalMode;
+                            Mode = DeviceMode.Master;
                             break;
                         case DeviceAcquisitionOnlyModeCode:
-                            Mode = DeviceMode.AcquisitionOnlyMode;
+                            Mode = DeviceMode.MasterSlave;
                             break;
                         case DeviceSimulationModeCode:
-                            Mode = DeviceMode.SimulationMode;
+                            Mode = DeviceMode.Slave;
                             break;
                     }
                     return true;
@@ -1578,7 +1578,7 @@ namespace SyvaVik.Sys.H
 
 
                 // Cancelando transacciones actuales con la USB.
-                if (State != DeviceState.ConnectedNone)
+                if (State != DeviceState.NotConnected)
                 {
                     // Taking the command lock waits for any round trip in progress to finish
                     // before the endpoints are aborted.
@@ -1625,7 +1625,7 @@ namespace SyvaVik.Sys.H
         {
             // State is checked outside the lock and the endpoints again inside it. If a Remove
             // lands between the two, the null endpoints still return DeviceNotConnected.
-            if (State == DeviceState.ConnectedNone)
+            if (State == DeviceState.NotConnected)
             {
                 return DeviceError.DeviceNotConnected;
             }
@@ -1676,19 +1676,19 @@ namespace SyvaVik.Sys.H
                         // next command starts from an idle endpoint.
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
-                        return DeviceError.DeviceWriteError;
+                        return DeviceError.SendingCommand;
                     }
 
                     if (!CmdInEndPoint.XferData(ref aux, ref count))
                     {
                         CmdInEndPoint.Abort();
                         CmdInEndPoint.Reset();
-                        return DeviceError.DeviceReadError;
+                        return DeviceError.ReceivingCommandReply;
                     }
 
                     if ((aux[0] != cmd) || (aux[1] != HDevice.CommonCommandParameter))
                     {
-                        return DeviceError.DeviceCommunicationLost;
+                        return DeviceError.DeviceErrorExecutingCommand;
                     }
                 }
                 else
@@ -1703,19 +1703,19 @@ namespace SyvaVik.Sys.H
                     {
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
-                        return DeviceError.DeviceWriteError;
+                        return DeviceError.SendingCommand;
                     }
 
                     if (!CmdInEndPoint.XferData(ref aux, ref count))
                     {
                         CmdInEndPoint.Abort();
                         CmdInEndPoint.Reset();
-                        return DeviceError.DeviceReadError;
+                        return DeviceError.ReceivingCommandReply;
                     }
 
                     if ((aux[0] != cmd) || (aux[1] != HDevice.CommonCommandParameter))
                     {
-                        return DeviceError.DeviceCommunicationLost;
+                        return DeviceError.DeviceErrorExecutingCommand;
                     }
 
                     for (var i = 0; i < (HDevice.BulkBufferSize - 2); i++)
@@ -1732,7 +1732,7 @@ namespace SyvaVik.Sys.H
         //----------------------------------------------------------------------
         internal DeviceError GetSensorMemoryStatus(ref byte[] dataBuffer)
         {
-            if (State == DeviceState.ConnectedNone)
+            if (State == DeviceState.NotConnected)
             {
                 return DeviceError.DeviceNotConnected;
             }
@@ -1762,19 +1762,19 @@ namespace SyvaVik.Sys.H
                 {
                     CmdOutEndPoint.Abort();
                     CmdOutEndPoint.Reset();
-                    return DeviceError.SensorMemoryWriteError;
+                    return DeviceError.SendingSensorMemoryStatusRequest;
                 }
 
                 if (!CmdInEndPoint.XferData(ref aux, ref count))
                 {
                     CmdInEndPoint.Abort();
                     CmdInEndPoint.Reset();
-                    return DeviceError.SensorMemoryReadError;
+                    return DeviceError.ReceivingSensorMemoryStatusReply;
                 }
 
                 if ((aux[0] != READ_SENSORS_MEMORY_STATUS) || (aux[1] != HDevice.CommonCommandParameter))
                 {
-                    return DeviceError.SensorMemoryCommunicationLost;
+                    return DeviceError.ExecutingSensorMemoryStatusRequest;
                 }
 
                 for (var i = 0; i < (bulkBufferSize - 2); i++)
@@ -1791,7 +1791,7 @@ namespace SyvaVik.Sys.H
         //----------------------------------------------------------------------
         internal DeviceError GetSensorInfo(ref byte[] dataBuffer)
         {
-            if (State == DeviceState.ConnectedNone)
+            if (State == DeviceState.NotConnected)
             {
                 return DeviceError.DeviceNotConnected;
             }
@@ -1821,19 +1821,19 @@ namespace SyvaVik.Sys.H
                 {
                     CmdOutEndPoint.Abort();
                     CmdOutEndPoint.Reset();
-                    return DeviceError.SensorMemoryWriteError;
+                    return DeviceError.SendingSensorMemoryStatusRequest;
                 }
 
                 if (!CmdInEndPoint.XferData(ref aux, ref count))
                 {
                     CmdInEndPoint.Abort();
                     CmdInEndPoint.Reset();
-                    return DeviceError.SensorMemoryReadError;
+                    return DeviceError.ReceivingSensorMemoryStatusReply;
                 }
 
                 if ((aux[0] != READ_SENSORS_INFO_1) || (aux[1] != HDevice.CommonCommandParameter))
                 {
-                    return DeviceError.SensorMemoryCommunicationLost;
+                    return DeviceError.ExecutingSensorMemoryStatusRequest;
                 }
 
                 for (var i = 0; i < (bulkBufferSize - 2); i++)
@@ -1874,7 +1874,7 @@ namespace SyvaVik.Sys.H
             for (var i = 0; i < HDevice.LoopbackSize; i++)
             {
                 // A mismatch fails the test even though the exchange itself succeeded.
-                if (dataBuffer[i] != i) return DeviceError.DeviceLoopBackError;
+                if (dataBuffer[i] != i) return DeviceError.ReadingBackCommunicationTestData;
             }
 
             return DeviceError.Success;
@@ -1901,7 +1901,7 @@ namespace SyvaVik.Sys.H
         public void SaveCurrentConfiguration()
         {
             // Acción permitida en este estado del dispositivo ??
-            if (IsActionAllowed(DeviceAction.SaveConfigurationInMemory))
+            if (IsActionAllowed(DeviceAction.SaveConfigurationOnDevice))
             {
                 // A zeroed 181-byte payload is sent rather than null, and the reply copied back
                 // into it is not used.
@@ -1910,13 +1910,13 @@ namespace SyvaVik.Sys.H
 
                 if ((deviceError = SendCommand(HDevice.WriteSetupCmd, ref dataBuffer)) != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceSaveCurrentConfigurationError,
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveConfigurationOnXDevice,
                         deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceSaveCurrentConfigurationError,
-                    DeviceError.ActionNotAllowedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveConfigurationOnXDevice,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         #endregion

@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using CyUSB;
 using SyvaVik.Common;
 using SyvaVik.Common.Definitions;
@@ -8,8 +7,11 @@ using SyvaVik.Common.Helpers;
 namespace SyvaVik.Sys.H
 {
     /// <summary>
-    /// Only the five states that have rows below can allow anything. Any other DeviceState value
-    /// has an all-false row, so every action is refused in that state until rows are added for it.
+    /// Fixed table of which DeviceAction the hub may perform in each DeviceState. An action is
+    /// allowed in the states in which the hub's code issues it: every command while idle; stopping,
+    /// the trigger, the configurations and the readings while capturing; the end of a memory
+    /// download while downloading; the end of a memory recording while recording. NotConnected,
+    /// Initializing and InitializingError allow nothing.
     /// </summary>
     static class HDeviceActionAllowed
     {
@@ -34,167 +36,119 @@ namespace SyvaVik.Sys.H
             // false, so any pair not set below is refused.
             _actionsAllowedTable = new bool[Enum.GetValues(typeof(DeviceState)).Length, Enum.GetValues(typeof(DeviceAction)).Length];
 
-            // The DEVICE_OPEN rows are separate from the DEVICE_OPENED rows below. This state
-            // allows only a small set of actions: stopping or starting the event-boundary actions,
-            // unloading an analog waveform, stopping a task or DAQ task, and closing the device.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPEN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UNLOAD_ANALOG_WAVEFORM                 )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPEN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_GENERATION                         )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPEN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_BEGINNINGOFEVENTS                  )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPEN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_BEGINNINGOFEVENTS                 )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPEN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_ENDOFEVENTS                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPEN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_TASK                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPEN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_DAQTASK                          )] = true;
-            // DEVICE_CLOSE and STOP_TASK are allowed in all five states that have rows, so the
-            // device can always be closed and a task can always be stopped.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPEN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_CLOSE                          )] = true;
+            #region Idle_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StartCapturing,
+                DeviceAction.StartReadingSensorMemory,
+                DeviceAction.ConfigureCapture,
+                DeviceAction.GetCaptureConfiguration,
+                DeviceAction.ChangeInternalTriggerStatus,
+                DeviceAction.EnableDisableSensor,
+                DeviceAction.ConfigureSensor,
+                DeviceAction.GetSensorConfiguration,
+                DeviceAction.SetSensorSleepMode,
+                DeviceAction.CheckSensorElectrodeImpedance,
+                DeviceAction.GetSensorMemoryStatus,
+                DeviceAction.GetSensorInfo,
+                DeviceAction.ChangeSensorLedStatus,
+                DeviceAction.StartSensorMemoryRecording,
+                DeviceAction.FormatSensorMemory,
+                DeviceAction.GoToSensorSystemOff,
+                DeviceAction.CalibrateEmgOffset,
+                DeviceAction.CalibrateImuOffset,
+                DeviceAction.SaveMPStatus,
+                DeviceAction.ChangeSensorRFChannel,
+                DeviceAction.ChangeDeviceRFChannel,
+                DeviceAction.EnableDeviceWiFi,
+                DeviceAction.DisableWiFi,
+                DeviceAction.AccessDeviceEEPROM,
+                DeviceAction.UpDateDeviceFirmware,
+                DeviceAction.SaveConfigurationOnDevice,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceRFChannel,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceFixedMemoryId,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceCurrentTrialId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion Idle_DeviceState
 
-            // DEVICE_OPENED is the most permissive state. It is the only one that allows
-            // OPEN_DEVICE, and most configuration actions, such as domain, sizes, gradients, fixed
-            // data and PCM data, are accepted only here or in DEVICE_ERROR.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.OPEN_DEVICE                                 )] = true;
-            // LOAD_DEVICE_CONFIGURATION is allowed only in DEVICE_OPENED and DEVICE_READY.
-            // POST_LOAD_DEVICE_CONFIGURATION is allowed only in DEVICE_OPENED and DEVICE_ERROR.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.LOAD_DEVICE_CONFIGURATION              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POST_LOAD_DEVICE_CONFIGURATION         )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.LOAD_ANALOG_WAVEFORM                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VALIDATEANDPUSH_ANALOG_WAVEFORM        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_GENERATION                        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_ACQUISITION                      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CLEAR_LCD                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_LCD                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.LOAD_WAVEFORM                          )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_LED                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.READ_DIGITAL_INPUT                     )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_GENERATION                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_BEGINNINGOFEVENTS                 )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_BEGINNINGOFEVENTS                )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_DIGITAL_OUTPUT                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_OUTPUT_TRIGGER_PERIOD              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_OUTPUT_TRIGGER_PERIOD_AT_EOE       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UNLOAD_WAVEFORM                        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UNLOAD_ANALOG_WAVEFORM                 )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_WAVEFORM_DOMAIN_AND_CYCLE_TYPE     )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RESET_REGENERATION_AND_PATCH_MODES     )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_WAVEFORM_SIZE_AND_REPETITIONS      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_CYCLE_TYPE                         )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.INITIALISE_REGEN_FIFO                  )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.PRELOAD_WAVEFORM                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TRIGGER_CHANGE_AT_ENDOFEVENTS          )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_TASK_INDEXES                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.INITIALISE_EIB                         )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SUSPEND                                )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TRIGGER_CHANGE_AT_ENDOFCYCLE           )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_GRADIENT_SIZE_AND_REPETITIONS      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_ENDOFEVENTS                      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_GRADIENT_FACTOR                    )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_FIXED_DATA                         )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_STATIC_DATA                        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_DYNAMIC_DATA_BIT                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_UPDOWN_WORD_MODE                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_WAVEFORM_WITHOUT_ENDOFEVENTS       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.PUSH_DATA                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.END_WAVEFORM                           )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_PCM_DATA                           )] = true;
-            // Setting a cell to true a second time changes nothing, so repeating a pair is
-            // harmless. Removing a permission means deleting every line that sets that pair.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_TASK                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RESET_FIFO                             )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_AND_PUSH_DATA                      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_DAQTASK                           )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SCAN_FIXED_LINES                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_CLOSE                           )] = true;
-            // DUMMY is allowed only in DEVICE_OPENED and DEVICE_READY.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DUMMY                                  )] = true;
-            // ENABLE_SWITCH_MATRIX appears only in this row, so it is refused in every other
-            // state.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_OPENED), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ENABLE_SWITCH_MATRIX                   )] = true;
+            #region Capturing_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StopCapturing,
+                DeviceAction.GetCaptureConfiguration,
+                DeviceAction.ChangeInternalTriggerStatus,
+                DeviceAction.GetSensorConfiguration,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceRFChannel,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceFixedMemoryId,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceCurrentTrialId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion Capturing_DeviceState
 
-            // In DEVICE_READY, configuration is narrowed to loading, static and dynamic data, and
-            // output triggers. Generation, acquisition and digital I/O stay available.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.LOAD_DEVICE_CONFIGURATION              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VALIDATEANDPUSH_ANALOG_WAVEFORM        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_GENERATION                        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.READ_DIGITAL_INPUT                     )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_ACQUISITION                      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.LOAD_WAVEFORM                          )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_GENERATION                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_BEGINNINGOFEVENTS                 )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_DIGITAL_OUTPUT                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_OUTPUT_TRIGGER_PERIOD              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_OUTPUT_TRIGGER_PERIOD_AT_EOE       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UNLOAD_WAVEFORM                        )] = true;
-            // STOP_ACQUISITION is allowed only in DEVICE_READY, so requests to stop acquisition in
-            // any other state are refused.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_ACQUISITION                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.INITIALISE_EIB                         )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SUSPEND                                )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_ENDOFEVENTS                      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_STATIC_DATA                        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_DYNAMIC_DATA_BIT                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_LED                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_TASK                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SCAN_FIXED_LINES                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_CLOSE                           )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_READY), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DUMMY                                  )] = true;
+            #region ReadingSensorMemory_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StopReadingSensorMemory,
+                DeviceAction.GetCaptureConfiguration,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceRFChannel,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceFixedMemoryId,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceCurrentTrialId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion ReadingSensorMemory_DeviceState
 
-            // While DEVICE_GENERATING, only actions that feed or steer the running output are
-            // allowed, along with stopping and closing. These include pushing data, preloading,
-            // ending the waveform, triggers, digital I/O and the regeneration FIFO. Loading a
-            // configuration or setting waveform sizes is refused in this state.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VALIDATEANDPUSH_ANALOG_WAVEFORM    )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_GENERATION                    )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.READ_DIGITAL_INPUT                 )] = true;
-            // START_GENERATION is still allowed while generating, so a repeated start is not
-            // refused here.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_GENERATION                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_BEGINNINGOFEVENTS             )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_DIGITAL_OUTPUT               )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_OUTPUT_TRIGGER_PERIOD          )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_OUTPUT_TRIGGER_PERIOD_AT_EOE   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UNLOAD_WAVEFORM                    )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.INITIALISE_REGEN_FIFO              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.PRELOAD_WAVEFORM                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_ENDOFEVENTS                  )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_DYNAMIC_DATA_BIT               )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_WAVEFORM_WITHOUT_ENDOFEVENTS   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.PUSH_DATA                          )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.END_WAVEFORM                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_PCM_DATA                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_TASK                          )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_GENERATING), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_CLOSE                       )] = true;
-
-            // DEVICE_ERROR keeps most reconfiguration and generation actions available. It does
-            // not allow LOAD_DEVICE_CONFIGURATION, OPEN_DEVICE or STOP_ACQUISITION.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POST_LOAD_DEVICE_CONFIGURATION         )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.LOAD_ANALOG_WAVEFORM                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.VALIDATEANDPUSH_ANALOG_WAVEFORM        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_GENERATION                        )] = true;
-            // START_ACQUISITION is allowed in DEVICE_ERROR, as it is in DEVICE_OPENED and
-            // DEVICE_READY.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_ACQUISITION                      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_LCD                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_LED                              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.READ_DIGITAL_INPUT                     )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_GENERATION                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_BEGINNINGOFEVENTS                 )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_BEGINNINGOFEVENTS                )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WRITE_DIGITAL_OUTPUT                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_OUTPUT_TRIGGER_PERIOD              )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_OUTPUT_TRIGGER_PERIOD_AT_EOE       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UNLOAD_WAVEFORM                        )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_WAVEFORM_DOMAIN_AND_CYCLE_TYPE     )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RESET_REGENERATION_AND_PATCH_MODES     )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TRIGGER_CHANGE_AT_ENDOFEVENTS          )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_TASK_INDEXES                       )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SUSPEND                                )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.START_ENDOFEVENTS                      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_DYNAMIC_DATA_BIT                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_UPDOWN_WORD_MODE                   )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_AND_PUSH_DATA                      )] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_CLOSE                           )] = true;
-            // This is the last assignment. Any pair not set by this point stays false for the life
-            // of the process, because the table is not modified anywhere else in this class.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.DEVICE_ERROR), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.STOP_TASK                              )] = true;
+            #region RemoteRecording_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StopSensorMemoryRecording,
+                DeviceAction.GetSensorMemoryStatus,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceRFChannel,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceFixedMemoryId,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceCurrentTrialId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.RemoteRecording),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion RemoteRecording_DeviceState
         }
 
         /// <summary>

@@ -1,8 +1,5 @@
 using System;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Contexts;
 using System.Timers;
-using SyvaVik.Sys.Devices;
 using SyvaVik.Sys.H.Interfaces;
 
 namespace SyvaVik.Sys.H

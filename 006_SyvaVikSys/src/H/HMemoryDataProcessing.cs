@@ -1,6 +1,7 @@
 using System;
 using SyvaVik.Common;
 using SyvaVik.Common.Definitions;
+using SyvaVik.Sys.H.Definitions;
 
 namespace SyvaVik.Sys.H
 {
@@ -186,8 +187,8 @@ namespace SyvaVik.Sys.H
             _procBuffFirstTime = true;
             _procBuffDataAvailable1 = false;
             _procBuffDataAvailable2 = false;
-            _procBuffInsoleSize1 = InsoleSize.UNKNOWN;
-            _procBuffInsoleSize2 = InsoleSize.UNKNOWN;
+            _procBuffInsoleSize1 = InsoleSize.Undefined;
+            _procBuffInsoleSize2 = InsoleSize.Undefined;
         }
 
        /// <summary>
@@ -1363,6 +1364,58 @@ namespace SyvaVik.Sys.H
                     }
                 }
             }
+        }
+        #endregion
+        #region === memory packet decoders ===
+        // A memory packet is 128 words: ten 12-word sample groups, then three magnetometer words,
+        // the packet counter and four insole words. A group holds the EMG sample, the events word,
+        // five raw foot-switch words, two foot-switch words and three IMU words; the IMU words of
+        // the first six groups make the 18 IMU values of a start packet.
+        private const int GroupWords = 12;
+
+        internal ushort EventsAndDfp { get; private set; }
+        internal ushort DataPacketCounter { get; private set; }
+        internal readonly ushort[] FootSwRaw = new ushort[5];
+        internal readonly ushort[] FootSw = new ushort[2];
+        internal readonly short[] IMU = new short[18];
+        internal readonly short[] MAG = new short[3];
+
+        /// <summary>
+        /// Decodes the sample group at offset: the EMG word (offset binary, in microvolts) into emg,
+        /// and the events and foot-switch words into their properties.
+        /// </summary>
+        internal void CalculateEMG(ushort[] packet, int offset, ref float emg)
+        {
+            emg = (float)((packet[offset] - 32768) * HConstant.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT);
+            EventsAndDfp = packet[offset + 1];
+            Array.Copy(packet, offset + 2, FootSwRaw, 0, 5);
+            Array.Copy(packet, offset + 7, FootSw, 0, 2);
+            DataPacketCounter = packet[10 * GroupWords + 3];
+        }
+
+        internal void CalculateIMU(ushort[] packet)
+        {
+            for (int i = 0; i < IMU.Length; i++)
+                IMU[i] = (short)packet[(i / 3) * GroupWords + 9 + i % 3];
+        }
+
+        internal void CalculateMAG(ushort[] packet)
+        {
+            for (int i = 0; i < MAG.Length; i++)
+                MAG[i] = (short)packet[10 * GroupWords + i];
+        }
+
+        /// <summary>
+        /// Every packet carries one insole sample of four words, written at row insoleSampleNumber,
+        /// which then advances; the packet carries no insole motion data.
+        /// </summary>
+        internal void CalculateInsole(ushort[] packet, ref float[,] insoleSamples, ref float[,] insoleImuSamples,
+            ref float[,] insoleAccelerometerSamples, ref float[,] insoleGyroscopeSamples, ref float[,] insoleMagnetometerSamples,
+            ref int insoleSampleNumber, ref int insoleImuSampleNumber)
+        {
+            for (int i = 0; i < 4; i++)
+                insoleSamples[insoleSampleNumber, i] = packet[10 * GroupWords + 4 + i];
+            insoleSampleNumber++;
         }
         #endregion
     }

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
+using SyvaVik.Common.Helpers;
 using SyvaVik.Common.Interfaces;
 using SyvaVik.Sys.H.Definitions;
 using SyvaVik.Sys.H.Interfaces;
@@ -91,10 +92,10 @@ namespace SyvaVik.Sys.H
                 _enabledSensor[i] = false;
                 _commandEnabledSensor[i] = false;
 
-                _sensorType[i] = SensorMode.DynamicSensors;
-                _sensorId[i] = SensorModel.SensorBasic;
-                _accelerometerFullScale[i] = AccelerometerFullScale.FullScaleSet1;
-                _gyroscopeFullScale[i] = GyroscopeFullScale.FullScaleSet3;
+                _sensorType[i] = SensorMode.EMG_SENSOR;
+                _sensorId[i] = SensorModel.Undefined;
+                _accelerometerFullScale[i] = AccelerometerFullScale.g_2;
+                _gyroscopeFullScale[i] = GyroscopeFullScale.dps_1000;
                 _sensorUsedByInsole[i] = false;
             }
 
@@ -106,16 +107,16 @@ namespace SyvaVik.Sys.H
             {
                 _enabledInsole[i] = false;
                 _commandEnabledInsole[i] = false;
-                _insoleId[i] = SensorModel.SensorBasic;
+                _insoleId[i] = SensorModel.Undefined;
             }
 
-            _emgAcqType = EmgAcqXType.Acq2000Hz;
-            _imuAcqType = ImuAcqXType.Acq100Hz;			
-            _emgImuAcqType = EmgImuAcqXType.Emg2000ImuX100;
-            _insoleRfAcqType = InsoleRfAcqType.Insole100Hz;
-            _insoleAccelerometerFullScale = AccelerometerFullScale.FullScaleSet1;
-            _insoleGyroscopeFullScale = GyroscopeFullScale.FullScaleSet3;
-            _insoleRfProtocol = InsoleRfProtocol.FullControl;
+            _emgAcqType = EmgAcqXType.Emg_2kHz;
+            _imuAcqType = ImuAcqXType.RawAccGyroMagData_400Hz;			
+            _emgImuAcqType = EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz;
+            _insoleRfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _insoleAccelerometerFullScale = AccelerometerFullScale.g_2;
+            _insoleGyroscopeFullScale = GyroscopeFullScale.dps_1000;
+            _insoleRfProtocol = InsoleRfProtocol.BT_PROTOCOL;
         }
 
         #endregion
@@ -129,7 +130,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void EnableFastSleepMode()
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableFastSleepMode))
+            if (_device.IsActionAllowed(DeviceAction.SetSensorSleepMode))
             {                
                 _fastSleepEnabled = true;
                 byte[] sensorCommandBuffer = new byte[181];
@@ -144,11 +145,11 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FastSleepModeFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetSensorSleepMode, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.FastSleepModeFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetSensorSleepMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -156,7 +157,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void DisableFastSleepMode()
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableFastSleepMode))
+            if (_device.IsActionAllowed(DeviceAction.SetSensorSleepMode))
             {                
                 _fastSleepEnabled = false;
                 byte[] sensorCommandBuffer = new byte[181];
@@ -171,11 +172,11 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.FastSleepModeFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetSensorSleepMode, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.FastSleepModeFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetSensorSleepMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -185,7 +186,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void Enable(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableSensors))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 int installedSensors = _device.InstalledSensors;
 
@@ -218,11 +219,11 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorEnableFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorEnableFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -231,7 +232,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void Disable(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableSensors))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 int installedSensors = _device.InstalledSensors;
 
@@ -262,11 +263,11 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorDisableFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorDisableFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -276,7 +277,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void EnableInsole(int insole)
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableSensors))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 if (insole <= 2 && insole >= 0)
                 {
@@ -298,11 +299,11 @@ namespace SyvaVik.Sys.H
 
                 // Sensor slots are reserved only under SimpleStreaming. The 100 Hz rate reserves
                 // one slot per enabled insole, and the higher rates reserve two.
-                if (_insoleRfProtocol == InsoleRfProtocol.SimpleStreaming)
+                if (_insoleRfProtocol == InsoleRfProtocol.PROPRIETARY_PROTOCOL)
                 {
                     switch (_insoleRfAcqType)
                     {
-                        case InsoleRfAcqType.Insole100Hz: 
+                        case InsoleRfAcqType.Insole_100Hz: 
                             {
                                 if (_enabledInsole[0])
                                     _sensorUsedByInsole[16] = true;
@@ -310,10 +311,10 @@ namespace SyvaVik.Sys.H
                                     _sensorUsedByInsole[17] = true;
                             }
                             break;
-                        case InsoleRfAcqType.Insole200Hz:
-                        case InsoleRfAcqType.Insole200HzMagOff:
-                        case InsoleRfAcqType.Insole400Hz:
-                        case InsoleRfAcqType.Insole400HzMagOff:
+                        case InsoleRfAcqType.Insole_100Hz_Mixed6xData_200Hz:
+                        case InsoleRfAcqType.InsoleHighRes_100Hz:
+                        case InsoleRfAcqType.Insole_100Hz_Fused6xData_400Hz:
+                        case InsoleRfAcqType.Insole_100Hz_RawAccGyroData_500Hz:
                             {
                                 if (_enabledInsole[0])
                                 {
@@ -349,11 +350,11 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.InsoleRfEnableFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableInsole, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.InsoleRfEnableFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableInsole, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -362,7 +363,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void DisableInsole(int insole)
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableSensors))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 if (insole <= 2 && insole >= 0)
                 {
@@ -391,17 +392,17 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.InsoleRfDisableFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableInsole, deviceError);
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.InsoleRfDisableFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableInsole, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void EnableRemoteController()
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableSensors))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 _enabledRemoteController = true;
                 byte[] sensorCommandBuffer = new byte[181];
@@ -416,16 +417,16 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorRemoteEnableFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableRemoteControl, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorRemoteEnableFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableRemoteControl, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void DisableRemoteController()
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableSensors))
+            if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
                 _enabledRemoteController = false;
                 byte[] sensorCommandBuffer = new byte[181];
@@ -440,12 +441,12 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorRemoteDisableFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableRemoteControl, deviceError);
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorRemoteDisableFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableRemoteControl, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -453,7 +454,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void ConfigureDisplay()
         {
-            if (_device.IsActionAllowed(DeviceAction.Configure))
+            if (_device.IsActionAllowed(DeviceAction.ConfigureSensor))
             {
                 byte[] sensorCommandBuffer = new byte[181];
 
@@ -468,12 +469,12 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, deviceError);
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -484,59 +485,59 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void Configure(ISensorConfiguration sensorConfiguration, int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.Configure))
+            if (_device.IsActionAllowed(DeviceAction.ConfigureSensor))
             {
                 byte[] sensorCommandBuffer = new byte[181];
 
                 //Check sensor model parameter
                 switch (sensorConfiguration.SensorModel)
                 {
-                    case SensorModel.SensorBasic: break;
-                    case SensorModel.SensorPro: break;
-                    case SensorModel.SensorPlus: break;
+                    case SensorModel.Undefined: break;
+                    case SensorModel.Pico_EmgImu: break;
+                    case SensorModel.Gp_Analog: break;
                     // Stored and sent as SensorBasic. The same holds for SensorEmg8Ch below.
-                    case SensorModel.SensorInertialPlus: sensorConfiguration.SensorModel = SensorModel.SensorBasic;  break;
-                    case SensorModel.SensorMini: break;
-                    case SensorModel.SensorAACHEN: break;
-                    case SensorModel.SensorKSER: break;
-                    case SensorModel.SensorSingleEmg: break;
-                    case SensorModel.SensorEmg8Ch: sensorConfiguration.SensorModel = SensorModel.SensorBasic; break;
-                    case SensorModel.SensorSingleImu: break;
-                    default: throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFailed, DeviceError.SensorInvalidModel);
+                    case SensorModel.Mini_EmgImu: sensorConfiguration.SensorModel = SensorModel.Undefined;  break;
+                    case SensorModel.MiniPicoImuWavePlus: break;
+                    case SensorModel.Fsw: break;
+                    case SensorModel.Insole: break;
+                    case SensorModel.PicoLite: break;
+                    case SensorModel.PicoBT_Emg: sensorConfiguration.SensorModel = SensorModel.Undefined; break;
+                    case SensorModel.Imu: break;
+                    default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationSensorId);
                 }
 
                 //Check sensor acquisition type parameter
                 switch (sensorConfiguration.SensorMode)
                 {
-                    case SensorMode.EmgAndImu: break;
-                    case SensorMode.DynamicSensors: break;
+                    case SensorMode.EMG_INERTIAL_SENSOR: break;
+                    case SensorMode.EMG_SENSOR: break;
                     // StaticSensors is never stored. Any mode read back from a configured slot is
                     // therefore not StaticSensors.
-                    case SensorMode.StaticSensors: sensorConfiguration.SensorMode = SensorMode.DynamicSensors; break;
-                    case SensorMode.ImuAndRemoteController: break;
-                    case SensorMode.Emg: break;
-                    case SensorMode.Imu: break;
-                    default: throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFailed, DeviceError.SensorInvalidAcqMode);
+                    case SensorMode.FSW_SENSOR: sensorConfiguration.SensorMode = SensorMode.EMG_SENSOR; break;
+                    case SensorMode.ANALOG_GP_SENSOR: break;
+                    case SensorMode.EMG_ACC_SENSOR: break;
+                    case SensorMode.INERTIAL_SENSOR: break;
+                    default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationSensorType);
                 }
 
                 //Check accelerometer full scale parameter
                 switch (sensorConfiguration.AccelerometerFullScale)
                 {
-                    case AccelerometerFullScale.FullScaleSet1: break;
-                    case AccelerometerFullScale.FullScaleSet2: break;
-                    case AccelerometerFullScale.FullScaleSet3: break;
-                    case AccelerometerFullScale.FullScaleSet4: break;
-                    default: throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFailed, DeviceError.SensorInvalidAccelerometerFullScale);
+                    case AccelerometerFullScale.g_2: break;
+                    case AccelerometerFullScale.g_4: break;
+                    case AccelerometerFullScale.g_8: break;
+                    case AccelerometerFullScale.g_16: break;
+                    default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationAccelerometerFullScale);
                 }
 
                 //Check gyroscope full scale parameter
                 switch (sensorConfiguration.GyroscopeFullScale)
                 {
-                    case GyroscopeFullScale.FullScaleSet1: break;
-                    case GyroscopeFullScale.FullScaleSet2: break;
-                    case GyroscopeFullScale.FullScaleSet3: break;
-                    case GyroscopeFullScale.FullScaleSet4: break;
-                    default: throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFailed, DeviceError.SensorInvalidGyroscopeFullScale);
+                    case GyroscopeFullScale.dps_250: break;
+                    case GyroscopeFullScale.dps_500: break;
+                    case GyroscopeFullScale.dps_1000: break;
+                    case GyroscopeFullScale.dps_2000: break;
+                    default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationGyroscopeFullScale);
                 }
 
                 int installedSensors = _device.InstalledSensors;
@@ -576,12 +577,12 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
                 
-                if(deviceError!=DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFailed,deviceError);
+                if(deviceError!=DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor,deviceError);
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorConfigurationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -589,7 +590,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public ISensorConfiguration Configuration(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.GetConfiguration))
+            if (_device.IsActionAllowed(DeviceAction.GetSensorConfiguration))
             {
                 int installedSensors = _device.InstalledSensors;
 
@@ -611,25 +612,25 @@ namespace SyvaVik.Sys.H
                 // stores StaticSensors, that mode marks this result as the fallback.
                 ISensorConfiguration returnValue2 = new SensorConfiguration
                 {
-                    SensorModel = SensorModel.SensorBasic,
-                    SensorMode = SensorMode.StaticSensors,
-                    AccelerometerFullScale = AccelerometerFullScale.FullScaleSet1,
-                    GyroscopeFullScale = GyroscopeFullScale.FullScaleSet1
+                    SensorModel = SensorModel.Undefined,
+                    SensorMode = SensorMode.FSW_SENSOR,
+                    AccelerometerFullScale = AccelerometerFullScale.g_2,
+                    GyroscopeFullScale = GyroscopeFullScale.dps_250
                 };
 
                 return returnValue2;
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.GetConfigurationFailed, DeviceError.DeviceActionNotAllowed);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void CheckElectrodeImpedance_Start(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.CheckElectrodeImpedance))
+            if (_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
 				
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.CheckElectrodeImpedanceFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
 		/// <summary>
@@ -637,25 +638,25 @@ namespace SyvaVik.Sys.H
 		/// </summary>
 		public SensorCheckReport [] CheckElectrodeImpedance_Check(int sensor)
 		{
-			if(_device.IsActionAllowed(DeviceAction.CheckElectrodeImpedance))
+			if(_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
 			{
 				SensorCheckReport[] returnValue = new SensorCheckReport[4];
                 for (int i = 0; i < 4; i++)
-                    returnValue[i] = SensorCheckReport.NotAvailable;
+                    returnValue[i] = SensorCheckReport.NotExecuted;
 				
 				return returnValue;
 			}
 			else
-				throw new DaqDeviceException(DaqDeviceExceptionType.CheckElectrodeImpedanceFailed, DeviceError.DeviceActionNotAllowed);
+				throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 		}
 
         public void CheckElectrodeImpedance_Reset()
         {
-             if (_device.IsActionAllowed(DeviceAction.CheckElectrodeImpedance))
+             if (_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {	
             }
              else
-                 throw new DaqDeviceException(DaqDeviceExceptionType.CheckElectrodeImpedanceFailed, DeviceError.DeviceActionNotAllowed);
+                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         
@@ -674,13 +675,13 @@ namespace SyvaVik.Sys.H
             bool commandExecuted = true;
 
             for(int j=0;j< 4;j++)
-                sensorCommandReports[j] = SensorCheckReport.NotAvailable;
+                sensorCommandReports[j] = SensorCheckReport.NotExecuted;
 
             do
             {
                 var deviceError = _device.SendCommand(0xe0, ref sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                     return deviceError;
 
                 // The bool result is not used here. Each poll overwrites the report entries of
@@ -698,7 +699,7 @@ namespace SyvaVik.Sys.H
 
             } while (commandExecuted);
 
-            return DeviceError.DeviceNoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -744,7 +745,7 @@ namespace SyvaVik.Sys.H
                         sensorCommandReports[j] = SensorCheckReport.Failed;
                     }
                     else
-						sensorCommandReports[j] = SensorCheckReport.Ok;
+						sensorCommandReports[j] = SensorCheckReport.Passed;
                 }
 				
                 mask <<= 1;
@@ -763,7 +764,7 @@ namespace SyvaVik.Sys.H
                         sensorCommandReports[j] = SensorCheckReport.Failed;
                     }
                     else
-						sensorCommandReports[j] = SensorCheckReport.Ok;
+						sensorCommandReports[j] = SensorCheckReport.Passed;
                 }
                 
                 mask <<= 1;
@@ -780,7 +781,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void GetMemoryStatus_Start(HStrobeCommandData strobeCommandData)
         {
-            if (_device.IsActionAllowed(DeviceAction.GetMemoryStatus))
+            if (_device.IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
             {
                 // Cleared first so slots beyond the installed count are never targeted.
                 for (int i = 0; i < 4; i++)
@@ -813,11 +814,11 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GetMemoryStatusFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetMemoryStatusFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -825,14 +826,14 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void GetMemoryStatus_Reset()
         {
-            if (_device.IsActionAllowed(DeviceAction.GetMemoryStatus))
+            if (_device.IsActionAllowed(DeviceAction.GetSensorMemoryStatus))
             {
                 var deviceError = ResetSensorCommand();
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GetMemoryStatusFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetMemoryStatusFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -869,11 +870,11 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GetSensorInfoFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetSensorInfoFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void GetSensorInfo_Reset()
@@ -881,30 +882,30 @@ namespace SyvaVik.Sys.H
             if (_device.IsActionAllowed(DeviceAction.GetSensorInfo))
             {
                 var deviceError = ResetSensorCommand();
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.GetSensorInfoFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, deviceError);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.GetSensorInfoFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void TurnLedOn(int sensor)
         {
-            if (_device.IsActionAllowed (DeviceAction.TurnLeds))
+            if (_device.IsActionAllowed (DeviceAction.ChangeSensorLedStatus))
             {
                 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorLedOnFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnSensorLedOn, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void TurnAllLedsOff()
         {
-            if (_device.IsActionAllowed(DeviceAction.TurnLeds))
+            if (_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorLedsOffFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnAllSensorLedsOff, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -914,7 +915,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void StartMemoryRecording()        
         {
-            if (_device.IsActionAllowed(DeviceAction.MemoryRecording))
+            if (_device.IsActionAllowed(DeviceAction.StartSensorMemoryRecording))
             {
                 for (int i = 0; i < 4; i++)
                     _commandEnabledSensor[i] = false;
@@ -941,12 +942,12 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
                     // Best-effort clear. Its result is ignored so that the original send error is
                     // the one thrown.
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorStartRecFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, deviceError);
                 }
 
                 // Blocks the calling thread for 2 seconds while the strobe stays active.
@@ -954,15 +955,15 @@ namespace SyvaVik.Sys.H
 
                 deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorStartRecFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, deviceError);
                 }
 
-                _device.State = DeviceState.MemoryOnWithData;
+                _device.State = DeviceState.RemoteRecording;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorStartRecFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -971,7 +972,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void StopMemoryRecording()
         {
-            if (_device.IsActionAllowed(DeviceAction.StopMemoryRecording))
+            if (_device.IsActionAllowed(DeviceAction.StopSensorMemoryRecording))
             {
                 for (int i = 0; i < 4; i++)
                     _commandEnabledSensor[i] = false;
@@ -998,25 +999,25 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorStopRecFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, deviceError);
                 }
 
                 Thread.Sleep(2000);
 
                 deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorStopRecFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, deviceError);
                 }
 
-                _device.State = DeviceState.MemoryStandBy;
+                _device.State = DeviceState.Idle;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorStopRecFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1026,7 +1027,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void FormatMemory(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.FormatMemory))
+            if (_device.IsActionAllowed(DeviceAction.FormatSensorMemory))
             {
                 for (int i = 0; i < 4; i++)
                     _commandEnabledSensor[i] = false;
@@ -1075,23 +1076,23 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorFormatMemoryFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, deviceError);
                 }
 
                 Thread.Sleep(2000);
 
                 deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorFormatMemoryFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorFormatMemoryFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
 
@@ -1101,7 +1102,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void GoToSystemOff(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.SensorsGoToSystemOff))
+            if (_device.IsActionAllowed(DeviceAction.GoToSensorSystemOff))
             {
                 for (int i = 0; i < 4; i++)
                     _commandEnabledSensor[i] = false;
@@ -1151,23 +1152,23 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorGoSystemOffFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGoToSensorSystemOff, deviceError);
                 }
 
                 Thread.Sleep(2000);
 
                 deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorGoSystemOffFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGoToSensorSystemOff, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorGoSystemOffFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGoToSensorSystemOff, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1221,23 +1222,23 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.EmgOffsetCalibrationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorEmg, deviceError);
                 }
 
                 Thread.Sleep(2000);
 
                 deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.EmgOffsetCalibrationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorEmg, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.EmgOffsetCalibrationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorEmg, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
           
@@ -1250,7 +1251,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void EnableWiFi(int sensor)
         {
-            if (_device.IsActionAllowed(DeviceAction.EnableWiFi))
+            if (_device.IsActionAllowed(DeviceAction.EnableDeviceWiFi))
             {
                 for (int i = 0; i < 4; i++)
                     _commandEnabledSensor[i] = false;
@@ -1316,13 +1317,13 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.EnableWiFiCommunicationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorWiFi, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.EnableWiFiCommunicationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorWiFi, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1334,13 +1335,13 @@ namespace SyvaVik.Sys.H
             {
                 var deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DisableWiFiCommunicationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.DisableWiFiCommunicationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1409,23 +1410,23 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ImuAccOffsetCalibrationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, deviceError);
                 }
 
                 Thread.Sleep(2000);
 
                 deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ImuAccOffsetCalibrationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ImuAccOffsetCalibrationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         public void CalibrateGyroOffset(int sensor)
@@ -1490,23 +1491,23 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ImuGyroOffsetCalibrationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, deviceError);
                 }
 
                 Thread.Sleep(2000);
 
                 deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ImuGyroOffsetCalibrationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ImuGyroOffsetCalibrationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1517,8 +1518,8 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void SaveMPStatus(int sensor)
         {
-            if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SensorRestore))
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorOrientationFailed, DeviceError.DeviceConditionedFunctionalityNotAvailable);
+            if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.MPLStatusSaving))
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.FeatureNotSupportedByTheDevice);
 
             if (_device.IsActionAllowed(DeviceAction.SaveMPStatus))
             {
@@ -1547,7 +1548,7 @@ namespace SyvaVik.Sys.H
                     }
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorOrientationFailed, DeviceError.SensorInvalidNumber);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.WrongSensorNumber);
 
                 DeviceError deviceError;
 
@@ -1560,17 +1561,17 @@ namespace SyvaVik.Sys.H
                 {
                     deviceError = ExecuteSaveMPStatusCmd(sensorCommandBuffer, sensor);
                     count++;
-                    if((count<5)&&(deviceError!=DeviceError.DeviceNoError))
+                    if((count<5)&&(deviceError!=DeviceError.Success))
                         Thread.Sleep(200);
 
-                } while ((count<5)&&deviceError!=DeviceError.DeviceNoError);
+                } while ((count<5)&&deviceError!=DeviceError.Success);
 
-                if (deviceError != DeviceError.DeviceNoError)
-                    throw new DaqDeviceException(DaqDeviceExceptionType.SensorOrientationFailed, deviceError);
+                if (deviceError != DeviceError.Success)
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, deviceError);
 
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.SensorOrientationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1581,32 +1582,32 @@ namespace SyvaVik.Sys.H
         /// </summary>
         private DeviceError ExecuteSaveMPStatusCmd(byte[] sensorCommandBuffer, int sensor)
         {
-            DeviceError deviceError=DeviceError.DeviceNoError;
+            DeviceError deviceError=DeviceError.Success;
 
             deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-            if (deviceError != DeviceError.DeviceNoError)
+            if (deviceError != DeviceError.Success)
                 return deviceError;
 
             var sensorCommandReports = new SensorCheckReport[4];
 
             deviceError = CheckSensorsCommandReports(sensor, sensorCommandReports);
 
-            if (deviceError != DeviceError.DeviceNoError)
+            if (deviceError != DeviceError.Success)
             {
                 ResetSensorCommand();
                 // Only a communication failure falls through to the final reset; every other
                 // polling error returns here.
-                if(deviceError!=DeviceError.DeviceCommunicationFailed)
+                if(deviceError!=DeviceError.DeviceErrorExecutingCommand)
                     return deviceError;
             }
 
             deviceError = ResetSensorCommand();
 
-            if (deviceError != DeviceError.DeviceNoError)
+            if (deviceError != DeviceError.Success)
                 return deviceError;
 
-            return DeviceError.DeviceNoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1615,7 +1616,7 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void ChangeSensorsRFChannel(RFChannel rfChannel)
         {
-            if (_device.IsActionAllowed(DeviceAction.ChangeSensorsRfChannel))
+            if (_device.IsActionAllowed(DeviceAction.ChangeSensorRFChannel))
             {
                 for (int i = 0; i < 4; i++)
                     _commandEnabledSensor[i] = false;
@@ -1637,11 +1638,11 @@ namespace SyvaVik.Sys.H
                 // that follow must leave byte 18 as set.
                 switch (rfChannel)
                 {
-                    case RFChannel.channel1: sensorCommandBuffer[18] = 0x02; break;
-                    case RFChannel.channel3: sensorCommandBuffer[18] = 0x12; break;
-                    case RFChannel.channel9: sensorCommandBuffer[18] = 0x42; break;
-                    case RFChannel.channel10: sensorCommandBuffer[18] = 0x50;break;
-                    default: throw new DaqDeviceException(DaqDeviceExceptionType.RfChannelConfigurationFailed, DeviceError.RfChannelInvalid);
+                    case RFChannel.RFChannel_0: sensorCommandBuffer[18] = 0x02; break;
+                    case RFChannel.RFChannel_2: sensorCommandBuffer[18] = 0x12; break;
+                    case RFChannel.RFChannel_8: sensorCommandBuffer[18] = 0x42; break;
+                    case RFChannel.RFChannel_9: sensorCommandBuffer[18] = 0x50;break;
+                    default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, DeviceError.WrongRFChannel);
                 }
 
                 EncodeSleepModeBits(sensorCommandBuffer);
@@ -1656,23 +1657,23 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
                     ResetSensorCommand();
-                    throw new DaqDeviceException(DaqDeviceExceptionType.RfChannelConfigurationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, deviceError);
                 }
 
                 Thread.Sleep(2000);
 
                 deviceError = ResetSensorCommand();
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.RfChannelConfigurationFailed, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, deviceError);
                 }
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.RfChannelConfigurationFailed, DeviceError.DeviceActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
         #endregion
 
@@ -1692,8 +1693,25 @@ namespace SyvaVik.Sys.H
                 sensorType[i] = _sensorType[i];
         }
 
+        /// <summary>
+        /// Keeps the acquisition types and insole settings of the capture configuration and sends
+        /// them to the sensors with the reset buffer.
+        /// </summary>
         internal void SetCaptureConfigurationParameters(ICaptureConfiguration captureConfiguration)
         {
+            _emgAcqType = captureConfiguration.EMG_AcqXType;
+            _imuAcqType = captureConfiguration.IMU_AcqXType;
+            _emgImuAcqType = captureConfiguration.EMG_IMU_AcqXType;
+            _insoleRfAcqType = captureConfiguration.Insole_RfAcqType;
+            _insoleAccelerometerFullScale = captureConfiguration.Insole_AccelerometerFullScale;
+            _insoleGyroscopeFullScale = captureConfiguration.Insole_GyroscopeFullScale;
+            _insoleRfProtocol = captureConfiguration.Insole_RfProtocol;
+            for (int i = 0; i < 2; i++)
+                _enabledInsole[i] = captureConfiguration.EnabledInsole[i];
+
+            DeviceError deviceError;
+            if ((deviceError = ResetSensorCommand()) != DeviceError.Success)
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, deviceError);
         }
         #endregion
 
@@ -1724,14 +1742,22 @@ namespace SyvaVik.Sys.H
         }
 
         /// <summary>
-        /// Returns DeviceNoError whether or not the instance is disposing.
+        /// Sends the buffer as command 210 and compares the hub's echo with it. Once disposing has
+        /// begun nothing is sent and Success is returned.
         /// </summary>
         private DeviceError SendSensorCommandBuffer(byte[] sensorCommandBuffer)
         {
             if (!IsDisposing)
             {
+                // The hub writes its view back into the buffer it gets, so a copy goes out and the
+                // original is kept for the comparison.
+                var sensorCommandBufferReadBack = (byte[])sensorCommandBuffer.Clone();
+                DeviceError deviceError;
+                if ((deviceError = _device.SendCommand(210, ref sensorCommandBufferReadBack)) != DeviceError.Success)
+                    return deviceError;
+                return CompareSensorCommandBufferValues(sensorCommandBuffer, sensorCommandBufferReadBack);
             }
-            return DeviceError.DeviceNoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1754,10 +1780,10 @@ namespace SyvaVik.Sys.H
 
                 var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-                if (deviceError != DeviceError.DeviceNoError)
+                if (deviceError != DeviceError.Success)
                     return deviceError;
             }
-            return DeviceError.DeviceNoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1770,10 +1796,10 @@ namespace SyvaVik.Sys.H
             {
                 if (sensorCommandBuffer1[i] != sensorCommandBuffer2[i])
                 {
-                    return DeviceError.SensorMemoryOn;
+                    return DeviceError.ReadingBackSensorCommandBuffer;
                 }
             }
-            return DeviceError.DeviceNoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1806,56 +1832,141 @@ namespace SyvaVik.Sys.H
 
             var deviceError = SendSensorCommandBuffer(sensorCommandBuffer);
 
-            if (deviceError != DeviceError.DeviceNoError)
+            if (deviceError != DeviceError.Success)
                 return deviceError;
 
-            return DeviceError.DeviceNoError;
+            return DeviceError.Success;
         }
 
+        //Bytes 17,18
         private void EncodeStrobeCommandBits(byte[] sensorCommandBuffer, HStrobeCommand strobeCommand, HStrobeCommandData strobeCommandData)
         {
-            
+            sensorCommandBuffer[017] = (byte)strobeCommand;
+            // DataAlreadySet keeps the byte 18 the caller wrote, such as the RF channel code.
+            if (strobeCommandData != HStrobeCommandData.DataAlreadySet)
+                sensorCommandBuffer[018] = (byte)strobeCommandData;
         }
 
+        //Byte 0
         private void EncodeSleepModeBits(byte[] sensorCommandBuffer)
         {
-            
+            if (_fastSleepEnabled)
+                sensorCommandBuffer[000] |= HConstant.BIT_MASK_SENSOR_FAST_SLEEP_ENABLED;
         }
 
+        //Byte 22 bits 0-3: the sensors a strobe addresses; byte 24 bit 2 the remote controller, bits 3-4 the insoles
         private void EncodeStrobeCommandEnabledSensorBits(byte[] sensorCommandBuffer)
         {
-            
+            for (int i = 0; i < 4; i++)
+                if (_enabledSensor[i] && _commandEnabledSensor[i])
+                    sensorCommandBuffer[022] |= (byte)(1 << i);
+            if (_enabledRemoteController && _commandEnabledRemoteController)
+                sensorCommandBuffer[024] |= 0x04;
+            for (int i = 0; i < 2; i++)
+                if (_enabledInsole[i] && _commandEnabledInsole[i])
+                    sensorCommandBuffer[024] |= (byte)(0x08 << i);
         }
 
+        //Bytes 70-100: the RF channel, then for each shown sensor its model (bytes 71-72) and its
+        //acquisition type (bytes 81-82), a nibble each, and the full scales (bytes 91 and 96)
         void EncodeStrobeCommandDisplayConfigurationBits(byte[] sensorCommandBuffer)
         {
+            sensorCommandBuffer[070] = (byte)(RFChannelHelper.ConvertEnumToUShort(_device._rfChannel) << 1);
+            if (_device._analogOutputAvailable)
+                sensorCommandBuffer[070] |= 0x01;
+            for (int i = 0; i < 4; i++)
+            {
+                if (!_enabledSensor[i] && !_sensorUsedByInsole[i])
+                    continue;
+                var model = _sensorUsedByInsole[i] ? SensorModel.Insole : _sensorId[i];
+                sensorCommandBuffer[071 + i / 2] |= (byte)((SensorModelHelper.FromSensorModelToByte(model) & 0x0F) << (4 * (i % 2)));
+                sensorCommandBuffer[081 + i / 2] |= (byte)((AcquisitionTypeCode(i) & 0x0F) << (4 * (i % 2)));
+            }
+            sensorCommandBuffer[080] = 0x01;
+            sensorCommandBuffer[090] = 0x01;
+            EncodeAccelerometerFsBitsForDisplay(sensorCommandBuffer, 91);
+            EncodeGyroscopeFsBitsForDisplay(sensorCommandBuffer, 96);
         }
 
+        private int AcquisitionTypeCode(int sensor)
+        {
+            if (_sensorUsedByInsole[sensor])
+                return InsoleRfAcqTypeHelper.ConvertEnumToUShort(_insoleRfAcqType);
+            switch (_sensorType[sensor])
+            {
+                case SensorMode.INERTIAL_SENSOR: return ImuAcqXTypeHelper.ConvertEnumToUShort(_imuAcqType);
+                case SensorMode.EMG_INERTIAL_SENSOR: return EmgImuAcqXTypeHelper.ConvertEnumToUShort(_emgImuAcqType);
+                default: return EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType);
+            }
+        }
+
+        //Byte 1 bits 0-3: the enabled sensors; byte 3 bit 2 the remote controller, bits 3-4 the insoles
         private void EncodeEnabledSensorAndInsoleBits(byte[] sensorCommandBuffer)
         {
+            for (int i = 0; i < 4; i++)
+                if (_enabledSensor[i] && !_sensorUsedByInsole[i])
+                    sensorCommandBuffer[001] |= (byte)(1 << i);
+            if (_enabledRemoteController)
+                sensorCommandBuffer[003] |= 0x04;
+            for (int i = 0; i < 2; i++)
+                if (_enabledInsole[i])
+                    sensorCommandBuffer[003] |= (byte)(0x08 << i);
         }
 
         void EncodeAccelerometerFsBitsForDisplay(byte[] sensorCommandBuffer, int startIndex)
         {
+            EncodeAccelerometerFsBits(sensorCommandBuffer, startIndex);
         }
 
         void EncodeGyroscopeFsBitsForDisplay(byte[] sensorCommandBuffer, int startIndex)
         {
+            EncodeGyroscopeFsBits(sensorCommandBuffer, startIndex);
         }
 
+        //Byte 7: two bits a sensor, sensor i at bit 2i
         private void EncodeAccelerometerFsBits(byte[] sensorCommandBuffer, int startIndex)
         {
-            
+            for (int i = 0; i < 4; i++)
+            {
+                switch (_accelerometerFullScale[i])
+                {
+                    case AccelerometerFullScale.g_4: sensorCommandBuffer[startIndex] |= (byte)(HConstant.BIT_MASK_ACCELEROMETER_FS_4G << (2 * i)); break;
+                    case AccelerometerFullScale.g_8: sensorCommandBuffer[startIndex] |= (byte)(HConstant.BIT_MASK_ACCELEROMETER_FS_8G << (2 * i)); break;
+                    case AccelerometerFullScale.g_16: sensorCommandBuffer[startIndex] |= (byte)(HConstant.BIT_MASK_ACCELEROMETER_FS_16G << (2 * i)); break;
+                }
+            }
         }
 
+        //Byte 12: two bits a sensor, sensor i at bit 2i
         private void EncodeGyroscopeFsBits(byte[] sensorCommandBuffer, int startIndex)
         {
-            
+            for (int i = 0; i < 4; i++)
+            {
+                switch (_gyroscopeFullScale[i])
+                {
+                    case GyroscopeFullScale.dps_500: sensorCommandBuffer[startIndex] |= (byte)(HConstant.BIT_MASK_GYROSCOPE_FS_500DPS << (2 * i)); break;
+                    case GyroscopeFullScale.dps_1000: sensorCommandBuffer[startIndex] |= (byte)(HConstant.BIT_MASK_GYROSCOPE_FS_1000DPS << (2 * i)); break;
+                    case GyroscopeFullScale.dps_2000: sensorCommandBuffer[startIndex] |= (byte)(HConstant.BIT_MASK_GYROSCOPE_FS_2000DPS << (2 * i)); break;
+                }
+            }
         }
 
+        //Bytes 4, 5, 6 and 34: the EMG, IMU, EMG+IMU and insole acquisition types; byte 25: two
+        //bits a sensor for its mode
         private void EncodeEmgImuInsoleAcqTypeBits(byte[] sensorCommandBuffer, int startIndex)
         {
-          
+            sensorCommandBuffer[004] = (byte)EmgAcqXTypeHelper.ConvertEnumToUShort(_emgAcqType);
+            sensorCommandBuffer[005] = (byte)ImuAcqXTypeHelper.ConvertEnumToUShort(_imuAcqType);
+            sensorCommandBuffer[006] = (byte)EmgImuAcqXTypeHelper.ConvertEnumToUShort(_emgImuAcqType);
+            sensorCommandBuffer[034] = (byte)InsoleRfAcqTypeHelper.ConvertEnumToUShort(_insoleRfAcqType);
+            for (int i = 0; i < 4; i++)
+            {
+                switch (_sensorType[i])
+                {
+                    case SensorMode.INERTIAL_SENSOR: sensorCommandBuffer[startIndex] |= (byte)(HConstant.BIT_MASK_SENSOR_MODE_INERTIAL << (2 * i)); break;
+                    case SensorMode.EMG_INERTIAL_SENSOR: sensorCommandBuffer[startIndex] |= (byte)(HConstant.BIT_MASK_SENSOR_MODE_EMG_INERTIAL << (2 * i)); break;
+                }
+            }
         }
         #endregion
 

@@ -7,7 +7,7 @@ using CyUSB;
 
 using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
-using SyvaVik.Common.Utils;
+using SyvaVik.Sys.H.Definitions;
 
 namespace SyvaVik.Sys.H
 {
@@ -98,10 +98,10 @@ namespace SyvaVik.Sys.H
             // Fields initialization
             this._device = device;
             // Matches the delay of 21 that Start sets for S500S.
-            _outputRate = SamplingRate.S500S;
+            _outputRate = SamplingRate.Hz_500;
             _eventFilterScanDelay = 21;
             _trialId = 0;
-            _deviceError = DeviceError.NONE;
+            _deviceError = DeviceError.Success;
 
             _dataPacketStartSeqBuff = new UInt16[3];
             _dataPacketStartSeqIndex = 0;
@@ -113,7 +113,7 @@ namespace SyvaVik.Sys.H
             _insoleSampleNumber = 0;
             _insoleImuSampleNumber = 0;
 
-            _insoleGyroscopeFullScale = GyroscopeFullScale.GFS_2000DPS;
+            _insoleGyroscopeFullScale = GyroscopeFullScale.dps_2000;
             // Five slots, of which Start fills the first four.
             _sensorGyroscopeFullScale = new GyroscopeFullScale[5];
         } 
@@ -243,27 +243,27 @@ namespace SyvaVik.Sys.H
                 // previous delay.
                 switch (_outputRate)
                 {
-                    case SamplingRate.S250S:
+                    case SamplingRate.Hz_250:
                         _eventFilterScanDelay = 41;
                         break;
 
-                    case SamplingRate.S500S:
+                    case SamplingRate.Hz_500:
                         _eventFilterScanDelay = 21;
                         break;
 
-                    case SamplingRate.S1000S:
+                    case SamplingRate.Hz_1000:
                         _eventFilterScanDelay = 11;
                         break;
 
-                    case SamplingRate.S2000S:
+                    case SamplingRate.Hz_2000:
                         _eventFilterScanDelay = 6;
                         break;
 
-                    case SamplingRate.S2500S:
+                    case SamplingRate.Hz_2500:
                         _eventFilterScanDelay = 5;
                         break;
 
-                    case SamplingRate.S4000S:
+                    case SamplingRate.Hz_4000:
                         _eventFilterScanDelay = 3;
                         break;
 
@@ -278,13 +278,13 @@ namespace SyvaVik.Sys.H
                 for (int i = 0; i < 4; i++)
                     _sensorGyroscopeFullScale[i] = sensorGyroscopeFullScale[i];
 
-                if ((startError = callStart()) != DeviceError.NONE)
+                if ((startError = callStart()) != DeviceError.Success)
                     return startError;
             }
             else
-                return DeviceError.DEVICE_DATATRANSFER_INCORRECT_STATE;
+                return DeviceError.ActionNotAllowedInTheCurrentDataTransferState;
 
-            return DeviceError.NONE;
+            return DeviceError.Success;
         } 
 
         #endregion
@@ -352,7 +352,7 @@ namespace SyvaVik.Sys.H
             _lostDataPackets = 0;
             _dataPacketStartSeqIndex = 0;
             _startSequenceCounter = 0;
-            _deviceError = DeviceError.NONE;
+            _deviceError = DeviceError.Success;
             _packetLengthCounter = 0;
             _dataPacketCounterRef = 0;
             _dataTransferredByte = 0;
@@ -388,7 +388,7 @@ namespace SyvaVik.Sys.H
             }
 
             if (n >= 200)
-                return DeviceError.DEVICE_DATATRANSFER_XFERTHREAD_NOT_STARTED;
+                return DeviceError.DataTransferThreadStartingTimeout;
 
             // Set before the start command, so a throw below leaves State as Transfering. Start
             // then returns the incorrect-state error until callStop resets it.
@@ -403,10 +403,10 @@ namespace SyvaVik.Sys.H
             DeviceError iError;
             // A failed command throws instead of returning an error code, unlike the earlier
             // steps.
-            if ((iError = _device.SendCommand(228, ref dataPacket)) != DeviceError.NONE)
-                throw new DaqDeviceException(DaqDeviceExceptionType.UNABLE_TO_START_TRANSFER_DATA, iError);
+            if ((iError = _device.SendCommand(228, ref dataPacket)) != DeviceError.Success)
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryDataTransfer, iError);
 
-            return DeviceError.NONE;
+            return DeviceError.Success;
         }
 
         private void XferThread()
@@ -504,7 +504,7 @@ namespace SyvaVik.Sys.H
                                 if (_dataPacketStartSeqIndex == 0)
                                 {
                                     Buffer.BlockCopy(XferBuffer[bufIdx], (4 * i), _dataPacketStartSeqBuff, 0, 6);
-                                    if ((_dataPacketStartSeqBuff[0] == HardwareConstants.SENSOR_DATA_START_SEQUENCE[0]) && (_dataPacketStartSeqBuff[1] == HardwareConstants.SENSOR_DATA_START_SEQUENCE[1]) && (_dataPacketStartSeqBuff[2] == HardwareConstants.SENSOR_DATA_START_SEQUENCE[2]))
+                                    if ((_dataPacketStartSeqBuff[0] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W0) && (_dataPacketStartSeqBuff[1] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W1) && (_dataPacketStartSeqBuff[2] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W2))
                                     {
                                         _startSequenceCounter += 1;
                                         _dataPacketStartSeqIndex = 1;
@@ -998,7 +998,7 @@ namespace SyvaVik.Sys.H
             {
 
                 // Abort and Reset are skipped for a physically disconnected device.
-                if (_device.State != DeviceState.DISCONNECTED_PhysicalDeviceDisconnected)
+                if (_device.State != DeviceState.NotConnected)
                 {
                     _device.DataEndPoint.Abort();
                     _device.DataEndPoint.Reset();

@@ -29,18 +29,18 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public void UpdateDeviceBoardEEPROMInfo(IHDeviceBoardEEpromInfo eepromInfo)
         {
-            if (_device.IsActionAllowed(DeviceAction.UPDATE_DEVICE_BOARD_EEPROM_INFO))
+            if (_device.IsActionAllowed(DeviceAction.AccessDeviceEEPROM))
             {
                 DeviceError deviceError = _device.WriteDeviceBoardEEPROMInfo(eepromInfo);
-                if (deviceError != DeviceError.NONE)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.UNABLE_TO_UPDATE_DEVICE_INFO, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateDeviceBoardEEPROMInfo, deviceError);
                 }
             }
             else
             {
-                throw new DaqDeviceException (DaqDeviceExceptionType.UNABLE_TO_UPDATE_DEVICE_INFO, 
-                                               DeviceError.DEVICE_NOT_SUPPORTED_BY_LIBRARY);
+                throw new DaqDeviceException (DaqDeviceExceptionType.unableToUpdateDeviceBoardEEPROMInfo, 
+                                               DeviceError.FeatureNotSupportedByTheDevice);
                 
             }
         }
@@ -51,30 +51,30 @@ namespace SyvaVik.Sys.H
         /// </summary>
         public IHDeviceBoardEEpromInfo GetDeviceBoardEEPROMInfo()
         {
-            if (_device.IsActionAllowed(DeviceAction.UPDATE_DEVICE_BOARD_EEPROM_INFO))
+            if (_device.IsActionAllowed(DeviceAction.AccessDeviceEEPROM))
             {
                 HDeviceBoardEEpromInfo eepromInfo = new HDeviceBoardEEpromInfo();
                 DeviceError deviceError = _device.ReadDeviceBoardEEPROMInfo(eepromInfo);
-                if (deviceError != DeviceError.NONE)
+                if (deviceError != DeviceError.Success)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.UNABLE_TO_GET_DEVICE_INFO, deviceError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo, deviceError);
                 }
                 return eepromInfo;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.UNABLE_TO_GET_DEVICE_INFO, 
-                                             DeviceError.DEVICE_NOT_SUPPORTED_BY_LIBRARY);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo, 
+                                             DeviceError.FeatureNotSupportedByTheDevice);
         }   
 
         public void UpdateFPGAFirmware()
         {
             // Throws DEVICE_NOT_SUPPORTED_BY_LIBRARY when FW_UPDATE_DEVICE_FPGA is not allowed.
-            if (_device.IsActionAllowed(DeviceAction.FW_UPDATE_DEVICE_FPGA))
+            if (_device.IsActionAllowed(DeviceAction.UpDateDeviceFirmware))
             {
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.UNABLE_TO_UPDATE_FIRMWARE,
-                        DeviceError.DEVICE_NOT_SUPPORTED_BY_LIBRARY);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateFirmware,
+                        DeviceError.FeatureNotSupportedByTheDevice);
         }
         #endregion IDLDeviceUtils Members
 

@@ -530,12 +530,12 @@ namespace SyvaVik.Sys.H.Definitions
 		{
 			switch (emgHwGain)
 			{
-				case EmgHwGain.Gain_x16:
+				case EmgHwGain.g_500:
 					EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT = 0.20141601562;
 					SyvaVikConstant.EMG_CHANNEL_MAX_VALUE_MICROVOLT = 6600f;
 					break;
 
-				case EmgHwGain.Gain_x32:
+				case EmgHwGain.g_1000:
 					EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT = 0.10070800781;
 					SyvaVikConstant.EMG_CHANNEL_MAX_VALUE_MICROVOLT = 3300f;
 					break;

@@ -13,25 +13,25 @@ namespace SyvaVik.Sys.H.Helpers
             switch (errCode)
             {
                 case 0:
-                    return DeviceError.OK;
+                    return DeviceError.Success;
                 case 1:
-                    return DeviceError.MemoryReadingTotalFileSizeError;
+                    return DeviceError.WiFiMemoryReadingError1;
                 case 2:
-                    return DeviceError.MemoryReadingCurrentFileCorruptedError;
+                    return DeviceError.WiFiMemoryReadingError2;
                 case 3:
-                    return DeviceError.MemoryReadingCRCChecksumError;
+                    return DeviceError.WiFiMemoryReadingError3;
                 case 4:
-                    return DeviceError.MemoryReadingChunkSetChecksumError;
+                    return DeviceError.WiFiMemoryReadingError4;
                 case 5:
-                    return DeviceError.MemoryReadingMissingChunkSetError;
+                    return DeviceError.WiFiMemoryReadingError5;
                 case 6:
-                    return DeviceError.MemoryReadingIncompleteChunkSetError;
+                    return DeviceError.WiFiMemoryReadingError6;
                 case 7:
-                    return DeviceError.MemoryReadingWrongEmgCalibrationDataLengthError;
+                    return DeviceError.WiFiMemoryReadingError7;
                 case 8:
-                    return DeviceError.MemoryReadingWrongEmgCalibrationDataCrcChecksumError;
+                    return DeviceError.WiFiMemoryReadingError8;
                 default:
-                    return DeviceError.UndefinedError;
+                    return DeviceError.UnspecifiedError;
             }
         }
     }
