@@ -237,11 +237,11 @@ namespace SyvaVik.Sys.A
                     {
                         _readingTask = new Task("AnalogReaderTask");
                         _readingTask = _tempAnalogTask;
-                        throw new DaqDeviceException(DaqDeviceExceptionType.InputBufferOverflow);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureADeviceTasks);
                     }
 
                     //-----Configure trigger in device-----
-                    if (_triggerMode == AnalogTriggerMode.External)
+                    if (_triggerMode == AnalogTriggerMode.DigitalTrigger)
                     {
                         _tempDigitalTask = new Task("Digital Task");
 
@@ -266,7 +266,7 @@ namespace SyvaVik.Sys.A
                         }
                         catch
                         {
-                            throw new DaqDeviceException(DaqDeviceExceptionType.NoDeviceFound, DeviceError.DSTARTBADPARM);
+                            throw new DaqDeviceException(DaqDeviceExceptionType.unableToFindAndInitializeADevice, DeviceError.ConfiguringCapture);
                         }
 
                         try
@@ -287,7 +287,7 @@ namespace SyvaVik.Sys.A
                                 _digitalTriggerTask = _tempDigitalTask;
                             }
                             catch {
-                                throw new DaqDeviceException(DaqDeviceExceptionType.NoDeviceFound);
+                                throw new DaqDeviceException(DaqDeviceExceptionType.unableToFindAndInitializeADevice);
                             }
                         }
                     }
@@ -303,7 +303,7 @@ namespace SyvaVik.Sys.A
                 _readingTaskTempDisposed = true;
                 _digitalTaskTempDisposed = true;
 
-                throw new DaqDeviceException(DaqDeviceExceptionType.InputBufferOverflow, DeviceError.DSTARTBADPARM);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureADeviceTasks, DeviceError.ConfiguringCapture);
             }
         }
 
@@ -341,7 +341,7 @@ namespace SyvaVik.Sys.A
             //Check if the action is possible
             if (_noChannelEnabled)
             {                
-                _device.State = DeviceState.Running;
+                _device.State = DeviceState.Capturing;
                 return;
             }
 
@@ -349,7 +349,7 @@ namespace SyvaVik.Sys.A
             // method as DeviceBusy from the outer catch.
             try
             {
-                if (_device.IsActionAllowed(DeviceAction.StartFromSensorADC))
+                if (_device.IsActionAllowed(DeviceAction.StartCapturing))
                 {
                     try
                     {
@@ -361,7 +361,7 @@ namespace SyvaVik.Sys.A
                         _internalTriggerOnReq = false;
                         _internalTriggerOffReq = false;
 
-                        if (_digitalTriggerTask != null && _triggerMode == AnalogTriggerMode.External)
+                        if (_digitalTriggerTask != null && _triggerMode == AnalogTriggerMode.DigitalTrigger)
                         {
                             //Digital Reader
                             digitalTriggerReader = new DigitalSingleChannelReader(_digitalTriggerTask.Stream) { SynchronizeCallbacks = false };
@@ -386,7 +386,7 @@ namespace SyvaVik.Sys.A
                         }
                         else
                         {
-                            throw new DaqDeviceException(DaqDeviceExceptionType.DeviceBusy);
+                            throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing);
                         }
 
                         StartTaskDataExport();
@@ -394,19 +394,19 @@ namespace SyvaVik.Sys.A
                     }
                     catch (Exception)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DeviceBusy);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing);
                     }
 
-                    _device.State = DeviceState.Running;
+                    _device.State = DeviceState.Capturing;
                 }
                 else
                 { 
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceNotIdle, DeviceError.DINVALIDSCANCOUNT);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
                 }
             }
             catch
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceBusy);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing);
             }
         }
 
@@ -505,7 +505,7 @@ namespace SyvaVik.Sys.A
             catch
             {
                 _digitalTaskTempDisposed = true;
-                throw new DaqDeviceException(DaqDeviceExceptionType.DataTransferTypeIsNonDMA);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCptureADeviceDigitalData);
             }
         }
 
@@ -555,7 +555,7 @@ namespace SyvaVik.Sys.A
                                 analogData[j, scanNumber] = (float)d.Value;
 
                                 //Trigger derivated from patient wearable transducer
-                                if (j == 0 && scanNumber > 0 && _triggerMode == AnalogTriggerMode.Analog)
+                                if (j == 0 && scanNumber > 0 && _triggerMode == AnalogTriggerMode.AnalogTrigger)
                                 {
 
                                     //Start trigger detection
@@ -605,7 +605,7 @@ namespace SyvaVik.Sys.A
 
                     if (!_paused)
                     {
-                        if (_triggerMode == AnalogTriggerMode.Analog)
+                        if (_triggerMode == AnalogTriggerMode.AnalogTrigger)
                         {
                             dataBuffer.Enqueue(0, new DataAvailableEventArgs()
                             {
@@ -618,7 +618,7 @@ namespace SyvaVik.Sys.A
                                 AnalogStates = states
                             });
                         }
-                        else if (_triggerMode == AnalogTriggerMode.Internal)
+                        else if (_triggerMode == AnalogTriggerMode.NoTrigger)
                         {
                             dataBuffer.Enqueue(0, new DataAvailableEventArgs()
                             {
@@ -656,7 +656,7 @@ namespace SyvaVik.Sys.A
             }
             catch
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.StopTriggerFoundBeforePreTriggerScans);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCptureADeviceAnalogData);
             }
 
         }
@@ -707,7 +707,7 @@ namespace SyvaVik.Sys.A
                 // Esper hasta que haya al menos un scan disponible
                 await _dataAvailable.WaitAsync(token);
 
-                if (_triggerMode == AnalogTriggerMode.External)
+                if (_triggerMode == AnalogTriggerMode.DigitalTrigger)
                 {
                     DataAvailableEventArgs analogSample;
                     DataAvailableEventArgs digitalSample;
@@ -737,7 +737,7 @@ namespace SyvaVik.Sys.A
                     analogSample = null;
                     digitalSample = null;
                 }
-                else if (_triggerMode == AnalogTriggerMode.Analog)
+                else if (_triggerMode == AnalogTriggerMode.AnalogTrigger)
                 {
                     DataAvailableEventArgs analogSamples;
                     if (dataBuffer.TryDequeue(0, out analogSamples))
@@ -755,7 +755,7 @@ namespace SyvaVik.Sys.A
                     }
                     else await System.Threading.Tasks.Task.Delay(10, token);
                     analogSamples = null;
-                } else if (_triggerMode == AnalogTriggerMode.Internal)
+                } else if (_triggerMode == AnalogTriggerMode.NoTrigger)
                 {
                     DataAvailableEventArgs analogSamples;
                     if (dataBuffer.TryDequeue(0, out analogSamples))
@@ -793,7 +793,7 @@ namespace SyvaVik.Sys.A
 
         public void StopFromSensorADC()
         {
-            if (_device.IsActionAllowed(DeviceAction.StopFromSensorADC))
+            if (_device.IsActionAllowed(DeviceAction.StopCapturing))
             {
                 try
                 {
@@ -804,7 +804,7 @@ namespace SyvaVik.Sys.A
                         // Counts the enabled channels, leaving out channel 0 in Analog mode, where
                         // that channel only carries the trigger. The tasks are aborted only when
                         // at least one other channel is enabled.
-                        if ((j != 0 || _captureConfiguration.Analog_TriggerMode != AnalogTriggerMode.Analog) && _captureConfiguration.EnabledAnalogChannel[j]) sensorCounter++;
+                        if ((j != 0 || _captureConfiguration.Analog_TriggerMode != AnalogTriggerMode.AnalogTrigger) && _captureConfiguration.EnabledAnalogChannel[j]) sensorCounter++;
                     }
 
                     if (sensorCounter > 0)
@@ -812,7 +812,7 @@ namespace SyvaVik.Sys.A
                         _readingTask?.Control(TaskAction.Abort);
                         _readingTask?.Control(TaskAction.Stop);
 
-                        if (_captureConfiguration.Analog_TriggerMode == AnalogTriggerMode.External)
+                        if (_captureConfiguration.Analog_TriggerMode == AnalogTriggerMode.DigitalTrigger)
                         {
                             _digitalTriggerTask?.Control(TaskAction.Abort);
                             _digitalTriggerTask?.Control(TaskAction.Stop);
@@ -825,14 +825,14 @@ namespace SyvaVik.Sys.A
                 }
                 catch (Exception)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceNotAccesible);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing);
                 }
 
                 _device.State = DeviceState.Idle;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.InvalidDeviceOperation, DeviceError.DINVALIDSCANCOUNT);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
         }
@@ -844,7 +844,7 @@ namespace SyvaVik.Sys.A
         public void Configure(ICaptureConfiguration captureConfiguration)
         {
             //Check if the action is possible
-            if (_device.IsActionAllowed(DeviceAction.Configure))
+            if (_device.IsActionAllowed(DeviceAction.ConfigureCapture))
             {
                 _samplingRate = AnalogAcqTypeHelper.GetAnalogSampleRateFromAnalogAcqType(captureConfiguration.Analog_AcqType);
 
@@ -909,12 +909,12 @@ namespace SyvaVik.Sys.A
                     _captureConfiguration.EnabledAnalogChannel[i] = captureConfiguration.EnabledAnalogChannel[i];
 
                     // Channel 0 is not counted in Analog mode because it is the trigger input.
-                    if((i != 0 || _captureConfiguration.Analog_TriggerMode != AnalogTriggerMode.Analog) && captureConfiguration.EnabledAnalogChannel[i]) sensorCounter++;
+                    if((i != 0 || _captureConfiguration.Analog_TriggerMode != AnalogTriggerMode.AnalogTrigger) && captureConfiguration.EnabledAnalogChannel[i]) sensorCounter++;
                 }
                 // In Analog mode channel 0 is forced on whenever another channel is enabled,
                 // because the trigger is detected on it. If only channel 0 was requested,
                 // sensorCounter stays 0 and channel 0 keeps the requested value.
-                if (_captureConfiguration.Analog_TriggerMode == AnalogTriggerMode.Analog && sensorCounter > 0) _captureConfiguration.EnabledAnalogChannel[0] = true;
+                if (_captureConfiguration.Analog_TriggerMode == AnalogTriggerMode.AnalogTrigger && sensorCounter > 0) _captureConfiguration.EnabledAnalogChannel[0] = true;
 
                 _triggerDelay_time = (int)captureConfiguration.Analog_ChannelDelay_ms;
                 // The delay in samples is twice the millisecond value, whatever _samplingRate is,
@@ -926,13 +926,13 @@ namespace SyvaVik.Sys.A
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.DeviceNotStopped, DeviceError.DINVALIDSCANCOUNT);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
         public ICaptureConfiguration Configuration()
         {
-            if (_device.IsActionAllowed(DeviceAction.Configuration))
+            if (_device.IsActionAllowed(DeviceAction.GetCaptureConfiguration))
             {
                 // Returns a copy. The nested initializers have no new, so they assign into the
                 // sub-objects created by the CaptureConfiguration constructor, and those must
@@ -1011,7 +1011,7 @@ namespace SyvaVik.Sys.A
                 return captureConfiguration;
 
             }
-            else throw new DaqDeviceException(DaqDeviceExceptionType.DeviceUnavailable, DeviceError.DINVALIDSCANCOUNT);
+            else throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1019,11 +1019,11 @@ namespace SyvaVik.Sys.A
         /// </summary>
         public void TurnInternalTrigger_OFF() //Transition ON->OFF
         {
-            if (_device.IsActionAllowed(DeviceAction.TurnInternalTrigger_ON))
+            if (_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
             {
                 _internalTriggerOffReq = true;
             }
-            else throw new DaqDeviceException(DaqDeviceExceptionType.InternalTriggerFailure, DeviceError.DINVALIDSCANCOUNT);
+            else throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -1031,11 +1031,11 @@ namespace SyvaVik.Sys.A
         /// </summary>
         public void TurnInternalTrigger_ON() //Transition OFF->ON
         {
-            if (_device.IsActionAllowed(DeviceAction.TurnInternalTrigger_ON))
+            if (_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
             {
                 _internalTriggerOnReq = true;
             }
-            else throw new DaqDeviceException(DaqDeviceExceptionType.InternalTriggerOnFailure, DeviceError.DINVALIDSCANCOUNT);
+            else throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
 
@@ -1050,17 +1050,17 @@ namespace SyvaVik.Sys.A
             _captureConfiguration.ExternalTriggerActiveLevel = 0;
             _captureConfiguration.ExternalTriggerStopDisabled = false;
             _captureConfiguration.ExternalEventActiveLevel = 1;
-            _captureConfiguration.FootSwProtocol = FootSwProtocol.Pressures;
-            _captureConfiguration.IMU_AcqXType = ImuAcqXType.Resampling_125Hz;
-            _captureConfiguration.EMG_AcqXType = EmgAcqXType.Raw;
-            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Raw;
-            _captureConfiguration.IMU_AcqPType = ImuAcqPType.c_42Hz;
-            _captureConfiguration.EMG_AcqPType = EmgAcqPType.c_42Hz;
-            _captureConfiguration.IMU_AcqBType = ImuAcqBType.Resampling_125Hz;
-            _captureConfiguration.EMG_AcqBType = EmgAcqBType.Raw;
-            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.c_42Hz;
-            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.c_125Hz;
-            _captureConfiguration.Analog_AcqType = AnalogAcqType.c_1000Hz;
+            _captureConfiguration.FootSwProtocol = FootSwProtocol.FullFoot;
+            _captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
+            _captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
+            _captureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
+            _captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqBType = EmgAcqBType.Emg_1kHz;
+            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.Insole_100Hz;
+            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _captureConfiguration.Analog_AcqType = AnalogAcqType.Analog_1kHz;
 
             //FootSwA Parameters
             _captureConfiguration.FootSwATransducerEnabled.T_A = true;
@@ -1087,16 +1087,16 @@ namespace SyvaVik.Sys.A
             _captureConfiguration.FootSwBTransducerThreshold.T_T = 20;
 
             // This rate matches the default Analog_AcqType set above.
-            _samplingRate = AnalogAcqTypeHelper.GetAnalogSampleRateFromAnalogAcqType(AnalogAcqType.c_1000Hz);
+            _samplingRate = AnalogAcqTypeHelper.GetAnalogSampleRateFromAnalogAcqType(AnalogAcqType.Analog_1kHz);
 
             //Insole configuration
-            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.Raw;
+            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.BT_PROTOCOL;
             _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.g_2;
-            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.DPS_2000;
+            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.dps_2000;
 
             //Analog inputs configuration
-            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.External;
-            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.V_5;
+            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.DigitalTrigger;
+            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.volt_5;
             _captureConfiguration.Analog_ChannelDelay_ms = 0;
 
             for (int j = 0; j < 2; j++) _captureConfiguration.EnabledInsole[j] = false;

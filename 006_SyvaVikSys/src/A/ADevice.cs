@@ -3,6 +3,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
 using SyvaVik.Common.Interfaces;
@@ -24,14 +25,14 @@ namespace SyvaVik.Sys.A
         {
             _disposed = false;
             IsDisposing = false;
-            Mode = DeviceMode.Idle;
-            State = DeviceState.NoDevice;
-            Error = DeviceError.None;
+            Mode = DeviceMode.Undefined;
+            State = DeviceState.NotConnected;
+            Error = DeviceError.Success;
             deviceInfo = new ADeviceInfo();
             _deviceConditionedFunctionalities = new DeviceConditionedFunctionalities();
             ClearDeviceInfo();
             InstalledSensors = 0;
-            ExtendedType = DeviceExtendedType.None;
+            ExtendedType = DeviceExtendedType.Undefined;
             Capture = new ACapture(this);
             // Polling starts only when the driver library is present, because the loop calls into
             // DaqSystem.
@@ -64,27 +65,27 @@ namespace SyvaVik.Sys.A
                 // so Idle is reached only when every step succeeds.
                 State = DeviceState.Initializing;
                 DeviceError error = ReadDeviceInfo(deviceInfo);
-                if (error != DeviceError.None)
+                if (error != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Unknown;
+                    State = DeviceState.NotConnected;
                     return;
                 }
                 error = SetInstalledSensors();
-                if (error != DeviceError.None)
+                if (error != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Unknown;
+                    State = DeviceState.NotConnected;
                     return;
                 }
                 error = SetDeviceType();
-                if (error != DeviceError.None)
+                if (error != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Unknown;
+                    State = DeviceState.NotConnected;
                     return;
                 }
-                _deviceConditionedFunctionalities.Initialize(_extendedType, new Definitions.Version(deviceInfo.FwVersionMajor, deviceInfo.FwVersionMiddle, deviceInfo.FwVersionMinor), false, false);
+                _deviceConditionedFunctionalities.Initialize(_extendedType, new Common.Definitions.Version(deviceInfo.FwVersionMajor, deviceInfo.FwVersionMiddle, deviceInfo.FwVersionMinor), false, false);
                 State = DeviceState.Idle;
             }
             catch { }
@@ -117,13 +118,13 @@ namespace SyvaVik.Sys.A
                 }
                 catch
                 {
-                    _state = DeviceState.NoDevice;
+                    _state = DeviceState.NotConnected;
                     _isConnected = false;
                 }
             }
             catch (Exception)
             {
-                _state = DeviceState.Unknown;
+                _state = DeviceState.NotConnected;
             }
 
             connected = _isConnected;
@@ -162,7 +163,7 @@ namespace SyvaVik.Sys.A
                             device.SelfTest();
                             // Only a NoDevice state is lifted to Idle; Initializing, Unknown and
                             // Idle are left as they are.
-                            if (_state == DeviceState.NoDevice) _state = DeviceState.Idle;
+                            if (_state == DeviceState.NotConnected) _state = DeviceState.Idle;
                             currentStatus = true;
                             break;
                         }
@@ -170,7 +171,7 @@ namespace SyvaVik.Sys.A
                         {
                             // A later device that passes its self-test in this same pass sets the
                             // state back to Idle.
-                            _state = DeviceState.NoDevice;
+                            _state = DeviceState.NotConnected;
                         }
                     }
                     lock (_lock)
@@ -190,7 +191,7 @@ namespace SyvaVik.Sys.A
                 {
                     // Any failure outside the per-device test stops polling; the loop ends after
                     // the current delay.
-                    _state = DeviceState.Unknown;
+                    _state = DeviceState.NotConnected;
                     _statusCancellationToken?.Cancel();
                 }
                 // The delay ignores the token, so after cancellation the loop still finishes this
@@ -201,12 +202,12 @@ namespace SyvaVik.Sys.A
         }
         public bool GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities conditionedFunctionality)
         {
-            if (IsActionAllowed(DeviceAction.AskForConditionedFunctionalityAvailability))
+            if (IsActionAllowed(DeviceAction.GetDeviceDependentFunctAvailability))
             {
                 return _deviceConditionedFunctionalities.IsAvailable(conditionedFunctionality);
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.ConditionedFunctionalityUnknown, DeviceError.DeviceIsDisposing);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceDependentFunctAvailability, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -287,39 +288,39 @@ namespace SyvaVik.Sys.A
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.AskForFirmwareVersion))
+                if (IsActionAllowed(DeviceAction.GetDeviceFirmwareVersion))
                 {
-                    Definitions.Version version = new(deviceInfo.FwVersionMajor, deviceInfo.FwVersionMiddle, deviceInfo.FwVersionMinor);
+                    Common.Definitions.Version version = new(deviceInfo.FwVersionMajor, deviceInfo.FwVersionMiddle, deviceInfo.FwVersionMinor);
                     return version;
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceFirmwareVersionUnknown, DeviceError.DeviceIsDisposing);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFirmwareVersion, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
         public IVersion HardwareVersion
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.AskForHardwareVersion))
+                if (IsActionAllowed(DeviceAction.GetDeviceHardwareVersion))
                 {
-                    Definitions.Version version = new(deviceInfo.HwVersionMajor, deviceInfo.HwVersionMiddle, deviceInfo.HwVersionMinor);
+                    Common.Definitions.Version version = new(deviceInfo.HwVersionMajor, deviceInfo.HwVersionMiddle, deviceInfo.HwVersionMinor);
                     return version;
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceHardwareVersionUnknown, DeviceError.DeviceIsDisposing);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetHardwareVersion, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
         public DeviceExtendedType ExtendedType
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.AskForExtendedType))
+                if (IsActionAllowed(DeviceAction.GetDeviceType))
                 {
                     DeviceExtendedType extendedType = _extendedType;
                     return extendedType;
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceExtendedTypeUnknown, DeviceError.DeviceIsDisposing);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceType, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             // The setter is not guarded, so internal resets work in any state; only reads go
             // through IsActionAllowed.
@@ -329,13 +330,13 @@ namespace SyvaVik.Sys.A
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.AskForInstalledSensors))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     int installedSensors = _installedSensors;
                     return installedSensors;
                 }
                 else
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DeviceNumberOfSensorsUnknown, DeviceError.DeviceIsDisposing);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set => _installedSensors = value;
         }
@@ -357,29 +358,29 @@ namespace SyvaVik.Sys.A
                         InstalledSensors = deviceInfo.DeviceAnalogChannels.Length;
                         break;
                     default:
-                        return DeviceError.DeviceNotRecognized;
+                        return DeviceError.WrongDeviceTypeFromDevice;
                 }
-                return DeviceError.None;
+                return DeviceError.Success;
             }
             catch
             {
                 InstalledSensors = 0;
-                return DeviceError.DeviceNotReady;
+                return DeviceError.DeviceNotConnected;
             }
         }
         private DeviceError SetDeviceType()
         {
             // Reset first so that an unrecognized type leaves None.
-            ExtendedType = DeviceExtendedType.None;
+            ExtendedType = DeviceExtendedType.Undefined;
             switch (deviceInfo.Type)
             {
                 case 100:
-                    ExtendedType = DeviceExtendedType.SyvaVik;
+                    ExtendedType = DeviceExtendedType.AnalogBoard;
                     break;
                 default:
-                    return DeviceError.DeviceNotRecognized;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
-            return DeviceError.None;
+            return DeviceError.Success;
         }
 
         public IACapture Capture
@@ -402,13 +403,13 @@ namespace SyvaVik.Sys.A
         /// </summary>
         public void Remove()
         {
-            Mode = DeviceMode.Idle;
-            State = DeviceState.NoDevice;
+            Mode = DeviceMode.Undefined;
+            State = DeviceState.NotConnected;
             ClearDeviceInfo();
             InstalledSensors = 0;
-            ExtendedType = DeviceExtendedType.None;
-            Capture.SetDefaultConfiguration();
-            Error = DeviceError.None;
+            ExtendedType = DeviceExtendedType.Undefined;
+            _capture.SetDefaultConfiguration();
+            Error = DeviceError.Success;
             _deviceConditionedFunctionalities.DisableAllFunctionalities();
 
         }
@@ -466,7 +467,7 @@ namespace SyvaVik.Sys.A
             deviceInfo.Mode = 255;
             deviceInfo.Type = 100;
 
-            return DeviceError.None;
+            return DeviceError.Success;
 
         }
         /// <summary>

@@ -64,7 +64,7 @@ namespace SyvaVik.Sys.A
                 {
                     tails[device] = (tails[device] + 1) % bufferSize;
                     counts[device]--;
-                    throw new DaqDeviceException(DaqDeviceExceptionType.E54, DeviceError.D033);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToEmptyADeviceBuffer, DeviceError.SyncBufferAOverrun);
                 }
 
                 buffer[device][heads[device]] = sample;

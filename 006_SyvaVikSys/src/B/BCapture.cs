@@ -54,7 +54,7 @@ namespace SyvaVik.Sys.B
         {
             // Each capture entry point checks the device state first and throws without touching
             // any fields when the action is not allowed.
-            if (_device.IsActionAllowed(Common.Definitions.DeviceAction.StartCapture))
+            if (_device.IsActionAllowed(Common.Definitions.DeviceAction.StartCapturing))
             {
                 // The sensor enable and type arrays are refreshed at each start, so they reflect
                 // the sensors as they are when capture begins.
@@ -77,23 +77,23 @@ namespace SyvaVik.Sys.B
                 }
                 catch (Exception)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DaqLibraryError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing);
                 }
 
                 // The state moves only after the library accepted the start. If it throws, the
                 // device state is left unchanged, and the library exception is replaced by a
                 // DaqDeviceException without the original.
-                _device.State = DeviceState.StartingFromSensorA;
+                _device.State = DeviceState.Capturing;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.DaqActionNotSupported, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
         public void StopFromSensorADC()
         {
-            if (_device.IsActionAllowed(Common.Definitions.DeviceAction.StopCapture))
+            if (_device.IsActionAllowed(Common.Definitions.DeviceAction.StopCapturing))
             {
                 try
                 {
@@ -102,22 +102,22 @@ namespace SyvaVik.Sys.B
                 }
                 catch (Exception)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DaqStopError);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing);
                 }                              
 
                 // Stopping leaves the sensor and trigger arrays as they are. The next start
                 // refreshes them.
-                _device.State = DeviceState.StoppingFromSensorA;
+                _device.State = DeviceState.Idle;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.DaqCaptureNotRunning, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
         public void StartFromSensorMemory(bool isFromRestartCall, bool isMemorySelectiveReading, int memorySelectiveTrial)
         {
-            if (_device.IsActionAllowed(Common.Definitions.DeviceAction.StartReadData))
+            if (_device.IsActionAllowed(Common.Definitions.DeviceAction.StartReadingSensorMemory))
             {
                 // The RF packet counters are reset on every start from memory, as they are on a
                 // start from the ADC.
@@ -132,32 +132,32 @@ namespace SyvaVik.Sys.B
 
                 // A memory start does not call the capture library. It only refreshes the sensor
                 // arrays and moves the device state.
-                _device.State = DeviceState.StartingFromSensorM;
+                _device.State = DeviceState.ReadingSensorMemory;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.WrongSensorMode, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
         public void StopFromSensorMemory(bool isFromRestartCall)
         {
-            if (_device.IsActionAllowed(Common.Definitions.DeviceAction.StopDataRead))
+            if (_device.IsActionAllowed(Common.Definitions.DeviceAction.StopReadingSensorMemory))
             {
-                _device.State = DeviceState.StoppingFromSensorA;
+                _device.State = DeviceState.Idle;
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.DaqCaptureNotRunning, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopCapturing, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
         public IBSensorMemoryStatus SensorsMemoryStatus()
         {
             // Reading memory status needs the same device state as starting a memory read.
-            if (!_device.IsActionAllowed(Common.Definitions.DeviceAction.StartReadData))
+            if (!_device.IsActionAllowed(Common.Definitions.DeviceAction.StartReadingSensorMemory))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.DaqConfigurationReadError, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Memory status is always reported as empty, with selective reading unsupported. The
@@ -173,6 +173,26 @@ namespace SyvaVik.Sys.B
             };
 
             return sensorsMemoryStatus;
+        }
+
+        /// <summary>
+        /// The BLE sensors report no hardware or firmware versions, so the entry of each sensor
+        /// the device holds says that no information is available.
+        /// </summary>
+        public ISensorInfoData[] SensorsInfoData()
+        {
+            var sensorsInfoData = new ISensorInfoData[BDevice.MaxSensors];
+            for (int i = 0; i < sensorsInfoData.Length; i++)
+            {
+                sensorsInfoData[i] = new SensorInfoData
+                {
+                    HardwareVersion = new Common.Definitions.Version(0, 0, 0),
+                    FirmwareAVersion = new Common.Definitions.Version(0, 0, 0),
+                    FirmwareBVersion = new Common.Definitions.Version(0, 0, 0),
+                    InfoAvailable = false
+                };
+            }
+            return sensorsInfoData;
         }
 
         public void Configure(ICaptureConfiguration captureConfiguration, SamplingRate samplingRate)
@@ -236,7 +256,7 @@ namespace SyvaVik.Sys.B
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationNotAllowed, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -244,7 +264,7 @@ namespace SyvaVik.Sys.B
         {
             // The stored configuration is only read back when the device state allows it.
             // Otherwise the call throws without returning a copy.
-            if (_device.IsActionAllowed(DeviceAction.ReadCaptureConfiguration))
+            if (_device.IsActionAllowed(DeviceAction.GetCaptureConfiguration))
             {
                 // A fresh copy is returned so callers cannot change the stored configuration
                 // through it.
@@ -316,7 +336,7 @@ namespace SyvaVik.Sys.B
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.ConfigurationReadError, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetCaptureConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -324,7 +344,7 @@ namespace SyvaVik.Sys.B
         {
             // Both trigger requests are gated on the same device action but throw different
             // exception types when refused.
-            if (_device.IsActionAllowed(DeviceAction.SetDataAvailableEventByEventGenerator))
+            if (_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
             {
                 // This only raises a request flag. The stop mark appears on the next data block,
                 // not at the time of this call.
@@ -332,14 +352,14 @@ namespace SyvaVik.Sys.B
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.GeneratorEventNotAllowed, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
                 
         }
 
         public void TurnInternalTrigger_ON()
         {
-            if (_device.IsActionAllowed(DeviceAction.SetDataAvailableEventByEventGenerator))
+            if (_device.IsActionAllowed(DeviceAction.ChangeInternalTriggerStatus))
             {
                 // As with the off request, this is consumed by the next data block and marks its
                 // start.
@@ -347,7 +367,7 @@ namespace SyvaVik.Sys.B
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.InternalTriggerNotAllowed, DeviceError.DeviceState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }                
         }
 
@@ -463,17 +483,17 @@ namespace SyvaVik.Sys.B
             _captureConfiguration.ExternalTriggerActiveLevel = 0;
             _captureConfiguration.ExternalTriggerStopDisabled = false;
             _captureConfiguration.ExternalEventActiveLevel = 1;
-            _captureConfiguration.FootSwProtocol = FootSwProtocol.AB;
-            _captureConfiguration.IMU_AcqXType = ImuAcqXType.QUATERNIONS_9_DOF;
-            _captureConfiguration.EMG_AcqXType = EmgAcqXType.PROFILE4_EMG_50;
-            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.PROFILE4_EMG_50_PROFILE2_IMU_100;
-            _captureConfiguration.IMU_AcqPType = ImuAcqPType.QUATERNIONS_9_DOF;
-            _captureConfiguration.EMG_AcqPType = EmgAcqPType.PROFILE4_EMG_50;
-            _captureConfiguration.IMU_AcqBType = ImuAcqBType.IMU_100_HZ;
-            _captureConfiguration.EMG_AcqBType = EmgAcqBType.BASIC_EMG_50_HZ;
-            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.FSW_100_HZ;
-            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.DISABLE;
-            _captureConfiguration.Analog_AcqType = AnalogAcqType.DISABLE;
+            _captureConfiguration.FootSwProtocol = FootSwProtocol.FullFoot;
+            _captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+            _captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
+            _captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
+            _captureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
+            _captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
+            _captureConfiguration.EMG_AcqBType = EmgAcqBType.Emg_1kHz;
+            _captureConfiguration.Insole_BtAcqType = InsoleBtAcqType.Insole_100Hz;
+            _captureConfiguration.Insole_RfAcqType = InsoleRfAcqType.Insole_100Hz;
+            _captureConfiguration.Analog_AcqType = AnalogAcqType.Analog_2kHz;
             _captureConfiguration.FootSwATransducerEnabled.T_A = true;
             _captureConfiguration.FootSwATransducerEnabled.T_1 = true;
             _captureConfiguration.FootSwATransducerEnabled.T_5 = true;
@@ -493,12 +513,12 @@ namespace SyvaVik.Sys.B
 
             // The sampling rate is kept outside the configuration object, so Configuration() does
             // not return it.
-            _samplingRate = SamplingRate.SR_1000Hz;
-            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.Simplex_4;
-            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale._2G;
-            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale._250dps;            
-            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.Edge_1;
-            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale._5V;
+            _samplingRate = SamplingRate.Hz_1000;
+            _captureConfiguration.Insole_RfProtocol = InsoleRfProtocol.BT_PROTOCOL;
+            _captureConfiguration.Insole_AccelerometerFullScale = AccelerometerFullScale.g_2;
+            _captureConfiguration.Insole_GyroscopeFullScale = GyroscopeFullScale.dps_250;            
+            _captureConfiguration.Analog_TriggerMode = AnalogTriggerMode.NoTrigger;
+            _captureConfiguration.Analog_VoltageFullScale = VoltageFullScale.volt_5;
             _captureConfiguration.Analog_ChannelDelay_ms = 0;
             // Defaults cover the two insoles and 32 analog channels, the same counts Configure and
             // Configuration() use.

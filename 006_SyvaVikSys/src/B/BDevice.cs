@@ -45,7 +45,7 @@ namespace SyvaVik.Sys.B
             IsDisposing = false;
 
             State = DeviceState.NotConnected;
-            Error = DeviceError.NoError;
+            Error = DeviceError.Success;
 
             _deviceInfo = new BDeviceInfo();
             _deviceConditionedFunctionalities =
@@ -89,7 +89,7 @@ namespace SyvaVik.Sys.B
             for (var i = 0; i < MaxSensors; i++)
                 _connectedSensors[i] = false;
 
-            if (IsActionAllowed(DeviceAction.CommandFindAndInitialize))
+            if (IsActionAllowed(DeviceAction.SearchAndConnectSensors))
             {
                 //
                 // Se encontrará sensores asociados al Daq
@@ -128,7 +128,7 @@ namespace SyvaVik.Sys.B
                     {
                         //count the sensors already getting data to discard them
                         if (_iPicoSensors[j].SensorState ==
-                            WelvoRo.DaqSys.Definitions.SensorState.Getting)
+                            WelvoRo.DaqSys.Definitions.SensorState.Connected)
                         {
                             gettingSensors++;
                         }
@@ -148,7 +148,7 @@ namespace SyvaVik.Sys.B
                         for (var j = 0; j < _iWelvoRoDaq.InstalledSensors; j++)
                         {
                             if (_iWelvoRoDaq.Sensors[j].SensorState ==
-                                WelvoRo.DaqSys.Definitions.SensorState.Free)
+                                WelvoRo.DaqSys.Definitions.SensorState.Enumerated)
                             {
                                 FreeSensors++;
                             }
@@ -174,7 +174,7 @@ namespace SyvaVik.Sys.B
                     // than 2 seconds for all work done events establishments will be preferred  
                     //
                     if (_iWelvoRoDaq.State ==
-                        WelvoRo.DaqSys.Definitions.DeviceState.SearchingForSensors)
+                        WelvoRo.DaqSys.Definitions.DeviceState.SearchingDevices)
                     {
                         // Stopped here only when the driver still reports SearchingForSensors
                         // after the first wait, whether that wait ended early or timed out.
@@ -191,7 +191,7 @@ namespace SyvaVik.Sys.B
                     for (var j = 0; j < _iWelvoRoDaq.InstalledSensors; j++)
                     {
                         if (_iWelvoRoDaq.Sensors[j].SensorState ==
-                            WelvoRo.DaqSys.Definitions.SensorState.Free)
+                            WelvoRo.DaqSys.Definitions.SensorState.Enumerated)
                         {
                             FreeSensors++;
                         }
@@ -203,9 +203,9 @@ namespace SyvaVik.Sys.B
                         // WorkingOnCapturing after the search stop and at least one sensor is
                         // Free. Any exception from it is swallowed and the wait below still runs.
                         if ((_iWelvoRoDaq.State ==
-                             WelvoRo.DaqSys.Definitions.DeviceState.WaitingSensorAnswer ||
+                             WelvoRo.DaqSys.Definitions.DeviceState.DeviceAvailable ||
                              _iWelvoRoDaq.State ==
-                             WelvoRo.DaqSys.Definitions.DeviceState.WorkingOnCapturing) &&
+                             WelvoRo.DaqSys.Definitions.DeviceState.Idle) &&
                             FreeSensors
                             > 0) // there are sensors to activate
                         {
@@ -242,7 +242,7 @@ namespace SyvaVik.Sys.B
                         for (var j = 0; j < _iWelvoRoDaq.InstalledSensors; j++)
                         {
                             if (_iPicoSensors[j].SensorState ==
-                                WelvoRo.DaqSys.Definitions.SensorState.Getting)
+                                WelvoRo.DaqSys.Definitions.SensorState.Connected)
                             {
                                 attemptingsensors++;
                             }
@@ -253,7 +253,7 @@ namespace SyvaVik.Sys.B
                         //
                         if (_iWelvoRoDaq.State ==
                             WelvoRo.DaqSys.Definitions.DeviceState
-                                .WorkingOnCapturing)
+                                .Idle)
                         {
                             i = 50;
                             // WorkingOnCapturing ends the wait, and setting i makes this poll's
@@ -305,7 +305,7 @@ namespace SyvaVik.Sys.B
                 for (var i = 0; i < _iWelvoRoDaq.InstalledSensors; i++)
                 {
                     if (_iPicoSensors[i].SensorState ==
-                        WelvoRo.DaqSys.Definitions.SensorState.Getting)
+                        WelvoRo.DaqSys.Definitions.SensorState.Connected)
                     {
                         _connectedSensors[i] = true;
                         device1Enabled = true;
@@ -318,8 +318,8 @@ namespace SyvaVik.Sys.B
             }
             else
                 throw new DaqDeviceException(
-                    DaqDeviceExceptionType.ActionProhibitedInCurrentState,
-                    DeviceError.ActionProhibitedInCurrentState);
+                    DaqDeviceExceptionType.unableToFindAndInitializeBDevice,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
 
             // The returned array is the _connectedSensors field itself, so every later call to
             // this method or to GetConnectedSensors overwrites what earlier callers hold.
@@ -337,7 +337,7 @@ namespace SyvaVik.Sys.B
             {
                 _connectedSensors[i] =
                     _iPicoSensors[i].SensorState ==
-                    WelvoRo.DaqSys.Definitions.SensorState.Getting;
+                    WelvoRo.DaqSys.Definitions.SensorState.Connected;
             }
 
             return _connectedSensors;
@@ -347,17 +347,17 @@ namespace SyvaVik.Sys.B
         {
             // When not allowed this returns silently instead of throwing. The capturing check
             // reads the driver state again after any simulation stop.
-            if (IsActionAllowed(DeviceAction.CommandDisconnectSensors))
+            if (IsActionAllowed(DeviceAction.DisconnectBtSensors))
             {
                 if (_iWelvoRoDaq.State ==
                     WelvoRo.DaqSys.Definitions.DeviceState
-                        .WorkingOnSimulation)
+                        .Capturing)
                 {
                     _iWelvoRoDaq.StopCapturing();
                 }
 
                 if (_iWelvoRoDaq.State ==
-                    WelvoRo.DaqSys.Definitions.DeviceState.WorkingOnCapturing)
+                    WelvoRo.DaqSys.Definitions.DeviceState.Idle)
                 {
                     _iWelvoRoDaq.DisconnectSensor(0);
                 }
@@ -380,23 +380,23 @@ namespace SyvaVik.Sys.B
                 //
                 // Get device general information:
                 //
-                if ((error = ReadDeviceInfo(_deviceInfo)) != DeviceError.NoError)
+                if ((error = ReadDeviceInfo(_deviceInfo)) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Defective;
+                    State = DeviceState.InitializingError;
                 }
                 //
                 // Select the number of sensors to set:
                 //
-                else if ((error = SetInstalledSensors()) != DeviceError.NoError)
+                else if ((error = SetInstalledSensors()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Defective;
+                    State = DeviceState.InitializingError;
                 }
-                else if ((error = SetDeviceType()) != DeviceError.NoError)
+                else if ((error = SetDeviceType()) != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.Defective;
+                    State = DeviceState.InitializingError;
                 }
                 else
                 {
@@ -410,20 +410,20 @@ namespace SyvaVik.Sys.B
 
                     // SetDeviceRfChannel always resets the channel to Unavailable, so a value
                     // stored by ChangeRFChannel is lost on each initialization.
-                    if ((error = SetDeviceRfChannel()) !=  DeviceError.NoError)
+                    if ((error = SetDeviceRfChannel()) !=  DeviceError.Success)
                     {
                         Error = error;
-                        State = DeviceState.Defective;
+                        State = DeviceState.InitializingError;
                     }
                     else if ((error = ((BSensor)Sensor).EnableAllTheInstalledSensors(_installedSensors, _installedFootSwSensors)) !=
-                             DeviceError.NoError)
+                             DeviceError.Success)
                     {
                         Error = error;
-                        State = DeviceState.Defective;
+                        State = DeviceState.InitializingError;
                     }
                     else
                     {
-                        State = DeviceState.Connected;
+                        State = DeviceState.Idle;
                     }
                 }
             }
@@ -442,14 +442,14 @@ namespace SyvaVik.Sys.B
         /// ArgumentOutOfRangeException from this handler back to the code raising StateChanged.
         /// </summary>
         private void WelvoRoStateChanged(
-            object sender, DeviceStateChangedEventArgs e)
+            object sender, WelvoRo.DaqSys.EventArgs.DeviceStateChangedEventArgs e)
         {
             var iState = State;
             var bConnectionStateChanged = false;
 
             switch (e.State)
             {
-                case WelvoRo.DaqSys.Definitions.DeviceState.Ready:
+                case WelvoRo.DaqSys.Definitions.DeviceState.NotConnected:
 
                     // The event fires only on a real transition, e.g. Ready while already
                     // NotConnected raises nothing.
@@ -457,38 +457,38 @@ namespace SyvaVik.Sys.B
                     iState = DeviceState.NotConnected;
                     break;
 
-                case WelvoRo.DaqSys.Definitions.DeviceState.SearchingForSensors:
+                case WelvoRo.DaqSys.Definitions.DeviceState.SearchingDevices:
 
                     //
                     // WelvoRo Device u búsqueda de sensores conectados
                     //
                     break;
-                case WelvoRo.DaqSys.Definitions.DeviceState.WaitingSensorAnswer:
+                case WelvoRo.DaqSys.Definitions.DeviceState.DeviceAvailable:
 
                     // entablar conexión con sensores
                     //
                     break;
 
-                case WelvoRo.DaqSys.Definitions.DeviceState.Busy:
+                case WelvoRo.DaqSys.Definitions.DeviceState.Connecting:
 
                     // Ocupado capturando
                     break;
 
                 case WelvoRo.DaqSys.Definitions.DeviceState
-                    .WorkingOnCapturing:
+                    .Idle:
 
                     bConnectionStateChanged =
-                        iState != DeviceState.Connected;
-                    iState = DeviceState.Connected;
+                        iState != DeviceState.Idle;
+                    iState = DeviceState.Idle;
                     break;
 
                 case WelvoRo.DaqSys.Definitions.DeviceState
-                    .WorkingOnSimulation:
+                    .Capturing:
                     //
                     // El WelvoRo está trabajando en forma simulada 
                     break;
 
-                case WelvoRo.DaqSys.Definitions.DeviceState.NotDetermined:
+                case WelvoRo.DaqSys.Definitions.DeviceState.Error:
 
                     //
                     // El WelvoRo se encuentra en este estado antes de iniciar el programa
@@ -503,7 +503,7 @@ namespace SyvaVik.Sys.B
             if (bConnectionStateChanged)
                 ConnectionStateChanged?.Invoke(this,
                     new ConnectionStateChangedEventArgs(iState ==
-                                                        DeviceState.Connected)
+                                                        DeviceState.Idle)
                 );
         }
 
@@ -514,15 +514,15 @@ namespace SyvaVik.Sys.B
         public bool GetDeviceDependentFunctionalityAvailability(
             ConditionedFunctionalities conditionedFunctionality)
         {
-            if (IsActionAllowed(DeviceAction.CommandGetFunctionalityAvailability))
+            if (IsActionAllowed(DeviceAction.GetDeviceDependentFunctAvailability))
             {
                 return _deviceConditionedFunctionalities.IsAvailable(
                     conditionedFunctionality);
             }
 
             throw new DaqDeviceException(
-                DaqDeviceExceptionType.CouldNotGetFunctionalityAvailability,
-                DeviceError.ActionProhibitedInCurrentState);
+                DaqDeviceExceptionType.unableToGetDeviceDependentFunctAvailability,
+                DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         #endregion
@@ -631,7 +631,7 @@ namespace SyvaVik.Sys.B
             {
                 if (
                     IsActionAllowed(
-                        DeviceAction.PropertyAccessGetFirmwareVersion))
+                        DeviceAction.GetDeviceFirmwareVersion))
                 {
                     // Built from _deviceInfo, so it reads 1.0.0 after initialization and 0.0.0
                     // before it or after Remove.
@@ -643,8 +643,8 @@ namespace SyvaVik.Sys.B
                 }
 
                 throw new DaqDeviceException(
-                    DaqDeviceExceptionType.CouldNotGetFirmwareVersion,
-                    DeviceError.ActionProhibitedInCurrentState);
+                    DaqDeviceExceptionType.unableToGetFirmwareVersion,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -661,7 +661,7 @@ namespace SyvaVik.Sys.B
             {
                 if (
                     IsActionAllowed(
-                        DeviceAction.PropertyAccessGetHardwareVersion))
+                        DeviceAction.GetDeviceHardwareVersion))
                 {
                     var iValue =
                         new Common.Definitions.Version(_deviceInfo.HwVersionMajor,
@@ -671,8 +671,8 @@ namespace SyvaVik.Sys.B
                 }
 
                 throw new DaqDeviceException(
-                    DaqDeviceExceptionType.CouldNotGetHardwareVersion,
-                    DeviceError.ActionProhibitedInCurrentState);
+                    DaqDeviceExceptionType.unableToGetHardwareVersion,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -688,7 +688,7 @@ namespace SyvaVik.Sys.B
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.PropertyAccessGetType))
+                if (IsActionAllowed(DeviceAction.GetDeviceType))
                 {
                     var iValue = _type;
 
@@ -696,8 +696,8 @@ namespace SyvaVik.Sys.B
                 }
 
                 throw new DaqDeviceException(
-                    DaqDeviceExceptionType.CouldNotGetDeviceType,
-                    DeviceError.ActionProhibitedInCurrentState);
+                    DaqDeviceExceptionType.unableToGetDeviceType,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set => _type = value;
         }
@@ -714,7 +714,7 @@ namespace SyvaVik.Sys.B
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.PropertyAccessGetRFChannel))
+                if (IsActionAllowed(DeviceAction.GetDeviceRFChannel))
                 {
                     var iValue = _rfChannel;
 
@@ -722,8 +722,8 @@ namespace SyvaVik.Sys.B
                 }
 
                 throw new DaqDeviceException(
-                    DaqDeviceExceptionType.CouldNotGetRFChannel,
-                    DeviceError.ActionProhibitedInCurrentState);
+                    DaqDeviceExceptionType.unableToGetDeviceRFChannel,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set => _rfChannel = value;
         }
@@ -736,7 +736,7 @@ namespace SyvaVik.Sys.B
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.PropertyAccessGetSensorType))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     var iValue = _installedSensors;
 
@@ -744,8 +744,8 @@ namespace SyvaVik.Sys.B
                 }
 
                 throw new DaqDeviceException(
-                    DaqDeviceExceptionType.PropertyAccessFailed,
-                    DeviceError.ActionProhibitedInCurrentState);
+                    DaqDeviceExceptionType.unableToGetInstalledSensors,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set => _installedSensors = value;
         }
@@ -758,7 +758,7 @@ namespace SyvaVik.Sys.B
         {
             get
             {
-                if (IsActionAllowed(DeviceAction.PropertyAccessGetSensorType))
+                if (IsActionAllowed(DeviceAction.GetDeviceInstalledSensors))
                 {
                     var iValue = _installedFootSwSensors;
 
@@ -766,28 +766,28 @@ namespace SyvaVik.Sys.B
                 }
 
                 throw new DaqDeviceException(
-                    DaqDeviceExceptionType.PropertyAccessFailed,
-                    DeviceError.ActionProhibitedInCurrentState);
+                    DaqDeviceExceptionType.unableToGetInstalledSensors,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set => _installedFootSwSensors = value;
         }
 
         public SensorModel[] SensorsId()
         {
-            if (IsActionAllowed(DeviceAction.CommandGetSensorsId))
+            if (IsActionAllowed(DeviceAction.GetDeviceSensorsId))
             {
                 // Always MaxSensors entries, all WelvoRo, whatever is actually connected.
                 var sensorModels = new SensorModel[MaxSensors];
 
                 for (var i = 0; i < MaxSensors; i++)
-                    sensorModels[i] = SensorModel.WelvoRo;
+                    sensorModels[i] = SensorModel.PicoBT_Emg;
 
                 return sensorModels;
             }
 
             throw new DaqDeviceException(
-                DaqDeviceExceptionType.CouldNotGetSensorsId,
-                DeviceError.ActionProhibitedInCurrentState);
+                DaqDeviceExceptionType.unableToGetDeviceSensorsId,
+                DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         #endregion
@@ -822,7 +822,7 @@ namespace SyvaVik.Sys.B
 
         private DeviceError SetSyncSignal()
         {
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         private DeviceError SetInstalledSensors()
@@ -839,10 +839,10 @@ namespace SyvaVik.Sys.B
                     InstalledFootSwSensors = 0;
                     break;
                 default:
-                    return DeviceError.NotSupportedFunctionality;
+                    return DeviceError.FeatureNotSupportedByTheDevice;
             }
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         private void ResetInstalledSensors()
@@ -854,35 +854,35 @@ namespace SyvaVik.Sys.B
         private DeviceError SetDeviceType()
         {
             // Set to Invalid first so an unsupported type leaves Type Invalid.
-            Type = DeviceType.Invalid;
+            Type = DeviceType.Undefined;
 
             switch (_deviceInfo.Type)
             {
                 case 30:
-                    Type = DeviceType.B4;
+                    Type = DeviceType.PicoBT;
                     break;
                 default:
-                    return DeviceError.NotSupportedFunctionality;
+                    return DeviceError.FeatureNotSupportedByTheDevice;
             }
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         private void ResetDeviceType()
         {
-            Type = DeviceType.Invalid;
+            Type = DeviceType.Undefined;
         }
 
         private DeviceError SetDeviceRfChannel()
         {
-            RfChannel = RFChannel.Unavailable;
+            RfChannel = RFChannel.RFChannel_0;
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         private void ResetDeviceRfChannel()
         {
-            RfChannel = RFChannel.Unavailable;
+            RfChannel = RFChannel.RFChannel_0;
         }
 
         #endregion
@@ -895,13 +895,13 @@ namespace SyvaVik.Sys.B
         /// </summary>
         public void ChangeRFChannel(RFChannel rfChannel)
         {
-            if (IsActionAllowed(DeviceAction.CommandChangeChannel))
+            if (IsActionAllowed(DeviceAction.ChangeDeviceRFChannel))
             {
                 RfChannel = rfChannel;
             }
             else
-                throw new DaqDeviceException(DaqDeviceExceptionType.CouldNotChangeRFChannel,
-                    DeviceError.ActionProhibitedInCurrentState);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel,
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         #endregion
@@ -959,7 +959,7 @@ namespace SyvaVik.Sys.B
         /// </summary>
         public void Remove()
         {
-            Mode = DeviceMode.BootLoader; //! Daq device mode
+            Mode = DeviceMode.Undefined; //! Daq device mode
             State = DeviceState.NotConnected; //! Daq device state
             ClearDeviceInfo();
             ResetInstalledSensors();
@@ -1049,7 +1049,7 @@ namespace SyvaVik.Sys.B
 
         internal void ClearDeviceError()
         {
-            Error = DeviceError.NoError;
+            Error = DeviceError.Success;
             return;
         }
 
@@ -1080,7 +1080,7 @@ namespace SyvaVik.Sys.B
             deviceInfo.Type = (byte)30; //!< Device type
             deviceInfo.RfChannel = 0; //!< Selected RF channel
             deviceInfo.AnalogOutputs = 0; //!< Installed Analog Output
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>

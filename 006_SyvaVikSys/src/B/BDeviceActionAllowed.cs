@@ -3,6 +3,12 @@ using SyvaVik.Common.Helpers;
 
 namespace SyvaVik.Sys.B
 {
+    /// <summary>
+    /// An action is allowed in the states in which the sensors' code issues it: the search while
+    /// not connected or after a failed one; every command while idle; stopping, disconnecting,
+    /// the trigger, the configurations and the readings while capturing; the memory reading and
+    /// the readings while reading the memory.
+    /// </summary>
     internal static class BDeviceActionAllowed
     {
         /// <summary>
@@ -25,124 +31,110 @@ namespace SyvaVik.Sys.B
         /// </summary>
         static BDeviceActionAllowed()
         {
-            // This row permits POWER_UP and nothing else.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_DEVICE_OBJECT_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POWER_UP)] = true;
+            #region NotConnected_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.SearchAndConnectSensors,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.NotConnected),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion NotConnected_DeviceState
 
-            // POWERED_UP permits configuration, checks, test mode, count down and the two render
-            // actions, but has no ARM, FIRE or POWER_DOWN entry.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.POWERED_UP), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CHANGE_CONFIG)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.POWERED_UP), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.BYPASS_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.POWERED_UP), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.POWERED_UP), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TEST_MODE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.POWERED_UP), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COUNT_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.POWERED_UP), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POWER_UP)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.POWERED_UP), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RENDER_STANDBY)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.POWERED_UP), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RENDER_SAFE)] = true;
+            #region InitializingError_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.SearchAndConnectSensors,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.InitializingError),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion InitializingError_DeviceState
 
-            // READY_BYPASS is the widest row. It includes ARM, FIRE, FIRMWARE_UPDATE, CALIBRATE
-            // and CLEAR_LOG, so any change here changes what can be done while in this state.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.BYPASS_TIMEOUT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_BYPASS_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ARM)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DISARM)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FIRE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ABORT_FIRE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DATA_DOWNLOAD)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RESUME_COUNT_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_SELF_TEST)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FAULT_CLEARED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.BYPASS_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TEST_MODE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WIRING_SHORT_EVENT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COMMUNICATION_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GROUND_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CHANGE_CONFIG)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SCAN_DEVICES)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.PROGRAM_DELAYS)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.READ_LOG)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CLEAR_LOG)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.NEW_DM_INPUT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.NEW_FM_INPUT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_ADDED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_REMOVED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CHARGE_STARTED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.NONE_USER_ACTION)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FIRMWARE_UPDATE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CALIBRATE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COUNT_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RESET_DEVICE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SET_TIME)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CHARGE_FAILED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POWER_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POWER_UP)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RENDER_STANDBY)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.READY_BYPASS), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RENDER_SAFE)] = true;
+            #region Idle_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.SearchAndConnectSensors,
+                DeviceAction.DisconnectBtSensors,
+                DeviceAction.StartCapturing,
+                DeviceAction.StartReadingSensorMemory,
+                DeviceAction.ConfigureCapture,
+                DeviceAction.GetCaptureConfiguration,
+                DeviceAction.ChangeInternalTriggerStatus,
+                DeviceAction.EnableDisableSensor,
+                DeviceAction.ConfigureSensor,
+                DeviceAction.GetSensorConfiguration,
+                DeviceAction.ChangeSensorLedStatus,
+                DeviceAction.StartSensorMemoryRecording,
+                DeviceAction.StopSensorMemoryRecording,
+                DeviceAction.FormatSensorMemory,
+                DeviceAction.EnableSensorMemory,
+                DeviceAction.DisableSensorMemory,
+                DeviceAction.CalibrateImuOffset,
+                DeviceAction.SaveMPStatus,
+                DeviceAction.ChangeSensorRFChannel,
+                DeviceAction.ChangeDeviceRFChannel,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceRFChannel,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion Idle_DeviceState
 
-            // This row permits FIRE and DISARM but not ARM, and it has no CHANGE_CONFIG entry.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_BYPASS_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DISARM)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FAULT_CLEARED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FIRE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RESUME_COUNT_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.BYPASS_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WIRING_SHORT_EVENT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COMMUNICATION_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GROUND_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CHARGE_COMPLETE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CHARGE_STARTED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.NONE_USER_ACTION)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COUNT_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CHARGE_FAILED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POWER_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_CHECKED_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_SELF_TEST)] = true;
+            #region Capturing_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StopCapturing,
+                DeviceAction.DisconnectBtSensors,
+                DeviceAction.GetCaptureConfiguration,
+                DeviceAction.ChangeInternalTriggerStatus,
+                DeviceAction.GetSensorConfiguration,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceRFChannel,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion Capturing_DeviceState
 
-            // While counting down, DISARM, fault events, new inputs and POWER_DOWN are permitted,
-            // but there is no ARM or FIRE entry.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DISARM)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FAULT_CLEARED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.BYPASS_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WIRING_SHORT_EVENT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COMMUNICATION_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GROUND_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.NEW_DM_INPUT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.NEW_FM_INPUT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COUNT_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.COUNTING_DOWN), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POWER_DOWN)] = true;
-
-            // ARM_ALL, DISARM_ALL and the two reserved actions are set only in this row, so they
-            // are allowed only when the caller passes ANY_STATE. This row has no RENDER_STANDBY or
-            // CHANGE_CONFIG entry.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ARM)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ARM_ALL)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DISARM)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DISARM_ALL)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FIRE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DATA_DOWNLOAD)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_SELF_TEST)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FAULT_CLEARED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.BYPASS_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RUN_CHECK)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.TEST_MODE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WIRING_SHORT_EVENT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COMMUNICATION_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GROUND_FAULT)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SCAN_DEVICES)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.PROGRAM_DELAYS)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_ADDED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DEVICE_REMOVED)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.NONE_USER_ACTION)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.COUNT_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.POWER_DOWN)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RENDER_SAFE)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RESERVED_USER_ACTION_2)] = true;
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ANY_STATE), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.RESERVED_USER_ACTION_5)] = true;
+            #region ReadingSensorMemory_DeviceState
+            foreach (var action in new[]
+            {
+                DeviceAction.StopReadingSensorMemory,
+                DeviceAction.StartReadingSensorMemory,
+                DeviceAction.GetDeviceFirmwareVersion,
+                DeviceAction.GetDeviceHardwareVersion,
+                DeviceAction.GetDeviceType,
+                DeviceAction.GetDeviceRFChannel,
+                DeviceAction.GetDeviceInstalledSensors,
+                DeviceAction.GetDeviceSensorsId,
+                DeviceAction.GetDeviceDependentFunctAvailability,
+            })
+            {
+                _actionsAllowedTable[
+                    DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
+                    DeviceActionHelper.ConvertEnumToUShort(action)] = true;
+            }
+            #endregion ReadingSensorMemory_DeviceState
         }
         
         

@@ -50,16 +50,16 @@ namespace SyvaVik.Sys.B {
       // Every slot starts disabled, in Detect mode, at 1.5 g and 1000 dps, whatever is installed.
       for (int i = 0; i < MaxIMUs; i++) {
         _enabledSensors[i] = false;
-        _sensorType[i] = SensorMode.Detect;
-        _accelerometerFullScale[i] = AccelerometerFullScale.AFS_1_5g;
-        _gyroscopeFullScale[i] = GyroscopeFullScale.GFS_1000dps;
+        _sensorType[i] = SensorMode.EMG_SENSOR;
+        _accelerometerFullScale[i] = AccelerometerFullScale.g_2;
+        _gyroscopeFullScale[i] = GyroscopeFullScale.dps_1000;
       }
 
       // These are static fields, so building any BSensor resets the EMG and IMU acquisition types
       // that every other instance reads too.
-      _emgAcqType = EmgAcqBType.Matrix;
+      _emgAcqType = EmgAcqBType.Emg_1kHz;
       
-      _imuAcqType = ImuAcqBType.CommandSequentialReading;
+      _imuAcqType = ImuAcqBType.RawAccGyroMagData_400Hz;
     }
     
     ~BSensor() {
@@ -76,7 +76,7 @@ namespace SyvaVik.Sys.B {
     public void Enable(int sensor) {
       // Permission is checked before the sensor number, so a disallowed action throws even for an
       // invalid number.
-      if (_device.IsActionAllowed(DeviceAction.SensorEnable)) {
+      if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor)) {
         var numberOfSensors = _device.InstalledSensors;
         // Sensor numbers are 1-based and 0 means all. A number below 0 or above InstalledSensors
         // returns without an exception, unlike the calibration methods, which throw. With 3
@@ -95,7 +95,7 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.EnableSensorFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -104,7 +104,7 @@ namespace SyvaVik.Sys.B {
     /// <param name="sensor">Sensor which is assign by the device to disable</param>
     public void Disable(int sensor) {
       // Disabling is governed by the SensorEnable permission, the same one Enable uses.
-      if (_device.IsActionAllowed(DeviceAction.SensorEnable)) {
+      if (_device.IsActionAllowed(DeviceAction.EnableDisableSensor)) {
         var numberOfSensors = _device.InstalledSensors;
         if (sensor > numberOfSensors || sensor < 0)
           return;
@@ -120,7 +120,7 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.DisableSensorFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -140,43 +140,43 @@ namespace SyvaVik.Sys.B {
     /// <param name="sensorConfiguration">Struct which stores sensor's configuration</param>
     /// <param name="sensor">Sensor to set the configuration. 0:Sets the configuration to all the device's sensors</param>
     public void Configure(ISensorConfiguration sensorConfiguration, int sensor) {
-      if (_device.IsActionAllowed(DeviceAction.SensorConfigure)) {
+      if (_device.IsActionAllowed(DeviceAction.ConfigureSensor)) {
         // All three settings are checked before the sensor number. A bad setting throws even when
         // the sensor number is out of range. A valid setting with an out-of-range sensor returns
         // quietly and changes nothing.
         switch (sensorConfiguration.SensorMode) {
-          case SensorMode.LowPassFilter:
-          case SensorMode.Detect:
-          case SensorMode.Raw:
-          case SensorMode.Calibrated:
-          case SensorMode.MadgwickQuaternion:
-          case SensorMode.GaitAnalysis:
+          case SensorMode.ANALOG_GP_SENSOR:
+          case SensorMode.EMG_SENSOR:
+          case SensorMode.EMG_ACC_SENSOR:
+          case SensorMode.EMG_INERTIAL_SENSOR:
+          case SensorMode.INERTIAL_SENSOR:
+          case SensorMode.FSW_SENSOR:
           break;
           default:
-            throw new DaqDeviceException(DaqDeviceExceptionType.BadConfiguration,
-              DeviceError.InvalidSensorType);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor,
+              DeviceError.WrongSensorConfigurationSensorType);
         }
 
         switch (sensorConfiguration.AccelerometerFullScale) {
-          case AccelerometerFullScale.AFS_1_5g:
-          case AccelerometerFullScale.AFS_2g:
-          case AccelerometerFullScale.AFS_4g:
-          case AccelerometerFullScale.AFS_8g:
+          case AccelerometerFullScale.g_2:
+          case AccelerometerFullScale.g_4:
+          case AccelerometerFullScale.g_8:
+          case AccelerometerFullScale.g_16:
             break;
           default:
-            throw new DaqDeviceException(DaqDeviceExceptionType.BadConfiguration,
-              DeviceError.InvalidAccelerometerFullScale);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor,
+              DeviceError.WrongSensorConfigurationAccelerometerFullScale);
         }
 
         switch (sensorConfiguration.GyroscopeFullScale) {
-          case GyroscopeFullScale.GFS_125dps:
-          case GyroscopeFullScale.GFS_500dps:
-          case GyroscopeFullScale.GFS_1000dps:
-          case GyroscopeFullScale.GFS_2000dps:
+          case GyroscopeFullScale.dps_250:
+          case GyroscopeFullScale.dps_500:
+          case GyroscopeFullScale.dps_1000:
+          case GyroscopeFullScale.dps_2000:
             break;
           default:
-            throw new DaqDeviceException(DaqDeviceExceptionType.BadConfiguration,
-              DeviceError.InvalidGyroscopeFullScale);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor,
+              DeviceError.WrongSensorConfigurationGyroscopeFullScale);
         }
 
         var numberOfSensors = _device.InstalledSensors;
@@ -198,7 +198,7 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.BadConfiguration, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -207,7 +207,7 @@ namespace SyvaVik.Sys.B {
     /// <param name="sensor">Sensor to be queried. Out of range values return a default configuration</param>
     /// <returns>Returns the sensor configuration</returns>
     public ISensorConfiguration Configuration(int sensor) {
-      if (_device.IsActionAllowed(DeviceAction.SensorConfiguration)) {
+      if (_device.IsActionAllowed(DeviceAction.GetSensorConfiguration)) {
         int numberOfInstalledSensors = _device.InstalledSensors;
         // Only sensors 1 to InstalledSensors return stored values. Sensor 0 and out-of-range
         // numbers get a fixed Raw, 1.5 g, 125 dps configuration, which is not the Detect, 1.5 g,
@@ -225,13 +225,13 @@ namespace SyvaVik.Sys.B {
 
         ISensorConfiguration emptySensorConfiguration = new SensorConfiguration {
           SensorModel = SensorModel.Undefined,
-          SensorMode = SensorMode.Raw,
-          AccelerometerFullScale = AccelerometerFullScale.AFS_1_5g,
-          GyroscopeFullScale = GyroscopeFullScale.GFS_125dps
+          SensorMode = SensorMode.EMG_ACC_SENSOR,
+          AccelerometerFullScale = AccelerometerFullScale.g_2,
+          GyroscopeFullScale = GyroscopeFullScale.dps_250
         };
         return emptySensorConfiguration;
       }
-      throw new DaqDeviceException(DaqDeviceExceptionType.InvalidConfiguration, DeviceError.ActionNotAllowed);
+      throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -239,7 +239,7 @@ namespace SyvaVik.Sys.B {
     /// </summary>
     /// <param name="sensor">Selects one Sensor to turn its led on. 0:Turns on all the device's leds.</param>
     public void TurnLedOn(int sensor) {
-      if (_device.IsActionAllowed(DeviceAction.SensorLedOn)) {
+      if (_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus)) {
         var numberOfSensors = _device.InstalledSensors;
 
         if (sensor > numberOfSensors || sensor < 0)
@@ -252,7 +252,7 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.LedOnFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnSensorLedOn, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -260,33 +260,33 @@ namespace SyvaVik.Sys.B {
     /// </summary>
     public void TurnAllLedsOff() {
       // This is governed by the SensorLedOn permission, the same one TurnLedOn uses.
-      if (_device.IsActionAllowed(DeviceAction.SensorLedOn)) {
+      if (_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus)) {
         
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.LedsOffFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnAllSensorLedsOff, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
     /// Starts memory recording.
     /// </summary>
     public void StartMemoryRecording() {
-      if (_device.IsActionAllowed(DeviceAction.SensorMemoryRecordStart)) {
+      if (_device.IsActionAllowed(DeviceAction.StartSensorMemoryRecording)) {
         
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.StartMemoryRecordingFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
     /// Stops memory recording.
     /// </summary>
     public void StopMemoryRecording() {
-      if (_device.IsActionAllowed(DeviceAction.SensorMemoryRecordStop)) {
+      if (_device.IsActionAllowed(DeviceAction.StopSensorMemoryRecording)) {
         
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.StopMemoryRecordingFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -294,7 +294,7 @@ namespace SyvaVik.Sys.B {
     /// </summary>
     /// <param name="sensor">Selects the memory to format. 0:Formats all the device's memories.</param>
     public void FormatMemory(int sensor) {
-      if (_device.IsActionAllowed(DeviceAction.SensorMemoryFormat)) {
+      if (_device.IsActionAllowed(DeviceAction.FormatSensorMemory)) {
         var numberOfSensors = _device.InstalledSensors;
 
         if (sensor > numberOfSensors || sensor < 0)
@@ -308,18 +308,18 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.FormatMemoryFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
     /// Starts memory reading.
     /// </summary>
     public void StartMemoryReading() {
-      if (_device.IsActionAllowed(DeviceAction.SensorMemoryReadStart)) {
+      if (_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory)) {
         
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.StartMemoryReadingFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -328,15 +328,15 @@ namespace SyvaVik.Sys.B {
     public void StartSelectiveMemoryReading(int trial) {      
         // The firmware check runs before the permission check. Unsupported firmware therefore
         // reports InvalidFwVersion even when the action is also not allowed.
-        if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SelectiveMemoryReadSensor))
-          throw new DaqDeviceException(DaqDeviceExceptionType.SelectiveReadingRecoverFwVersionNotValid, DeviceError.InvalidFwVersion);
+        if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SelectiveMemoryReading))
+          throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.FeatureNotSupportedByTheDevice);
 
-        if (_device.IsActionAllowed(DeviceAction.SensorMemoryReadStart)) {
+        if (_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory)) {
           
         } else {
           // This uses the same exception type as the firmware failure above, so only the
           // DeviceError tells the two causes apart.
-          throw new DaqDeviceException(DaqDeviceExceptionType.SelectiveReadingRecoverFwVersionNotValid, DeviceError.ActionNotAllowed);
+          throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
       }
 
@@ -344,33 +344,33 @@ namespace SyvaVik.Sys.B {
     /// Stops memory reading.
     /// </summary>
     public void StopMemoryReading() {
-      if (_device.IsActionAllowed(DeviceAction.SensorMemoryReadStop)) {
+      if (_device.IsActionAllowed(DeviceAction.StopReadingSensorMemory)) {
         
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.StopMemoryReadingFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
     /// Enables sensor memory mode
     /// </summary>
     public void EnableSensorMemoryMode() {
-      if (_device.IsActionAllowed(DeviceAction.SensorMemoryModeEnable)) {
+      if (_device.IsActionAllowed(DeviceAction.EnableSensorMemory)) {
         
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.SensorMemoryModeEnableFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorMemoryMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
     
     /// <summary>
     /// Disables sensor memory mode
     /// </summary>
     public void DisableSensorMemoryMode() {
-      if (_device.IsActionAllowed(DeviceAction.SensorMemoryModeDisable)) {
+      if (_device.IsActionAllowed(DeviceAction.DisableSensorMemory)) {
         
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.SensorMemoryModeDisableFunctionNotAllowed, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorMemoryMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
     
     /// <summary>
@@ -378,13 +378,13 @@ namespace SyvaVik.Sys.B {
     /// </summary>
     /// <param name="sensor">Selects the sensor. 0:All the device's sensors.</param>
     public void CalibrateImuOffset(int sensor) {
-      if (_device.IsActionAllowed(DeviceAction.SensorsCalibration)) {
+      if (_device.IsActionAllowed(DeviceAction.CalibrateImuOffset)) {
         var numberOfSensors = _device.InstalledSensors;
 
         // Unlike Enable, Disable and Configure, an out-of-range sensor number throws
         // InvalidSensorNumber here instead of returning quietly.
         if (sensor > numberOfSensors || sensor < 0)
-          throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateImuOffset, DeviceError.InvalidSensorNumber);
+          throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.WrongSensorNumber);
 
         if (sensor == 0) {
           
@@ -394,7 +394,7 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateImuOffset, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -402,11 +402,11 @@ namespace SyvaVik.Sys.B {
     /// </summary>
     /// <param name="sensor">Selects the sensor. 0:All the device's sensors.</param>
     public void CalibrateAccOffset(int sensor) {
-      if (_device.IsActionAllowed(DeviceAction.SensorsCalibration)) {
+      if (_device.IsActionAllowed(DeviceAction.CalibrateImuOffset)) {
         var numberOfSensors = _device.InstalledSensors;
 
         if (sensor > numberOfSensors || sensor < 0)
-          throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateAccOffset, DeviceError.InvalidSensorNumber);
+          throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorAccelerometer, DeviceError.WrongSensorNumber);
 
         if (sensor == 0) {
           
@@ -416,7 +416,7 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateAccOffset, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorAccelerometer, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
     
     /// <summary>
@@ -426,14 +426,14 @@ namespace SyvaVik.Sys.B {
     public void CalibrateGyroOffset(int sensor) {
       // The firmware check comes first, so InvalidFwVersion wins over ActionNotAllowed and over a
       // bad sensor number.
-      if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.CalibrateGyroOffset))
-        throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateGyroOffset, DeviceError.InvalidFwVersion);
+      if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.GyroscopeOffsetDetection))
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.FeatureNotSupportedByTheDevice);
 
-      if (_device.IsActionAllowed(DeviceAction.SensorsCalibration)) {
+      if (_device.IsActionAllowed(DeviceAction.CalibrateImuOffset)) {
         var numberOfSensors = _device.InstalledSensors;
 
         if (sensor > numberOfSensors || sensor < 0)
-          throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateGyroOffset, DeviceError.InvalidSensorNumber);
+          throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.WrongSensorNumber);
 
         if (sensor == 0) {
          
@@ -443,7 +443,7 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.CalibrateGyroOffset, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -451,14 +451,14 @@ namespace SyvaVik.Sys.B {
     /// </summary>
     /// <param name="sensor">Selects the sensor. 0:All the device's sensors.</param>
     public void SaveMPStatus(int sensor) {
-      if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SaveMPStatus))
-        throw new DaqDeviceException(DaqDeviceExceptionType.SaveMPStatus, DeviceError.InvalidFwVersion);
+      if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.MPLStatusSaving))
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.FeatureNotSupportedByTheDevice);
       
       if (_device.IsActionAllowed(DeviceAction.SaveMPStatus)) {
         var numberOfSensors = _device.InstalledSensors;
 
         if (sensor > numberOfSensors || sensor < 0)
-          throw new DaqDeviceException(DaqDeviceExceptionType.SaveMPStatus, DeviceError.InvalidSensorNumber);
+          throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.WrongSensorNumber);
 
         if (sensor == 0) {
           
@@ -468,7 +468,7 @@ namespace SyvaVik.Sys.B {
         }
       }
       else
-        throw new DaqDeviceException(DaqDeviceExceptionType.SaveMPStatus, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
 
     /// <summary>
@@ -476,13 +476,13 @@ namespace SyvaVik.Sys.B {
     /// </summary>
     /// <param name="rfChannel">RF channel to set</param>
     public void ChangeSensorsRFChannel(RFChannel rfChannel) {
-      if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.ChangeSensorsRFChannel))
-        throw new DaqDeviceException(DaqDeviceExceptionType.MultiplePlayerFwVersionNotValid, DeviceError.InvalidFwVersion);
+      if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.RF_FrequencySetting))
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, DeviceError.FeatureNotSupportedByTheDevice);
 
-      if (_device.IsActionAllowed(DeviceAction.ChangeSensorsRFChannel)) {
+      if (_device.IsActionAllowed(DeviceAction.ChangeSensorRFChannel)) {
         
       } else 
-        throw new DaqDeviceException(DaqDeviceExceptionType.MultiplePlayerFwVersionNotValid, DeviceError.ActionNotAllowed);
+        throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
     }
     #endregion
     #region internal methods

@@ -26,9 +26,9 @@ namespace SyvaVik.Sys.A.Definitions
         {
             switch (emgHwGain)
             {
-                case EmgHwGain.Gain8:         //0
+                case EmgHwGain.g_500:         //0
                     break;
-                case EmgHwGain.Gain86:        //1
+                case EmgHwGain.g_1000:        //1
                     break;
             }
         }

@@ -58,11 +58,11 @@ namespace SyvaVik.Sys.B.Definitions
         {
             switch (emgHwGain)
             {
-                case EmgHwGain.INA826:
+                case EmgHwGain.g_500:
                     BConstant.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT = 6600.0 / (1 << 15); // 6.6mV/(2^15) === 6600μV/(2^15)
                     SyvaVikConstant.EMG_CHANNEL_MAX_VALUE_MICROVOLT = 6600;
                     break;
-                case EmgHwGain.AD8422:
+                case EmgHwGain.g_1000:
                     BConstant.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT = 3300.0 / (1 << 15); // 3.3mV/(2^15) === 3300μV/(2^15)
                     SyvaVikConstant.EMG_CHANNEL_MAX_VALUE_MICROVOLT = 3300;
                     break;

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Linq;
+using NationalInstruments.DAQmx;
+using SyvaVik.Common.Definitions;
+using SyvaVik.Common.Exceptions;
+using SyvaVik.Sys.A;
+using Xunit;
+
+namespace SyvaVik.Tests
+{
+    public class ATests
+    {
+        [Fact]
+        public void FindConfigureAndCaptureAnalogChannels()
+        {
+            var board = new Device("Dev1", 4, 1);
+            DaqSystem.Attach(board);
+            try
+            {
+                NiDaqLibFinder.Initialize();
+                Assert.True(NiDaqLibFinder.NiDaqLibAvailable);
+                var dev = new ADevice();
+                dev.FindAndInitialize(out bool enabled);
+                Assert.True(enabled);
+                Assert.Equal(DeviceState.Idle, dev.State);
+                Assert.Equal(4, dev.InstalledSensors);
+                Assert.Equal(DeviceExtendedType.AnalogBoard, dev.ExtendedType);
+                // stopping is refused before a capture
+                Assert.Throws<DaqDeviceException>(() => dev.Capture.StopFromSensorADC());
+
+                var config = dev.Capture.Configuration();
+                config.Analog_TriggerMode = AnalogTriggerMode.NoTrigger;
+                config.Analog_AcqType = AnalogAcqType.Analog_1kHz;
+                for (int i = 0; i < config.EnabledAnalogChannel.Length; i++) config.EnabledAnalogChannel[i] = i == 0 || i == 2;
+                dev.Capture.Configure(config);
+
+                var got = new List<float[]>();
+                dev.Capture.DataAvailable += (s, e) => { lock (got) for (int i = 0; i < e.AnalogScanNumber; i++) got.Add(new[] { e.AnalogSamples[0, i], e.AnalogSamples[1, i], e.AnalogSamples[2, i] }); };
+                dev.Capture.StartFromSensorADC(DataAvailableEventPeriod.ms_100);
+                Assert.Equal(DeviceState.Capturing, dev.State);
+                // 1000 Hz comes in blocks of 100 ms
+                board.SupplyAnalog("Dev1/ai0", Enumerable.Range(0, 200).Select(i => i * 0.01).ToArray());
+                board.SupplyAnalog("Dev1/ai2", Enumerable.Range(0, 200).Select(i => -i * 0.02).ToArray());
+                Played.WaitUntil(() => { lock (got) return got.Count >= 200; }, "A samples");
+                dev.Capture.StopFromSensorADC();
+                Assert.Equal(DeviceState.Idle, dev.State);
+                lock (got)
+                    for (int i = 0; i < 200; i += 37)
+                        Assert.Equal(new[] { (float)(i * 0.01), 0f, (float)(-i * 0.02) }, got[i]);
+                dev.Dispose();
+            }
+            finally
+            {
+                DaqSystem.Detach(board);
+            }
+        }
+    }
+}
