@@ -29,20 +29,20 @@ namespace SyvaVik
                 // rejected call leaves capture untouched.
                 if ((_pdevice1Enabled && Pdevice1.Type == DeviceType.WX) || (_pdevice2Enabled && Pdevice2.Type == DeviceType.WX))
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.WX_DEVICE_NOT_SUPPORT,DeviceError.WX_DEVICE_ERROR);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset,DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 // These flags record which units were running before anything is stopped. The
                 // finally block restarts exactly these units, so this snapshot must be taken
                 // before the first Stop call.
-                var xdevice1IsRunning = (_xdevice1Enabled && Xdevice1.State == DeviceState.Running);
-                var xdevice2IsRunning = (_xdevice2Enabled && Xdevice2.State == DeviceState.Running);
-                var pdevice1IsRunning = (_pdevice1Enabled && Pdevice1.State == DeviceState.Running);
-                var pdevice2IsRunning = (_pdevice2Enabled && Pdevice2.State == DeviceState.Running);
-                var bdeviceIsRunning = (_bdeviceEnabled && Bdevice.State == DeviceState.Running);
-                var ADeviceIsRunning = (_adeviceEnabled && Adevice.State == DeviceState.Running);
-                var IDeviceIsRunning = (_ideviceEnabled && Idevice.State == DeviceState.Running);
-                var Hdevice1IsRunning = (_hdevice1Enabled && Hdevice1.State == DeviceState.Running);
-                var Hdevice2IsRunning = (_hdevice2Enabled && Hdevice2.State == DeviceState.Running);
+                var xdevice1IsRunning = (_xdevice1Enabled && Xdevice1.State == DeviceState.Capturing);
+                var xdevice2IsRunning = (_xdevice2Enabled && Xdevice2.State == DeviceState.Capturing);
+                var pdevice1IsRunning = (_pdevice1Enabled && Pdevice1.State == DeviceState.Capturing);
+                var pdevice2IsRunning = (_pdevice2Enabled && Pdevice2.State == DeviceState.Capturing);
+                var bdeviceIsRunning = (_bdeviceEnabled && Bdevice.State == DeviceState.Capturing);
+                var ADeviceIsRunning = (_adeviceEnabled && Adevice.State == DeviceState.Capturing);
+                var IDeviceIsRunning = (_ideviceEnabled && Idevice.State == DeviceState.Capturing);
+                var Hdevice1IsRunning = (_hdevice1Enabled && Hdevice1.State == DeviceState.Capturing);
+                var Hdevice2IsRunning = (_hdevice2Enabled && Hdevice2.State == DeviceState.Capturing);
                 if (xdevice1IsRunning)
                 {
                     Xdevice1.Capture.StopFromSensorADC();
@@ -377,7 +377,7 @@ namespace SyvaVik
                 SensorCheckReport[] reportFlag = new SensorCheckReport[36];
                 for (int i = 0; i < 36; i++)
                 {
-                    reportFlag[i] = SensorCheckReport.Clean;
+                    reportFlag[i] = SensorCheckReport.NotExecuted;
                 }
 
                 // Unit 1 fills slots from 0 upward, and unit 2 continues directly after
@@ -468,15 +468,15 @@ namespace SyvaVik
         {
             lock (_codeLocker)
             {
-                var xdevice1IsRunning = (_xdevice1Enabled && Xdevice1.State == DeviceState.Running);
-                var xdevice2IsRunning = (_xdevice2Enabled && Xdevice2.State == DeviceState.Running);
-                var pdevice1IsRunning = (_pdevice1Enabled && Pdevice1.State == DeviceState.Running);
-                var pdevice2IsRunning = (_pdevice2Enabled && Pdevice2.State == DeviceState.Running);
-                var bdeviceIsRunning = (_bdeviceEnabled && Bdevice.State == DeviceState.Running);
-                var ADeviceIsRunning = (_adeviceEnabled && Adevice.State == DeviceState.Running);
-                var IDeviceIsRunning = (_ideviceEnabled && Idevice.State == DeviceState.Running);
-                var Hdevice1IsRunning = (_hdevice1Enabled && Hdevice1.State == DeviceState.Running);
-                var Hdevice2IsRunning = (_hdevice2Enabled && Hdevice2.State == DeviceState.Running);
+                var xdevice1IsRunning = (_xdevice1Enabled && Xdevice1.State == DeviceState.Capturing);
+                var xdevice2IsRunning = (_xdevice2Enabled && Xdevice2.State == DeviceState.Capturing);
+                var pdevice1IsRunning = (_pdevice1Enabled && Pdevice1.State == DeviceState.Capturing);
+                var pdevice2IsRunning = (_pdevice2Enabled && Pdevice2.State == DeviceState.Capturing);
+                var bdeviceIsRunning = (_bdeviceEnabled && Bdevice.State == DeviceState.Capturing);
+                var ADeviceIsRunning = (_adeviceEnabled && Adevice.State == DeviceState.Capturing);
+                var IDeviceIsRunning = (_ideviceEnabled && Idevice.State == DeviceState.Capturing);
+                var Hdevice1IsRunning = (_hdevice1Enabled && Hdevice1.State == DeviceState.Capturing);
+                var Hdevice2IsRunning = (_hdevice2Enabled && Hdevice2.State == DeviceState.Capturing);
                 if (xdevice1IsRunning)
                 {
                     Xdevice1.Capture.StopFromSensorADC();

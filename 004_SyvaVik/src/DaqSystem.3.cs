@@ -1,4 +1,5 @@
 using SyvaVik.Common;
+using Definitions = SyvaVik.Common.Definitions;
 
 namespace SyvaVik
 {
@@ -19,15 +20,15 @@ namespace SyvaVik
 				// The run flags are taken before anything is stopped, so exactly the devices
 				// stopped here are restarted in the finally block. Devices that are enabled but
 				// not ReadyToRun are neither stopped nor restarted.
-				bool flag_ExecuteSS = _xdevice1Enabled && Xdevice1.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteSP = _xdevice2Enabled && Xdevice2.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteZS = _pdevice1Enabled && Pdevice1.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteZA = _pdevice2Enabled && Pdevice2.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteBS = _bdeviceEnabled && Bdevice.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteAS = _adeviceEnabled && Adevice.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteIS = _ideviceEnabled && Idevice.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteHS1 = _hdevice1Enabled && Hdevice1.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteHS2 = _hdevice2Enabled && Hdevice2.State == Definitions.DeviceState.ReadyToRun;
+				bool flag_ExecuteSS = _xdevice1Enabled && Xdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteSP = _xdevice2Enabled && Xdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteZS = _pdevice1Enabled && Pdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteZA = _pdevice2Enabled && Pdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteBS = _bdeviceEnabled && Bdevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteAS = _adeviceEnabled && Adevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteIS = _ideviceEnabled && Idevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteHS1 = _hdevice1Enabled && Hdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteHS2 = _hdevice2Enabled && Hdevice2.State == Definitions.DeviceState.Capturing;
 
 				if (flag_ExecuteSS) { Xdevice1.Capture.StopFromSensorADC(); }
 				if (flag_ExecuteSP) { Xdevice2.Capture.StopFromSensorADC(); }
@@ -276,15 +277,15 @@ namespace SyvaVik
 		{
 			lock (_codeLocker)
 			{
-				bool flag_ExecuteSS = _xdevice1Enabled && Xdevice1.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteSP = _xdevice2Enabled && Xdevice2.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteZS = _pdevice1Enabled && Pdevice1.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteZA = _pdevice2Enabled && Pdevice2.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteBS = _bdeviceEnabled && Bdevice.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteAS = _adeviceEnabled && Adevice.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteIS = _ideviceEnabled && Idevice.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteHS1 = _hdevice1Enabled && Hdevice1.State == Definitions.DeviceState.ReadyToRun;
-				bool flag_ExecuteHS2 = _hdevice2Enabled && Hdevice2.State == Definitions.DeviceState.ReadyToRun;
+				bool flag_ExecuteSS = _xdevice1Enabled && Xdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteSP = _xdevice2Enabled && Xdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteZS = _pdevice1Enabled && Pdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteZA = _pdevice2Enabled && Pdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteBS = _bdeviceEnabled && Bdevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteAS = _adeviceEnabled && Adevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteIS = _ideviceEnabled && Idevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteHS1 = _hdevice1Enabled && Hdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteHS2 = _hdevice2Enabled && Hdevice2.State == Definitions.DeviceState.Capturing;
 
 				if (flag_ExecuteSS) { Xdevice1.Capture.StopFromSensorADC(); }
 				if (flag_ExecuteSP) { Xdevice2.Capture.StopFromSensorADC(); }
@@ -462,10 +463,10 @@ namespace SyvaVik
 		private Definitions.SamplingRate GetSamplingRate()
 		{
 
-			if (_bdeviceEnabled) { return Definitions.SamplingRate.Shz_0125; }
-			if (_adeviceEnabled) { return Definitions.SamplingRate.Shz_0500; }
-			if (_hdevice1Enabled || _hdevice2Enabled) { return Definitions.SamplingRate.Shz_0500; }
-			if (_pdevice1Enabled || _pdevice2Enabled) { return Definitions.SamplingRate.Shz_0500; }
+			if (_bdeviceEnabled) { return Definitions.SamplingRate.Hz_125; }
+			if (_adeviceEnabled) { return Definitions.SamplingRate.Hz_500; }
+			if (_hdevice1Enabled || _hdevice2Enabled) { return Definitions.SamplingRate.Hz_500; }
+			if (_pdevice1Enabled || _pdevice2Enabled) { return Definitions.SamplingRate.Hz_500; }
 
 			if (_xdevice1Enabled || _xdevice2Enabled)
 			{
@@ -484,20 +485,20 @@ namespace SyvaVik
 				if (_xdevice1Enabled) { Xdevice1.GetEnabledSensorGroup(out emgEnabled, out imuEnabled, out emgImuEnabled); }
 				if (_xdevice2Enabled) { Xdevice2.GetEnabledSensorGroup(out emgEnabled, out imuEnabled, out emgImuEnabled); }
 
-				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Shz_0250; }
-				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Shz_0250; }
+				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Hz_250; }
+				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Hz_250; }
 
-				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg1KHz_Imu__0Hz) { return Definitions.SamplingRate.Shz_0500; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg250Hz_Imu_500Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz)) { return Definitions.SamplingRate.Shz_0500; }
+				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg1KHz_Imu__0Hz) { return Definitions.SamplingRate.Hz_500; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg250Hz_Imu_500Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz)) { return Definitions.SamplingRate.Hz_500; }
 
-				if (imuEnabled && captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_200Hz) { return Definitions.SamplingRate.Shz_0200; }
-				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu2KHz) { return Definitions.SamplingRate.Shz_0200; }
+				if (imuEnabled && captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_200Hz) { return Definitions.SamplingRate.Hz_200; }
+				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu2KHz) { return Definitions.SamplingRate.Hz_200; }
 
-				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_2KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_1KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25Hz)) { return Definitions.SamplingRate.Shz_1000; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_1KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_2KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu1KHz)) { return Definitions.SamplingRate.Shz_1000; }
+				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_2KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_1KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25Hz)) { return Definitions.SamplingRate.Hz_1000; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_1KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_2KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu1KHz)) { return Definitions.SamplingRate.Hz_1000; }
 				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_9KHz ||
-									captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25KHz)) { return Definitions.SamplingRate.Shz_2000; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_8KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_25KHz)) { return Definitions.SamplingRate.Shz_2000; }
+									captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25KHz)) { return Definitions.SamplingRate.Hz_2000; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_8KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_25KHz)) { return Definitions.SamplingRate.Hz_2000; }
 
 				// When no enabled group matches, the same table is tried again against the groups
 				// actually in use.
@@ -508,24 +509,24 @@ namespace SyvaVik
 				if (_xdevice1Enabled) { Xdevice1.GetUsedSensorGroup(out emgEnabled, out imuEnabled, out emgImuEnabled); }
 				if (_xdevice2Enabled) { Xdevice2.GetUsedSensorGroup(out emgEnabled, out imuEnabled, out emgImuEnabled); }
 
-				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Shz_0250; }
-				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Shz_0250; }
+				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Hz_250; }
+				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Hz_250; }
 
-				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg1KHz_Imu__0Hz) { return Definitions.SamplingRate.Shz_0500; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg250Hz_Imu_500Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz)) { return Definitions.SamplingRate.Shz_0500; }
+				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg1KHz_Imu__0Hz) { return Definitions.SamplingRate.Hz_500; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg250Hz_Imu_500Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz)) { return Definitions.SamplingRate.Hz_500; }
 
-				if (imuEnabled && captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_200Hz) { return Definitions.SamplingRate.Shz_0200; }
-				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu2KHz) { return Definitions.SamplingRate.Shz_0200; }
+				if (imuEnabled && captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_200Hz) { return Definitions.SamplingRate.Hz_200; }
+				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu2KHz) { return Definitions.SamplingRate.Hz_200; }
 
-				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_2KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_1KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25Hz)) { return Definitions.SamplingRate.Shz_1000; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_1KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_2KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu1KHz)) { return Definitions.SamplingRate.Shz_1000; }
+				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_2KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_1KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25Hz)) { return Definitions.SamplingRate.Hz_1000; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_1KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_2KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu1KHz)) { return Definitions.SamplingRate.Hz_1000; }
 				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_9KHz ||
-									captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25KHz)) { return Definitions.SamplingRate.Shz_2000; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_8KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_25KHz)) { return Definitions.SamplingRate.Shz_2000; }
+									captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25KHz)) { return Definitions.SamplingRate.Hz_2000; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_8KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_25KHz)) { return Definitions.SamplingRate.Hz_2000; }
 			}
 
 			// Used when no X device is enabled or no acquisition type matched.
-			return Definitions.SamplingRate.Shz_0500;
+			return Definitions.SamplingRate.Hz_500;
 		}
 
 
@@ -573,7 +574,7 @@ namespace SyvaVik
 					if (isWavePSystemConnected) { captureConfiguration.EMG_AcqPType = Definitions.EmgAcqPType.Disabled; }
 					if (isWaveBSystemConnected)
 					{
-						throw new SyvaVik.Common.Exceptions.DaqDeviceException(SyvaVik.Common.Exceptions.DaqDeviceExceptionType.ConfigurationError, Definitions.DeviceError.WaveBAcqDisabledNotSupported);
+						throw new SyvaVik.Common.Exceptions.DaqDeviceException(SyvaVik.Common.Exceptions.DaqDeviceExceptionType.unableToSetCaptureConfiguration, Definitions.DeviceError.UnavailableBSystemEmgAcqType);
 					}
 					break;
 				case Definitions.EmgAcqXType.Emg500Hz_Imu__0Hz:
@@ -584,11 +585,11 @@ namespace SyvaVik
 					// one raises a configuration error.
 					if (isWavePSystemConnected)
 					{
-						throw new SyvaVik.Common.Exceptions.DaqDeviceException(SyvaVik.Common.Exceptions.DaqDeviceExceptionType.ConfigurationError, Definitions.DeviceError.SyvaVikAccEmg1KHz500Hz_WavePNotSupported);
+						throw new SyvaVik.Common.Exceptions.DaqDeviceException(SyvaVik.Common.Exceptions.DaqDeviceExceptionType.unableToSetCaptureConfiguration, Definitions.DeviceError.UnavailablePSystemEmgAcqType);
 					}
 					if (isWaveBSystemConnected)
 					{
-						throw new SyvaVik.Common.Exceptions.DaqDeviceException(SyvaVik.Common.Exceptions.DaqDeviceExceptionType.ConfigurationError, Definitions.DeviceError.WaveBAcqDisabledNotSupported);
+						throw new SyvaVik.Common.Exceptions.DaqDeviceException(SyvaVik.Common.Exceptions.DaqDeviceExceptionType.unableToSetCaptureConfiguration, Definitions.DeviceError.UnavailableBSystemEmgAcqType);
 					}
 					break;
 			}

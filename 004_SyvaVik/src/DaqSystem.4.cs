@@ -1,22 +1,13 @@
 using System;
 using System.Runtime.CompilerServices;
-using SyvaVik.Common.Statistics;
 using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
 using SyvaVik.Common.Interfaces;
-using SyvaVik.Common.Messages.P;
-using SyvaVik.Common.Messages.X;
-using SyvaVik.Common.Messages.B;
-using SyvaVik.Common.Messages.A;
-using SyvaVik.Common.Messages.H;
-using SyvaVik.Common.Messages.I;
-using SyvaVik.Common.Messages.Z;
 using SyvaVik.Sys.P;
 using SyvaVik.Sys.X;
 using SyvaVik.Sys.B;
 using SyvaVik.Sys.A;
 using SyvaVik.Sys.H;
-using SyvaVik.Sys.Z;
 using SyvaVik.Sys.I;
 using SyvaVik.Sys.P.Definitions;
 using SyvaVik.Sys.X.Definitions;
@@ -24,7 +15,6 @@ using SyvaVik.Sys.B.Definitions;
 using SyvaVik.Sys.A.Definitions;
 using SyvaVik.Sys.H.Definitions;
 using SyvaVik.Interfaces;
-using SyvaVik.Common.Events;
 using SyvaVik.Sys.I.Definitions;
 
 namespace SyvaVik
@@ -56,13 +46,13 @@ namespace SyvaVik
             {
                 // Every family's constants are initialized with the same gain before Initialize
                 // runs, so that all families agree on gain.
-                PConstant.Initialize(EmgHwGain.Low);
-                XConstant.Initialize(EmgHwGain.Low);
-                BConstant.Initialize(EmgHwGain.Low);
-                AConstant.Initialize(EmgHwGain.Low);
+                PConstant.Initialize(EmgHwGain.g_500);
+                XConstant.Initialize(EmgHwGain.g_500);
+                BConstant.Initialize(EmgHwGain.g_500);
+                AConstant.Initialize(EmgHwGain.g_500);
 
                 IConstants.Initialize();
-                HConstant.Initialize(EmgHwGain.Low);
+                HConstant.Initialize(EmgHwGain.g_500);
 
                 // Runs last, once all family constants reflect the gain.
                 Initialize();
@@ -138,7 +128,7 @@ namespace SyvaVik
                     // connected.
                     if (isWavePSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceImuCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_IMU_AcqPType_IS_NOT_SELECTED_CORRECTLY);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, DeviceError.WrongCaptureConfigurationImuAcqPType);
                     }
 
                     if (isWaveBSystemConnected)
@@ -217,7 +207,7 @@ namespace SyvaVik
                     // P has no Z_I source, so this selection is rejected whenever P is connected.
                     if (isWavePSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceImuCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_IMU_AcqPType_IS_NOT_SELECTED_CORRECTLY);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, DeviceError.WrongCaptureConfigurationImuAcqPType);
                     }
 
                     if (isWaveBSystemConnected)
@@ -251,7 +241,7 @@ namespace SyvaVik
 
                     if (isWaveBSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_EMG_P_AND_X_AND_B_Ph_IS_NOT_ALLOWED_AT_SAME_TIME);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.WrongCaptureConfigurationEmgAcqPType);
                     }
 
                     break;
@@ -263,12 +253,12 @@ namespace SyvaVik
 
                     if (isWavePSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_EMG_P_AND_X_THE_RESOLUTION_IS_NOT_THE_SAME);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.WrongCaptureConfigurationEmgAcqXType);
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_EMG_P_AND_X_AND_B_Ph_IS_NOT_ALLOWED_AT_SAME_TIME);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.WrongCaptureConfigurationEmgAcqPType);
                     }
 
                     break;
@@ -312,7 +302,7 @@ namespace SyvaVik
                     // B source with P connected is rejected, matching the ImuAcqX B case.
                     if (isWavePSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceImuCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_IMU_AcqPType_IS_NOT_SELECTED_CORRECTLY);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, DeviceError.WrongCaptureConfigurationImuAcqPType);
                     }
 
                     if (isWaveBSystemConnected)
@@ -327,7 +317,7 @@ namespace SyvaVik
 
                     if (isWavePSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceImuCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_IMU_AcqPType_IS_NOT_SELECTED_CORRECTLY);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, DeviceError.WrongCaptureConfigurationImuAcqPType);
                     }
 
                     if (isWaveBSystemConnected)
@@ -401,7 +391,7 @@ namespace SyvaVik
 
                     if (isWavePSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceImuCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_IMU_AcqPType_IS_NOT_SELECTED_CORRECTLY);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, DeviceError.WrongCaptureConfigurationImuAcqPType);
                     }
 
                     if (isWaveBSystemConnected)
@@ -439,7 +429,7 @@ namespace SyvaVik
                 // partly updated when this throws.
                 if (isWaveBSystemConnected)
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_EMG_P_AND_X_AND_B_Ph_IS_NOT_ALLOWED_AT_SAME_TIME);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, DeviceError.WrongCaptureConfigurationEmgAcqPType);
                 }
             }
         }
@@ -621,7 +611,7 @@ namespace SyvaVik
                     // when this throws.
                     if (isWavePSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceImuCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_IMU_AcqPType_IS_NOT_SELECTED_CORRECTLY);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, DeviceError.WrongCaptureConfigurationImuAcqPType);
                     }
                     break;
 
@@ -679,7 +669,7 @@ namespace SyvaVik
                     // Thrown after X has already been switched to Z_I.
                     if (isWavePSystemConnected)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.DaqDeviceImuCaptureConfigurationError, DeviceError.DeviceCaptureConfigurationError_IMU_AcqPType_IS_NOT_SELECTED_CORRECTLY);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, DeviceError.WrongCaptureConfigurationImuAcqPType);
                     }
                     break;
             }

@@ -31,15 +31,15 @@ namespace SyvaVik {
             NiDaqLibFinder.Initialize();
 
             // Init insoles RF protocol to default
-            _insoleRFProtocol = InsoleRfProtocol.IrpInsole2;
+            _insoleRFProtocol = InsoleRfProtocol.BT_PROTOCOL;
             _insoleSynchronizeCounter = 0;
             _insoleSynchronizeCounterRef = 0;
             _hdsEmgSynchronizeCounter = 0;
             _hdsEmgSynchronizeCounterRef = 0;
 
             // We set the daq state to Disconnected
-            State = DeviceState.Disconnected;
-            _prevDeviceState = DeviceState.Disconnected;
+            State = DeviceState.NotConnected;
+            _prevDeviceState = DeviceState.NotConnected;
 
             _enabledInsole = new bool[2];
             for (int i = 0; i < 2; i++) {
@@ -385,7 +385,7 @@ namespace SyvaVik {
             lock (_codeLocker) {
                 InsoleSize[] insole = new InsoleSize[2];
 
-                if (_insoleRFProtocol != InsoleRfProtocol.IrpInsole1) {
+                if (_insoleRFProtocol != InsoleRfProtocol.PROPRIETARY_PROTOCOL) {
                     // ProtocolInsole2 or ProtocolInsole1 & ProtocolInsole2
                     if (_ideviceEnabled) {
                         insole = Idevice.GetInsoleSize();
@@ -471,7 +471,7 @@ namespace SyvaVik {
 
             // Callers always search again after this call, so the state is first reported as
             // Disconnected and then reset by GetStateAfterSearchAndInitializing.
-            GenerateStateChangedEvent(DeviceState.Disconnected);
+            GenerateStateChangedEvent(DeviceState.NotConnected);
         }
 
         /// <summary>
@@ -506,42 +506,50 @@ namespace SyvaVik {
             Xdevice1.FindAndInitialize(_usbDevices, 0, out _xdevice1Enabled);
 
             //Mod_0 --> X1 only
-            if (Xdevice1.Mode == DeviceMode.Mode_0) {
+            if (Xdevice1.Mode == DeviceMode.Master) {
                 Xdevice2.FindAndInitialize(_usbDevices, 1, out _xdevice2Enabled);
                 // A P receiver is tried in slot 2 only when no X receiver was found at the same
                 // index, so at most one of X2 and P2 is enabled.
-                if (Xdevice2.Mode == DeviceMode.Mode_N_A)
+                if (Xdevice2.Mode == DeviceMode.Undefined)
                     Pdevice2.FindAndInitialize(_usbDevices, 1, out _pdevice2Enabled);
             }
 
             //Mod_1_2 --> X1 & X2
-            if (Xdevice1.Mode == DeviceMode.Mode_1_2) {
+            if (Xdevice1.Mode == DeviceMode.MasterSlave) {
                 Xdevice2.FindAndInitialize(_usbDevices, 2, out _xdevice2Enabled);
-                if (Xdevice2.Mode == DeviceMode.Mode_N_A)
+                if (Xdevice2.Mode == DeviceMode.Undefined)
                     Pdevice2.FindAndInitialize(_usbDevices, 2, out _pdevice2Enabled);
             }
 
             // Only when no X receiver answered at index 0 is a P receiver tried there, so X and P
             // are never both enabled for slot 1.
-            if (Xdevice1.Mode == DeviceMode.Mode_N_A) {
+            if (Xdevice1.Mode == DeviceMode.Undefined) {
 
                 Pdevice1.FindAndInitialize(_usbDevices, 0, out _pdevice1Enabled);
 
                 //Mod_0 --> P1 only
-                if (Pdevice1.Mode == DeviceMode.Mode_0) {
+                if (Pdevice1.Mode == DeviceMode.Master) {
                     Xdevice2.FindAndInitialize(_usbDevices, 1, out _xdevice2Enabled);
-                    if (Xdevice2.Mode == DeviceMode.Mode_N_A)
+                    if (Xdevice2.Mode == DeviceMode.Undefined)
                         Pdevice2.FindAndInitialize(_usbDevices, 1, out _pdevice2Enabled);
                 }
 
                 //Mod_1_2 --> P1 & P2
-                if (Pdevice1.Mode == DeviceMode.Mode_1_2) {
+                if (Pdevice1.Mode == DeviceMode.MasterSlave) {
                     Xdevice2.FindAndInitialize(_usbDevices, 2, out _xdevice2Enabled);
-                    if (Xdevice2.Mode == DeviceMode.Mode_N_A) {
+                    if (Xdevice2.Mode == DeviceMode.Undefined) {
                         Pdevice2.FindAndInitialize(_usbDevices, 2, out _pdevice2Enabled);
                     }
                 }
             }
+
+            // The H hubs are searched as the receivers are: hub 1 first, then hub 2 under the
+            // index that hub 1's mode leaves for it.
+            Hdevice1.FindAndInitialize(_usbDevices, 0, out _hdevice1Enabled);
+            if (Hdevice1.Mode == DeviceMode.Master)
+                Hdevice2.FindAndInitialize(_usbDevices, 1, out _hdevice2Enabled);
+            if (Hdevice1.Mode == DeviceMode.MasterSlave)
+                Hdevice2.FindAndInitialize(_usbDevices, 2, out _hdevice2Enabled);
 
             iEnabledSensors = Idevice.FindAndInitialize(out _ideviceEnabled, searchInsoles, systemId);
             for (int k = 0; k < 2; k++)
@@ -563,7 +571,7 @@ namespace SyvaVik {
                 // X receivers are wired up in the Idle or NoSensor state, while P, B, I, A and H
                 // receivers need Idle. A receiver that is enabled but in any other state gets no
                 // data handlers and keeps a sensor count of zero.
-                if ((_xdevice1.State == DeviceState.Idle) || (_xdevice1.State == DeviceState.NoSensor)) {
+                if ((_xdevice1.State == DeviceState.Idle) || (_xdevice1.State == DeviceState.RemoteRecording)) {
                     _xpdevice1MaxSensorsNum = 18;
                     _xpdevice1InstalledSensors = Xdevice1.InstalledSensors;
                     _xpdevice1InstalledFootSwSensors = Xdevice1.InstalledFootSwSensors;
@@ -585,7 +593,7 @@ namespace SyvaVik {
             }
 
             if (_xdevice2Enabled) {
-                if ((_xdevice2.State == DeviceState.Idle) || (_xdevice2.State == DeviceState.NoSensor)) {
+                if ((_xdevice2.State == DeviceState.Idle) || (_xdevice2.State == DeviceState.RemoteRecording)) {
                     _xpdevice2MaxSensorsNum = 18;
                     _xpdevice2InstalledSensors = Xdevice2.InstalledSensors;
                     Xdevice2.Capture.DataAvailable += DataAvailableHandlerXP2;
@@ -623,8 +631,6 @@ namespace SyvaVik {
                 }
             }
 
-            // Nothing in this method sets _hdevice1Enabled or _hdevice2Enabled to true, so here
-            // they are only true if the H device search sets them.
             if (_hdevice1Enabled) {
                 if (_hdevice1.State == DeviceState.Idle) {
                     _hdevice1InstalledSensors = Hdevice1.InstalledSensors;
@@ -689,8 +695,8 @@ namespace SyvaVik {
         public DeviceError InitialError {
             get {
                 lock (_codeLocker) {
-                    DeviceError errorP1 = DeviceError.Ok;
-                    DeviceError errorP2 = DeviceError.Ok;
+                    DeviceError errorP1 = DeviceError.Success;
+                    DeviceError errorP2 = DeviceError.Success;
                                         
                     if (_xdevice1Enabled) {
                         errorP1 = Xdevice1.Error;
@@ -708,12 +714,12 @@ namespace SyvaVik {
                         errorP1 = Bdevice.Error;
                     }
 
-                    if (errorP1 != DeviceError.Ok) 
+                    if (errorP1 != DeviceError.Success) 
                         return errorP1;
 
-                    if (errorP2 != DeviceError.Ok) 
+                    if (errorP2 != DeviceError.Success) 
                         return errorP2;
-                    return DeviceError.Ok;
+                    return DeviceError.Success;
                 }
             }
         }

@@ -153,34 +153,34 @@ namespace SyvaVik
 						// building the entry makes one call per ConditionedFunctionalities value.
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.X_Device_Type,
-							_deviceExtendedType = DeviceExtendedType.Not_Extended,
+							_deviceType = DeviceType.SyvaVik,
+							_deviceExtendedType = DeviceExtendedType.Undefined,
 							_rfFrequencySettingSupported = Xdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
 							_selectiveMemoryReadingSupported = Xdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SelectiveMemoryReading),
 							_gyroscopeOffsetDetectionSupported = Xdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
 							_mPLStatusSavingSupported = Xdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
 							_sensorInfoReadingSupported = Xdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
 							_remoteStartStopRecordingSupported = Xdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
 							_sensorMemoryReadingSupported = Xdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
 							_impedanceCheckingSupported = Xdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
 							_advancedSettingSupported = Xdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
 							_analogOutputsSupported = Xdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
 							_remoteRecordingStatusSupported = Xdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}
@@ -190,35 +190,35 @@ namespace SyvaVik
 						// and position without reading the unit again.
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.P_Device_Type,
-							_deviceExtendedType = DeviceExtendedType.Not_Extended,
+							_deviceType = DeviceType.WavePlus,
+							_deviceExtendedType = DeviceExtendedType.Undefined,
 							_rfFrequencySettingSupported = Pdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
 							_selectiveMemoryReadingSupported = Pdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+									ConditionedFunctionalities.SelectiveMemoryReading),
 							_gyroscopeOffsetDetectionSupported = Pdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
 							_mPLStatusSavingSupported = Pdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
 							_sensorInfoReadingSupported = Pdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
 							_remoteStartStopRecordingSupported = Pdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
 							_sensorMemoryReadingSupported = Pdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
 							_impedanceCheckingSupported = Pdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
 							_advancedSettingSupported = Pdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
 							_analogOutputsSupported = Pdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
 							_remoteRecordingStatusSupported = Pdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}
@@ -226,35 +226,35 @@ namespace SyvaVik
 					{
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.X_Device_Type,
-							_deviceExtendedType = DeviceExtendedType.Not_Extended,
+							_deviceType = DeviceType.SyvaVik,
+							_deviceExtendedType = DeviceExtendedType.Undefined,
 							_rfFrequencySettingSupported = Xdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
 							_selectiveMemoryReadingSupported = Xdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+									ConditionedFunctionalities.SelectiveMemoryReading),
 							_gyroscopeOffsetDetectionSupported = Xdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
 							_mPLStatusSavingSupported = Xdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
 							_sensorInfoReadingSupported = Xdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
 							_remoteStartStopRecordingSupported = Xdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
 							_sensorMemoryReadingSupported = Xdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
 							_impedanceCheckingSupported = Xdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
 							_advancedSettingSupported = Xdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
 							_analogOutputsSupported = Xdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
 							_remoteRecordingStatusSupported = Xdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}
@@ -262,35 +262,35 @@ namespace SyvaVik
 					{
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.P_Device_Type,
-							_deviceExtendedType = DeviceExtendedType.Not_Extended,
+							_deviceType = DeviceType.WavePlus,
+							_deviceExtendedType = DeviceExtendedType.Undefined,
 							_rfFrequencySettingSupported = Pdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
 							_selectiveMemoryReadingSupported = Pdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+									ConditionedFunctionalities.SelectiveMemoryReading),
 							_gyroscopeOffsetDetectionSupported = Pdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
 							_mPLStatusSavingSupported = Pdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
 							_sensorInfoReadingSupported = Pdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
 							_remoteStartStopRecordingSupported = Pdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
 							_sensorMemoryReadingSupported = Pdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
 							_impedanceCheckingSupported = Pdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
 							_advancedSettingSupported = Pdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
 							_analogOutputsSupported = Pdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
 							_remoteRecordingStatusSupported = Pdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}
@@ -300,35 +300,35 @@ namespace SyvaVik
 						// lists.
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.B_Device_Type,
-							_deviceExtendedType = DeviceExtendedType.Not_Extended,
+							_deviceType = DeviceType.PicoBT,
+							_deviceExtendedType = DeviceExtendedType.Undefined,
 							_rfFrequencySettingSupported = Bdevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
 							_selectiveMemoryReadingSupported = Bdevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+									ConditionedFunctionalities.SelectiveMemoryReading),
 							_gyroscopeOffsetDetectionSupported = Bdevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
 							_mPLStatusSavingSupported = Bdevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
 							_sensorInfoReadingSupported = Bdevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
 							_remoteStartStopRecordingSupported = Bdevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
 							_sensorMemoryReadingSupported = Bdevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
 							_impedanceCheckingSupported = Bdevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
 							_advancedSettingSupported = Bdevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
 							_analogOutputsSupported = Bdevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
 							_remoteRecordingStatusSupported = Bdevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}
@@ -356,35 +356,35 @@ namespace SyvaVik
 					{
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.No_Device_Type,
-							_deviceExtendedType = DeviceExtendedType.I_EXTENDED,
+							_deviceType = DeviceType.Undefined,
+							_deviceExtendedType = DeviceExtendedType.InsoleBT,
 							_rfFrequencySettingSupported = Idevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
 							_selectiveMemoryReadingSupported = Idevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+									ConditionedFunctionalities.SelectiveMemoryReading),
 							_gyroscopeOffsetDetectionSupported = Idevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
 							_mPLStatusSavingSupported = Idevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
 							_sensorInfoReadingSupported = Idevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
 							_remoteStartStopRecordingSupported = Idevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
 							_sensorMemoryReadingSupported = Idevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
 							_impedanceCheckingSupported = Idevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
 							_advancedSettingSupported = Idevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
 							_analogOutputsSupported = Idevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
 							_remoteRecordingStatusSupported = Idevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}
@@ -392,35 +392,35 @@ namespace SyvaVik
 					{
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.No_Device_Type,
-							_deviceExtendedType = DeviceExtendedType.A_EXTENDED,
+							_deviceType = DeviceType.Undefined,
+							_deviceExtendedType = DeviceExtendedType.AnalogBoard,
 							_rfFrequencySettingSupported = Adevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
 							_selectiveMemoryReadingSupported = Adevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+									ConditionedFunctionalities.SelectiveMemoryReading),
 							_gyroscopeOffsetDetectionSupported = Adevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
 							_mPLStatusSavingSupported = Adevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
 							_sensorInfoReadingSupported = Adevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
 							_remoteStartStopRecordingSupported = Adevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
 							_sensorMemoryReadingSupported = Adevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
 							_impedanceCheckingSupported = Adevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
 							_advancedSettingSupported = Adevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
 							_analogOutputsSupported = Adevice.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
 							_remoteRecordingStatusSupported = Adevice.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}
@@ -428,35 +428,35 @@ namespace SyvaVik
 					{
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.No_Device_Type,
-                            _deviceExtendedType = DeviceExtendedType.H_EXTENDED,
+							_deviceType = DeviceType.Undefined,
+                            _deviceExtendedType = DeviceExtendedType.HDsEmg,
                             _rfFrequencySettingSupported = Hdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
                             _selectiveMemoryReadingSupported = Hdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+									ConditionedFunctionalities.SelectiveMemoryReading),
                             _gyroscopeOffsetDetectionSupported = Hdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
                             _mPLStatusSavingSupported = Hdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
                             _sensorInfoReadingSupported = Hdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
                             _remoteStartStopRecordingSupported = Hdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
                             _sensorMemoryReadingSupported = Hdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
                             _impedanceCheckingSupported = Hdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
                             _advancedSettingSupported = Hdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
                             _analogOutputsSupported = Hdevice1.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
                             _remoteRecordingStatusSupported = Hdevice1.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}
@@ -464,35 +464,35 @@ namespace SyvaVik
 					{
 						var dev = new Common.Definitions.DeviceDependentFunctionalities
 						{
-							_deviceType = DeviceType.No_Device_Type,
-                            _deviceExtendedType = DeviceExtendedType.H_EXTENDED,
+							_deviceType = DeviceType.Undefined,
+                            _deviceExtendedType = DeviceExtendedType.HDsEmg,
                             _rfFrequencySettingSupported = Hdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_Frequency_Setting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.RF_FrequencySetting),
                             _selectiveMemoryReadingSupported = Hdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Selective_Memory_Reading_Availability),
+									ConditionedFunctionalities.SelectiveMemoryReading),
                             _gyroscopeOffsetDetectionSupported = Hdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Gyroscope_Offset_Detection_Availability),
+									ConditionedFunctionalities.GyroscopeOffsetDetection),
                             _mPLStatusSavingSupported = Hdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPL_Status_Saving_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.MPLStatusSaving),
                             _sensorInfoReadingSupported = Hdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Sensor_Info_Reading_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.SensorInfoReading),
                             _remoteStartStopRecordingSupported = Hdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Remote_Start_Stop_Recording_Availability),
+									ConditionedFunctionalities.RemoteStartStopRecording),
                             _sensorMemoryReadingSupported = Hdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.Sensor_Memory_Reading_Availability),
+									ConditionedFunctionalities.SensorMemoryReading),
                             _impedanceCheckingSupported = Hdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.Impedance_Checking_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.ImpedanceChecking),
                             _advancedSettingSupported = Hdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AdvancedSetting),
                             _analogOutputsSupported = Hdevice2.
-								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs_Availability),
+								GetDeviceDependentFunctionalityAvailability(ConditionedFunctionalities.AnalogOutputs),
                             _remoteRecordingStatusSupported = Hdevice2.
 								GetDeviceDependentFunctionalityAvailability(
-									ConditionedFunctionalities.RemoteRecordingStatus_Availability)
+									ConditionedFunctionalities.RemoteRecordingStatus)
 						};
 						functionalities.Add(dev);
 					}

@@ -62,7 +62,7 @@ namespace SyvaVik {
         /// </summary>
         public void EnableInsole(int insole) {
             lock (_codeLocker) {
-                if (_insoleRFProtocol == InsoleRfProtocol.Walk) {
+                if (_insoleRFProtocol == InsoleRfProtocol.PROPRIETARY_PROTOCOL) {
                     if (insole == 0) {
                         if (_xdevice1Enabled) {
                             Xdevice1.Sensor.EnableInsole(insole);
@@ -272,7 +272,7 @@ namespace SyvaVik {
                         return Pdevice2.Sensor.DeviceRFChannel;
                     }
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.InvalidDevice, DeviceError.OperationNotExecuted);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.FunctionNotAvailable);
             }
         }
 
@@ -382,17 +382,17 @@ namespace SyvaVik {
                         sensorConfig.SensorMode = sensorConfigPdevice1[i].SensorMode;
                         sensorConfig.SensorModel = sensorConfigPdevice1[i].SensorModel;
                         switch (sensorConfigPdevice1[i].AccelerometerFullScale) {
-                            case AccelerometerFullScale.FullScale4g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale8g;
+                            case AccelerometerFullScale.g_2:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_4;
                                 break;
-                            case AccelerometerFullScale.FullScale8g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale16g;
+                            case AccelerometerFullScale.g_4:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
-                            case AccelerometerFullScale.FullScale16g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale24g;
+                            case AccelerometerFullScale.g_8:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_16;
                                 break;
-                            case AccelerometerFullScale.FullScale24g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale16g;
+                            case AccelerometerFullScale.g_16:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
                         }
                         Pdevice1.Sensor.Configure(sensorConfig, i + 1);
@@ -403,17 +403,17 @@ namespace SyvaVik {
                     sensorConfig.SensorMode = sensorConfigPdevice1[sensor - 1].SensorMode;
                     sensorConfig.SensorModel = sensorConfigPdevice1[sensor - 1].SensorModel;
                     switch (sensorConfigPdevice1[sensor - 1].AccelerometerFullScale) {
-                        case AccelerometerFullScale.FullScale4g:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale8g;
+                        case AccelerometerFullScale.g_2:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_4;
                             break;
-                        case AccelerometerFullScale.FullScale8g:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale16g;
+                        case AccelerometerFullScale.g_4:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                             break;
-                        case AccelerometerFullScale.FullScale16g:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale24g;
+                        case AccelerometerFullScale.g_8:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_16;
                             break;
-                        case AccelerometerFullScale.FullScale24g:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale16g;
+                        case AccelerometerFullScale.g_16:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                             break;
                     }
                     Pdevice1.Sensor.Configure(sensorConfig, sensor);
@@ -427,17 +427,17 @@ namespace SyvaVik {
                         sensorConfig.SensorMode = sensorConfigPdevice2[i].SensorMode;
                         sensorConfig.SensorModel = sensorConfigPdevice2[i].SensorModel;
                         switch (sensorConfigPdevice2[i].AccelerometerFullScale) {
-                            case AccelerometerFullScale.FullScale4g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale8g;
+                            case AccelerometerFullScale.g_2:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_4;
                                 break;
-                            case AccelerometerFullScale.FullScale8g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale16g;
+                            case AccelerometerFullScale.g_4:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
-                            case AccelerometerFullScale.FullScale16g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale24g;
+                            case AccelerometerFullScale.g_8:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_16;
                                 break;
-                            case AccelerometerFullScale.FullScale24g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale16g;
+                            case AccelerometerFullScale.g_16:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
                         }
                         Pdevice2.Sensor.Configure(sensorConfig, i + 1);
@@ -453,17 +453,17 @@ namespace SyvaVik {
                         sensorConfig.SensorMode = sensorConfigPdevice2[id - 1].SensorMode;
                         sensorConfig.SensorModel = sensorConfigPdevice2[id - 1].SensorModel;
                         switch (sensorConfigPdevice2[id - 1].AccelerometerFullScale) {
-                            case AccelerometerFullScale.FullScale4g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale8g;
+                            case AccelerometerFullScale.g_2:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_4;
                                 break;
-                            case AccelerometerFullScale.FullScale8g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale16g;
+                            case AccelerometerFullScale.g_4:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
-                            case AccelerometerFullScale.FullScale16g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale24g;
+                            case AccelerometerFullScale.g_8:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_16;
                                 break;
-                            case AccelerometerFullScale.FullScale24g:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.FullScale16g;
+                            case AccelerometerFullScale.g_16:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
                         }
                         Pdevice2.Sensor.Configure(sensorConfig, id);
@@ -592,7 +592,7 @@ namespace SyvaVik {
             lock (_codeLocker) {
                 if ((_pdevice1Enabled && Pdevice1.Type == DeviceType.Tripper) ||
                     (_pdevice2Enabled && Pdevice2.Type == DeviceType.Tripper)) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.OpNotAvailableForCurrentDevice, DeviceError.OpNotAvailableForCurrentDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 ISensorInfoData[] sensorInfoX1 = null;
                 ISensorInfoData[] sensorInfoX2 = null;
@@ -714,7 +714,7 @@ namespace SyvaVik {
         /// <summary>
         /// Uses the same packing as SensorsInfoData over 36 slots: receiver 1 first, receiver 2
         /// after its installed count. Every slot past the last filled one is set to
-        /// SensorModel.Unknown. With 16 and 8 sensors, slots 0-23 are filled and 24-35 are Unknown.
+        /// SensorModel.Undefined. With 16 and 8 sensors, slots 0-23 are filled and 24-35 are Unknown.
         /// </summary>
         public SensorModel[] SensorsModel() {
             lock (_codeLocker) {
@@ -780,7 +780,7 @@ namespace SyvaVik {
                     }
                 }
                 for (int i = index; i < 36; i++) {
-                    sensorArray[i] = SensorModel.Unknown;
+                    sensorArray[i] = SensorModel.Undefined;
                 }
 
                 return sensorArray;

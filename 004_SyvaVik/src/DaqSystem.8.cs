@@ -1,11 +1,11 @@
 using System;
+using System.Collections.Generic;
 using SyvaVik.Common;
 using SyvaVik.Common.Definitions;
 using SyvaVik.Interfaces;
 using System.Threading;
 using CyUSB;
 using SyvaVik.Sys;
-using SyvaVik.Common.Utils;
 using System.Windows.Forms;
 
 namespace SyvaVik
@@ -39,6 +39,108 @@ namespace SyvaVik
                     t1.Start(state);
                 }
             }
+        }
+
+        #endregion
+
+        #region State after commands
+
+        /// <summary>
+        /// The states of the devices the search enabled, in search order.
+        /// </summary>
+        private List<DeviceState> EnabledDeviceStates()
+        {
+            var states = new List<DeviceState>();
+            if (_xdevice1Enabled) states.Add(Xdevice1.State);
+            if (_xdevice2Enabled) states.Add(Xdevice2.State);
+            if (_pdevice1Enabled) states.Add(Pdevice1.State);
+            if (_pdevice2Enabled) states.Add(Pdevice2.State);
+            if (_bdeviceEnabled) states.Add(Bdevice.State);
+            if (_ideviceEnabled) states.Add(Idevice.State);
+            if (_adeviceEnabled) states.Add(Adevice.State);
+            if (_hdevice1Enabled) states.Add(Hdevice1.State);
+            if (_hdevice2Enabled) states.Add(Hdevice2.State);
+            return states;
+        }
+
+        /// <summary>
+        /// The system takes the expected state when every given device has reached it, and keeps
+        /// its state otherwise. No device reaches nothing.
+        /// </summary>
+        private bool ReachState(List<DeviceState> states, DeviceState expected, bool generateEvent)
+        {
+            if (states.Count == 0 || states.Exists(s => s != expected))
+                return false;
+            State = expected;
+            if (generateEvent)
+                GenerateStateChangedEvent(expected);
+            return true;
+        }
+
+        /// <summary>
+        /// After a search the system is Idle when a device is ready, and NotConnected otherwise.
+        /// </summary>
+        private void GetStateAfterSearchAndInitializing(bool generateEvent)
+        {
+            State = EnabledDeviceStates().Contains(DeviceState.Idle) ? DeviceState.Idle : DeviceState.NotConnected;
+            if (generateEvent)
+                GenerateStateChangedEvent(State);
+        }
+
+        private bool GetStateAfterStartCapturing(bool generateEvent)
+        {
+            return ReachState(EnabledDeviceStates(), DeviceState.Capturing, generateEvent);
+        }
+
+        private bool GetStateAfterStopCapturing(bool generateEvent)
+        {
+            return ReachState(EnabledDeviceStates(), DeviceState.Idle, generateEvent);
+        }
+
+        /// <summary>
+        /// Only the X and P receivers and the insole dongle have a recording state; the other
+        /// devices are not asked.
+        /// </summary>
+        private List<DeviceState> RecordingDeviceStates()
+        {
+            var states = new List<DeviceState>();
+            if (_xdevice1Enabled) states.Add(Xdevice1.State);
+            if (_xdevice2Enabled) states.Add(Xdevice2.State);
+            if (_pdevice1Enabled) states.Add(Pdevice1.State);
+            if (_pdevice2Enabled) states.Add(Pdevice2.State);
+            if (_ideviceEnabled) states.Add(Idevice.State);
+            return states;
+        }
+
+        private bool GetStateAfterStartSensorMemoryRecording(bool generateEvent)
+        {
+            return ReachState(RecordingDeviceStates(), DeviceState.RemoteRecording, generateEvent);
+        }
+
+        private bool GetStateAfterStopSensorMemoryRecording(bool generateEvent)
+        {
+            return ReachState(RecordingDeviceStates(), DeviceState.Idle, generateEvent);
+        }
+
+        /// <summary>
+        /// The P receivers read the sensor memory.
+        /// </summary>
+        private List<DeviceState> PDeviceStates()
+        {
+            var states = new List<DeviceState>();
+            if (_pdevice1Enabled) states.Add(Pdevice1.State);
+            if (_pdevice2Enabled) states.Add(Pdevice2.State);
+            return states;
+        }
+
+        private bool WP_GetStateAfterStartSensorMemoryReading(bool generateEvent)
+        {
+            return ReachState(PDeviceStates(), DeviceState.ReadingSensorMemory, generateEvent);
+        }
+
+        private bool WP_GetStateAfterStopSensorMemoryReading(bool generateEvent)
+        {
+            return ReachState(PDeviceStates(), DeviceState.Idle, generateEvent);
         }
 
         #endregion
@@ -166,7 +268,7 @@ namespace SyvaVik
                 }
 
                 // insole data (pressure sensors: 2kHz; imu: 500Hz)
-                if (_insoleRFProtocol == InsoleRfProtocol.InsoleRfProtocol_Standard)
+                if (_insoleRFProtocol == InsoleRfProtocol.PROPRIETARY_PROTOCOL)
                 {
                     // scans (2kHz)
                     for (int insoleScanIndex = 0; insoleScanIndex < e.InsoleScanNumber; insoleScanIndex++)
@@ -429,7 +531,7 @@ namespace SyvaVik
         {
             lock (_dataAvailableHandlersLocker)
             {
-                if (_insoleRFProtocol == InsoleRfProtocol.InsoleRfProtocol_Standard)
+                if (_insoleRFProtocol == InsoleRfProtocol.PROPRIETARY_PROTOCOL)
                 {
                     // Returning here keeps insole scans from being written twice.
                     return;

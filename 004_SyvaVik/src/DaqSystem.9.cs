@@ -59,7 +59,7 @@ namespace SyvaVik {
             // ring capacity means the writer has overwritten scans not yet read, so the batch
             // cannot be rebuilt and the call throws.
             if (_dataSyncBufferXP1AvailableScan > 20000) {
-                throw new DaqDeviceException(DaqDeviceExceptionType.CannotConnect, DeviceError.DataSyncOverflow1);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.SyncBufferXP1Overrun);
             }
 
             // XP2.................................................................
@@ -72,7 +72,7 @@ namespace SyvaVik {
             _dataSyncBufferXP2WritePrevIndex = _dataSyncBufferXP2WriteIndex;
             _dataSyncBufferXP2AvailableScan += available_scan;
             if (_dataSyncBufferXP2AvailableScan > 20000) {
-                throw new DaqDeviceException(DaqDeviceExceptionType.CannotConnect, DeviceError.DataSyncOverflow2);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.SyncBufferXP2Overrun);
             }
 
             // With two receivers, a scan is emitted only when both have data for it, so the batch
@@ -94,7 +94,7 @@ namespace SyvaVik {
             _dataSyncBufferIWritePrevIndex = _dataSyncBufferIWriteIndex;
             _dataSyncBufferIAvailableScan += available_scan;
             if (_dataSyncBufferIAvailableScan > 20000) {
-                throw new DaqDeviceException(DaqDeviceExceptionType.CannotConnect, DeviceError.DataSyncOverflowI);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.SyncBufferIOverrun);
             }
             int size_i = _dataSyncBufferIAvailableScan;
 
@@ -108,7 +108,7 @@ namespace SyvaVik {
             _dataSyncBufferIImuWritePrevIndex = _dataSyncBufferIImuWriteIndex;
             _dataSyncBufferIImuAvailableScan += available_scan;
             if (_dataSyncBufferIImuAvailableScan > 20000) {
-                throw new DaqDeviceException(DaqDeviceExceptionType.CannotConnect, DeviceError.DataSyncOverflowIImu);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.SyncBufferIImuOverrun);
             }
             int size_imu = _dataSyncBufferIImuAvailableScan;
 
@@ -122,7 +122,7 @@ namespace SyvaVik {
             _dataSyncBufferAWritePrevIndex = _dataSyncBufferAWriteIndex;
             _dataSyncBufferAAvailableScan += available_scan;
             if (_dataSyncBufferAAvailableScan > 20000) {
-                throw new DaqDeviceException(DaqDeviceExceptionType.CannotConnect, DeviceError.DataSyncOverflowA);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.SyncBufferAOverrun);
             }
             int size_a = _dataSyncBufferAAvailableScan;
             #endregion
@@ -701,7 +701,7 @@ namespace SyvaVik {
                 // Wired P devices have no sensor memory. By the time this check throws, the
                 // receivers earlier in the sequence have already been told to start.
                 if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartSensorMemoryRecording, DeviceError.BadDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
                     Pdevice1.Sensor.StartMemoryRecording();
@@ -730,7 +730,7 @@ namespace SyvaVik {
                     if (_ideviceEnabled) {
                         Idevice.StopMemoryRecording();
                     }
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartSensorMemoryRecording, DeviceError.UsbMessageErrorReply);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.TimeoutWaitingForDeviceStateChange);
                 } 
             }
         }
@@ -747,7 +747,7 @@ namespace SyvaVik {
                     Bdevice.Sensor.StopMemoryRecording();
                 }
                 if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StopSensorMemoryRecording, DeviceError.BadDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
                     Pdevice1.Sensor.StopMemoryRecording();
@@ -761,7 +761,7 @@ namespace SyvaVik {
                 // A failed stop confirmation throws without retrying. The stop commands have
                 // already been sent to every enabled device.
                 if (!GetStateAfterStopSensorMemoryRecording(true)) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StopSensorMemoryRecording, DeviceError.UsbMessageErrorReply);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.TimeoutWaitingForDeviceStateChange);
                 }
             }
         }
@@ -774,7 +774,7 @@ namespace SyvaVik {
                 // Wired P devices cannot clear memory. The clear itself is sent only to the first
                 // P device.
                 if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.ClearSensorMemory, DeviceError.BadDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToClearSensorMemory, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
                     Pdevice1.Sensor.ClearMemory(sensor);
@@ -800,7 +800,7 @@ namespace SyvaVik {
                         Bdevice.Sensor.FormatMemory(sensor);
                     }
                     if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.FormatSensorMemory, DeviceError.BadDevice);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.FeatureNotSupportedByTheDevice);
                     }
                     if (_pdevice1Enabled) {
                         Pdevice1.Sensor.FormatMemory(sensor);
@@ -850,7 +850,7 @@ namespace SyvaVik {
                 // Reading sensor memory is refused for any wired P device. The reading runs only
                 // on the first P device, and its state is then confirmed.
                 if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartSensorMemoryReading, DeviceError.BadDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
                     Pdevice1.Capture.StartFromSensorMemory(false,false,0);
@@ -866,7 +866,7 @@ namespace SyvaVik {
         public void WP_StartSensorMemorySelectiveReading(int trial) {
             lock (_codeLocker) {
                 if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StartSensorMemorySelectiveReading, DeviceError.BadDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
                     Pdevice1.Capture.SensorsMemoryStatus();
@@ -885,7 +885,7 @@ namespace SyvaVik {
         public void WP_StopSensorMemoryReading() {
             lock (_codeLocker) {
                 if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.StopSensorMemoryReading, DeviceError.BadDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
                     // The sensor is told to stop reading before capture is stopped, and then the
@@ -903,7 +903,7 @@ namespace SyvaVik {
         public P.Interfaces.IPSensorMemoryStatus WP_SensorsMemoryStatus() {
             lock (_codeLocker) {
                 if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.Acquisition, DeviceError.BadDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
                     return Pdevice1.Capture.SensorsMemoryStatus();

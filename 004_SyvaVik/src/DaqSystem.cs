@@ -42,8 +42,8 @@ namespace SyvaVik
         private bool _hdevice2Enabled;
         private bool _adeviceEnabled;
         private bool _ideviceEnabled;
-        private SyvaVik.Common.Definitions.DeviceState _daqDeviceState = DeviceState.NotReady;
-        private SyvaVik.Common.Definitions.DeviceState _prevDeviceState = DeviceState.NotReady;
+        private SyvaVik.Common.Definitions.DeviceState _daqDeviceState = DeviceState.NotConnected;
+        private SyvaVik.Common.Definitions.DeviceState _prevDeviceState = DeviceState.NotConnected;
 
         private int _xpdevice1MaxSensorsNum;
         private int _xpdevice1InstalledSensors;
@@ -132,7 +132,7 @@ namespace SyvaVik
         private int _imuOffsetAndMpSaveProcessLen_ms = 500;
         private int _imuOffsetAndMpSaveProcessCurrLen_ms;
 
-        private InsoleRfProtocol _insoleRFProtocol = InsoleRfProtocol.SynchronizationByPlanTimePeriod;
+        private InsoleRfProtocol _insoleRFProtocol = InsoleRfProtocol.BT_PROTOCOL;
         /// <summary>
         /// There is one slot per insole, and ConfigureCapture fills both from the caller.
         /// </summary>
@@ -258,6 +258,12 @@ namespace SyvaVik
         {
             lock (_codeLocker)
             {
+                // The acquisition types are first checked against the connected systems, which
+                // adjusts them in the caller's object or rejects them.
+                if (captureConfiguration is CaptureConfiguration checkedConfiguration)
+                {
+                    CheckCaptureAcqTypes(_xdevice1Enabled || _xdevice2Enabled, _pdevice1Enabled || _pdevice2Enabled, _bdeviceEnabled, ref checkedConfiguration);
+                }
                 _insoleRFProtocol = captureConfiguration.Insole_RfProtocol;
                 // The caller's EnabledInsole must hold at least two entries.
                 for (int i = 0; i < 2; i++ )
@@ -276,10 +282,10 @@ namespace SyvaVik
                 // adjusted values, and the caller sees them afterwards.
                 if (_pdevice1Enabled || _pdevice2Enabled)
                 {
-                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Normal;
-                    if(captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Reduced)
+                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+                    if(captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Normal;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
                     }
                 }
                 if (_xdevice1Enabled)
@@ -290,7 +296,7 @@ namespace SyvaVik
                 {
                     // P units are always configured at 1000 Hz and the B unit at 250 Hz, whatever
                     // the caller requested.
-                    Pdevice1.Capture.Configure(captureConfiguration,SamplingRate.SamplingRate1000Hz);
+                    Pdevice1.Capture.Configure(captureConfiguration,SamplingRate.Hz_1000);
                 }
                 if (_xdevice2Enabled)
                 {
@@ -318,11 +324,11 @@ namespace SyvaVik
                     captureConfigurationDevice2.Copy(captureConfiguration);
                     captureConfigurationDevice2.ExternalTriggerEnabled = true;
                     captureConfigurationDevice2.ExternalTriggerActiveLevel = (captureConfiguration.ExternalTriggerEnabled) ? (captureConfiguration.ExternalTriggerActiveLevel) : (1);
-                    Pdevice2.Capture.Configure(captureConfigurationDevice2, SamplingRate.SamplingRate1000Hz);
+                    Pdevice2.Capture.Configure(captureConfigurationDevice2, SamplingRate.Hz_1000);
                 }
                 if (_bdeviceEnabled)
                 {
-                    Bdevice.Capture.Configure(captureConfiguration, SamplingRate.SamplingRate250Hz);
+                    Bdevice.Capture.Configure(captureConfiguration, SamplingRate.Hz_250);
                 }
 
                 if (_ideviceEnabled)
@@ -530,16 +536,16 @@ namespace SyvaVik
                 // zero on every start.
                 switch (_dataAvailableEventPeriod)
                 {
-                    case DataAvailableEventPeriod.DT200ms:
+                    case DataAvailableEventPeriod.ms_200:
                         _insoleSynchronizeCounterRef = 0;
                         break;
-                    case DataAvailableEventPeriod.DT100ms:
+                    case DataAvailableEventPeriod.ms_100:
                         _insoleSynchronizeCounterRef = 1;
                         break;
-                    case DataAvailableEventPeriod.DT50ms:
+                    case DataAvailableEventPeriod.ms_50:
                         _insoleSynchronizeCounterRef = 4;
                         break;
-                    case DataAvailableEventPeriod.DT20ms:
+                    case DataAvailableEventPeriod.ms_20:
                         _insoleSynchronizeCounterRef = 9;
                         break;
                     default:
@@ -551,16 +557,16 @@ namespace SyvaVik
                 // ms gives 0, 100 ms gives 1, 50 ms gives 4, and anything else gives 9.
                 switch (_dataAvailableEventPeriod)
                 {
-                    case DataAvailableEventPeriod.DT200ms:
+                    case DataAvailableEventPeriod.ms_200:
                         _hdsEmgSynchronizeCounterRef = 0;
                         break;
-                    case DataAvailableEventPeriod.DT100ms:
+                    case DataAvailableEventPeriod.ms_100:
                         _hdsEmgSynchronizeCounterRef = 1;
                         break;
-                    case DataAvailableEventPeriod.DT50ms:
+                    case DataAvailableEventPeriod.ms_50:
                         _hdsEmgSynchronizeCounterRef = 4;
                         break;
-                    case DataAvailableEventPeriod.DT20ms:
+                    case DataAvailableEventPeriod.ms_20:
                         _hdsEmgSynchronizeCounterRef = 9;
                         break;
                     default:

@@ -4,7 +4,8 @@ using EmgAndMotionToolsCfgReader;
 namespace SyvaVik.Example
 {
     /// <summary>
-    /// Reads the capture-configuration file named on the command line and prints a short summary.
+    /// Reads the capture-configuration file named on the command line and prints a short summary,
+    /// then opens the acquisition system and prints what it found.
     /// </summary>
     internal static class Program
     {
@@ -37,6 +38,13 @@ namespace SyvaVik.Example
                         }
                     }
                 }
+            }
+
+            using (var daq = new DaqSystem())
+            {
+                Console.WriteLine("DaqSystem: " + daq.State + ", " + daq.InstalledSensors + " sensors");
+                for (int i = 0; i < daq.Type.Count; i++)
+                    Console.WriteLine("  device " + i + ": " + daq.Type[i] + ", mode " + daq.Mode[i] + ", firmware " + daq.FirmwareVersion[i].Major + "." + daq.FirmwareVersion[i].Minor);
             }
             return 0;
         }

@@ -14,7 +14,7 @@ namespace SyvaVik.Tests
         public void FindConfigureAndCaptureAnalogChannels()
         {
             var board = new Device("Dev1", 4, 1);
-            DaqSystem.Attach(board);
+            NationalInstruments.DAQmx.DaqSystem.Attach(board);
             try
             {
                 NiDaqLibFinder.Initialize();
@@ -51,7 +51,7 @@ namespace SyvaVik.Tests
             }
             finally
             {
-                DaqSystem.Detach(board);
+                NationalInstruments.DAQmx.DaqSystem.Detach(board);
             }
         }
     }

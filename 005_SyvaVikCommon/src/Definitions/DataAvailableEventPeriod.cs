@@ -1,13 +1,16 @@
 namespace SyvaVik.Common.Definitions
 {
     /// <summary>
-    /// A higher value means a shorter period, so ms_10 (3) gives the most frequent events.
+    /// Values 0 to 3 run from the longest period to the shortest, so ms_10 (3) gives the most
+    /// frequent events of those; ms_200 and ms_20 follow.
     /// </summary>
     public enum DataAvailableEventPeriod
     {
         ms_100 = 0,
         ms_50 = 1,
         ms_25 = 2,
-        ms_10 = 3
+        ms_10 = 3,
+        ms_200 = 4,
+        ms_20 = 5
     }
 }

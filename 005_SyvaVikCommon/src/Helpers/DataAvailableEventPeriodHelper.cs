@@ -33,6 +33,14 @@ namespace SyvaVik.Common.Helpers {
                         return DataAvailableEventPeriod.ms_10;
                     }
 
+                case 200: {
+                        return DataAvailableEventPeriod.ms_200;
+                    }
+
+                case 20: {
+                        return DataAvailableEventPeriod.ms_20;
+                    }
+
                 default: {
                         throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationDataAvailableEventPeriod);
                     }
@@ -62,6 +70,14 @@ namespace SyvaVik.Common.Helpers {
 
                 case DataAvailableEventPeriod.ms_10: {
                         return 10;
+                    }
+
+                case DataAvailableEventPeriod.ms_200: {
+                        return 200;
+                    }
+
+                case DataAvailableEventPeriod.ms_20: {
+                        return 20;
                     }
 
                 default: {

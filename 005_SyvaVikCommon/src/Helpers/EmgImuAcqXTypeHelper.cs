@@ -14,7 +14,8 @@ namespace SyvaVik.Common.Helpers {
         /// <returns>An EmgImuAcqXType value.</returns>
         public static EmgImuAcqXType ConvertUShortToEnum(UInt16 value) {
             // Codes 0 to 10 map in order to the eleven EMG and motion-sensor modes, 11 and 12 to
-            // the memory packet kinds. Code 13 and above throw. The code is a protocol value, so
+            // the memory packet kinds, 13 on to DaqSystem's modes. Later codes throw. The code is a
+            // protocol value, so
             // existing codes must keep their
             // meaning. ConvertEnumToUShort must mirror this table exactly so a mode written and
             // read back is unchanged.
@@ -69,6 +70,94 @@ namespace SyvaVik.Common.Helpers {
 
                 case 12: {
                         return EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET;
+                    }
+
+                case 13: {
+                        return EmgImuAcqXType.Emg500Hz_Imu__0Hz;
+                    }
+
+                case 14: {
+                        return EmgImuAcqXType.Emg250Hz_Imu_500Hz;
+                    }
+
+                case 15: {
+                        return EmgImuAcqXType.Emg1KHz_Imu_200Hz;
+                    }
+
+                case 16: {
+                        return EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz;
+                    }
+
+                case 17: {
+                        return EmgImuAcqXType.Emg500Hz_Imu_200Hz;
+                    }
+
+                case 18: {
+                        return EmgImuAcqXType.Emg1KHz_Imu2KHz;
+                    }
+
+                case 19: {
+                        return EmgImuAcqXType.Emg500Hz_Imu_2KHz;
+                    }
+
+                case 20: {
+                        return EmgImuAcqXType.Emg1KHz_Imu1KHz;
+                    }
+
+                case 21: {
+                        return EmgImuAcqXType.Emg500Hz_Imu_1KHz;
+                    }
+
+                case 22: {
+                        return EmgImuAcqXType.Emg500Hz_Imu_25KHz;
+                    }
+
+                case 23: {
+                        return EmgImuAcqXType.Emg500Hz_Imu_8KHz;
+                    }
+
+                case 24: {
+                        return EmgImuAcqXType.EMG_X_Pm;
+                    }
+
+                case 25: {
+                        return EmgImuAcqXType.EMG_X_Pf;
+                    }
+
+                case 26: {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf;
+                    }
+
+                case 27: {
+                        return EmgImuAcqXType.EMG_X_Pm_IMU_B_Pf;
+                    }
+
+                case 28: {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph;
+                    }
+
+                case 29: {
+                        return EmgImuAcqXType.EMG_X_Pm_IMU_B_Ph;
+                    }
+
+                case 30: {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph;
+                    }
+
+                case 31: {
+                        return EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph;
+                    }
+
+                case 32: {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph;
+                    }
+
+                case 33: {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_M_Ph;
+                    }
+
+                case 34: {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_Ph;
                     }
 
                 default: {
@@ -136,6 +225,94 @@ namespace SyvaVik.Common.Helpers {
 
                 case EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET: {
                         return 12;
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu__0Hz: {
+                        return 13;
+                    }
+
+                case EmgImuAcqXType.Emg250Hz_Imu_500Hz: {
+                        return 14;
+                    }
+
+                case EmgImuAcqXType.Emg1KHz_Imu_200Hz: {
+                        return 15;
+                    }
+
+                case EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz: {
+                        return 16;
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_200Hz: {
+                        return 17;
+                    }
+
+                case EmgImuAcqXType.Emg1KHz_Imu2KHz: {
+                        return 18;
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_2KHz: {
+                        return 19;
+                    }
+
+                case EmgImuAcqXType.Emg1KHz_Imu1KHz: {
+                        return 20;
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_1KHz: {
+                        return 21;
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_25KHz: {
+                        return 22;
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_8KHz: {
+                        return 23;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pm: {
+                        return 24;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf: {
+                        return 25;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf: {
+                        return 26;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pm_IMU_B_Pf: {
+                        return 27;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph: {
+                        return 28;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pm_IMU_B_Ph: {
+                        return 29;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph: {
+                        return 30;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph: {
+                        return 31;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph: {
+                        return 32;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_M_Ph: {
+                        return 33;
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_Ph: {
+                        return 34;
                     }
 
                 default: {
@@ -207,6 +384,94 @@ namespace SyvaVik.Common.Helpers {
                         return "Sensor data middle packet";
                     }
 
+                case EmgImuAcqXType.Emg500Hz_Imu__0Hz: {
+                        return "Emg500Hz Imu 0Hz";
+                    }
+
+                case EmgImuAcqXType.Emg250Hz_Imu_500Hz: {
+                        return "Emg250Hz Imu 500Hz";
+                    }
+
+                case EmgImuAcqXType.Emg1KHz_Imu_200Hz: {
+                        return "Emg1KHz Imu 200Hz";
+                    }
+
+                case EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz: {
+                        return "Emg1KHz ImuFiltered 200Hz";
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_200Hz: {
+                        return "Emg500Hz Imu 200Hz";
+                    }
+
+                case EmgImuAcqXType.Emg1KHz_Imu2KHz: {
+                        return "Emg1KHz Imu2KHz";
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_2KHz: {
+                        return "Emg500Hz Imu 2KHz";
+                    }
+
+                case EmgImuAcqXType.Emg1KHz_Imu1KHz: {
+                        return "Emg1KHz Imu1KHz";
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_1KHz: {
+                        return "Emg500Hz Imu 1KHz";
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_25KHz: {
+                        return "Emg500Hz Imu 25KHz";
+                    }
+
+                case EmgImuAcqXType.Emg500Hz_Imu_8KHz: {
+                        return "Emg500Hz Imu 8KHz";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pm: {
+                        return "EMG X Pm";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf: {
+                        return "EMG X Pf";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf: {
+                        return "EMG X Pf IMU B Pf";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pm_IMU_B_Pf: {
+                        return "EMG X Pm IMU B Pf";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph: {
+                        return "EMG X Pf IMU B Ph";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pm_IMU_B_Ph: {
+                        return "EMG X Pm IMU B Ph";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph: {
+                        return "EMG X Pf IMU I Ph";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph: {
+                        return "EMG X Pm IMU I Ph";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph: {
+                        return "EMG X Pf IMU Z Ph";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_M_Ph: {
+                        return "EMG X Pf IMU Z I M Ph";
+                    }
+
+                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_Ph: {
+                        return "EMG X Pf IMU Z I Ph";
+                    }
+
                 default: {
                         throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationEmgImuAcqXType);
                     }
@@ -273,6 +538,94 @@ namespace SyvaVik.Common.Helpers {
 
                 case "Sensor data middle packet": {
                         return EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET;
+                    }
+
+                case "Emg500Hz Imu 0Hz": {
+                        return EmgImuAcqXType.Emg500Hz_Imu__0Hz;
+                    }
+
+                case "Emg250Hz Imu 500Hz": {
+                        return EmgImuAcqXType.Emg250Hz_Imu_500Hz;
+                    }
+
+                case "Emg1KHz Imu 200Hz": {
+                        return EmgImuAcqXType.Emg1KHz_Imu_200Hz;
+                    }
+
+                case "Emg1KHz ImuFiltered 200Hz": {
+                        return EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz;
+                    }
+
+                case "Emg500Hz Imu 200Hz": {
+                        return EmgImuAcqXType.Emg500Hz_Imu_200Hz;
+                    }
+
+                case "Emg1KHz Imu2KHz": {
+                        return EmgImuAcqXType.Emg1KHz_Imu2KHz;
+                    }
+
+                case "Emg500Hz Imu 2KHz": {
+                        return EmgImuAcqXType.Emg500Hz_Imu_2KHz;
+                    }
+
+                case "Emg1KHz Imu1KHz": {
+                        return EmgImuAcqXType.Emg1KHz_Imu1KHz;
+                    }
+
+                case "Emg500Hz Imu 1KHz": {
+                        return EmgImuAcqXType.Emg500Hz_Imu_1KHz;
+                    }
+
+                case "Emg500Hz Imu 25KHz": {
+                        return EmgImuAcqXType.Emg500Hz_Imu_25KHz;
+                    }
+
+                case "Emg500Hz Imu 8KHz": {
+                        return EmgImuAcqXType.Emg500Hz_Imu_8KHz;
+                    }
+
+                case "EMG X Pm": {
+                        return EmgImuAcqXType.EMG_X_Pm;
+                    }
+
+                case "EMG X Pf": {
+                        return EmgImuAcqXType.EMG_X_Pf;
+                    }
+
+                case "EMG X Pf IMU B Pf": {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf;
+                    }
+
+                case "EMG X Pm IMU B Pf": {
+                        return EmgImuAcqXType.EMG_X_Pm_IMU_B_Pf;
+                    }
+
+                case "EMG X Pf IMU B Ph": {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph;
+                    }
+
+                case "EMG X Pm IMU B Ph": {
+                        return EmgImuAcqXType.EMG_X_Pm_IMU_B_Ph;
+                    }
+
+                case "EMG X Pf IMU I Ph": {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph;
+                    }
+
+                case "EMG X Pm IMU I Ph": {
+                        return EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph;
+                    }
+
+                case "EMG X Pf IMU Z Ph": {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph;
+                    }
+
+                case "EMG X Pf IMU Z I M Ph": {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_M_Ph;
+                    }
+
+                case "EMG X Pf IMU Z I Ph": {
+                        return EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_Ph;
                     }
 
                 default: {
