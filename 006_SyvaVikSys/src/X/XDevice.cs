@@ -605,7 +605,7 @@ namespace SyvaVik.Sys.X
             {
                 byte[] dataBuffer = null;
                 DeviceError res;
-                if ((res = SendCommand(XCommand.CMD_DISABLE_DEVICE_WIFI, ref dataBuffer)) != DeviceError.Success)
+                if ((res = SendCommand(XCommand.CMD_DISABLE_SENSOR_WIFI, ref dataBuffer)) != DeviceError.Success)
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorWiFi, res);
 
                 return;
@@ -620,7 +620,7 @@ namespace SyvaVik.Sys.X
             {
                 byte[] dataBuffer = null;
                 DeviceError res;
-                if ((res = SendCommand(XCommand.CMD_DISABLE_SENSOR_WIFI, ref dataBuffer)) != DeviceError.Success)
+                if ((res = SendCommand(XCommand.CMD_DISABLE_DEVICE_WIFI, ref dataBuffer)) != DeviceError.Success)
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableDeviceWiFi, res);
 
                 return;
