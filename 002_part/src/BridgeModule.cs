@@ -8,9 +8,11 @@ using SyvaVik.Interfaces;
 
 internal static unsafe partial class BridgeModule
 {
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void delete(void* block, ulong size);
+    // Frees a block SyvaVik_Bridge_Create allocated. The unmanaged heap needs no size.
+    internal static void delete(void* block, ulong size)
+    {
+        Marshal.FreeHGlobal((IntPtr)block);
+    }
 
     internal static void SyvaVik_Bridge_Destroy(void* bridge)
     {
@@ -84,13 +86,13 @@ internal static unsafe partial class BridgeModule
         switch (period)
         {
         case SyvaVik_DataAvailableEventPeriod.Every100ms:
-            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.Every100ms);
+            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_100);
             break;
         case SyvaVik_DataAvailableEventPeriod.Every200ms:
-            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.Every200ms);
+            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_200);
             break;
         case SyvaVik_DataAvailableEventPeriod.Every400ms: {
-            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.Every400ms);
+            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_400);
         } break;
         // Any period value without its own case falls back to None.
         default:

@@ -41,6 +41,14 @@ namespace SyvaVik.Common.Helpers {
                         return DataAvailableEventPeriod.ms_20;
                     }
 
+                case 400: {
+                        return DataAvailableEventPeriod.ms_400;
+                    }
+
+                case 0: {
+                        return DataAvailableEventPeriod.None;
+                    }
+
                 default: {
                         throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationDataAvailableEventPeriod);
                     }
@@ -78,6 +86,14 @@ namespace SyvaVik.Common.Helpers {
 
                 case DataAvailableEventPeriod.ms_20: {
                         return 20;
+                    }
+
+                case DataAvailableEventPeriod.ms_400: {
+                        return 400;
+                    }
+
+                case DataAvailableEventPeriod.None: {
+                        return 0;
                     }
 
                 default: {
