@@ -457,16 +457,16 @@ namespace SyvaVik
 
 
 		/// <summary>
-		/// The first match wins. B devices force 125 Hz; A, H and P devices force 500 Hz. Only when
+		/// The first match wins. B devices force Hz_2000; A, H and P devices force Hz_1000. Only when
 		/// none of those is enabled is the rate taken from the X acquisition type.
 		/// </summary>
 		private Definitions.SamplingRate GetSamplingRate()
 		{
 
-			if (_bdeviceEnabled) { return Definitions.SamplingRate.Hz_125; }
-			if (_adeviceEnabled) { return Definitions.SamplingRate.Hz_500; }
-			if (_hdevice1Enabled || _hdevice2Enabled) { return Definitions.SamplingRate.Hz_500; }
-			if (_pdevice1Enabled || _pdevice2Enabled) { return Definitions.SamplingRate.Hz_500; }
+			if (_bdeviceEnabled) { return Definitions.SamplingRate.Hz_2000; }
+			if (_adeviceEnabled) { return Definitions.SamplingRate.Hz_1000; }
+			if (_hdevice1Enabled || _hdevice2Enabled) { return Definitions.SamplingRate.Hz_1000; }
+			if (_pdevice1Enabled || _pdevice2Enabled) { return Definitions.SamplingRate.Hz_1000; }
 
 			if (_xdevice1Enabled || _xdevice2Enabled)
 			{
@@ -485,20 +485,20 @@ namespace SyvaVik
 				if (_xdevice1Enabled) { Xdevice1.GetEnabledSensorGroup(out emgEnabled, out imuEnabled, out emgImuEnabled); }
 				if (_xdevice2Enabled) { Xdevice2.GetEnabledSensorGroup(out emgEnabled, out imuEnabled, out emgImuEnabled); }
 
-				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Hz_250; }
-				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Hz_250; }
+				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg_4kHz) { return Definitions.SamplingRate.Hz_500; }
+				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_4kHz) { return Definitions.SamplingRate.Hz_500; }
 
-				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg1KHz_Imu__0Hz) { return Definitions.SamplingRate.Hz_500; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg250Hz_Imu_500Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz)) { return Definitions.SamplingRate.Hz_500; }
+				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg_2kHz) { return Definitions.SamplingRate.Hz_1000; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_2kHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)) { return Definitions.SamplingRate.Hz_1000; }
 
-				if (imuEnabled && captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_200Hz) { return Definitions.SamplingRate.Hz_200; }
-				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu2KHz) { return Definitions.SamplingRate.Hz_200; }
+				if (imuEnabled && captureConf.IMU_AcqXType == Definitions.ImuAcqXType.RawAccGyroData_500Hz) { return Definitions.SamplingRate.Hz_4000; }
+				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.RawAccGyroData_500Hz) { return Definitions.SamplingRate.Hz_4000; }
 
-				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_2KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_1KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25Hz)) { return Definitions.SamplingRate.Hz_1000; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_1KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_2KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu1KHz)) { return Definitions.SamplingRate.Hz_1000; }
-				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_9KHz ||
-									captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25KHz)) { return Definitions.SamplingRate.Hz_2000; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_8KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_25KHz)) { return Definitions.SamplingRate.Hz_2000; }
+				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.RawAccGyroMagData_400Hz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.Fused6xData_400Hz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.Fused9xData_400Hz)) { return Definitions.SamplingRate.Hz_400; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.RawAccGyroMagData_400Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Fused6xData_400Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Fused9xData_400Hz)) { return Definitions.SamplingRate.Hz_400; }
+				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.Mixed6xData_200Hz ||
+									captureConf.IMU_AcqXType == Definitions.ImuAcqXType.Mixed9xData_200Hz)) { return Definitions.SamplingRate.Hz_200; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Mixed6xData_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Mixed9xData_200Hz)) { return Definitions.SamplingRate.Hz_200; }
 
 				// When no enabled group matches, the same table is tried again against the groups
 				// actually in use.
@@ -509,24 +509,24 @@ namespace SyvaVik
 				if (_xdevice1Enabled) { Xdevice1.GetUsedSensorGroup(out emgEnabled, out imuEnabled, out emgImuEnabled); }
 				if (_xdevice2Enabled) { Xdevice2.GetUsedSensorGroup(out emgEnabled, out imuEnabled, out emgImuEnabled); }
 
-				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Hz_250; }
-				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu__0Hz) { return Definitions.SamplingRate.Hz_250; }
+				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg_4kHz) { return Definitions.SamplingRate.Hz_500; }
+				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_4kHz) { return Definitions.SamplingRate.Hz_500; }
 
-				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg1KHz_Imu__0Hz) { return Definitions.SamplingRate.Hz_500; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg250Hz_Imu_500Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_ImuFiltered_200Hz)) { return Definitions.SamplingRate.Hz_500; }
+				if (emgEnabled && captureConf.EMG_AcqXType == Definitions.EmgAcqXType.Emg_2kHz) { return Definitions.SamplingRate.Hz_1000; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_2kHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)) { return Definitions.SamplingRate.Hz_1000; }
 
-				if (imuEnabled && captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_200Hz) { return Definitions.SamplingRate.Hz_200; }
-				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu2KHz) { return Definitions.SamplingRate.Hz_200; }
+				if (imuEnabled && captureConf.IMU_AcqXType == Definitions.ImuAcqXType.RawAccGyroData_500Hz) { return Definitions.SamplingRate.Hz_4000; }
+				if (emgImuEnabled && captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.RawAccGyroData_500Hz) { return Definitions.SamplingRate.Hz_4000; }
 
-				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_2KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_1KHz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25Hz)) { return Definitions.SamplingRate.Hz_1000; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_1KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_2KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg1KHz_Imu1KHz)) { return Definitions.SamplingRate.Hz_1000; }
-				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_9KHz ||
-									captureConf.IMU_AcqXType == Definitions.ImuAcqXType.ImuNoEmg_25KHz)) { return Definitions.SamplingRate.Hz_2000; }
-				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_8KHz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu_25KHz)) { return Definitions.SamplingRate.Hz_2000; }
+				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.RawAccGyroMagData_400Hz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.Fused6xData_400Hz || captureConf.IMU_AcqXType == Definitions.ImuAcqXType.Fused9xData_400Hz)) { return Definitions.SamplingRate.Hz_400; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.RawAccGyroMagData_400Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Fused6xData_400Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Fused9xData_400Hz)) { return Definitions.SamplingRate.Hz_400; }
+				if (imuEnabled && (captureConf.IMU_AcqXType == Definitions.ImuAcqXType.Mixed6xData_200Hz ||
+									captureConf.IMU_AcqXType == Definitions.ImuAcqXType.Mixed9xData_200Hz)) { return Definitions.SamplingRate.Hz_200; }
+				if (emgImuEnabled && (captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Mixed6xData_200Hz || captureConf.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Mixed9xData_200Hz)) { return Definitions.SamplingRate.Hz_200; }
 			}
 
 			// Used when no X device is enabled or no acquisition type matched.
-			return Definitions.SamplingRate.Hz_500;
+			return Definitions.SamplingRate.Hz_1000;
 		}
 
 
@@ -562,26 +562,25 @@ namespace SyvaVik
 		{
 			switch (captureConfiguration.EMG_AcqXType)
 			{
-				case Definitions.EmgAcqXType.Emg1KHz_Imu__0Hz:
-					// The 500 Hz EMG-only combined type is promoted to 1 kHz EMG with 200 Hz IMU
-					// to match the 1 kHz EMG type.
-					if (captureConfiguration.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg500Hz_Imu__0Hz)
+				case Definitions.EmgAcqXType.Emg_2kHz:
+					// The Emg_4kHz combined type is promoted to Emg_2kHz to match the EMG type.
+					if (captureConfiguration.EMG_IMU_AcqXType == Definitions.EmgImuAcqXType.Emg_4kHz)
 					{
-						captureConfiguration.EMG_IMU_AcqXType = Definitions.EmgImuAcqXType.Emg1KHz_Imu_200Hz;
+						captureConfiguration.EMG_IMU_AcqXType = Definitions.EmgImuAcqXType.Emg_2kHz;
 					}
-					// With a P system connected, P EMG acquisition is turned off rather than
-					// rejected.
-					if (isWavePSystemConnected) { captureConfiguration.EMG_AcqPType = Definitions.EmgAcqPType.Disabled; }
+					// With a P system connected, P's EMG acquisition is set to its one type rather
+					// than rejected.
+					if (isWavePSystemConnected) { captureConfiguration.EMG_AcqPType = Definitions.EmgAcqPType.Emg_2kHz_Acc_142Hz; }
 					if (isWaveBSystemConnected)
 					{
 						throw new SyvaVik.Common.Exceptions.DaqDeviceException(SyvaVik.Common.Exceptions.DaqDeviceExceptionType.unableToSetCaptureConfiguration, Definitions.DeviceError.UnavailableBSystemEmgAcqType);
 					}
 					break;
-				case Definitions.EmgAcqXType.Emg500Hz_Imu__0Hz:
+				case Definitions.EmgAcqXType.Emg_4kHz:
 					// This assignment happens before the checks below, so the caller's
 					// configuration is already changed even when an exception follows.
-					captureConfiguration.EMG_IMU_AcqXType = Definitions.EmgImuAcqXType.Emg500Hz_Imu__0Hz;
-					// The 500 Hz X EMG mode cannot run alongside a P system or a B system; either
+					captureConfiguration.EMG_IMU_AcqXType = Definitions.EmgImuAcqXType.Emg_4kHz;
+					// The Emg_4kHz X EMG mode cannot run alongside a P system or a B system; either
 					// one raises a configuration error.
 					if (isWavePSystemConnected)
 					{

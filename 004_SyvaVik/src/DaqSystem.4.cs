@@ -89,39 +89,39 @@ namespace SyvaVik
         {
             switch (captureConfiguration.IMU_AcqXType)
             {
-                case ImuAcqXType.None:
+                case ImuAcqXType.RawAccGyroMagData_400Hz:
                     // With no X motion sensor, only modes without an X IMU source are kept.
-                    // Anything else falls back to EMG_X_Pf_IMU_B_Pf. Example: EMG_X_Pf_IMU_I_Ph
-                    // becomes EMG_X_Pf_IMU_B_Pf.
-                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_B_Pf &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf)
+                    // Anything else falls back to RawAccGyroMagData_400Hz. Example: Fused6xData_400Hz
+                    // becomes RawAccGyroMagData_400Hz.
+                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroMagData_400Hz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.RawAccGyroMagData_400Hz;
                     }
 
                     // No X motion sensor means the other families also capture none.
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.None;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.None;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
                     }
                     break;
 
-                case ImuAcqXType.B:
+                case ImuAcqXType.RawAccGyroData_500Hz:
                     // A mode that names a different sensor is replaced by the Pf variant for B.
                     // EMG-only modes are kept as they are.
-                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_B_Ph &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf)
+                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroData_500Hz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.RawAccGyroData_500Hz;
                     }
 
                     // P cannot follow a B source, so this selection is rejected whenever P is
@@ -133,75 +133,75 @@ namespace SyvaVik
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.B;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroData_500Hz;
                     }
                     break;
 
-                case ImuAcqXType.I:
-                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf)
+                case ImuAcqXType.Fused6xData_400Hz:
+                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused6xData_400Hz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Fused6xData_400Hz;
                     }
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.I;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Fused6xData_284Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.I;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused6xData_400Hz;
                     }
                     break;
 
-                case ImuAcqXType.Z:
-                    // Any mode other than EMG-only is replaced with EMG_X_Pf_IMU_Z_Ph. Only a Pf
+                case ImuAcqXType.Fused9xData_400Hz:
+                    // Any mode other than EMG-only is replaced with Fused9xData_400Hz. Only a Pf
                     // variant exists for this source, so Pm with IMU is not kept.
-                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf)
+                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Fused9xData_400Hz;
                     }
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Z;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Fused9xData_142Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused9xData_400Hz;
                     }
                     break;
 
-                case ImuAcqXType.Z_I_M:
+                case ImuAcqXType.Mixed6xData_200Hz:
                     // As with Z, only the Pf variant exists. EMG-only modes are left unchanged.
-                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf)
+                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_M_Ph;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Mixed6xData_200Hz;
                     }
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Z_I_M;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Mixed6xData_142Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z_I_M;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Mixed6xData_200Hz;
                     }
                     break;
 
-                case ImuAcqXType.Z_I:
+                case ImuAcqXType.Mixed9xData_200Hz:
                     // As with Z, only the Pf variant exists for Z_I.
-                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm &&
-                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf)
+                    if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz &&
+                        captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_Ph;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Mixed9xData_200Hz;
                     }
 
                     // P has no Z_I source, so this selection is rejected whenever P is connected.
@@ -212,7 +212,7 @@ namespace SyvaVik
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z_I;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Mixed9xData_200Hz;
                     }
                     break;
             }
@@ -223,7 +223,8 @@ namespace SyvaVik
         /// Reconciles settings from the X family's combined EMG/IMU mode, which is the reverse of
         /// ImuAcqX_CheckCaptureAcqTypes. It derives the separate EMG and IMU settings for X, then
         /// pushes the IMU source to P and B when they are connected. Throws for combinations that
-        /// cannot run together.
+        /// cannot run together. Pm is the Emg_2kHz resolution (Emg_2kHz and the Emg_2kHz_ types),
+        /// Pf the Emg_4kHz one (Emg_4kHz and the types from RawAccGyroMagData_400Hz on).
         /// </summary>
         internal static void EmgImuAcqX_CheckCaptureAcqTypes(bool isSyvaVikSystemConnected, bool isWavePSystemConnected, bool isWaveBSystemConnected, ref CaptureConfiguration captureConfiguration)
         {
@@ -231,12 +232,12 @@ namespace SyvaVik
             {
                 // EMG-only at Pm. P is aligned to the same resolution. B cannot be connected
                 // alongside P and X here, whether or not P is present.
-                case EmgImuAcqXType.EMG_X_Pm:
-                    captureConfiguration.EMG_AcqXType = EmgAcqXType.EMG_X_Pm;
+                case EmgImuAcqXType.Emg_2kHz:
+                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.EMG_AcqPType = EmgAcqPType.EMG_P_Pm;
+                        captureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
                     }
 
                     if (isWaveBSystemConnected)
@@ -248,8 +249,8 @@ namespace SyvaVik
 
                 // EMG-only at Pf. P cannot be connected because its resolution would differ, and B
                 // is rejected as in the Pm case.
-                case EmgImuAcqXType.EMG_X_Pf:
-                    captureConfiguration.EMG_AcqXType = EmgAcqXType.EMG_X_Pf;
+                case EmgImuAcqXType.Emg_4kHz:
+                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_4kHz;
 
                     if (isWavePSystemConnected)
                     {
@@ -263,41 +264,41 @@ namespace SyvaVik
 
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pm_IMU_B_Pf:
+                case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
                     // Pm variants also set X's EMG resolution. The Pf variants below leave
                     // EMG_AcqXType untouched.
-                    captureConfiguration.EMG_AcqXType = EmgAcqXType.EMG_X_Pm;
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.None;
+                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.None;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.None;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
                     }
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf:
+                case EmgImuAcqXType.RawAccGyroMagData_400Hz:
                     // EMG_AcqXType is not reset to Pf here, so a previous Pm setting is kept.
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.None;
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.None;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.None;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
                     }
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pm_IMU_B_Ph:
-                    captureConfiguration.EMG_AcqXType = EmgAcqXType.EMG_X_Pm;
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.B;
+                case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
+                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroData_500Hz;
 
                     // B source with P connected is rejected, matching the ImuAcqX B case.
                     if (isWavePSystemConnected)
@@ -307,12 +308,12 @@ namespace SyvaVik
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.B;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroData_500Hz;
                     }
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph:
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.B;
+                case EmgImuAcqXType.RawAccGyroData_500Hz:
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroData_500Hz;
 
 
                     if (isWavePSystemConnected)
@@ -322,72 +323,72 @@ namespace SyvaVik
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.B;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroData_500Hz;
                     }
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph:
-                    captureConfiguration.EMG_AcqXType = EmgAcqXType.EMG_X_Pm;
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.I;
+                case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
+                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused6xData_400Hz;
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.I;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Fused6xData_284Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.I;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused6xData_400Hz;
                     }
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph:
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.I;
+                case EmgImuAcqXType.Fused6xData_400Hz:
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused6xData_400Hz;
 
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.I;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Fused6xData_284Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.I;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused6xData_400Hz;
                     }
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph:
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.Z;
+                case EmgImuAcqXType.Fused9xData_400Hz:
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused9xData_400Hz;
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Z;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Fused9xData_142Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused9xData_400Hz;
                     }
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_M_Ph:
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.Z_I_M;
+                case EmgImuAcqXType.Mixed6xData_200Hz:
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.Mixed6xData_200Hz;
 
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Z_I_M;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Mixed6xData_142Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z_I_M;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Mixed6xData_200Hz;
                     }
                     break;
 
-                case EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_Ph:
+                case EmgImuAcqXType.Mixed9xData_200Hz:
                     // Z_I is rejected with P connected, as in ImuAcqX_CheckCaptureAcqTypes.
-                    captureConfiguration.IMU_AcqXType = ImuAcqXType.Z_I;
+                    captureConfiguration.IMU_AcqXType = ImuAcqXType.Mixed9xData_200Hz;
 
                     if (isWavePSystemConnected)
                     {
@@ -396,7 +397,7 @@ namespace SyvaVik
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z_I;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Mixed9xData_200Hz;
                     }
                     break;
             }
@@ -405,24 +406,24 @@ namespace SyvaVik
 
 
         /// <summary>
-        /// Reconciles settings from the P family's EMG resolution. Only EMG_P_Pm has an effect. X
+        /// Reconciles settings from the P family's EMG resolution. Only Emg_2kHz_Acc_142Hz has an effect. X
         /// is moved from Pf to Pm so both resolutions match. B must not be connected at the same
         /// time. Any other P resolution leaves the configuration unchanged.
         /// </summary>
         internal static void EmgAcqP_CheckCaptureAcqTypes(bool isSyvaVikSystemConnected, bool isWavePSystemConnected, bool isWaveBSystemConnected, ref CaptureConfiguration captureConfiguration)
         {
-            if (captureConfiguration.EMG_AcqPType == EmgAcqPType.EMG_P_Pm)
+            if (captureConfiguration.EMG_AcqPType == EmgAcqPType.Emg_2kHz_Acc_142Hz)
             {
                 if (isSyvaVikSystemConnected)
                 {
                     // Only EMG-only Pf is promoted. Combined Pf modes keep their mode value, and
                     // only EMG_AcqXType becomes Pm.
-                    if (captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EMG_X_Pf)
+                    if (captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pm;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
                     }
 
-                    captureConfiguration.EMG_AcqXType = EmgAcqXType.EMG_X_Pm;
+                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
                 }
 
                 // Checked after X has already been changed, so the configuration may be left
@@ -444,98 +445,98 @@ namespace SyvaVik
         {
             switch (captureConfiguration.IMU_AcqPType)
             {
-                case ImuAcqPType.None:
+                case ImuAcqPType.RawAccGyroMagData_284Hz:
                     if (isSyvaVikSystemConnected)
                     {
                         // Only a no-IMU mode is kept. Otherwise Pf is chosen. Example:
-                        // EMG_X_Pm_IMU_I_Ph becomes EMG_X_Pf_IMU_B_Pf.
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_B_Pf)
+                        // Emg_2kHz_Fused6xData_100Hz becomes RawAccGyroMagData_400Hz.
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroMagData_400Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz)
                         {
-                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf;
+                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.RawAccGyroMagData_400Hz;
                         }
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.None;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.None;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.RawAccGyroMagData_400Hz;
                     }
                     break;
 
-                case ImuAcqPType.I_M:
+                case ImuAcqPType.Fused6xData_142Hz:
                     if (isSyvaVikSystemConnected)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph)
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused6xData_400Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)
                         {
-                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph;
+                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Fused6xData_400Hz;
                         }
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.I;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused6xData_400Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.I;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused6xData_400Hz;
                     }
                     break;
 
-                case ImuAcqPType.Z_M:
+                case ImuAcqPType.Fused9xData_71Hz:
                     if (isSyvaVikSystemConnected)
                     {
                         // Set unconditionally, so any Pm or EMG-only X mode is overwritten with
                         // the Pf Z mode.
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph;
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Z;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Fused9xData_400Hz;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused9xData_400Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused9xData_400Hz;
                     }
                     break;
 
-                case ImuAcqPType.I:
+                case ImuAcqPType.Fused6xData_284Hz:
                     if (isSyvaVikSystemConnected)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph)
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused6xData_400Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)
                         {
-                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph;
+                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Fused6xData_400Hz;
                         }
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.I;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused6xData_400Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.I;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused6xData_400Hz;
                     }
                     break;
 
-                case ImuAcqPType.Z:
+                case ImuAcqPType.Fused9xData_142Hz:
                     // Same mapping as Z_M. Z_M and Z end up identical on X and B.
                     if (isSyvaVikSystemConnected)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph;
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Z;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Fused9xData_400Hz;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused9xData_400Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Fused9xData_400Hz;
                     }
                     break;
 
-                case ImuAcqPType.Z_I_M:
+                case ImuAcqPType.Mixed6xData_142Hz:
                     if (isSyvaVikSystemConnected)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_M_Ph;
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Z_I_M;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Mixed6xData_200Hz;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Mixed6xData_200Hz;
                     }
 
                     if (isWaveBSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Z_I_M;
+                        captureConfiguration.IMU_AcqBType = ImuAcqBType.Mixed6xData_200Hz;
                     }
                     break;
             }
@@ -543,29 +544,29 @@ namespace SyvaVik
         }
 
         /// <summary>
-        /// Reconciles settings from the B family's EMG resolution. With EMG_B_Pm, X and P are both
+        /// Reconciles settings from the B family's EMG resolution. With Emg_1kHz, X and P are both
         /// moved to Pm so all connected families share one resolution. Unlike the P check, nothing
         /// is rejected here.
         /// </summary>
         internal static void EmgAcqB_CheckCaptureAcqTypes(bool isSyvaVikSystemConnected, bool isWavePSystemConnected, bool isWaveBSystemConnected, ref CaptureConfiguration captureConfiguration)
         {
-            if (captureConfiguration.EMG_AcqBType == EmgAcqBType.EMG_B_Pm)
+            if (captureConfiguration.EMG_AcqBType == EmgAcqBType.Emg_1kHz)
             {
                 if (isSyvaVikSystemConnected)
                 {
                     // Only EMG-only Pf is promoted. Combined modes keep their value, and only
                     // EMG_AcqXType changes.
-                    if (captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.EMG_X_Pf)
+                    if (captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_4kHz)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pm;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz;
                     }
 
-                    captureConfiguration.EMG_AcqXType = EmgAcqXType.EMG_X_Pm;
+                    captureConfiguration.EMG_AcqXType = EmgAcqXType.Emg_2kHz;
                 }
 
                 if (isWavePSystemConnected)
                 {
-                    captureConfiguration.EMG_AcqPType = EmgAcqPType.EMG_P_Pm;
+                    captureConfiguration.EMG_AcqPType = EmgAcqPType.Emg_2kHz_Acc_142Hz;
                 }
             }
         }
@@ -579,32 +580,32 @@ namespace SyvaVik
         {
             switch (captureConfiguration.IMU_AcqBType)
             {
-                case ImuAcqBType.None:
+                case ImuAcqBType.RawAccGyroMagData_400Hz:
                     if (isSyvaVikSystemConnected)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_B_Pf)
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroMagData_400Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz)
                         {
-                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_B_Pf;
+                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.RawAccGyroMagData_400Hz;
                         }
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.None;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
                     }
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.None;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.RawAccGyroMagData_284Hz;
                     }
                     break;
 
-                case ImuAcqBType.B:
+                case ImuAcqBType.RawAccGyroData_500Hz:
                     if (isSyvaVikSystemConnected)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_B_Ph)
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroData_500Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz)
                         {
-                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_B_Ph;
+                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.RawAccGyroData_500Hz;
                         }
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.B;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.RawAccGyroData_500Hz;
                     }
 
                     // Checked after X has been updated, so the configuration is partly changed
@@ -615,55 +616,55 @@ namespace SyvaVik
                     }
                     break;
 
-                case ImuAcqBType.I:
+                case ImuAcqBType.Fused6xData_400Hz:
                     if (isSyvaVikSystemConnected)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.EMG_X_Pm_IMU_I_Ph)
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused6xData_400Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)
                         {
-                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_I_Ph;
+                            captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Fused6xData_400Hz;
                         }
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.I;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused6xData_400Hz;
                     }
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.I;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Fused6xData_284Hz;
                     }
                     break;
 
-                case ImuAcqBType.Z:
+                case ImuAcqBType.Fused9xData_400Hz:
                     if (isSyvaVikSystemConnected)
                     {
                         // Overwritten without a check, so any Pm X mode becomes the Pf Z mode.
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_Ph;
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Z;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Fused9xData_400Hz;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Fused9xData_400Hz;
                     }
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Z;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Fused9xData_142Hz;
                     }
                     break;
 
-                case ImuAcqBType.Z_I_M:
+                case ImuAcqBType.Mixed6xData_200Hz:
                     if (isSyvaVikSystemConnected)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_M_Ph;
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Z_I_M;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Mixed6xData_200Hz;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Mixed6xData_200Hz;
                     }
 
                     if (isWavePSystemConnected)
                     {
-                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Z_I_M;
+                        captureConfiguration.IMU_AcqPType = ImuAcqPType.Mixed6xData_142Hz;
                     }
                     break;
 
-                case ImuAcqBType.Z_I:
+                case ImuAcqBType.Mixed9xData_200Hz:
                     if (isSyvaVikSystemConnected)
                     {
-                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.EMG_X_Pf_IMU_Z_I_Ph;
-                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Z_I;
+                        captureConfiguration.EMG_IMU_AcqXType = EmgImuAcqXType.Mixed9xData_200Hz;
+                        captureConfiguration.IMU_AcqXType = ImuAcqXType.Mixed9xData_200Hz;
                     }
 
                     // Thrown after X has already been switched to Z_I.

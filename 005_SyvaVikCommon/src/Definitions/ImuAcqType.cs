@@ -11,13 +11,7 @@ namespace SyvaVik.Common.Definitions
         Fused6xData_400Hz = 2,
         Fused9xData_400Hz = 3,
         Mixed6xData_200Hz = 4,
-        Mixed9xData_200Hz = 5,
-        None = 6,
-        B = 7,
-        I = 8,
-        Z = 9,
-        Z_I_M = 10,
-        Z_I = 11
+        Mixed9xData_200Hz = 5
     }
 
     /// <summary>
@@ -30,13 +24,7 @@ namespace SyvaVik.Common.Definitions
         Fused6xData_284Hz = 2,
         Fused9xData_71Hz = 3,
         Fused6xData_142Hz	= 4,
-        Mixed6xData_142Hz = 5,
-        None = 6,
-        I = 7,
-        Z = 8,
-        Z_I_M = 9,
-        I_M = 10,
-        Z_M = 11
+        Mixed6xData_142Hz = 5
     }
 
     public enum ImuAcqXType
@@ -46,18 +34,6 @@ namespace SyvaVik.Common.Definitions
         Fused6xData_400Hz = 2,
         Fused9xData_400Hz = 3,
         Mixed6xData_200Hz = 4,
-        Mixed9xData_200Hz = 5,
-        None = 6,
-        B = 7,
-        I = 8,
-        Z = 9,
-        Z_I_M = 10,
-        Z_I = 11,
-        ImuNoEmg_200Hz = 12,
-        ImuNoEmg_1KHz = 13,
-        ImuNoEmg_25Hz = 14,
-        ImuNoEmg_2KHz = 15,
-        ImuNoEmg_9KHz = 16,
-        ImuNoEmg_25KHz = 17
+        Mixed9xData_200Hz = 5
     }
 }

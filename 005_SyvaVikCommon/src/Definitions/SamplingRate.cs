@@ -19,7 +19,6 @@ namespace SyvaVik.Common.Definitions
         Hz_15 = 10,
         Hz_10 = 11,
         Hz_250 = 12,
-        Hz_125 = 13,
-        Hz_2500 = 14
+        Hz_2500 = 13
     }
 }

@@ -13,15 +13,11 @@ namespace SyvaVik.Common.Helpers {
         /// <param name="value">The ushort value to convert.</param>
         /// <returns>An EmgAcqBType value.</returns>
         public static EmgAcqBType ConvertUShortToEnum(UInt16 value) {
-            // Code 0 is Emg_1kHz and code 1 EMG_B_Pm; every other code throws with the
+            // Only one mode exists. Code 0 is Emg_1kHz, and every other code throws with the
             // EmgAcqBType capture-configuration error.
             switch (value) {
                 case 0: {
                         return EmgAcqBType.Emg_1kHz;
-                    }
-
-                case 1: {
-                        return EmgAcqBType.EMG_B_Pm;
                     }
 
                 default: {
@@ -39,10 +35,6 @@ namespace SyvaVik.Common.Helpers {
             switch (value) {
                 case EmgAcqBType.Emg_1kHz: {
                         return 0;
-                    }
-
-                case EmgAcqBType.EMG_B_Pm: {
-                        return 1;
                     }
 
                 default: {
@@ -64,10 +56,6 @@ namespace SyvaVik.Common.Helpers {
                         return "Emg 1kHz";
                     }
 
-                case EmgAcqBType.EMG_B_Pm: {
-                        return "EMG B Pm";
-                    }
-
                 default: {
                         throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationEmgAcqBType);
                     }
@@ -80,14 +68,10 @@ namespace SyvaVik.Common.Helpers {
         /// <param name="str">The string value to convert.</param>
         /// <returns>An EmgAcqBType value.</returns>
         public static EmgAcqBType ConvertStringToEnum(String str) {
-            // Only the exact texts below are accepted. Different case or a null string throws.
+            // Only the exact text "Emg 1kHz" is accepted. Different case or a null string throws.
             switch (str) {
                 case "Emg 1kHz": {
                         return EmgAcqBType.Emg_1kHz;
-                    }
-
-                case "EMG B Pm": {
-                        return EmgAcqBType.EMG_B_Pm;
                     }
 
                 default: {

@@ -22,14 +22,6 @@ namespace SyvaVik.Common.Helpers
                     return EmgAcqXType.Emg_2kHz;
                 case 0x01:
                     return EmgAcqXType.Emg_4kHz;
-                case 0x02:
-                    return EmgAcqXType.Emg500Hz_Imu__0Hz;
-                case 0x03:
-                    return EmgAcqXType.Emg1KHz_Imu__0Hz;
-                case 0x04:
-                    return EmgAcqXType.EMG_X_Pm;
-                case 0x05:
-                    return EmgAcqXType.EMG_X_Pf;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationEmgAcqXType);
             }
@@ -44,14 +36,6 @@ namespace SyvaVik.Common.Helpers
                     return 0x00;
                 case EmgAcqXType.Emg_4kHz:
                     return 0x01;
-                case EmgAcqXType.Emg500Hz_Imu__0Hz:
-                    return 0x02;
-                case EmgAcqXType.Emg1KHz_Imu__0Hz:
-                    return 0x03;
-                case EmgAcqXType.EMG_X_Pm:
-                    return 0x04;
-                case EmgAcqXType.EMG_X_Pf:
-                    return 0x05;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationEmgAcqXType);
             }
@@ -69,14 +53,6 @@ namespace SyvaVik.Common.Helpers
                     return "Emg 2kHz";
                 case EmgAcqXType.Emg_4kHz:
                     return "Emg 4kHz";
-                case EmgAcqXType.Emg500Hz_Imu__0Hz:
-                    return "Emg500Hz Imu 0Hz";
-                case EmgAcqXType.Emg1KHz_Imu__0Hz:
-                    return "Emg1KHz Imu 0Hz";
-                case EmgAcqXType.EMG_X_Pm:
-                    return "EMG X Pm";
-                case EmgAcqXType.EMG_X_Pf:
-                    return "EMG X Pf";
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationEmgAcqXType);
             }
@@ -93,14 +69,6 @@ namespace SyvaVik.Common.Helpers
                     return EmgAcqXType.Emg_2kHz;
                 case "Emg 4kHz":
                     return EmgAcqXType.Emg_4kHz;
-                case "Emg500Hz Imu 0Hz":
-                    return EmgAcqXType.Emg500Hz_Imu__0Hz;
-                case "Emg1KHz Imu 0Hz":
-                    return EmgAcqXType.Emg1KHz_Imu__0Hz;
-                case "EMG X Pm":
-                    return EmgAcqXType.EMG_X_Pm;
-                case "EMG X Pf":
-                    return EmgAcqXType.EMG_X_Pf;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationEmgAcqXType);
             }

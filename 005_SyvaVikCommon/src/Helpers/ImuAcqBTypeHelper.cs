@@ -9,7 +9,7 @@ namespace SyvaVik.Common.Helpers
     public static class ImuAcqBTypeHelper
     {
         /// <summary>
-        /// The codes run from 0 in enum order. ImuAcqXTypeHelper uses 5 to 10 for modes of the
+        /// The codes run from 0 to 5 in enum order. ImuAcqXTypeHelper uses 5 to 10 for modes of the
         /// same names, so the two code spaces must not be mixed.
         /// </summary>
         public static ImuAcqBType ConvertUShortToEnum(ushort value)
@@ -28,18 +28,6 @@ namespace SyvaVik.Common.Helpers
                     return ImuAcqBType.Mixed6xData_200Hz;
                 case 0x05:
                     return ImuAcqBType.Mixed9xData_200Hz;
-                case 0x06:
-                    return ImuAcqBType.None;
-                case 0x07:
-                    return ImuAcqBType.B;
-                case 0x08:
-                    return ImuAcqBType.I;
-                case 0x09:
-                    return ImuAcqBType.Z;
-                case 0x0A:
-                    return ImuAcqBType.Z_I_M;
-                case 0x0B:
-                    return ImuAcqBType.Z_I;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqBType);
             }
@@ -62,18 +50,6 @@ namespace SyvaVik.Common.Helpers
                     return 0x04;
                 case ImuAcqBType.Mixed9xData_200Hz:
                     return 0x05;
-                case ImuAcqBType.None:
-                    return 0x06;
-                case ImuAcqBType.B:
-                    return 0x07;
-                case ImuAcqBType.I:
-                    return 0x08;
-                case ImuAcqBType.Z:
-                    return 0x09;
-                case ImuAcqBType.Z_I_M:
-                    return 0x0A;
-                case ImuAcqBType.Z_I:
-                    return 0x0B;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqBType);
             }
@@ -100,18 +76,6 @@ namespace SyvaVik.Common.Helpers
                     return "Mixed6xData 200Hz";
                 case ImuAcqBType.Mixed9xData_200Hz:
                     return "Mixed9xData 200Hz";
-                case ImuAcqBType.None:
-                    return "None";
-                case ImuAcqBType.B:
-                    return "B";
-                case ImuAcqBType.I:
-                    return "I";
-                case ImuAcqBType.Z:
-                    return "Z";
-                case ImuAcqBType.Z_I_M:
-                    return "Z I M";
-                case ImuAcqBType.Z_I:
-                    return "Z I";
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqBType);
             }
@@ -136,18 +100,6 @@ namespace SyvaVik.Common.Helpers
                     return ImuAcqBType.Mixed6xData_200Hz;
                 case "Mixed9xData 200Hz":
                     return ImuAcqBType.Mixed9xData_200Hz;
-                case "None":
-                    return ImuAcqBType.None;
-                case "B":
-                    return ImuAcqBType.B;
-                case "I":
-                    return ImuAcqBType.I;
-                case "Z":
-                    return ImuAcqBType.Z;
-                case "Z I M":
-                    return ImuAcqBType.Z_I_M;
-                case "Z I":
-                    return ImuAcqBType.Z_I;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqBType);
             }

@@ -15,7 +15,7 @@ namespace SyvaVik.Common.Helpers
         /// <returns><see cref="ImuAcqPType"/> result</returns>
         public static ImuAcqPType ConvertUShortToEnum(ushort value)
         {
-            // Codes 0 to 11 are the only accepted values; any other code throws rather than falling
+            // Codes 0 to 5 are the only accepted values; any other code throws rather than falling
             // back to a default mode.
             switch (value)
             {
@@ -25,12 +25,6 @@ namespace SyvaVik.Common.Helpers
                 case 3: return ImuAcqPType.Fused9xData_71Hz;
                 case 4: return ImuAcqPType.Fused6xData_142Hz;
                 case 5: return ImuAcqPType.Mixed6xData_142Hz;
-                case 6: return ImuAcqPType.None;
-                case 7: return ImuAcqPType.I;
-                case 8: return ImuAcqPType.Z;
-                case 9: return ImuAcqPType.Z_I_M;
-                case 10: return ImuAcqPType.I_M;
-                case 11: return ImuAcqPType.Z_M;
             }
             // Reached only when no case matched, so an unknown numeric code surfaces as a
             // configuration error.
@@ -54,12 +48,6 @@ namespace SyvaVik.Common.Helpers
                 case ImuAcqPType.Fused9xData_71Hz: return 3;
                 case ImuAcqPType.Fused6xData_142Hz: return 4;
                 case ImuAcqPType.Mixed6xData_142Hz: return 5;
-                case ImuAcqPType.None: return 6;
-                case ImuAcqPType.I: return 7;
-                case ImuAcqPType.Z: return 8;
-                case ImuAcqPType.Z_I_M: return 9;
-                case ImuAcqPType.I_M: return 10;
-                case ImuAcqPType.Z_M: return 11;
             }
             // Reached only for an enum value without a case here, for example one added to the
             // enum but not mapped.
@@ -83,12 +71,6 @@ namespace SyvaVik.Common.Helpers
                 case ImuAcqPType.Fused9xData_71Hz: return "Fused9xData 71Hz";
                 case ImuAcqPType.Fused6xData_142Hz: return "Fused6xData 142Hz";
                 case ImuAcqPType.Mixed6xData_142Hz: return "Mixed6xData 142Hz";
-                case ImuAcqPType.None: return "None";
-                case ImuAcqPType.I: return "I";
-                case ImuAcqPType.Z: return "Z";
-                case ImuAcqPType.Z_I_M: return "Z I M";
-                case ImuAcqPType.I_M: return "I M";
-                case ImuAcqPType.Z_M: return "Z M";
             }
             // An unmapped mode throws rather than returning an empty or placeholder label.
             throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqPType);
@@ -111,12 +93,6 @@ namespace SyvaVik.Common.Helpers
                 case "Fused9xData 71Hz": return ImuAcqPType.Fused9xData_71Hz;
                 case "Fused6xData 142Hz": return ImuAcqPType.Fused6xData_142Hz;
                 case "Mixed6xData 142Hz": return ImuAcqPType.Mixed6xData_142Hz;
-                case "None": return ImuAcqPType.None;
-                case "I": return ImuAcqPType.I;
-                case "Z": return ImuAcqPType.Z;
-                case "Z I M": return ImuAcqPType.Z_I_M;
-                case "I M": return ImuAcqPType.I_M;
-                case "Z M": return ImuAcqPType.Z_M;
             }
             // Unrecognised text, including an empty string or null, falls through to this throw.
             throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqPType);

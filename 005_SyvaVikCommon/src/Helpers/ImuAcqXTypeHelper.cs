@@ -9,8 +9,8 @@ namespace SyvaVik.Common.Helpers
     public static class ImuAcqXTypeHelper
     {
         /// <summary>
-        /// The codes run from 5 in enum order, so a code of 0 to 4 throws here. Codes 5 to 10 are
-        /// offset by 5 from the B-type codes for the same modes.
+        /// The codes run from 5 to 10 in enum order, so a code of 0 to 4 throws here. Codes 5 to 10
+        /// are offset by 5 from the B-type codes for the same modes.
         /// </summary>
         public static ImuAcqXType ConvertUShortToEnum(ushort value)
         {
@@ -28,30 +28,6 @@ namespace SyvaVik.Common.Helpers
                     return ImuAcqXType.Mixed6xData_200Hz;
                 case 0x0A:
                     return ImuAcqXType.Mixed9xData_200Hz;
-                case 0x0B:
-                    return ImuAcqXType.None;
-                case 0x0C:
-                    return ImuAcqXType.B;
-                case 0x0D:
-                    return ImuAcqXType.I;
-                case 0x0E:
-                    return ImuAcqXType.Z;
-                case 0x0F:
-                    return ImuAcqXType.Z_I_M;
-                case 0x10:
-                    return ImuAcqXType.Z_I;
-                case 0x11:
-                    return ImuAcqXType.ImuNoEmg_200Hz;
-                case 0x12:
-                    return ImuAcqXType.ImuNoEmg_1KHz;
-                case 0x13:
-                    return ImuAcqXType.ImuNoEmg_25Hz;
-                case 0x14:
-                    return ImuAcqXType.ImuNoEmg_2KHz;
-                case 0x15:
-                    return ImuAcqXType.ImuNoEmg_9KHz;
-                case 0x16:
-                    return ImuAcqXType.ImuNoEmg_25KHz;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqXType);
             }
@@ -74,30 +50,6 @@ namespace SyvaVik.Common.Helpers
                     return 0x09;
                 case ImuAcqXType.Mixed9xData_200Hz:
                     return 0x0A;
-                case ImuAcqXType.None:
-                    return 0x0B;
-                case ImuAcqXType.B:
-                    return 0x0C;
-                case ImuAcqXType.I:
-                    return 0x0D;
-                case ImuAcqXType.Z:
-                    return 0x0E;
-                case ImuAcqXType.Z_I_M:
-                    return 0x0F;
-                case ImuAcqXType.Z_I:
-                    return 0x10;
-                case ImuAcqXType.ImuNoEmg_200Hz:
-                    return 0x11;
-                case ImuAcqXType.ImuNoEmg_1KHz:
-                    return 0x12;
-                case ImuAcqXType.ImuNoEmg_25Hz:
-                    return 0x13;
-                case ImuAcqXType.ImuNoEmg_2KHz:
-                    return 0x14;
-                case ImuAcqXType.ImuNoEmg_9KHz:
-                    return 0x15;
-                case ImuAcqXType.ImuNoEmg_25KHz:
-                    return 0x16;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqXType);
             }
@@ -124,30 +76,6 @@ namespace SyvaVik.Common.Helpers
                     return "Mixed6xData 200Hz";
                 case ImuAcqXType.Mixed9xData_200Hz:
                     return "Mixed9xData 200Hz";
-                case ImuAcqXType.None:
-                    return "None";
-                case ImuAcqXType.B:
-                    return "B";
-                case ImuAcqXType.I:
-                    return "I";
-                case ImuAcqXType.Z:
-                    return "Z";
-                case ImuAcqXType.Z_I_M:
-                    return "Z I M";
-                case ImuAcqXType.Z_I:
-                    return "Z I";
-                case ImuAcqXType.ImuNoEmg_200Hz:
-                    return "ImuNoEmg 200Hz";
-                case ImuAcqXType.ImuNoEmg_1KHz:
-                    return "ImuNoEmg 1KHz";
-                case ImuAcqXType.ImuNoEmg_25Hz:
-                    return "ImuNoEmg 25Hz";
-                case ImuAcqXType.ImuNoEmg_2KHz:
-                    return "ImuNoEmg 2KHz";
-                case ImuAcqXType.ImuNoEmg_9KHz:
-                    return "ImuNoEmg 9KHz";
-                case ImuAcqXType.ImuNoEmg_25KHz:
-                    return "ImuNoEmg 25KHz";
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqXType);
             }
@@ -172,30 +100,6 @@ namespace SyvaVik.Common.Helpers
                     return ImuAcqXType.Mixed6xData_200Hz;
                 case "Mixed9xData 200Hz":
                     return ImuAcqXType.Mixed9xData_200Hz;
-                case "None":
-                    return ImuAcqXType.None;
-                case "B":
-                    return ImuAcqXType.B;
-                case "I":
-                    return ImuAcqXType.I;
-                case "Z":
-                    return ImuAcqXType.Z;
-                case "Z I M":
-                    return ImuAcqXType.Z_I_M;
-                case "Z I":
-                    return ImuAcqXType.Z_I;
-                case "ImuNoEmg 200Hz":
-                    return ImuAcqXType.ImuNoEmg_200Hz;
-                case "ImuNoEmg 1KHz":
-                    return ImuAcqXType.ImuNoEmg_1KHz;
-                case "ImuNoEmg 25Hz":
-                    return ImuAcqXType.ImuNoEmg_25Hz;
-                case "ImuNoEmg 2KHz":
-                    return ImuAcqXType.ImuNoEmg_2KHz;
-                case "ImuNoEmg 9KHz":
-                    return ImuAcqXType.ImuNoEmg_9KHz;
-                case "ImuNoEmg 25KHz":
-                    return ImuAcqXType.ImuNoEmg_25KHz;
                 default:
                     throw new Exceptions.DaqDeviceException(Exceptions.DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationImuAcqXType);
             }

@@ -33,7 +33,6 @@ namespace SyvaVik.Common.Helpers
                 case 15: return SamplingRate.Hz_15;
                 case 10: return SamplingRate.Hz_10;
                 case 250: return SamplingRate.Hz_250;
-                case 125: return SamplingRate.Hz_125;
                 case 2500: return SamplingRate.Hz_2500;
             }
             // Any other number, 0 included, throws.
@@ -64,7 +63,6 @@ namespace SyvaVik.Common.Helpers
                 case SamplingRate.Hz_15: return 15;
                 case SamplingRate.Hz_10: return 10;
                 case SamplingRate.Hz_250: return 250;
-                case SamplingRate.Hz_125: return 125;
                 case SamplingRate.Hz_2500: return 2500;
             }
             // An unmapped enum value throws rather than returning a default rate.
