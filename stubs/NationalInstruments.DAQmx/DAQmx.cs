@@ -92,6 +92,9 @@ namespace NationalInstruments.DAQmx
 
         public string Name { get; }
 
+        /// <summary>What the code's read callbacks threw; the reading thread dies with each, as with the driver.</summary>
+        public List<Exception> CallbackExceptions { get; } = new List<Exception>();
+
         public string[] GetPhysicalChannels(PhysicalChannelTypes type, PhysicalChannelAccess access)
         {
             return type == PhysicalChannelTypes.AI ? _analog.Keys.ToArray() : (string[])_lines.Clone();
@@ -274,14 +277,15 @@ namespace NationalInstruments.DAQmx
         public bool CompletedSynchronously => false;
         public bool IsCompleted => _done.WaitOne(0);
 
-        internal static IAsyncResult Run(Func<T> read, AsyncCallback callback, object state)
+        internal static IAsyncResult Run(Device device, Func<T> read, AsyncCallback callback, object state)
         {
             var r = new ReadResult<T> { AsyncState = state };
             new Thread(() =>
             {
                 try { r.Data = read(); } catch (Exception) { }
                 r._done.Set();
-                callback?.Invoke(r);
+                try { callback?.Invoke(r); }
+                catch (Exception e) { lock (device.CallbackExceptions) device.CallbackExceptions.Add(e); throw; }
             }) { IsBackground = true }.Start();
             return r;
         }
@@ -306,7 +310,7 @@ namespace NationalInstruments.DAQmx
             var task = _stream.Task;
             var channels = task.Channels.ToArray();
             var device = task.Device;
-            return ReadResult<AnalogWaveform<double>[]>.Run(() =>
+            return ReadResult<AnalogWaveform<double>[]>.Run(device, () =>
                 device.TakeAnalog(channels, samplesPerChannel, task)?.Select(s => new AnalogWaveform<double>(s)).ToArray(), callback, state);
         }
 
@@ -331,7 +335,7 @@ namespace NationalInstruments.DAQmx
         {
             var task = _stream.Task;
             var device = task.Device;
-            return ReadResult<uint[]>.Run(() => device.TakeDigital(samplesPerChannel, task), callback, state);
+            return ReadResult<uint[]>.Run(device, () => device.TakeDigital(samplesPerChannel, task), callback, state);
         }
 
         public uint[] EndReadMultiSamplePortUInt32(IAsyncResult asyncResult)

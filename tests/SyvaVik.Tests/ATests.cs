@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using NationalInstruments.DAQmx;
 using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
@@ -42,11 +43,27 @@ namespace SyvaVik.Tests
                 board.SupplyAnalog("Dev1/ai0", Enumerable.Range(0, 200).Select(i => i * 0.01).ToArray());
                 board.SupplyAnalog("Dev1/ai2", Enumerable.Range(0, 200).Select(i => -i * 0.02).ToArray());
                 Played.WaitUntil(() => { lock (got) return got.Count >= 200; }, "A samples");
+                // stopped while the next block's read is pending: that read ends quietly
                 dev.Capture.StopFromSensorADC();
                 Assert.Equal(DeviceState.Idle, dev.State);
+                Thread.Sleep(300);
                 lock (got)
+                {
                     for (int i = 0; i < 200; i += 37)
                         Assert.Equal(new[] { (float)(i * 0.01), 0f, (float)(-i * 0.02) }, got[i]);
+                    got.Clear();
+                }
+
+                // a second capture reads again
+                dev.Capture.StartFromSensorADC(DataAvailableEventPeriod.ms_100);
+                board.SupplyAnalog("Dev1/ai0", Enumerable.Repeat(0.5, 100).ToArray());
+                board.SupplyAnalog("Dev1/ai2", Enumerable.Repeat(-0.25, 100).ToArray());
+                Played.WaitUntil(() => { lock (got) return got.Count >= 100; }, "A samples after a restart");
+                dev.Capture.StopFromSensorADC();
+                Thread.Sleep(300);
+                lock (got) Assert.Equal(new[] { 0.5f, 0f, -0.25f }, got[99]);
+                // nothing was thrown on the reading thread (the test host would carry on past it)
+                Assert.Empty(board.CallbackExceptions);
                 dev.Dispose();
             }
             finally

@@ -809,6 +809,10 @@ namespace SyvaVik.Sys.A
 
                     if (sensorCounter > 0)
                     {                        
+                        // As when the tasks are replaced: reads still in flight return without
+                        // ending them. StartFromSensorADC clears both flags.
+                        _readingTaskTempDisposed = true;
+                        _digitalTaskTempDisposed = true;
                         _readingTask?.Control(TaskAction.Abort);
                         _readingTask?.Control(TaskAction.Stop);
 
