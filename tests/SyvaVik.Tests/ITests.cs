@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
 using SyvaVik.Sys.I;
@@ -29,6 +30,24 @@ namespace SyvaVik.Tests
             var info = dev.Capture.SensorsInfoData();
             Assert.Equal(2, info.Length);
             Assert.All(info, i => Assert.False(i.InfoAvailable));
+            dev.Dispose();
+        }
+
+        [Fact]
+        public void TheDongleHandsBackTheSizesItsPacketsLastReported()
+        {
+            var dev = new IDevice();
+            Assert.Equal(new[] { InsoleSize.Undefined, InsoleSize.Undefined }, dev.GetInsoleSize());
+            // a live packet of the left insole reporting a large one, stored as the reading thread stores it
+            dev.Sensors[0].IsConnected = true;
+            dev.DataTransfer.StartCapturing();
+            var packet = new byte[200];
+            packet[0] = 0xDD;
+            packet[6] = 0x03;
+            dev.DataTransfer.CircularBuffer[0, 0] = packet;
+            // exported as the capture's FIFO watcher does once the packet is there
+            typeof(ICapture).GetMethod("ExportData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dev.Capture, null);
+            Assert.Equal(new[] { InsoleSize.Large, InsoleSize.Undefined }, dev.GetInsoleSize());
             dev.Dispose();
         }
 

@@ -325,6 +325,7 @@ namespace SyvaVik.Sys.I
                         var result = SensorDataHelper.ConvertDataBuffer(data[nSide], _device.Sensors[nSide].BatteryLevel);
                         
                         InsoleStates[nSide] = result.Status;
+                        _device.Sensors[nSide].InsoleSize = result.Item8.Insole;
 
                         // This copy assumes MAX_INSOLE_SENSORS_NUM is at least 64 and that
                         // result.Pressure holds at least 64 values.

@@ -704,7 +704,7 @@ namespace SyvaVik.Sys.I
         }
         public InsoleSize[] GetInsoleSize()
         {
-            return null;
+            return new[] { Sensors[0].InsoleSize, Sensors[1].InsoleSize };
         }
 
         private DeviceError SetInstalledInsoles()

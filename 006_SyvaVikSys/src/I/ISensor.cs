@@ -1,4 +1,5 @@
 using System;
+using SyvaVik.Common.Definitions;
 using SyvaVik.Sys.I.Definitions;
 using SyvaVik.Sys.I.Helper;
 
@@ -37,6 +38,8 @@ namespace SyvaVik.Sys.I {
 
         // Internal 
         internal bool IsConnected;
+        // The insole size the last live packet of this side reported.
+        internal InsoleSize InsoleSize;
 
        
 
