@@ -5,6 +5,7 @@ using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
 using SyvaVik.Sys.H;
 using SyvaVik.Sys.H.Definitions;
+using SyvaVik.Sys.H.Interfaces;
 using Xunit;
 
 namespace SyvaVik.Tests
@@ -28,6 +29,58 @@ namespace SyvaVik.Tests
                 return reply;
             };
             return h;
+        }
+
+        [Fact]
+        public void SensorMemoryTrialIsDownloadedPerSensor()
+        {
+            HConstant.Initialize(EmgHwGain.g_1000);
+            using (var h = PlayedH(0))
+            using (var list = new USBDeviceList(CyConst.DEVICES_CYUSB))
+            {
+                var dev = new HDevice();
+                dev.FindAndInitialize(list, (int)SessionType.DeviceSession, out bool enabled);
+                // trial 9 (4 s) on sensors 0 and 1: ids, lengths, protocols in turn
+                var status = new Queue<int>(new[] { 9, 4, 0 });
+                var echo = h.Reply;
+                h.Reply = f =>
+                {
+                    var r = echo(f);
+                    if (f[0] == 227) { int v = status.Dequeue(); r[2] = r[2 + 70] = (byte)v; }
+                    return r;
+                };
+                dev.GetSensorsMemoryStatus_Read(HStrobeCommandData.TrialId);
+                dev.GetSensorsMemoryStatus_Read(HStrobeCommandData.TrialLen);
+                dev.GetSensorsMemoryStatus_Read(HStrobeCommandData.TrialProtocol);
+                IHSensorMemoryStatus memory = new HSensorMemoryStatus();
+                dev.GetSensorsMemoryStatus(ref memory);
+                var trial = Assert.Single(memory.SensorMemoryTrials);
+                Assert.Equal(new[] { 9, 4 }, new[] { trial.Id, trial.Duration_sec });
+                Assert.Equal(new[] { true, true, false }, trial.UsedSensors.Take(3));
+
+                var got = new List<(int Sensor, float[] Emg)>();
+                dev.Capture.SensorMemoryDataAvailable += (s, e) => { lock (got) got.Add((e.SensorNumber, e.EmgSamples.Take(e.SamplesNumber).ToArray())); };
+                dev.Capture.StartFromSensorMemory(9, SamplingRate.Hz_500);
+                Assert.Equal(DeviceState.ReadingSensorMemory, dev.State);
+                Assert.Equal(new byte[] { 9, 0 }, h.Sent(228).Last().Skip(2).Take(2));
+                // the start sequence padded to two 4-byte units, then groups of 20 packets of 128 words:
+                // ten 12-word sample groups (EMG first), magnetometer, counter, sensor, insole; a group
+                // is handed on once the next one is in, so a third follows
+                var words = new List<ushort> { 4386, 43707, 5776, 0 };
+                for (int packet = 0; packet < 60; packet++)
+                    for (int w = 0; w < 128; w++)
+                        words.Add((ushort)(w % 12 == 0 && w < 120 ? 32768 + 100 * (packet / 20) + 10 * (packet % 20) + w / 12 : w == 123 ? packet : w == 124 ? (packet / 20) % 2 : 0));
+                h.Stream(words);
+                Played.WaitUntil(() => { lock (got) return got.Count >= 2; }, "memory samples");
+                dev.Capture.StopFromSensorMemory(false);
+                Assert.Equal(DeviceState.Idle, dev.State);
+                for (int s = 0; s < 2; s++)
+                {
+                    Assert.Equal(s, got[s].Sensor);
+                    Assert.Equal(Enumerable.Range(0, 200).Select(i => (float)((100 * s + i) * 0.10070800781)), got[s].Emg);
+                }
+                dev.Dispose();
+            }
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
 using SyvaVik.Sys.X;
 using SyvaVik.Sys.X.Definitions;
+using SyvaVik.Sys.X.Interfaces;
 using Xunit;
 
 namespace SyvaVik.Tests
@@ -122,6 +123,65 @@ namespace SyvaVik.Tests
                     Assert.Equal((1000 + 10 * w) * 4.0 / 32767, imu[5 * k][0], 4);
                     Assert.Equal((1000 + 10 * (w + 5)) * 500.0 / 32767, imu[5 * k][1], 2);
                 }
+                dev.Dispose();
+            }
+        }
+
+        /// <summary>One memory packet: marker, header (sensor | protocol, trial, full scales, sizes, error, delay), 640 payload words, counter (high byte first).</summary>
+        static IEnumerable<ushort> MemoryPacket(int sensor, int protocol, int counter, System.Func<int, int> payload)
+        {
+            foreach (var w in new[] { 4386, 43707, 5776, sensor | protocol << 8, 7, 0, 0, 0, 0, 0, 0 }) yield return (ushort)w;
+            for (int i = 0; i < 640; i++) yield return (ushort)(32768 + payload(i));
+            yield return (ushort)((counter >> 8) | (counter & 0xFF) << 8);
+        }
+
+        [Fact]
+        public void SensorMemoryTrialIsDownloadedPerSensorProtocol()
+        {
+            using (var x = new PlayedX())
+            using (var list = new USBDeviceList(CyConst.DEVICES_CYUSB))
+            {
+                XConstant.Initialize(EmgHwGain.g_500);
+                var dev = Initialise(list);
+                // trial 7 (3 s) on sensor 1 under protocol 0 and on sensor 3 under protocol 4: ids, lengths, protocols in turn
+                var status = new Queue<int>(new[] { 7, 3, 0 });
+                var echo = x.Reply;
+                x.Reply = f =>
+                {
+                    var r = echo(f);
+                    if (f[0] == 0xE3)
+                    {
+                        int v = status.Dequeue();
+                        r[2 + 0] = r[2 + 2 * 70] = (byte)v;
+                        if (v == 0) r[2 + 2 * 70 + 1] = 4;
+                    }
+                    return r;
+                };
+                dev.GetSensorsMemoryStatus_Read(XStrobeCommandData.TrialId);
+                dev.GetSensorsMemoryStatus_Read(XStrobeCommandData.TrialLen);
+                dev.GetSensorsMemoryStatus_Read(XStrobeCommandData.TrialProtocol);
+                IXSensorMemoryStatus memory = new XSensorMemoryStatus();
+                dev.GetSensorsMemoryStatus(ref memory);
+                var trial = Assert.Single(memory.SensorMemoryTrials);
+                Assert.Equal(new[] { 7, 3 }, new[] { trial.Id, trial.Duration_sec });
+                Assert.Equal(MemoryTrialProtocols.Emg_2kHz_Fused6xData_100Hz, trial.Protocol[2]);
+
+                var got = new List<(int Sensor, float[] Emg)>();
+                dev.Capture.SensorMemoryDataAvailable += (s, e) => { lock (got) got.Add((e.SensorNumber, e.EmgSamples.Take(e.SamplesNumber).ToArray())); };
+                dev.Capture.StartFromSensorMemory(7, SamplingRate.Hz_15);
+                Assert.Equal(DeviceState.ReadingSensorMemory, dev.State);
+                Assert.Equal(new byte[] { 7, 0 }, x.Sent(0xE4).Last().Skip(2).Take(2));
+                // the stream begins with a marker; the last packet is closed by the next marker
+                x.Stream(MemoryPacket(1, 0, 0, i => i % 200).Concat(MemoryPacket(3, 4, 1, i => 1000 + i)).Concat(new ushort[] { 4386, 43707, 5776 }));
+                Played.WaitUntil(() => { lock (got) return got.Count >= 2; }, "memory samples");
+                dev.Capture.StopFromSensorMemory(false);
+                Assert.Equal(DeviceState.Idle, dev.State);
+
+                // protocol 0: 640 EMG words; protocol 4: words 3-22 of each 32-word subpacket
+                Assert.Equal(1, got[0].Sensor);
+                Assert.Equal(Enumerable.Range(0, 640).Select(i => (float)(i % 200 * 0.20141601562)), got[0].Emg);
+                Assert.Equal(3, got[1].Sensor);
+                Assert.Equal(Enumerable.Range(0, 400).Select(i => (float)((1000 + 32 * (i / 20) + 3 + i % 20) * 0.20141601562)), got[1].Emg);
                 dev.Dispose();
             }
         }

@@ -1368,7 +1368,7 @@ namespace SyvaVik.Sys.H
         #endregion
         #region === memory packet decoders ===
         // A memory packet is 128 words: ten 12-word sample groups, then three magnetometer words,
-        // the packet counter and four insole words. A group holds the EMG sample, the events word,
+        // the packet counter, the sensor number and three insole words. A group holds the EMG sample, the events word,
         // five raw foot-switch words, two foot-switch words and three IMU words; the IMU words of
         // the first six groups make the 18 IMU values of a start packet.
         private const int GroupWords = 12;
@@ -1399,6 +1399,11 @@ namespace SyvaVik.Sys.H
                 IMU[i] = (short)packet[(i / 3) * GroupWords + 9 + i % 3];
         }
 
+        internal static int SensorOf(ushort[] packet)
+        {
+            return packet[10 * GroupWords + 4];
+        }
+
         internal void CalculateMAG(ushort[] packet)
         {
             for (int i = 0; i < MAG.Length; i++)
@@ -1406,15 +1411,15 @@ namespace SyvaVik.Sys.H
         }
 
         /// <summary>
-        /// Every packet carries one insole sample of four words, written at row insoleSampleNumber,
+        /// Every packet carries one insole sample of three words, written at row insoleSampleNumber,
         /// which then advances; the packet carries no insole motion data.
         /// </summary>
         internal void CalculateInsole(ushort[] packet, ref float[,] insoleSamples, ref float[,] insoleImuSamples,
             ref float[,] insoleAccelerometerSamples, ref float[,] insoleGyroscopeSamples, ref float[,] insoleMagnetometerSamples,
             ref int insoleSampleNumber, ref int insoleImuSampleNumber)
         {
-            for (int i = 0; i < 4; i++)
-                insoleSamples[insoleSampleNumber, i] = packet[10 * GroupWords + 4 + i];
+            for (int i = 0; i < 3; i++)
+                insoleSamples[insoleSampleNumber, i] = packet[10 * GroupWords + 5 + i];
             insoleSampleNumber++;
         }
         #endregion

@@ -7,6 +7,7 @@ using CyUSB;
 
 using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
+using SyvaVik.Common.Helpers;
 using SyvaVik.Sys.H.Definitions;
 
 namespace SyvaVik.Sys.H
@@ -467,6 +468,9 @@ namespace SyvaVik.Sys.H
             Int32 bufIdx = 0;
             Int32 samplesNumber = 0;
 
+            // Tells callStart that all reads are queued and the start command may be sent.
+            IstListenInProgress = true;
+
             while (TransferInProgress)
             {
                 unsafe
@@ -485,9 +489,9 @@ namespace SyvaVik.Sys.H
                             PInvoke.WaitForSingleObject(ovLapStatus->hEvent, 1000);
                         }
 
-                        // Buffers are decoded only when the endpoint Attributes value is 1;
+                        // Buffers are decoded only from the bulk endpoint type HDevice opens;
                         // otherwise the slot is re-queued unread.
-                        if (_device.DataEndPoint.Attributes == 1)
+                        if (_device.DataEndPoint.Attributes == HDevice.EndPointAttributes)
                         {
                             // A 16-bit view of the whole buffer; the ring copies below read from
                             // it.
@@ -496,18 +500,23 @@ namespace SyvaVik.Sys.H
                             #region DATA TRANSFER
 
                             //Copy Received buffer into a bigger circular buffer with a previde packet indentification
-                            for (Int32 i = 0; i < _device.DataEndPoint.XferSize/2; i++)
+                            // One step per 4-byte unit, the size the start and filter marks are
+                            // tested in.
+                            for (Int32 i = 0; i < _device.DataEndPoint.XferSize/4; i++)
                             {
                                 // Until the three-word start sequence is matched, nothing goes
                                 // into the ring. Once matched, the flag stays set for the rest of
                                 // the run, and only callStart clears it.
                                 if (_dataPacketStartSeqIndex == 0)
                                 {
-                                    Buffer.BlockCopy(XferBuffer[bufIdx], (4 * i), _dataPacketStartSeqBuff, 0, 6);
+                                    Buffer.BlockCopy(XferBuffer[bufIdx], (4 * i), _dataPacketStartSeqBuff, 0, Math.Min(6, _device.DataEndPoint.XferSize - 4 * i));
                                     if ((_dataPacketStartSeqBuff[0] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W0) && (_dataPacketStartSeqBuff[1] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W1) && (_dataPacketStartSeqBuff[2] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W2))
                                     {
                                         _startSequenceCounter += 1;
                                         _dataPacketStartSeqIndex = 1;
+                                        // The sequence's third word and the word after it fill the
+                                        // next unit; the packets start after it.
+                                        i++;
                                     }
                                     else
                                     {
@@ -527,7 +536,7 @@ namespace SyvaVik.Sys.H
                                             // Each copy moves 4 bytes, or two UInt16 words, so the
                                             // write index advances by 2. The ring size is even, so
                                             // a word pair never straddles the end.
-                                            Buffer.BlockCopy(dataPacketToDecode, (2 * i), _circularBuffer, (Int32)_circularBufferIndex * 2, 4);
+                                            Buffer.BlockCopy(dataPacketToDecode, (4 * i), _circularBuffer, (Int32)_circularBufferIndex * 2, 4);
                                             _circularBufferIndex = (_circularBufferIndex + 2) % _circularBufferSize;
                                             bytesReceived += 4;
 
@@ -536,7 +545,7 @@ namespace SyvaVik.Sys.H
                                     }
                                     else
                                     {
-                                        Buffer.BlockCopy(dataPacketToDecode, (2 * i), _circularBuffer, (Int32)_circularBufferIndex * 2, 4);
+                                        Buffer.BlockCopy(dataPacketToDecode, (4 * i), _circularBuffer, (Int32)_circularBufferIndex * 2, 4);
                                         _circularBufferIndex = (_circularBufferIndex + 2) % _circularBufferSize;
                                         bytesReceived += 4;
 
@@ -563,15 +572,17 @@ namespace SyvaVik.Sys.H
                                 //Copy circular packet buffer into a temporary buffer
                                 Buffer.BlockCopy(_circularBuffer, (Int32)_monintoringBufferIndex * 2, _sensorPacketBuffer, 0, 256);
                                 // Every 20th packet opens a group: packets 1, 21 and 41 are start
-                                // packets. packetNumber is 0 for packets 1 to 20 and 1 for packets
-                                // 21 to 40.
+                                // packets. packetNumber is the packet's place in its group, 0 to
+                                // 19, and samplesNumber counts the packet's own samples, as X does.
                                 _monintoringBufferIndex = (_monintoringBufferIndex + 128) % _circularBufferSize;
+                                _sensor = HMemoryDataProcessing.SensorOf(_sensorPacketBuffer);
+                                samplesNumber = 0;
 
                                 //Decode data packet
                                 if (((_packetLengthCounter - 1) % 20) == 0)
-                                    SensorDataPacketDecoder(EmgImuAcqXType.SENSORDATA_START_PACKET, ((Int32)_packetLengthCounter - 1) / 20, _sensor, ref samplesNumber);
+                                    SensorDataPacketDecoder(EmgImuAcqXType.SENSORDATA_START_PACKET, ((Int32)_packetLengthCounter - 1) % 20, _sensor, ref samplesNumber);
                                 else
-                                    SensorDataPacketDecoder(EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET, ((Int32)_packetLengthCounter - 1) / 20, _sensor, ref samplesNumber);
+                                    SensorDataPacketDecoder(EmgImuAcqXType.SENSORDATA_MIDDLE_PACKET, ((Int32)_packetLengthCounter - 1) % 20, _sensor, ref samplesNumber);
 
                                 #endregion
 
@@ -615,10 +626,9 @@ namespace SyvaVik.Sys.H
                                 #region DATA PACKET COUNTER CHECK
 
                                 
-                                // Runs every (int)_outputRate / 50 packets. An enum value below 50
-                                // makes the divisor zero and throws. A value of 1000 gives a check
-                                // every 20 packets.
-                                if (_packetLengthCounter % ((Int32)_outputRate / 50) == 0)
+                                // Runs every rate / 50 packets: 1000 Hz gives a check every 20
+                                // packets.
+                                if (_packetLengthCounter % (SamplingRateHelper.ConvertEnumToUShort(_outputRate) / 50) == 0)
                                 {
                                     Int32 dataPacketCounterAct = (Int32)_memoryDataProcessing.DataPacketCounter;
                                     Int32 dataPacketCounterDif = dataPacketCounterAct - _dataPacketCounterRef;
@@ -710,9 +720,9 @@ namespace SyvaVik.Sys.H
 
                                 #endregion
 
-                                // Hands on the whole sample arrays on each start packet after the
-                                // first group, the same condition as the IMU loss check.
-                                if (((Int32)_packetLengthCounter -1) % 20 == 0 && _packetLengthCounter > 19)
+                                // Hands on the sample arrays once a group's last packet is decoded,
+                                // before the next start packet writes over its first samples.
+                                if (_packetLengthCounter % 20 == 0)
                                 {
                                     OnSensorMemoryDataAvailable(_emgSamples, _imuSamples, _accelerometerSamples, _gyroscopeSamples, 
                                                     _magnetometerSamples, _remoteControlEvents, _footSwRawSamples, _footSwSamples, _insoleSamples,

@@ -519,28 +519,28 @@ namespace SyvaVik.Sys.X
 
                         // Data packet start sequence detection process
                         bool isStartSequenceDetected = false;
-                        // Once three words are held, each new word slides the window and the
-                        // marker is tested. Before that, words only fill the window and no match
-                        // is tried.
+                        // Once three words are held, each new word slides the window. The marker
+                        // is tested as soon as the window is full, so a stream that begins with
+                        // it keeps its first packet.
                         if (_dataPacketStartSeqIndex == 3)
                         {
                             _dataPacketStartSeqBuff[0] = _dataPacketStartSeqBuff[1];
                             _dataPacketStartSeqBuff[1] = _dataPacketStartSeqBuff[2];
                             _dataPacketStartSeqBuff[2] = _circularBuffer[_monintoringBufferIndex];
-
-                            // This is the fixed three-word packet start marker, compared in
-                            // arrival order. A match is tested on every scanned word, so the same
-                            // words inside a payload would also count as a marker.
-                            if ((_dataPacketStartSeqBuff[0] == 4386) && (_dataPacketStartSeqBuff[1] == 43707) && (_dataPacketStartSeqBuff[2] == 5776))
-                            {
-                                isStartSequenceDetected = true;
-                                _startSequenceCounter++;
-                            }   
                         }
                         else
                         {
                             _dataPacketStartSeqBuff[_dataPacketStartSeqIndex] = _circularBuffer[_monintoringBufferIndex];
                             _dataPacketStartSeqIndex++;
+                        }
+
+                        // This is the fixed three-word packet start marker, compared in arrival
+                        // order. A match is tested on every scanned word, so the same words inside
+                        // a payload would also count as a marker.
+                        if ((_dataPacketStartSeqIndex == 3) && (_dataPacketStartSeqBuff[0] == 4386) && (_dataPacketStartSeqBuff[1] == 43707) && (_dataPacketStartSeqBuff[2] == 5776))
+                        {
+                            isStartSequenceDetected = true;
+                            _startSequenceCounter++;
                         }
 
                         // Controlling data packet length
@@ -865,7 +865,9 @@ namespace SyvaVik.Sys.X
                                 // tracking and still raises an event with zero samples.
                                 if ((_sensor > 0) && (_sensor <= Definitions.XConstant.MAX_DEVICE_SENSORS_NUM))
                                 {
-                                    switch (sensorNumber)
+                                    // The layout is the protocol the request number carries,
+                                    // as for the full scales above.
+                                    switch (requestNumber)
                                     {
                                         case 0: // EMG0_IMU0
                                             {
