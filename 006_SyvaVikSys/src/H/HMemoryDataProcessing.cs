@@ -1368,9 +1368,9 @@ namespace SyvaVik.Sys.H
         #endregion
         #region === memory packet decoders ===
         // A memory packet is 128 words: ten 12-word sample groups, then three magnetometer words,
-        // the packet counter, the sensor number and three insole words. A group holds the EMG sample, the events word,
-        // five raw foot-switch words, two foot-switch words and three IMU words; the IMU words of
-        // the first six groups make the 18 IMU values of a start packet.
+        // the packet counter, the sensor number and three insole words. A group holds the EMG
+        // sample, the events word, five raw foot-switch words, two foot-switch words and three IMU
+        // words; the IMU words of the first six groups make the 18 IMU values of a start packet.
         private const int GroupWords = 12;
 
         internal ushort EventsAndDfp { get; private set; }
