@@ -74,6 +74,17 @@ namespace SyvaVik.Tests
                     Assert.Equal((1000 + 10 * (w + 5)) * 500.0 / 32767, imu[i][1], 2);
                 }
 
+                // EMG+IMU sensors, EMG with one raw sample: EMG words 3-22, one accelerometer sample (word 23) held over the packet
+                config.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz;
+                config.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;
+                daq.ConfigureCapture(config);
+                imu = Capture(x, daq, (s, w) => 1000 * s + 10 * w, (e, i) => new[] { e.EmgSamples[1, i], e.AccelerometerSamples[1, 0, i] }, 20);
+                for (int i = 0; i < 20; i++)
+                {
+                    Assert.Equal((1000 + 10 * (3 + i)) * 0.10070800781, imu[i][0], 2);
+                    Assert.Equal(1230 * 4.0 / 32767, imu[i][1], 4);
+                }
+
                 // IMU sensors, raw with magnetometer: four samples a packet (words 0, 9, 15, 23)
                 daq.ConfigureSensor(new SensorConfiguration { SensorModel = SensorModel.Imu, SensorMode = SensorMode.INERTIAL_SENSOR, AccelerometerFullScale = AccelerometerFullScale.g_4, GyroscopeFullScale = GyroscopeFullScale.dps_500 }, 0);
                 config.IMU_AcqXType = ImuAcqXType.RawAccGyroMagData_400Hz;

@@ -81,7 +81,7 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 				}
 				break;
 			// This mode adds one inertial and magnetometer sample to each 20-sample EMG packet.
-			case Common.Definitions.EmgImuAcqXType.Emg_4kHz:
+			case Common.Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
 				switch (_samplingRate)
 				{
 				case Common.Definitions.SamplingRate.Hz_1000:
@@ -154,7 +154,7 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 				}
 				break;
 			// This mode adds two inertial samples to each EMG packet but no magnetometer values.
-			case Common.Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
+			case Common.Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
 				switch (_samplingRate)
 				{
 				case Common.Definitions.SamplingRate.Hz_1000:
@@ -364,7 +364,7 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 			// At the 512 rate this mode writes four inertial samples at slots 0, 5, 10 and 15,
 			// each followed by 4 placeholders (4 × 5 = 20). Magnetometer values go at slots 0 and
 			// 10.
-			case Common.Definitions.EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
+			case Common.Definitions.EmgImuAcqXType.RawAccGyroMagData_400Hz:
 				switch (_samplingRate)
 				{
 				case Common.Definitions.SamplingRate.Hz_1000:
@@ -868,7 +868,7 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 					break;
 				}
 				break;
-			case Common.Definitions.EmgImuAcqXType.RawAccGyroMagData_400Hz:
+			case Common.Definitions.EmgImuAcqXType.Mixed6xData_200Hz:
 			case Common.Definitions.EmgImuAcqXType.Mixed9xData_200Hz:
 				switch (_samplingRate)
 				{
