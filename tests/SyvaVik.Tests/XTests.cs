@@ -207,6 +207,21 @@ namespace SyvaVik.Tests
                 Assert.Equal(AnalogOutputChannelType.Emg, dev.AnalogOutputs.Configuration().AnalogOutputs[0].ChannelType);
                 Assert.Equal(AnalogOutputChannelType.Undefined, dev.AnalogOutputs.Configuration().AnalogOutputs[1].ChannelType);
 
+                // an EMG+IMU sensor at RawAccGyroMagData_400Hz: the accelerometer at words 0, 9, 15, 23, five positions each; no EMG to route
+                dev.Sensor.Configure(new SensorConfiguration { SensorModel = SensorModel.Pico_EmgImu, SensorMode = SensorMode.EMG_INERTIAL_SENSOR }, 4);
+                var capture = dev.Capture.Configuration();
+                capture.EMG_IMU_AcqXType = EmgImuAcqXType.RawAccGyroMagData_400Hz;
+                dev.Capture.Configure(capture);
+                config.AnalogOutputs[2].SensorNum = config.AnalogOutputs[3].SensorNum = 3;
+                config.AnalogOutputs[2].ChannelType = AnalogOutputChannelType.ImuAccelerometer;
+                config.AnalogOutputs[3].ChannelType = AnalogOutputChannelType.Emg;
+                dev.AnalogOutputs.CheckAndConfigure(config);
+                // ten-bit addresses, most significant bit first: slot s at position p is value s + 40 p
+                var frame = x.Sent(0xE2).Last();
+                int Address(int slot, int pos) { int bit = (slot + 40 * pos) * 10, v = 0; for (int b = bit; b < bit + 10; b++) v = v << 1 | frame[2 + b / 8] >> (7 - b % 8) & 1; return v; }
+                Assert.Equal(Enumerable.Range(0, 20).Select(p => 3 * 32 + new[] { 0, 9, 15, 23 }[p / 5]), Enumerable.Range(0, 20).Select(p => Address(2, p)));
+                Assert.Equal(AnalogOutputChannelType.Undefined, dev.AnalogOutputs.Configuration().AnalogOutputs[3].ChannelType);
+
                 // a receiver that echoes other values is refused
                 var echo = x.Reply;
                 x.Reply = f => { var r = echo(f); if (f[0] == 0xE2) r[10] ^= 1; return r; };

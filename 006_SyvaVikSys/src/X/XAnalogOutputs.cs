@@ -211,7 +211,7 @@ namespace SyvaVik.Sys.X
                                         // These modes use only offsets 0 and 23, with 10 positions
                                         // each.
                                         case ImuAcqXType.Mixed6xData_200Hz:
-                                        case ImuAcqXType.RawAccGyroData_500Hz:
+                                        case ImuAcqXType.Mixed9xData_200Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, channelAxis];
                                             for (int byteAux = 0; byteAux < 10; byteAux++)
@@ -231,7 +231,7 @@ namespace SyvaVik.Sys.X
                                 case SensorMode.EMG_INERTIAL_SENSOR:
                                     switch (captureConfiguration.EMG_IMU_AcqXType)
                                     {
-                                        case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
+                                        case EmgImuAcqXType.RawAccGyroMagData_400Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, channelAxis];
                                             for (int byteAux = 0; byteAux < 5; byteAux++)
@@ -259,7 +259,7 @@ namespace SyvaVik.Sys.X
                                             }
                                             break;
                                         case EmgImuAcqXType.Mixed6xData_200Hz:
-                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
+                                        case EmgImuAcqXType.Mixed9xData_200Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, channelAxis];
                                             for (int byteAux = 0; byteAux < 10; byteAux++)
@@ -276,7 +276,7 @@ namespace SyvaVik.Sys.X
                                             break;
                                         // Only offset 23 is used, so all 20 positions repeat one
                                         // address.
-                                        case EmgImuAcqXType.Fused6xData_400Hz:
+                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 23 + channelAxis];
                                             for (int byteAux = 0; byteAux < 20; byteAux++)
@@ -326,7 +326,7 @@ namespace SyvaVik.Sys.X
                                             }
                                             break;
                                         case ImuAcqXType.Mixed6xData_200Hz:
-                                        case ImuAcqXType.RawAccGyroData_500Hz:
+                                        case ImuAcqXType.Mixed9xData_200Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 3 + channelAxis];
                                             for (int byteAux = 0; byteAux < 10; byteAux++)
@@ -346,7 +346,7 @@ namespace SyvaVik.Sys.X
                                 case SensorMode.EMG_INERTIAL_SENSOR:
                                     switch (captureConfiguration.EMG_IMU_AcqXType)
                                     {
-                                        case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
+                                        case EmgImuAcqXType.RawAccGyroMagData_400Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, 3 + channelAxis];
                                             for (int byteAux = 0; byteAux < 5; byteAux++)
@@ -374,7 +374,7 @@ namespace SyvaVik.Sys.X
                                             }
                                             break;
                                         case EmgImuAcqXType.Mixed6xData_200Hz:
-                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
+                                        case EmgImuAcqXType.Mixed9xData_200Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 3 +
                                                                                 channelAxis];
@@ -390,7 +390,7 @@ namespace SyvaVik.Sys.X
                                                 byteCounter++;
                                             }
                                             break;
-                                        case EmgImuAcqXType.Fused6xData_400Hz:
+                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 26 + channelAxis];
                                             for (int byteAux = 0; byteAux < 20; byteAux++)
@@ -429,7 +429,7 @@ namespace SyvaVik.Sys.X
                                             }
                                             break;
                                         case ImuAcqXType.Mixed6xData_200Hz:
-                                        case ImuAcqXType.RawAccGyroData_500Hz:
+                                        case ImuAcqXType.Mixed9xData_200Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 29 + channelAxis];
                                             for (int byteAux = 0; byteAux < 20; byteAux++)
@@ -443,7 +443,7 @@ namespace SyvaVik.Sys.X
                                 case SensorMode.EMG_INERTIAL_SENSOR:
                                     switch (captureConfiguration.EMG_IMU_AcqXType)
                                     {
-                                        case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
+                                        case EmgImuAcqXType.RawAccGyroMagData_400Hz:
                                             int byteCounter = 0;
                                             UInt16 value = _addressTable[sensorNum, 6 + channelAxis];
                                             for (int byteAux = 0; byteAux < 10; byteAux++)
@@ -459,11 +459,11 @@ namespace SyvaVik.Sys.X
                                             }
                                             break;
                                         case EmgImuAcqXType.Mixed6xData_200Hz:
-                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
+                                        case EmgImuAcqXType.Mixed9xData_200Hz:
                                         // Angles take the same single offset for all three of
                                         // these modes. ImuAccel and ImuGyros treat
                                         // EmgImu_AcqX_Angles differently.
-                                        case EmgImuAcqXType.Fused6xData_400Hz:
+                                        case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
                                             byteCounter = 0;
                                             value = _addressTable[sensorNum, 29 + channelAxis];
                                             for (int byteAux = 0; byteAux < 20; byteAux++)
@@ -620,12 +620,12 @@ namespace SyvaVik.Sys.X
                     case SensorMode.EMG_INERTIAL_SENSOR:
                         switch (captureConfiguration.EMG_IMU_AcqXType)
                         {
-                            case EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz:
-                            case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
-                            case EmgImuAcqXType.Mixed9xData_200Hz:
+                            case EmgImuAcqXType.RawAccGyroMagData_400Hz:
+                            case EmgImuAcqXType.RawAccGyroData_500Hz:
+                            case EmgImuAcqXType.Fused6xData_400Hz:
                             case EmgImuAcqXType.Fused9xData_400Hz:
                             case EmgImuAcqXType.Mixed6xData_200Hz:
-                            case EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz:
+                            case EmgImuAcqXType.Mixed9xData_200Hz:
                                 valueBuffer |= mask;
                                 break;
                         }
@@ -779,7 +779,7 @@ namespace SyvaVik.Sys.X
                                 break;
                             // These IMU capture modes allow no routing for IMU sensors.
                             case SensorMode.INERTIAL_SENSOR:
-                                if ((captureConfiguration.IMU_AcqXType == ImuAcqXType.Mixed9xData_200Hz ||
+                                if ((captureConfiguration.IMU_AcqXType == ImuAcqXType.RawAccGyroData_500Hz ||
                                       captureConfiguration.IMU_AcqXType == ImuAcqXType.Fused9xData_400Hz ) ||
                                     captureConfiguration.IMU_AcqXType == ImuAcqXType.Fused6xData_400Hz)
                                 {
@@ -795,11 +795,11 @@ namespace SyvaVik.Sys.X
                             // second list clears only SensorForces. EmgOnly clears only the IMU
                             // channel types.
                             case SensorMode.EMG_INERTIAL_SENSOR:
-                                if ((captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Mixed9xData_200Hz ||
+                                if ((captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Fused6xData_400Hz ||
                                       captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Fused9xData_400Hz ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz ||
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.RawAccGyroData_500Hz ||
                                       captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_4kHz) ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.RawAccGyroData_500Hz)
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)
                                 {
                                     analogOutputsConfiguration.AnalogOutputs
                                         [configCounter].SensorNum = 0;
@@ -810,8 +810,8 @@ namespace SyvaVik.Sys.X
                                 }
 
                                 if ((captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Mixed6xData_200Hz ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz) ||
-                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.Mixed9xData_200Hz) ||
+                                      captureConfiguration.EMG_IMU_AcqXType == EmgImuAcqXType.RawAccGyroMagData_400Hz)
                                 {
                                     if (channelType == AnalogOutputChannelType.Emg)
                                     {
@@ -980,13 +980,13 @@ namespace SyvaVik.Sys.X
                     // An EMG_IMU sensor gets a force slot only in capture modes outside this list.
                     if (_sensorType[sensorNumber] == SensorMode.EMG_INERTIAL_SENSOR)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Mixed9xData_200Hz &&
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused6xData_400Hz &&
                             captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused9xData_400Hz &&
                             captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Mixed6xData_200Hz &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroData_200Hz &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroData_500Hz
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Mixed9xData_200Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroData_500Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroMagData_400Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz
                             && captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz)
                         {
                             _analogOutputsConfiguration.
@@ -1012,7 +1012,7 @@ namespace SyvaVik.Sys.X
                 {
                     if (_sensorType[sensorNumber] == SensorMode.INERTIAL_SENSOR)
                     {
-                        if (captureConfiguration.IMU_AcqXType != ImuAcqXType.Mixed9xData_200Hz &&
+                        if (captureConfiguration.IMU_AcqXType != ImuAcqXType.RawAccGyroData_500Hz &&
                             captureConfiguration.IMU_AcqXType != ImuAcqXType.Fused9xData_400Hz &&
                             captureConfiguration.IMU_AcqXType != ImuAcqXType.Fused6xData_400Hz)
                         {
@@ -1116,12 +1116,12 @@ namespace SyvaVik.Sys.X
                     // Y0X0 angle modes are allowed.
                     if (_sensorType[sensorNumber] == SensorMode.EMG_INERTIAL_SENSOR)
                     {
-                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Mixed9xData_200Hz &&
+                        if (captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused6xData_400Hz &&
                             captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Fused9xData_400Hz &&
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz &&
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroData_500Hz &&
                             captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_4kHz &&
                             captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz && 
-                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.RawAccGyroData_500Hz)
+                            captureConfiguration.EMG_IMU_AcqXType != EmgImuAcqXType.Emg_2kHz_Fused6xData_100Hz)
                         {
                             if (AOslot < 40)
                             {
