@@ -58,25 +58,29 @@ namespace SyvaVik.Tests
                 Assert.Equal(new[] { 9, 4 }, new[] { trial.Id, trial.Duration_sec });
                 Assert.Equal(new[] { true, true, false }, trial.UsedSensors.Take(3));
 
-                var got = new List<(int Sensor, float[] Emg)>();
-                dev.Capture.SensorMemoryDataAvailable += (s, e) => { lock (got) got.Add((e.SensorNumber, e.EmgSamples.Take(e.SamplesNumber).ToArray())); };
+                var got = new List<(int Sensor, float[] Emg, bool End)>();
+                dev.Capture.SensorMemoryDataAvailable += (s, e) => { lock (got) got.Add((e.SensorNumber, e.EmgSamples.Take(e.SamplesNumber).ToArray(), e.TrialEnd)); };
                 dev.Capture.StartFromSensorMemory(9, SamplingRate.Hz_500);
                 Assert.Equal(DeviceState.ReadingSensorMemory, dev.State);
                 Assert.Equal(new byte[] { 9, 0 }, h.Sent(228).Last().Skip(2).Take(2));
                 // the start sequence padded to two 4-byte units, then groups of 20 packets of 128 words:
                 // ten 12-word sample groups (EMG first), magnetometer, counter, sensor, insole; a group
-                // is handed on once the next one is in, so a third follows
+                // is handed on once the next one is in, the last when the download stops
                 var words = new List<ushort> { 4386, 43707, 5776, 0 };
                 for (int packet = 0; packet < 60; packet++)
                     for (int w = 0; w < 128; w++)
                         words.Add((ushort)(w % 12 == 0 && w < 120 ? 32768 + 100 * (packet / 20) + 10 * (packet % 20) + w / 12 : w == 123 ? packet : w == 124 ? (packet / 20) % 2 : 0));
                 h.Stream(words);
                 Played.WaitUntil(() => { lock (got) return got.Count >= 2; }, "memory samples");
+                // the hub goes quiet past the read timeout: nothing more is handed on until the stop
+                System.Threading.Thread.Sleep(1000);
                 dev.Capture.StopFromSensorMemory(false);
                 Assert.Equal(DeviceState.Idle, dev.State);
-                for (int s = 0; s < 2; s++)
+                Assert.Equal(3, got.Count);
+                for (int s = 0; s < 3; s++)
                 {
-                    Assert.Equal(s, got[s].Sensor);
+                    Assert.Equal(s % 2, got[s].Sensor);
+                    Assert.Equal(s == 2, got[s].End);
                     Assert.Equal(Enumerable.Range(0, 200).Select(i => (float)((100 * s + i) * 0.10070800781)), got[s].Emg);
                 }
                 dev.Dispose();

@@ -464,6 +464,8 @@ namespace SyvaVik.Sys.H
         {
             //Number of bytes finally transfered in this cycle
             Int32 bytesReceived = 0;
+            // Bytes the slot's read received, as FinishDataXfer reports them
+            Int32 xUses = 0;
             //Looping variables
             Int32 bufIdx = 0;
             Int32 samplesNumber = 0;
@@ -489,27 +491,28 @@ namespace SyvaVik.Sys.H
                             PInvoke.WaitForSingleObject(ovLapStatus->hEvent, 1000);
                         }
 
-                        // Buffers are decoded only from the bulk endpoint type HDevice opens;
-                        // otherwise the slot is re-queued unread.
-                        if (_device.DataEndPoint.Attributes == HDevice.EndPointAttributes)
+                        // Only a completed read is decoded, only the bytes it received, and only
+                        // from the bulk endpoint type HDevice opens; otherwise the slot is
+                        // re-queued unread.
+                        if (_device.DataEndPoint.FinishDataXfer(ref commandsBuffer[bufIdx], ref XferBuffer[bufIdx], ref xUses, ref oLaps[bufIdx]) && _device.DataEndPoint.Attributes == HDevice.EndPointAttributes)
                         {
-                            // A 16-bit view of the whole buffer; the ring copies below read from
-                            // it.
-                            short[] dataPacketToDecode = new short[(_device.DataEndPoint.XferSize)/2];
-                            Buffer.BlockCopy(XferBuffer[bufIdx], 0, dataPacketToDecode, 0, _device.DataEndPoint.XferSize);
+                            // A 16-bit view of the bytes received; the ring copies below read
+                            // from it.
+                            short[] dataPacketToDecode = new short[xUses/2];
+                            Buffer.BlockCopy(XferBuffer[bufIdx], 0, dataPacketToDecode, 0, xUses);
                             #region DATA TRANSFER
 
                             //Copy Received buffer into a bigger circular buffer with a previde packet indentification
                             // One step per 4-byte unit, the size the start and filter marks are
                             // tested in.
-                            for (Int32 i = 0; i < _device.DataEndPoint.XferSize/4; i++)
+                            for (Int32 i = 0; i < xUses/4; i++)
                             {
                                 // Until the three-word start sequence is matched, nothing goes
                                 // into the ring. Once matched, the flag stays set for the rest of
                                 // the run, and only callStart clears it.
                                 if (_dataPacketStartSeqIndex == 0)
                                 {
-                                    Buffer.BlockCopy(XferBuffer[bufIdx], (4 * i), _dataPacketStartSeqBuff, 0, Math.Min(6, _device.DataEndPoint.XferSize - 4 * i));
+                                    Buffer.BlockCopy(XferBuffer[bufIdx], (4 * i), _dataPacketStartSeqBuff, 0, Math.Min(6, xUses - 4 * i));
                                     if ((_dataPacketStartSeqBuff[0] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W0) && (_dataPacketStartSeqBuff[1] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W1) && (_dataPacketStartSeqBuff[2] == HConstant.MEMORY_DATA_PACKET_START_SEQ_W2))
                                     {
                                         _startSequenceCounter += 1;
@@ -1000,6 +1003,7 @@ namespace SyvaVik.Sys.H
             TransferInProgress = false;
 
             callStop();
+            OnTrialEnd();
         }
 
         private void callStop()
