@@ -328,7 +328,7 @@ namespace SyvaVik
                 }
                 if (_bdeviceEnabled)
                 {
-                    Bdevice.Capture.Configure(captureConfiguration, SamplingRate.Hz_250);
+                    Bdevice.Capture.Configure(captureConfiguration, SamplingRate.Hz_500);
                 }
 
                 if (_ideviceEnabled)

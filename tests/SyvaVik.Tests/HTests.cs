@@ -60,7 +60,7 @@ namespace SyvaVik.Tests
 
                 var got = new List<(int Sensor, float[] Emg, bool End)>();
                 dev.Capture.SensorMemoryDataAvailable += (s, e) => { lock (got) got.Add((e.SensorNumber, e.EmgSamples.Take(e.SamplesNumber).ToArray(), e.TrialEnd)); };
-                dev.Capture.StartFromSensorMemory(9, SamplingRate.Hz_500);
+                dev.Capture.StartFromSensorMemory(9, SamplingRate.Hz_1000);
                 Assert.Equal(DeviceState.ReadingSensorMemory, dev.State);
                 Assert.Equal(new byte[] { 9, 0 }, h.Sent(228).Last().Skip(2).Take(2));
                 // the start sequence padded to two 4-byte units, then groups of 20 packets of 128 words:

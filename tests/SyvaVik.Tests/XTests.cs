@@ -168,7 +168,7 @@ namespace SyvaVik.Tests
 
                 var got = new List<(int Sensor, float[] Emg)>();
                 dev.Capture.SensorMemoryDataAvailable += (s, e) => { lock (got) got.Add((e.SensorNumber, e.EmgSamples.Take(e.SamplesNumber).ToArray())); };
-                dev.Capture.StartFromSensorMemory(7, SamplingRate.Hz_15);
+                dev.Capture.StartFromSensorMemory(7, SamplingRate.Hz_1000);
                 Assert.Equal(DeviceState.ReadingSensorMemory, dev.State);
                 Assert.Equal(new byte[] { 7, 0 }, x.Sent(0xE4).Last().Skip(2).Take(2));
                 // the stream begins with a marker; the last packet is closed by the next marker

@@ -1,8 +1,8 @@
 namespace SyvaVik.Common.Definitions
 {
     /// <summary>
-    /// Faster rates have lower values, from 4000 Hz at 0 to 200 Hz at 5, then the slower output
-    /// rates and the rates added after them, so do not compare them as numbers.
+    /// Faster rates have lower values, from 4000 Hz at 0 to 200 Hz at 5, so do not compare them as
+    /// numbers.
     /// </summary>
     public enum SamplingRate
     {
@@ -11,14 +11,6 @@ namespace SyvaVik.Common.Definitions
         Hz_1000 = 2,
         Hz_500 = 3,
         Hz_400 = 4,
-        Hz_200 = 5,
-        Hz_100 = 6,
-        Hz_60 = 7,
-        Hz_50 = 8,
-        Hz_25 = 9,
-        Hz_15 = 10,
-        Hz_10 = 11,
-        Hz_250 = 12,
-        Hz_2500 = 13
+        Hz_200 = 5
     }
 }

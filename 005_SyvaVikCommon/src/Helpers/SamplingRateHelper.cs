@@ -15,7 +15,7 @@ namespace SyvaVik.Common.Helpers
         /// <returns>SamplingRate result</returns>
         public static SamplingRate ConvertUShortToEnum(ushort value)
         {
-            // The ushort is the rate in hertz itself, not an index; only the listed rates are
+            // The ushort is the rate in hertz itself, not an index; only the six listed rates are
             // accepted.
             switch (value)
             {
@@ -25,15 +25,8 @@ namespace SyvaVik.Common.Helpers
                 case 1000: return SamplingRate.Hz_1000;
                 case 500: return SamplingRate.Hz_500;
                 case 400: return SamplingRate.Hz_400;
+                // 200 Hz is the lowest rate mapped.
                 case 200: return SamplingRate.Hz_200;
-                case 100: return SamplingRate.Hz_100;
-                case 60: return SamplingRate.Hz_60;
-                case 50: return SamplingRate.Hz_50;
-                case 25: return SamplingRate.Hz_25;
-                case 15: return SamplingRate.Hz_15;
-                case 10: return SamplingRate.Hz_10;
-                case 250: return SamplingRate.Hz_250;
-                case 2500: return SamplingRate.Hz_2500;
             }
             // Any other number, 0 included, throws.
             throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationSamplingRate);
@@ -56,14 +49,6 @@ namespace SyvaVik.Common.Helpers
                 case SamplingRate.Hz_500: return 500;
                 case SamplingRate.Hz_400: return 400;
                 case SamplingRate.Hz_200: return 200;
-                case SamplingRate.Hz_100: return 100;
-                case SamplingRate.Hz_60: return 60;
-                case SamplingRate.Hz_50: return 50;
-                case SamplingRate.Hz_25: return 25;
-                case SamplingRate.Hz_15: return 15;
-                case SamplingRate.Hz_10: return 10;
-                case SamplingRate.Hz_250: return 250;
-                case SamplingRate.Hz_2500: return 2500;
             }
             // An unmapped enum value throws rather than returning a default rate.
             throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationSamplingRate);

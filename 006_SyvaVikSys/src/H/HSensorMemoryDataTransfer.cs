@@ -98,8 +98,8 @@ namespace SyvaVik.Sys.H
 
             // Fields initialization
             this._device = device;
-            // Matches the delay of 21 that Start sets for S500S.
-            _outputRate = SamplingRate.Hz_500;
+            // Matches the delay of 21 that Start sets for Hz_1000.
+            _outputRate = SamplingRate.Hz_1000;
             _eventFilterScanDelay = 21;
             _trialId = 0;
             _deviceError = DeviceError.Success;
@@ -239,32 +239,32 @@ namespace SyvaVik.Sys.H
             {
                 _trialId = trialId;
                 _outputRate = outputRate;
-                // The hold time for event filtering, counted in processed packets, shrinks as the
-                // rate rises: 41 at 250, 11 at 1000, 3 at 4000. A rate not listed keeps the
+                // The hold time for event filtering, counted in processed packets, is X's for the
+                // same rate: 41 at 500, 11 at 2000, 3 at 200. A rate not listed keeps the
                 // previous delay.
                 switch (_outputRate)
                 {
-                    case SamplingRate.Hz_250:
+                    case SamplingRate.Hz_500:
                         _eventFilterScanDelay = 41;
                         break;
 
-                    case SamplingRate.Hz_500:
+                    case SamplingRate.Hz_1000:
                         _eventFilterScanDelay = 21;
                         break;
 
-                    case SamplingRate.Hz_1000:
+                    case SamplingRate.Hz_2000:
                         _eventFilterScanDelay = 11;
                         break;
 
-                    case SamplingRate.Hz_2000:
+                    case SamplingRate.Hz_4000:
                         _eventFilterScanDelay = 6;
                         break;
 
-                    case SamplingRate.Hz_2500:
+                    case SamplingRate.Hz_400:
                         _eventFilterScanDelay = 5;
                         break;
 
-                    case SamplingRate.Hz_4000:
+                    case SamplingRate.Hz_200:
                         _eventFilterScanDelay = 3;
                         break;
 

@@ -170,8 +170,8 @@ namespace SyvaVik.Sys.X
             State = XDataTransferState.Idle;
             _device = device;
 
-            _outputRate = SamplingRate.Hz_15;
-            // 21 is the delay Start uses for 15 Hz, matching the default rate above.
+            _outputRate = SamplingRate.Hz_1000;
+            // 21 is the delay Start uses for 1000 Hz, matching the default rate above.
             _eventFilterScanDelay = 21;
             _trialId = 0;
             _deviceError = DeviceError.Success;
@@ -205,31 +205,31 @@ namespace SyvaVik.Sys.X
             {
                 _trialId = trialId;
                 _outputRate = outputRate;
-                // Filter delay in scans for each rate: 10 Hz 41, 15 Hz 21, 25 Hz 11, 50 Hz 6, 60
-                // Hz 5, 100 Hz 3. A rate not listed keeps the previous delay.
+                // Filter delay in scans for each rate: 500 Hz 41, 1000 Hz 21, 2000 Hz 11, 4000 Hz
+                // 6, 400 Hz 5, 200 Hz 3. A rate not listed keeps the previous delay.
                 switch (_outputRate)
                 {
-                    case SamplingRate.Hz_10:
+                    case SamplingRate.Hz_500:
                         _eventFilterScanDelay = 41;
                         break;
 
-                    case SamplingRate.Hz_15:
+                    case SamplingRate.Hz_1000:
                         _eventFilterScanDelay = 21;
                         break;
 
-                    case SamplingRate.Hz_25:
+                    case SamplingRate.Hz_2000:
                         _eventFilterScanDelay = 11;
                         break;
 
-                    case SamplingRate.Hz_50:
+                    case SamplingRate.Hz_4000:
                         _eventFilterScanDelay = 6;
                         break;
 
-                    case SamplingRate.Hz_60:
+                    case SamplingRate.Hz_400:
                         _eventFilterScanDelay = 5;
                         break;
 
-                    case SamplingRate.Hz_100:
+                    case SamplingRate.Hz_200:
                         _eventFilterScanDelay = 3;
                         break;
                 }
@@ -765,65 +765,65 @@ namespace SyvaVik.Sys.X
                                 int trialStartDelay = triggerDelay_H;
                                 InsoleSize insoleSize = InsoleSizeHelper.ConvertUShortToEnum(triggerDelay_L);
                                 // For sensors, the delay byte is scaled up by a factor for each
-                                // rate, so a byte of 3 at 15 Hz becomes 60.
+                                // rate, so a byte of 3 at 1000 Hz becomes 60.
                                 if ((_sensor > 0) && (_sensor <= Definitions.XConstant.MAX_DEVICE_SENSORS_NUM))
                                 {
                                     switch (_outputRate)
                                     {
-                                        case SamplingRate.Hz_10:
+                                        case SamplingRate.Hz_500:
                                             trialStartDelay = trialStartDelay * 40;
                                             break;
 
-                                        case SamplingRate.Hz_15:
+                                        case SamplingRate.Hz_1000:
                                             trialStartDelay = trialStartDelay * 20;
                                             break;
 
-                                        case SamplingRate.Hz_25:
+                                        case SamplingRate.Hz_2000:
                                             trialStartDelay = trialStartDelay * 10;
                                             break;
 
-                                        case SamplingRate.Hz_50:
+                                        case SamplingRate.Hz_4000:
                                             trialStartDelay = trialStartDelay * 5;
                                             break;
 
-                                        case SamplingRate.Hz_60:
+                                        case SamplingRate.Hz_400:
                                             trialStartDelay = trialStartDelay * 4;
                                             break;
 
-                                        case SamplingRate.Hz_100:
+                                        case SamplingRate.Hz_200:
                                             trialStartDelay = trialStartDelay * 2;
                                             break;
                                     }
                                 }
                                 // For the remote control, the delay byte is rescaled to the rate
-                                // instead: x2 at 10 Hz, unchanged at 15 Hz, then /2, /4, /5 and
-                                // /10. Math.Round rounds halves to even, so a byte of 5 at 25 Hz
+                                // instead: x2 at 500 Hz, unchanged at 1000 Hz, then /2, /4, /5 and
+                                // /10. Math.Round rounds halves to even, so a byte of 5 at 2000 Hz
                                 // gives 2 and a byte of 7 gives 4.
                                 if (_sensor == Definitions.XConstant.MAX_DEVICE_SENSORS_NUM + 1)
                                 {
                                     double trialStartDelayd = trialStartDelay;
                                     switch (_outputRate)
                                     {
-                                        case SamplingRate.Hz_10:
+                                        case SamplingRate.Hz_500:
                                             trialStartDelay = trialStartDelay * 2;
                                             break;
 
-                                        case SamplingRate.Hz_15:
+                                        case SamplingRate.Hz_1000:
                                             break;
 
-                                        case SamplingRate.Hz_25:
+                                        case SamplingRate.Hz_2000:
                                             trialStartDelay = (int)Math.Round(trialStartDelayd / 2);
                                             break;
 
-                                        case SamplingRate.Hz_50:
+                                        case SamplingRate.Hz_4000:
                                             trialStartDelay = (int)Math.Round(trialStartDelayd / 4);
                                             break;
 
-                                        case SamplingRate.Hz_60:
+                                        case SamplingRate.Hz_400:
                                             trialStartDelay = (int)Math.Round(trialStartDelayd / 5);
                                             break;
 
-                                        case SamplingRate.Hz_100:
+                                        case SamplingRate.Hz_200:
                                             trialStartDelay = (int)Math.Round(trialStartDelayd / 10);
                                             break;
                                     }
@@ -1431,10 +1431,10 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 {
                                     // This layout uses 20-word subpackets, so 32 of them fill the
                                     // 640 EMG slots.
@@ -1448,16 +1448,16 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 break;
 
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 break;
 
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 break;
                         }
                         break;
@@ -1469,22 +1469,22 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 break;
 
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 break;
 
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 break;
 
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 break;
                         }
                         break;
@@ -1496,10 +1496,10 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 {
                                     startIndex2 = packetNumber * 20;
                                     // Each 32-word subpacket holds 20 EMG samples in words 3-22
@@ -1546,16 +1546,16 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 break;
 
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 break;
 
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 break;
                         }
                         break;
@@ -1567,10 +1567,10 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 {
                                     startIndex2 = packetNumber * 20;
                                     startIndex = packetNumber * 32;
@@ -1625,16 +1625,16 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 break;
 
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 break;
 
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 break;
                         }
                         break;
@@ -1646,10 +1646,10 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 {
                                     startIndex2 = packetNumber * 20;
                                     startIndex = packetNumber * 32;
@@ -1698,16 +1698,16 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 break;
 
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 break;
 
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 break;
                         }
                         break;
@@ -1719,10 +1719,10 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 {
                                     // Each 32-word subpacket holds four accelerometer/gyroscope
                                     // readings (words 0-5, 9-14, 15-20 and 23-28) and two
@@ -1737,7 +1737,7 @@ namespace SyvaVik.Sys.X
                                     _gyroscopeSamples[2, startIndex2 + acquisitionDataIndex] = (float)((_sensorPacketBuffer[startIndex + 5] - 32768) * imuGyroscopeAdcUnitToDPS);
                                     acquisitionDataIndex++;
 
-                                    // At 15 Hz the four readings land in slots 0, 5, 10 and 15 of
+                                    // At 1000 Hz the four readings land in slots 0, 5, 10 and 15 of
                                     // the 20, with placeholders between.
                                     for (int j = 0; j < 4; j++)
                                     {
@@ -1836,16 +1836,16 @@ namespace SyvaVik.Sys.X
                                     break;
                                 }
 
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 break;
 
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 {
                                     startIndex = packetNumber * 32;
-                                    // At 60 Hz each subpacket maps to 4 output slots, with no
+                                    // At 400 Hz each subpacket maps to 4 output slots, with no
                                     // accelerometer or gyroscope placeholders.
                                     startIndex2 = packetNumber * 4;
                                     _accelerometerSamples[0, startIndex2 + acquisitionDataIndex] = (float)((_sensorPacketBuffer[startIndex + 0] - 32768) * imuAccelerometerAdcUnitToG);
@@ -1903,7 +1903,7 @@ namespace SyvaVik.Sys.X
                                     break;
                                 }
 
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 break;
                         }
                         break;
@@ -1915,10 +1915,10 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 {
                                     // Five accelerometer/gyroscope readings are packed back to
                                     // back in words 0-29.
@@ -1932,7 +1932,7 @@ namespace SyvaVik.Sys.X
                                     _gyroscopeSamples[2, startIndex2 + acquisitionDataIndex] = (float)((_sensorPacketBuffer[startIndex + 5] - 32768) * imuGyroscopeAdcUnitToDPS);
                                     acquisitionDataIndex++;
 
-                                    // At 15 Hz the readings land in slots 0, 4, 8, 12 and 16, and
+                                    // At 1000 Hz the readings land in slots 0, 4, 8, 12 and 16, and
                                     // slots 17-19 get placeholders.
                                     for (int j = 0; j < 3; j++)
                                     {
@@ -2022,13 +2022,13 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 {
                                     startIndex = packetNumber * 32;
-                                    // At 50 Hz the five readings fill 5 slots per subpacket, so 20
+                                    // At 4000 Hz the five readings fill 5 slots per subpacket, so 20
                                     // subpackets give 100.
                                     startIndex2 = packetNumber * 5;
                                     _accelerometerSamples[0, startIndex2 + acquisitionDataIndex] = (float)((_sensorPacketBuffer[startIndex + 0] - 32768) * imuAccelerometerAdcUnitToG);
@@ -2072,10 +2072,10 @@ namespace SyvaVik.Sys.X
                                     acquisitionDataIndex++;
                                     break;
                                 }
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 break;
 
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 break;
                         }
                         break;
@@ -2088,14 +2088,14 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 {
                                     // Four quaternions per subpacket, in words 0-7, 8-15, 16-23
-                                    // and 24-31. At 15 Hz each is repeated over 5 of the 20 slots;
-                                    // at 60 Hz each fills one of 4 slots.
+                                    // and 24-31. At 1000 Hz each is repeated over 5 of the 20 slots;
+                                    // at 400 Hz each fills one of 4 slots.
                                     startIndex = packetNumber * 32;
                                     startIndex2 = packetNumber * 20;
                                     imuQ0 = (float)((_sensorPacketBuffer[startIndex + 0] << 16 | _sensorPacketBuffer[startIndex + 1]) / 1073741824.0);
@@ -2184,13 +2184,13 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 break;
 
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 {
                                     startIndex = packetNumber * 32;
                                     startIndex2 = packetNumber * 4;
@@ -2270,7 +2270,7 @@ namespace SyvaVik.Sys.X
 
                                     break;
                                 }
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 break;
                         }
                         break;
@@ -2283,10 +2283,10 @@ namespace SyvaVik.Sys.X
                     {
                         switch (_outputRate)
                         {
-                            case SamplingRate.Hz_10:
+                            case SamplingRate.Hz_500:
                                 break;
 
-                            case SamplingRate.Hz_15:
+                            case SamplingRate.Hz_1000:
                                 {
                                     startIndex = packetNumber * 32;
                                     // Layout: words 0-5 and 23-28 are accelerometer/gyroscope,
@@ -2301,7 +2301,7 @@ namespace SyvaVik.Sys.X
                                     _gyroscopeSamples[2, startIndex2 + acquisitionDataIndex] = (float)((_sensorPacketBuffer[startIndex + 5] - 32768) * imuGyroscopeAdcUnitToDPS);
                                     acquisitionDataIndex++;
 
-                                    // At 15 Hz the two motion readings go to slots 0 and 10.
+                                    // At 1000 Hz the two motion readings go to slots 0 and 10.
                                     for (int j = 0; j < 9; j++)
                                     {
                                         _accelerometerSamples[0, startIndex2 + acquisitionDataIndex] = 100000;
@@ -2347,7 +2347,7 @@ namespace SyvaVik.Sys.X
                                         acquisitionDataIndex++;
                                     }
 
-                                    // Quaternions restart at slot 0, and at 15 Hz each one covers
+                                    // Quaternions restart at slot 0, and at 1000 Hz each one covers
                                     // 10 slots.
                                     acquisitionDataIndex = 0;
                                     imuQ0 = (float)((_sensorPacketBuffer[startIndex + 6] << 16 | _sensorPacketBuffer[startIndex + 7]) / 1073741824.0);
@@ -2393,13 +2393,13 @@ namespace SyvaVik.Sys.X
                                     }
                                     break;
                                 }
-                            case SamplingRate.Hz_25:
+                            case SamplingRate.Hz_2000:
                                 break;
 
-                            case SamplingRate.Hz_50:
+                            case SamplingRate.Hz_4000:
                                 break;
 
-                            case SamplingRate.Hz_60:
+                            case SamplingRate.Hz_400:
                                 {
                                     startIndex = packetNumber * 32;
                                     startIndex2 = packetNumber * 4;
@@ -2499,10 +2499,10 @@ namespace SyvaVik.Sys.X
                                     acquisitionDataIndex++;
                                     break;
                                 }
-                            case SamplingRate.Hz_100:
+                            case SamplingRate.Hz_200:
                                 {
                                     startIndex = packetNumber * 32;
-                                    // At 100 Hz each subpacket maps to 2 output slots.
+                                    // At 200 Hz each subpacket maps to 2 output slots.
                                     startIndex2 = packetNumber * 2;
                                     _accelerometerSamples[0, startIndex2 + acquisitionDataIndex] = (float)((_sensorPacketBuffer[startIndex + 0] - 32768) * imuAccelerometerAdcUnitToG);
                                     _accelerometerSamples[1, startIndex2 + acquisitionDataIndex] = (float)((_sensorPacketBuffer[startIndex + 1] - 32768) * imuAccelerometerAdcUnitToG);
@@ -2901,7 +2901,7 @@ namespace SyvaVik.Sys.X
         /// input, compared against _externalEventActiveLevel. A bit is reported once when it turns
         /// on. It is reported again only after it has stayed off for _eventFilterScanDelay
         /// consecutive scans. This filter state carries over between packets and is reset only by a
-        /// new start. samplesNumber is the slot count for the rate; 10 Hz writes nothing and
+        /// new start. samplesNumber is the slot count for the rate; 500 Hz writes nothing and
         /// returns 0.
         /// </summary>
         private void RemoteControlDataPacketDecoder(int packetNumber, out int samplesNumber)
@@ -2911,31 +2911,31 @@ namespace SyvaVik.Sys.X
 
             switch (_outputRate)
             {
-                case SamplingRate.Hz_10:
+                case SamplingRate.Hz_500:
                     break;
 
-                case SamplingRate.Hz_15:
+                case SamplingRate.Hz_1000:
                     // Output slots are cleared first, because flags are OR-ed into them below.
                     startIndex2 = packetNumber * 20;
                     for (int j = 0; j < 20; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
 
-                case SamplingRate.Hz_25:
+                case SamplingRate.Hz_2000:
                     startIndex2 = packetNumber * 10;
                     for (int j = 0; j < 10; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
 
-                case SamplingRate.Hz_50:
+                case SamplingRate.Hz_4000:
                     startIndex2 = packetNumber * 5;
                     for (int j = 0; j < 5; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
 
-                case SamplingRate.Hz_60:
+                case SamplingRate.Hz_400:
                     startIndex2 = packetNumber * 4;
                     for (int j = 0; j < 4; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
 
-                case SamplingRate.Hz_100:
+                case SamplingRate.Hz_200:
                     startIndex2 = packetNumber * 2;
                     for (int j = 0; j < 2; j++) _remoteControlEvents[startIndex2 + j] = 0;
                     break;
@@ -2949,15 +2949,15 @@ namespace SyvaVik.Sys.X
             samplesNumber = 0;
             switch (_outputRate)
             {
-                case SamplingRate.Hz_10:
+                case SamplingRate.Hz_500:
                     break;
 
-                case SamplingRate.Hz_15:
+                case SamplingRate.Hz_1000:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
                         tempIndex = 0;
-                        // At 15 Hz every word is one scan and one output slot. The faster rates
+                        // At 1000 Hz every word is one scan and one output slot. The other rates
                         // below read every 2nd, 4th, 5th or 10th word, giving 10, 5, 4 or 2 slots.
                         for (int k = 0; k < 20; k++)
                         {
@@ -2965,7 +2965,7 @@ namespace SyvaVik.Sys.X
                             if (rcVal == 0)
                             {
                                 // Off scan: count down. When the count reaches 0 after a report,
-                                // the bit is re-armed. Example at 15 Hz: 21 consecutive off scans
+                                // the bit is re-armed. Example at 1000 Hz: 21 consecutive off scans
                                 // re-arm it, and one on scan in between restarts the count.
                                 if (_internalEventsOFFFilterCount[j] > 0) _internalEventsOFFFilterCount[j]--;
                                 if (_isInternalEventsFirstTimeDeactivated[j] && !_isInternalEventsFirstTimeActivated[j] && (_internalEventsOFFFilterCount[j] == 0))
@@ -3025,7 +3025,7 @@ namespace SyvaVik.Sys.X
                     samplesNumber = 20;
                     break;
 
-                case SamplingRate.Hz_25:
+                case SamplingRate.Hz_2000:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
@@ -3086,7 +3086,7 @@ namespace SyvaVik.Sys.X
                     samplesNumber = 10;
                     break;
 
-                case SamplingRate.Hz_50:
+                case SamplingRate.Hz_4000:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
@@ -3147,7 +3147,7 @@ namespace SyvaVik.Sys.X
                     samplesNumber = 5;
                     break;
 
-                case SamplingRate.Hz_60:
+                case SamplingRate.Hz_400:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
@@ -3208,7 +3208,7 @@ namespace SyvaVik.Sys.X
                     samplesNumber = 4;
                     break;
 
-                case SamplingRate.Hz_100:
+                case SamplingRate.Hz_200:
                     mask = 0x0001;
                     for (int j = 0; j < 6; j++)
                     {
