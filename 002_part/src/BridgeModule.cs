@@ -27,7 +27,7 @@ internal static unsafe partial class BridgeModule
 
     internal static void SyvaVik_Bridge_StartCapturing(void* bridge)
     {
-        // This entry point always starts with no periodic data-available event.
+        // This entry point always starts with the None period, which runs at ms_10.
         StartCapturingOn((SyvaVik_DaqSystem*)bridge, SyvaVik_DataAvailableEventPeriod.None);
     }
 
@@ -86,17 +86,17 @@ internal static unsafe partial class BridgeModule
         switch (period)
         {
         case SyvaVik_DataAvailableEventPeriod.Every100ms:
-            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_100);
+            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_25);
             break;
         case SyvaVik_DataAvailableEventPeriod.Every200ms:
-            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_200);
+            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_50);
             break;
         case SyvaVik_DataAvailableEventPeriod.Every400ms: {
-            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_400);
+            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_100);
         } break;
-        // Any period value without its own case falls back to None.
+        // Any period value without its own case, None included, falls back to ms_10.
         default:
-            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.None);
+            GetDaqSystem((DaqSystemSlot*)daqSystem).StartCapturing(DataAvailableEventPeriod.ms_10);
             break;
         }
     }

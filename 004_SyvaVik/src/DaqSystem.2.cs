@@ -25,9 +25,9 @@ namespace SyvaVik
             lock (_codeLocker)
             {
                 // Accelerometer offset detection is rejected up front when either enabled P slot
-                // holds a WX-type device. This check runs before any capture is stopped, so a
+                // holds a WavePlusLight device. This check runs before any capture is stopped, so a
                 // rejected call leaves capture untouched.
-                if ((_pdevice1Enabled && Pdevice1.Type == DeviceType.WX) || (_pdevice2Enabled && Pdevice2.Type == DeviceType.WX))
+                if ((_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight) || (_pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset,DeviceError.FeatureNotSupportedByTheDevice);
                 }

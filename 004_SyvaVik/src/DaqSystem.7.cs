@@ -585,13 +585,13 @@ namespace SyvaVik {
         }
 
         /// <summary>
-        /// Tripper receivers cannot report sensor info. The whole call fails if either P receiver
+        /// WavePlusLight receivers cannot report sensor info. The whole call fails if either P receiver
         /// is one, even when the other receiver could answer.
         /// </summary>
         public ISensorInfoData[] SensorsInfoData() {
             lock (_codeLocker) {
-                if ((_pdevice1Enabled && Pdevice1.Type == DeviceType.Tripper) ||
-                    (_pdevice2Enabled && Pdevice2.Type == DeviceType.Tripper)) {
+                if ((_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight) ||
+                    (_pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight)) {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 ISensorInfoData[] sensorInfoX1 = null;
@@ -829,9 +829,9 @@ namespace SyvaVik {
                     if (_pdevice1Enabled) {
                         Pdevice1.Capture.DataAvailable -= DataAvailableHandlerXP1;
                         Pdevice1.Capture.SensorMemoryDataAvailable -= WP_SensorMemoryDataAvailableHandler1;
-                        // Disabling a Tripper's sensors goes through the receiver, so it has to
+                        // Disabling a WavePlusLight's sensors goes through the receiver, so it has to
                         // happen before Pdevice1.Dispose.
-                        if (Type[0] == DeviceType.Tripper) {
+                        if (Type[0] == DeviceType.WavePlusLight) {
                             Pdevice1.Sensor.DisableAllDeviceSensors();
                         }
                         Pdevice1.Dispose();

@@ -698,9 +698,9 @@ namespace SyvaVik {
                 if (_bdeviceEnabled) {
                     Bdevice.Sensor.StartMemoryRecording();
                 }
-                // Wired P devices have no sensor memory. By the time this check throws, the
+                // WavePlusLight P devices have no sensor memory. By the time this check throws, the
                 // receivers earlier in the sequence have already been told to start.
-                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
+                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight || _pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight) {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
@@ -746,7 +746,7 @@ namespace SyvaVik {
                 if (_bdeviceEnabled) {
                     Bdevice.Sensor.StopMemoryRecording();
                 }
-                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
+                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight || _pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight) {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
@@ -771,9 +771,9 @@ namespace SyvaVik {
         /// <param name="sensor">Sensor number</param>
         public void ClearSensorMemory(int sensor) {
             lock (_codeLocker) {
-                // Wired P devices cannot clear memory. The clear itself is sent only to the first
+                // WavePlusLight P devices cannot clear memory. The clear itself is sent only to the first
                 // P device.
-                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
+                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight || _pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight) {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToClearSensorMemory, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
@@ -799,7 +799,7 @@ namespace SyvaVik {
                     if (_bdeviceEnabled) {
                         Bdevice.Sensor.FormatMemory(sensor);
                     }
-                    if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
+                    if (_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight || _pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight) {
                         throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.FeatureNotSupportedByTheDevice);
                     }
                     if (_pdevice1Enabled) {
@@ -847,9 +847,9 @@ namespace SyvaVik {
         /// </summary>
         public void WP_StartSensorMemoryReading() {
             lock (_codeLocker) {
-                // Reading sensor memory is refused for any wired P device. The reading runs only
+                // Reading sensor memory is refused for any WavePlusLight P device. The reading runs only
                 // on the first P device, and its state is then confirmed.
-                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
+                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight || _pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight) {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
@@ -865,7 +865,7 @@ namespace SyvaVik {
         /// <param name="trial">Trial number</param>
         public void WP_StartSensorMemorySelectiveReading(int trial) {
             lock (_codeLocker) {
-                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
+                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight || _pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight) {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
@@ -884,7 +884,7 @@ namespace SyvaVik {
         /// </summary>
         public void WP_StopSensorMemoryReading() {
             lock (_codeLocker) {
-                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
+                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight || _pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight) {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {
@@ -902,7 +902,7 @@ namespace SyvaVik {
         /// </summary>
         public P.Interfaces.IPSensorMemoryStatus WP_SensorsMemoryStatus() {
             lock (_codeLocker) {
-                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.Wired || _pdevice2Enabled && Pdevice2.Type == DeviceType.Wired) {
+                if (_pdevice1Enabled && Pdevice1.Type == DeviceType.WavePlusLight || _pdevice2Enabled && Pdevice2.Type == DeviceType.WavePlusLight) {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorMemoryStatus, DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_pdevice1Enabled) {

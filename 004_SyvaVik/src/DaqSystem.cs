@@ -531,21 +531,21 @@ namespace SyvaVik
 
                 _dataAvailableEventPeriod = dataAvailableEventPeriod;
                 _insoleSynchronizeCounter = 0;
-                // The period sets the insole counter reference: 200 ms gives 0, 100 ms gives 1, 50
-                // ms gives 4, and 20 ms or any other value gives 9. The counter itself restarts at
+                // The period sets the insole counter reference: 100 ms gives 0, 50 ms gives 1, 25
+                // ms gives 4, and 10 ms or any other value gives 9. The counter itself restarts at
                 // zero on every start.
                 switch (_dataAvailableEventPeriod)
                 {
-                    case DataAvailableEventPeriod.ms_200:
+                    case DataAvailableEventPeriod.ms_100:
                         _insoleSynchronizeCounterRef = 0;
                         break;
-                    case DataAvailableEventPeriod.ms_100:
+                    case DataAvailableEventPeriod.ms_50:
                         _insoleSynchronizeCounterRef = 1;
                         break;
-                    case DataAvailableEventPeriod.ms_50:
+                    case DataAvailableEventPeriod.ms_25:
                         _insoleSynchronizeCounterRef = 4;
                         break;
-                    case DataAvailableEventPeriod.ms_20:
+                    case DataAvailableEventPeriod.ms_10:
                         _insoleSynchronizeCounterRef = 9;
                         break;
                     default:
@@ -553,20 +553,20 @@ namespace SyvaVik
                         break;
                 }
                 _hdsEmgSynchronizeCounter = 0;
-                // The HD-sEMG reference uses the same mapping as the insole reference above: 200
-                // ms gives 0, 100 ms gives 1, 50 ms gives 4, and anything else gives 9.
+                // The HD-sEMG reference uses the same mapping as the insole reference above: 100
+                // ms gives 0, 50 ms gives 1, 25 ms gives 4, and anything else gives 9.
                 switch (_dataAvailableEventPeriod)
                 {
-                    case DataAvailableEventPeriod.ms_200:
+                    case DataAvailableEventPeriod.ms_100:
                         _hdsEmgSynchronizeCounterRef = 0;
                         break;
-                    case DataAvailableEventPeriod.ms_100:
+                    case DataAvailableEventPeriod.ms_50:
                         _hdsEmgSynchronizeCounterRef = 1;
                         break;
-                    case DataAvailableEventPeriod.ms_50:
+                    case DataAvailableEventPeriod.ms_25:
                         _hdsEmgSynchronizeCounterRef = 4;
                         break;
-                    case DataAvailableEventPeriod.ms_20:
+                    case DataAvailableEventPeriod.ms_10:
                         _hdsEmgSynchronizeCounterRef = 9;
                         break;
                     default:

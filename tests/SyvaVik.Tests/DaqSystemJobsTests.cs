@@ -164,6 +164,15 @@ namespace SyvaVik.Tests
                 // the sensors do not answer the memory status request
                 Assert.Throws<DaqDeviceException>(() => daq.WP_SensorsMemoryStatus());
             }
+            // a light board reports no sensor info: refused up front, with nothing sent
+            using (var p = new PlayedP(type: 0x0A))
+            using (var daq = new DaqSystem())
+            {
+                int sent = p.CommandOut.Written.Count;
+                var e = Assert.Throws<DaqDeviceException>(() => daq.SensorsInfoData());
+                Assert.Equal(new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorInfo, DeviceError.FeatureNotSupportedByTheDevice).Message, e.Message);
+                Assert.Equal(sent, p.CommandOut.Written.Count);
+            }
         }
 
         [Fact]

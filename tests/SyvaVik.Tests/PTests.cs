@@ -12,7 +12,7 @@ namespace SyvaVik.Tests
     /// <summary>A P receiver (16 EMG sensors) played through the CyUSB stand-in.</summary>
     internal class PlayedP : PlayedUsb
     {
-        internal PlayedP(byte mode = 0) : base(0x1002, 0x01, 0x81, 0x82)
+        internal PlayedP(byte mode = 0, byte type = 0x01) : base(0x1002, 0x01, 0x81, 0x82)
         {
             Reply = frame =>
             {
@@ -21,8 +21,8 @@ namespace SyvaVik.Tests
                 reply[1] = 0;
                 switch (frame[0])
                 {
-                    case 208: // board info: hw 2.1, fw 3.4, mode, type 16 EMG + 2 foot switches
-                        new byte[] { 2, 1, 3, 4, mode, 0x01 }.CopyTo(reply, 2);
+                    case 208: // board info: hw 2.1, fw 3.4, mode, type (16 EMG + 2 foot switches unless given)
+                        new byte[] { 2, 1, 3, 4, mode, type }.CopyTo(reply, 2);
                         break;
                     case 217: // loop back
                         for (int i = 0; i < 10; i++) reply[2 + i] = (byte)i;

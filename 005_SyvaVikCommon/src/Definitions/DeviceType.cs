@@ -9,9 +9,6 @@ namespace SyvaVik.Common.Definitions
         WavePlus = 1,
         WavePlusLight = 2,
         SyvaVik = 3,
-        PicoBT = 4,
-        WX = 5,
-        Tripper = 6,
-        Wired = 7
+        PicoBT = 4
     }
 }

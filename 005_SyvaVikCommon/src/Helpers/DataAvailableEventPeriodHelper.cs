@@ -33,22 +33,6 @@ namespace SyvaVik.Common.Helpers {
                         return DataAvailableEventPeriod.ms_10;
                     }
 
-                case 200: {
-                        return DataAvailableEventPeriod.ms_200;
-                    }
-
-                case 20: {
-                        return DataAvailableEventPeriod.ms_20;
-                    }
-
-                case 400: {
-                        return DataAvailableEventPeriod.ms_400;
-                    }
-
-                case 0: {
-                        return DataAvailableEventPeriod.None;
-                    }
-
                 default: {
                         throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationDataAvailableEventPeriod);
                     }
@@ -78,22 +62,6 @@ namespace SyvaVik.Common.Helpers {
 
                 case DataAvailableEventPeriod.ms_10: {
                         return 10;
-                    }
-
-                case DataAvailableEventPeriod.ms_200: {
-                        return 200;
-                    }
-
-                case DataAvailableEventPeriod.ms_20: {
-                        return 20;
-                    }
-
-                case DataAvailableEventPeriod.ms_400: {
-                        return 400;
-                    }
-
-                case DataAvailableEventPeriod.None: {
-                        return 0;
                     }
 
                 default: {

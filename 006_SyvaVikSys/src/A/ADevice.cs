@@ -68,21 +68,21 @@ namespace SyvaVik.Sys.A
                 if (error != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.NotConnected;
+                    State = DeviceState.InitializingError;
                     return;
                 }
                 error = SetInstalledSensors();
                 if (error != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.NotConnected;
+                    State = DeviceState.InitializingError;
                     return;
                 }
                 error = SetDeviceType();
                 if (error != DeviceError.Success)
                 {
                     Error = error;
-                    State = DeviceState.NotConnected;
+                    State = DeviceState.InitializingError;
                     return;
                 }
                 _deviceConditionedFunctionalities.Initialize(_extendedType, new Common.Definitions.Version(deviceInfo.FwVersionMajor, deviceInfo.FwVersionMiddle, deviceInfo.FwVersionMinor), false, false);
@@ -124,7 +124,7 @@ namespace SyvaVik.Sys.A
             }
             catch (Exception)
             {
-                _state = DeviceState.NotConnected;
+                _state = DeviceState.InitializingError;
             }
 
             connected = _isConnected;
@@ -191,7 +191,7 @@ namespace SyvaVik.Sys.A
                 {
                     // Any failure outside the per-device test stops polling; the loop ends after
                     // the current delay.
-                    _state = DeviceState.NotConnected;
+                    _state = DeviceState.InitializingError;
                     _statusCancellationToken?.Cancel();
                 }
                 // The delay ignores the token, so after cancellation the loop still finishes this
