@@ -94,6 +94,11 @@ namespace WelvoRo.DaqSys
                 if (_tDataFifoWatcher.IsAlive == false)
                     return;
 
+                // Called from the watcher itself: the cleared flag ends its loop, so it is not
+                // aborted or joined from inside.
+                if (_tDataFifoWatcher == Thread.CurrentThread)
+                    return;
+
                 // Abort is followed by Join so the watcher has ended before the reference is
                 // dropped; any exception from either is swallowed by the catch.
                 _tDataFifoWatcher?.Abort();
@@ -108,7 +113,14 @@ namespace WelvoRo.DaqSys
         private void CheckDataFifoThread()
         {
             Thread.Sleep(10); // Sleep 10 ms to let the app fill the buffer.
-            CheckDataFifo();
+            try
+            {
+                CheckDataFifo();
+            }
+            catch (DaqDeviceException)
+            {
+                // Capture is already stopped; the fifo state on the sensor still holds the cause.
+            }
         }
         private void CheckDataFifo()
         {
