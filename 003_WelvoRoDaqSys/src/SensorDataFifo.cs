@@ -219,6 +219,8 @@ namespace WelvoRo.DaqSys
                     {
                         _readIndex++;
                     }
+                    // The count follows the read index, under the same lock as WriteData.
+                    _buffersCounter--;
                 }
                 else
                 {
@@ -227,9 +229,6 @@ namespace WelvoRo.DaqSys
                 }
             }
 
-            // This decrement is outside the lock and also runs when nothing was read from the
-            // ring, so the count can drift or go negative.
-            _buffersCounter--;
             return toReturn;
         }
 
