@@ -131,13 +131,12 @@ namespace WelvoRo.DaqSys
             {
                 if (_device.IsActionAllowed(DeviceAction.ConnectSensor))
                 {
-                    // After GoToIdle, -1 matches none of the branches below, so the call still
-                    // ends in the WrongSensorNumber exception.
+                    // -1 puts the device back to idle and skips the branches below.
                     if (sensorNum == -1)
                     {
                         _device.GoToIdle();
                     }
-                    if (sensorNum == 0)
+                    else if (sensorNum == 0)
                     {
                         _device.ConnectAllSensors();
                     }

@@ -140,6 +140,10 @@ namespace SyvaVik.Tests
 
                 Assert.Throws<DaqDeviceException>(() => daq.TurnSensorLedOn(5, 1, 2, 3, 4, 1000));
 
+                // -1 puts the system back to idle
+                daq.ConnectSensor(-1);
+                Assert.Equal(DeviceState.Idle, daq.State);
+
                 daq.StartCapturing();
                 Assert.Throws<DaqDeviceException>(() => daq.TurnSensorLedOn(1, 1, 2, 3, 4, 1000));
                 daq.StopCapturing();
