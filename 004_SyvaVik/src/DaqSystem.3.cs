@@ -271,7 +271,7 @@ namespace SyvaVik
 		/// <summary>
 		/// Same stop, work, reset and restart sequence as CalibrateGyroscopeOffset, but it stores
 		/// sensor state on the P devices only. Here the restart never switches on internal
-		/// triggers, and Idevice is stopped but not started again.
+		/// triggers.
 		/// </summary>
 		public void SaveMPStatus(int sensor)
 		{
@@ -436,6 +436,7 @@ namespace SyvaVik
 					if (flag_ExecuteZS) { Pdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
 					if (flag_ExecuteZA) { Pdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
 					if (flag_ExecuteBS) { Bdevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteIS) { Idevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
 					if (flag_ExecuteAS) { Adevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
 					if (flag_ExecuteHS1) { Hdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
 					if (flag_ExecuteHS2) { Hdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
