@@ -874,6 +874,11 @@ namespace SyvaVik
                 {
                     Hdevice1.Capture.TurnInternalTrigger_OFF();
                 }
+
+                if (_hdevice2Enabled)
+                {
+                    Hdevice2.Capture.TurnInternalTrigger_OFF();
+                }
             }
         }
 
