@@ -78,9 +78,9 @@ namespace SyvaVik.Common.Helpers
             const int dataReceived = 0x10;
             // Size occupies bits 5 to 7, matching GetSize.
             int actual_size = size << 5;
-            // The battery is shifted right by 4 before use, for example battery 0xF0 gives level
-            // 15, while battery 15 gives 0.
-            int actual_battery = battery >> 4;
+            // The battery level occupies the low 4 bits, matching GetBatteryLevel, so battery 15
+            // gives level 15.
+            int actual_battery = battery & 0x0F;
             // Bit 8 (sensors connected) is never set in the rebuilt state.
             return (short)(actual_size | dataReceived | actual_battery);
         }
