@@ -437,6 +437,8 @@ namespace SyvaVik.Sys.A
                 if (!disposing)
                     return;
 
+                StopCheckingStatus();
+
                 if (Capture != null)
                     Capture.Dispose();
 
