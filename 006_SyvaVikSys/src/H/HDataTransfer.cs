@@ -341,7 +341,11 @@ namespace SyvaVik.Sys.H
 			{
 				LockNLoad(ref i, commandsBuffer, xferBuffer, oLaps);
 			}
-			catch {}
+			catch
+			{
+				TransferInProgress = false;
+				State = HDataTransferState.Idle;
+			}
 		}
 
 		/// <summary>
