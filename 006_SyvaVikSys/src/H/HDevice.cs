@@ -416,9 +416,10 @@ namespace SyvaVik.Sys.H
             }
             catch
             {
-                // Any exception ends initialization without a report. State and Error keep
-                // whatever was last set, for example ConnectedUsb.
-                ;
+                // Any exception ends initialization and leaves the hub in InitializingError.
+                if (Error == DeviceError.Success)
+                    Error = DeviceError.UnspecifiedError;
+                State = DeviceState.InitializingError;
             }
         }
 
