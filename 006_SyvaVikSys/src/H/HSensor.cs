@@ -737,7 +737,7 @@ namespace SyvaVik.Sys.H
 
             for (i = 0; i < 8; i++)
             {
-                if (sensorEnabled[j])
+                if (j < sensorEnabled.Length && sensorEnabled[j])
                 {
                     if ((sensorCommandBuffer[30] & mask) == 0)
                     {
@@ -756,7 +756,7 @@ namespace SyvaVik.Sys.H
 
             for (i = 0; i < 8; i++)
             {
-                if (sensorEnabled[j])
+                if (j < sensorEnabled.Length && sensorEnabled[j])
                 {
                     if ((sensorCommandBuffer[31] & mask) == 0)
                     {
