@@ -926,11 +926,12 @@ namespace SyvaVik.Sys.I
         /// objects should not be released. </param>
         protected virtual void Dispose(bool disposing)
         {
-            // Disposal only sets the disposing flag, which makes both export methods return early.
-            // Later calls do nothing.
+            // Disposal sets the disposing flag, which makes both export methods return early, and
+            // ends the watcher loop. Later calls do nothing.
             if (!_disposed)
             {
                 IsDisposing = true;
+                IsDataFifoWatcherInProgress = false;
 
                 _disposed = true;
             }
