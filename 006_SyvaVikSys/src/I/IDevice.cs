@@ -301,7 +301,8 @@ namespace SyvaVik.Sys.I
                             {
                                 insole._dataReaderObject = new DataReader(insole.SerialDevice.InputStream);
                                 insole._dataReaderObject.InputStreamOptions = InputStreamOptions.Partial;
-                                _ = await insole._dataReaderObject.LoadAsync(200);
+                                insole._readCancellationTokenSource = new CancellationTokenSource(500);
+                                _ = await insole._dataReaderObject.LoadAsync(200).AsTask(insole._readCancellationTokenSource.Token);
                                 readBufferId[i] = new byte[200];
                                 if (insole._dataReaderObject.UnconsumedBufferLength != 0)
                                 {
@@ -381,7 +382,8 @@ namespace SyvaVik.Sys.I
                             {
                                 insole._dataReaderObject = new DataReader(insole.SerialDevice.InputStream);
                                 insole._dataReaderObject.InputStreamOptions = InputStreamOptions.Partial;
-                                _ = await insole._dataReaderObject.LoadAsync(200);
+                                insole._readCancellationTokenSource = new CancellationTokenSource(500);
+                                _ = await insole._dataReaderObject.LoadAsync(200).AsTask(insole._readCancellationTokenSource.Token);
                                 readBuffer[i] = new byte[200];
                                 if (insole._dataReaderObject.UnconsumedBufferLength != 0)
                                 {
@@ -1034,7 +1036,8 @@ namespace SyvaVik.Sys.I
             }
             catch (Exception)
             {
-                throw;
+                SerialDevice?.Dispose();
+                SerialDevice = null;
             }
         }
 
