@@ -655,9 +655,12 @@ namespace SyvaVik.Sys.P
         {
             // Endpoints are cleared first, so a concurrent command fails with NotConnected instead
             // of using a removed device.
-            CmdOutEndPoint = null;
-            CmdInEndPoint = null;
-            DataEndPoint = null;
+            lock (_endPointAccessCodeLocher)
+            {
+                CmdOutEndPoint = null;
+                CmdInEndPoint = null;
+                DataEndPoint = null;
+            }
 
             Mode = DeviceMode.Undefined;
 
