@@ -99,6 +99,17 @@ namespace SyvaVik.Tests
                     Assert.Equal((3 + 2 * (i % 10)) * 0.20141601562, emg[i][0], 3);
                     Assert.Equal((703 + 2 * (i % 10)) * 0.20141601562, emg[i][1], 3);
                 }
+
+                // packets 4 and 7 lost within one transfer: each gap is filled once (a capture's first event is not delivered)
+                var packets = new List<int>();
+                dev.Capture.DataAvailable += (s, e) => { lock (packets) for (int i = 0; i < e.ScanNumber; i += 10) packets.Add((int)System.Math.Round(e.EmgSamples[0, i] / 0.20141601562) / 100); };
+                dev.Capture.StartFromSensorADC(DataAvailableEventPeriod.ms_100, SamplingRate.Hz_2000);
+                foreach (var batch in new[] { new[] { 0, 1, 2 }, new[] { 3, 5, 6, 8, 9 }, new[] { 10, 11, 12 } })
+                    x.Stream(batch.SelectMany(c => PlayedX.Packet(c, (s, w) => 100 * c + w)));
+                Played.WaitUntil(() => { lock (packets) return packets.Count >= 7; }, "X packets after gaps");
+                System.Threading.Thread.Sleep(300);
+                dev.Capture.StopFromSensorADC();
+                Assert.Equal(new[] { 2, 3, 5, 5, 6, 8, 8 }, packets);
                 dev.Dispose();
             }
         }

@@ -102,8 +102,8 @@ namespace SyvaVik.Sys.X
                     ushort rfDataInterface = 0;
                     ushort stopTriggerInsoleScanNumberLsb = 0;
                     ushort stopTriggerScanNumberLsb = 0;
-                    // missingPackets accumulates over all packets of this transfer, not per
-                    // packet.
+                    // missingPackets holds the gap found at the current packet, not a total over
+                    // the transfer.
                     int missingPackets = 0;
 
                     while ((sample < _newSamples) && (TransferInProgress))
@@ -348,7 +348,7 @@ namespace SyvaVik.Sys.X
                                         // is not reported again on the next packet.
                                         _hwCounterRef = _hwCounter;
                                         _USBlostPackets += lostPackets;
-                                        missingPackets += lostPackets;
+                                        missingPackets = lostPackets;
                                         // Only gaps of 1 to 5 packets are filled by repeating the
                                         // last packets. That call publishes, so the batch counters
                                         // and events are cleared afterwards to start a fresh
