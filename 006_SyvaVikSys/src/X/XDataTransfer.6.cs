@@ -2267,6 +2267,14 @@ namespace SyvaVik.Sys.X
 
                             i++;
 
+                            magnetometerSamples[sensor, 0, startSampleNumber + i] = 100000;
+
+                            magnetometerSamples[sensor, 1, startSampleNumber + i] = 100000;
+
+                            magnetometerSamples[sensor, 2, startSampleNumber + i] = 100000;
+
+                            i++;
+
                             // The counter resets so the quaternion stream starts at
                             // startSampleNumber.
                             i = 0;
