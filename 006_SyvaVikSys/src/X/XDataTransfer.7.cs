@@ -892,7 +892,7 @@ private void EmgImuSensorDataPacketDecoder(int sensor,
 						// At 400 the inertial values take 2 × (1 + 1) = 4 slots and the
 						// orientation 2 × 2 = 4 slots.
 						imuFillCount = 1;
-						magnetometerFillCount = 2;
+						magnetometerFillCount = 3;
 						orientationSampleCount = 2;
 					}
 					else
