@@ -613,9 +613,9 @@ namespace SyvaVik.Sys.X
         }
 
         /// <summary>
-        /// Exceptions thrown while queuing or streaming are swallowed here, so the thread ends
-        /// silently. Only the caller's start-up wait can notice a thread that never signals it is
-        /// listening.
+        /// Exceptions thrown while queuing or streaming are swallowed here; the thread then clears
+        /// the transfer flag and returns the state to Idle. Only the caller's start-up wait can
+        /// notice a thread that never signals it is listening.
         /// </summary>
         private void XferThread()
         {
@@ -630,7 +630,11 @@ namespace SyvaVik.Sys.X
                 //Pre-load the queues
                 LockNLoad(ref j, cBufs, xBufs, oLaps);
             }
-            catch { }
+            catch
+            {
+                TransferInProgress = false;
+                State = XDataTransferState.Idle;
+            }
         }
 
         // By queueing up a number of transfer buffers at the start of the program, 
