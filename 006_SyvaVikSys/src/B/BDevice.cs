@@ -429,6 +429,9 @@ namespace SyvaVik.Sys.B
             }
             catch
             {
+                if (Error == DeviceError.Success)
+                    Error = DeviceError.UnspecifiedError;
+                State = DeviceState.InitializingError;
             }
         }
 

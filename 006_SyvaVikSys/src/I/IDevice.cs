@@ -188,8 +188,7 @@ namespace SyvaVik.Sys.I
         {
             // Device info must be read before the two Type switches, and both must succeed before
             // functionalities, which need the extended type and firmware version. The first error
-            // sets Error and State.Error and stops. An exception is swallowed and leaves State at
-            // Initializing.
+            // sets Error and State.Error and stops. An exception also ends in InitializingError.
             try
             {
                 State = DeviceState.Initializing;
@@ -220,6 +219,9 @@ namespace SyvaVik.Sys.I
             }
             catch
             {
+                if (Error == DeviceError.Success)
+                    Error = DeviceError.UnspecifiedError;
+                State = DeviceState.InitializingError;
             }
         }
 

@@ -134,8 +134,8 @@ namespace SyvaVik.Sys.P
         private void InitializeDevice(bool generateEvents)
         {
             // Each step stops the sequence on its first error. Error is set before State, so a
-            // caller that sees DeviceState.InitializingError already finds the cause. An exception leaves
-            // State at Initializing.
+            // caller that sees DeviceState.InitializingError already finds the cause. An exception also
+            // ends in InitializingError.
             try
             {
                 State = DeviceState.Initializing;
@@ -248,6 +248,9 @@ namespace SyvaVik.Sys.P
             }
             catch
             {
+                if (Error == DeviceError.Success)
+                    Error = DeviceError.UnspecifiedError;
+                State = DeviceState.InitializingError;
             }
         }
 

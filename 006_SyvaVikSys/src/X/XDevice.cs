@@ -310,7 +310,10 @@ namespace SyvaVik.Sys.X
             }
             catch
             {
-                // ignored
+                // Any exception ends initialization in InitializingError.
+                if (Error == DeviceError.Success)
+                    Error = DeviceError.UnspecifiedError;
+                State = DeviceState.InitializingError;
             }
         }
 
