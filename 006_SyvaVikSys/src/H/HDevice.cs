@@ -1353,9 +1353,12 @@ namespace SyvaVik.Sys.H
         public void Remove()
         {
             // Asignacion de variables globales.
-            CmdOutEndPoint = null;
-            CmdInEndPoint = null;
-            DataEndPoint = null;
+            lock (_endPointAccessCodeLocher)
+            {
+                CmdOutEndPoint = null;
+                CmdInEndPoint = null;
+                DataEndPoint = null;
+            }
             Mode = DeviceMode.Undefined;
             // State goes to ConnectedNone before the transfer objects are torn down. From here on,
             // commands through SendCommand return DeviceNotConnected.

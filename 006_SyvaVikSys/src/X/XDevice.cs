@@ -1355,9 +1355,12 @@ namespace SyvaVik.Sys.X
         /// </summary>
         public void Remove()
         {
-            CmdOutEndPoint = null;
-            CmdInEndPoint = null;
-            DataEndPoint = null;
+            lock (_endPointAccessCodeLocher)
+            {
+                CmdOutEndPoint = null;
+                CmdInEndPoint = null;
+                DataEndPoint = null;
+            }
             Mode = DeviceMode.Undefined;
             State = DeviceState.NotConnected;
 
