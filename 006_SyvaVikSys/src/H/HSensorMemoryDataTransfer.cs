@@ -419,15 +419,17 @@ namespace SyvaVik.Sys.H
             byte[][] oLaps = new byte[_endPointBufferQueueLen][];
 
             Int32 queueIdx = 0;
-            // Any exception ends the thread silently. A ThreadAbortException raised by callStop is
-            // still re-raised by the runtime at the end of the catch.
+            // Any exception ends the thread, clearing the transfer flag and returning the state to
+            // Idle. A ThreadAbortException raised by callStop is still re-raised by the runtime at
+            // the end of the catch.
             try
             {
                 LockNLoad(ref queueIdx, cBufs, xBufs, oLaps);
             }
             catch
             {
-
+                TransferInProgress = false;
+                State = HDataTransferState.Idle;
             }
         }
         private unsafe void LockNLoad(ref Int32 j, byte[][] cBufs, byte[][] xBufs, byte[][] oLaps)

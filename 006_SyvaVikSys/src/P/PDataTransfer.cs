@@ -672,7 +672,8 @@ namespace SyvaVik.Sys.P
             }
             catch
             {
-
+                TransferInProgress = false;
+                State = PDataTransferState.Idle;
             }
 
         }

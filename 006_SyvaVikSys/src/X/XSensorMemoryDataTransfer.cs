@@ -391,6 +391,8 @@ namespace SyvaVik.Sys.X
             }
             catch
             {
+                TransferInProgress = false;
+                State = XDataTransferState.Idle;
                 return;
             }
         }
