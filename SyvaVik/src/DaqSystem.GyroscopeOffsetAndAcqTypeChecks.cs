@@ -20,25 +20,25 @@ namespace SyvaVik
 				// The run flags are taken before anything is stopped, so exactly the devices
 				// stopped here are restarted in the finally block. Devices that are enabled but
 				// not ReadyToRun are neither stopped nor restarted.
-				bool flag_ExecuteSS = _xdevice1Enabled && Xdevice1.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteSP = _xdevice2Enabled && Xdevice2.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteZS = _pdevice1Enabled && Pdevice1.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteZA = _pdevice2Enabled && Pdevice2.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteBS = _bdeviceEnabled && Bdevice.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteAS = _adeviceEnabled && Adevice.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteIS = _ideviceEnabled && Idevice.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteHS1 = _hdevice1Enabled && Hdevice1.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteHS2 = _hdevice2Enabled && Hdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteX1 = _xdevice1Enabled && Xdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteX2 = _xdevice2Enabled && Xdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteP1 = _pdevice1Enabled && Pdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteP2 = _pdevice2Enabled && Pdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteB = _bdeviceEnabled && Bdevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteA = _adeviceEnabled && Adevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteI = _ideviceEnabled && Idevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteH1 = _hdevice1Enabled && Hdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteH2 = _hdevice2Enabled && Hdevice2.State == Definitions.DeviceState.Capturing;
 
-				if (flag_ExecuteSS) { Xdevice1.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteSP) { Xdevice2.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteZS) { Pdevice1.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteZA) { Pdevice2.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteBS) { Bdevice.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteAS) { Adevice.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteIS) { Idevice.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteHS1) { Hdevice1.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteHS2) { Hdevice2.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteX1) { Xdevice1.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteX2) { Xdevice2.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteP1) { Pdevice1.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteP2) { Pdevice2.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteB) { Bdevice.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteA) { Adevice.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteI) { Idevice.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteH1) { Hdevice1.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteH2) { Hdevice2.Capture.StopFromSensorADC(); }
 
 				_imuOffsetAndMpSaveProcessLen_ms = 0;
 				_imuOffsetAndMpSaveProcessCurrLen_ms = 0;
@@ -255,15 +255,15 @@ namespace SyvaVik
 
 					// When a device is configured for an external trigger, the internal trigger is
 					// switched on after the restart.
-					if (flag_ExecuteSS) { Xdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod, samplingRate); if (Xdevice1.Capture.Configuration().ExternalTriggerEnabled) { Xdevice1.Capture.TurnInternalTrigger_ON(); } }
-					if (flag_ExecuteZS) { Pdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Pdevice1.Capture.Configuration().ExternalTriggerEnabled) { Pdevice1.Capture.TurnInternalTrigger_ON(); } }
-					if (flag_ExecuteSP) { Xdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod, samplingRate); if (Xdevice2.Capture.Configuration().ExternalTriggerEnabled) { Xdevice2.Capture.TurnInternalTrigger_ON(); } }
-					if (flag_ExecuteZA) { Pdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Pdevice2.Capture.Configuration().ExternalTriggerEnabled) { Pdevice2.Capture.TurnInternalTrigger_ON(); } }
-					if (flag_ExecuteBS) { Bdevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Bdevice.Capture.Configuration().ExternalTriggerEnabled) { Bdevice.Capture.TurnInternalTrigger_ON(); } }
-					if (flag_ExecuteIS) { Idevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
-					if (flag_ExecuteAS) { Adevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
-					if (flag_ExecuteHS1) { Hdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Hdevice1.Capture.Configuration().ExternalTriggerEnabled) { Hdevice1.Capture.TurnInternalTrigger_ON(); } }
-					if (flag_ExecuteHS2) { Hdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Hdevice2.Capture.Configuration().ExternalTriggerEnabled) { Hdevice2.Capture.TurnInternalTrigger_ON(); } }
+					if (flag_ExecuteX1) { Xdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod, samplingRate); if (Xdevice1.Capture.Configuration().ExternalTriggerEnabled) { Xdevice1.Capture.TurnInternalTrigger_ON(); } }
+					if (flag_ExecuteP1) { Pdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Pdevice1.Capture.Configuration().ExternalTriggerEnabled) { Pdevice1.Capture.TurnInternalTrigger_ON(); } }
+					if (flag_ExecuteX2) { Xdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod, samplingRate); if (Xdevice2.Capture.Configuration().ExternalTriggerEnabled) { Xdevice2.Capture.TurnInternalTrigger_ON(); } }
+					if (flag_ExecuteP2) { Pdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Pdevice2.Capture.Configuration().ExternalTriggerEnabled) { Pdevice2.Capture.TurnInternalTrigger_ON(); } }
+					if (flag_ExecuteB) { Bdevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Bdevice.Capture.Configuration().ExternalTriggerEnabled) { Bdevice.Capture.TurnInternalTrigger_ON(); } }
+					if (flag_ExecuteI) { Idevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteA) { Adevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteH1) { Hdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Hdevice1.Capture.Configuration().ExternalTriggerEnabled) { Hdevice1.Capture.TurnInternalTrigger_ON(); } }
+					if (flag_ExecuteH2) { Hdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); if (Hdevice2.Capture.Configuration().ExternalTriggerEnabled) { Hdevice2.Capture.TurnInternalTrigger_ON(); } }
 				}
 			}
 		}
@@ -277,25 +277,25 @@ namespace SyvaVik
 		{
 			lock (_codeLocker)
 			{
-				bool flag_ExecuteSS = _xdevice1Enabled && Xdevice1.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteSP = _xdevice2Enabled && Xdevice2.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteZS = _pdevice1Enabled && Pdevice1.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteZA = _pdevice2Enabled && Pdevice2.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteBS = _bdeviceEnabled && Bdevice.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteAS = _adeviceEnabled && Adevice.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteIS = _ideviceEnabled && Idevice.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteHS1 = _hdevice1Enabled && Hdevice1.State == Definitions.DeviceState.Capturing;
-				bool flag_ExecuteHS2 = _hdevice2Enabled && Hdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteX1 = _xdevice1Enabled && Xdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteX2 = _xdevice2Enabled && Xdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteP1 = _pdevice1Enabled && Pdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteP2 = _pdevice2Enabled && Pdevice2.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteB = _bdeviceEnabled && Bdevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteA = _adeviceEnabled && Adevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteI = _ideviceEnabled && Idevice.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteH1 = _hdevice1Enabled && Hdevice1.State == Definitions.DeviceState.Capturing;
+				bool flag_ExecuteH2 = _hdevice2Enabled && Hdevice2.State == Definitions.DeviceState.Capturing;
 
-				if (flag_ExecuteSS) { Xdevice1.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteSP) { Xdevice2.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteZS) { Pdevice1.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteZA) { Pdevice2.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteBS) { Bdevice.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteAS) { Adevice.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteIS) { Idevice.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteHS1) { Hdevice1.Capture.StopFromSensorADC(); }
-				if (flag_ExecuteHS2) { Hdevice2.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteX1) { Xdevice1.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteX2) { Xdevice2.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteP1) { Pdevice1.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteP2) { Pdevice2.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteB) { Bdevice.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteA) { Adevice.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteI) { Idevice.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteH1) { Hdevice1.Capture.StopFromSensorADC(); }
+				if (flag_ExecuteH2) { Hdevice2.Capture.StopFromSensorADC(); }
 
 				_imuOffsetAndMpSaveProcessLen_ms = 0;
 				_imuOffsetAndMpSaveProcessCurrLen_ms = 0;
@@ -431,15 +431,15 @@ namespace SyvaVik
 
 					// GetSamplingRate is called separately for each X device; with unchanged
 					// settings both calls give the same value.
-					if (flag_ExecuteSS) { Definitions.SamplingRate samplingRate = GetSamplingRate(); Xdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod, samplingRate); }
-					if (flag_ExecuteSP) { Definitions.SamplingRate samplingRate = GetSamplingRate(); Xdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod, samplingRate); }
-					if (flag_ExecuteZS) { Pdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
-					if (flag_ExecuteZA) { Pdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
-					if (flag_ExecuteBS) { Bdevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
-					if (flag_ExecuteIS) { Idevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
-					if (flag_ExecuteAS) { Adevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
-					if (flag_ExecuteHS1) { Hdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
-					if (flag_ExecuteHS2) { Hdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteX1) { Definitions.SamplingRate samplingRate = GetSamplingRate(); Xdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod, samplingRate); }
+					if (flag_ExecuteX2) { Definitions.SamplingRate samplingRate = GetSamplingRate(); Xdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod, samplingRate); }
+					if (flag_ExecuteP1) { Pdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteP2) { Pdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteB) { Bdevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteI) { Idevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteA) { Adevice.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteH1) { Hdevice1.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
+					if (flag_ExecuteH2) { Hdevice2.Capture.StartFromSensorADC(_dataAvailableEventPeriod); }
 				}
 			}
 		}
