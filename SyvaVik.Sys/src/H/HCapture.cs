@@ -8,6 +8,8 @@ using SyvaVik.Common.Exceptions;
 
 using SyvaVik.Common.Interfaces;
 
+using SyvaVik.Sys.H.Definitions;
+
 using SyvaVik.Sys.H.Interfaces;
 
 #endregion
@@ -343,7 +345,7 @@ namespace SyvaVik.Sys.H
 
                 // The buffer starts as null and is passed by ref for any reply. The reply is not
                 // read here.
-                DeviceError result = _device.SendCommand(215, ref inDataBuffer);
+                DeviceError result = _device.SendCommand(HCommand.CMD_INT_TRIGGER_ON, ref inDataBuffer);
 
                 if (result != DeviceError.Success)
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, result);

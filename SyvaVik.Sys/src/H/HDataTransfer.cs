@@ -376,8 +376,8 @@ namespace SyvaVik.Sys.H
 				if (!_isStartCalled)
 				{
 					byte[] Command = null;
-					_device.SendCommand(216, ref Command);
-					_device.SendCommand(214, ref Command);
+					_device.SendCommand(HCommand.CMD_INT_TRIGGER_OFF, ref Command);
+					_device.SendCommand(HCommand.CMD_EXT_FIFO_RESET_DI, ref Command);
 					_isStartCalled = true;
 				}
 
@@ -1259,7 +1259,7 @@ namespace SyvaVik.Sys.H
 					_device.DataEndPoint.Abort();
 					_device.DataEndPoint.Reset();
 					byte[] Command = null;
-					_device.SendCommand(213, ref Command);
+					_device.SendCommand(HCommand.CMD_EXT_FIFO_RESET_EN, ref Command);
 				}
 				// Thread.Abort raises ThreadAbortException in the transfer thread. Join waits for
 				// it to end before State returns to Idle.

@@ -679,7 +679,7 @@ namespace SyvaVik.Sys.H
 
             do
             {
-                var deviceError = _device.SendCommand(0xe0, ref sensorCommandBuffer);
+                var deviceError = _device.SendCommand(HCommand.CMD_GET_SENSOR_CMD_REPORT, ref sensorCommandBuffer);
 
                 if (deviceError != DeviceError.Success)
                     return deviceError;
@@ -1753,7 +1753,7 @@ namespace SyvaVik.Sys.H
                 // original is kept for the comparison.
                 var sensorCommandBufferReadBack = (byte[])sensorCommandBuffer.Clone();
                 DeviceError deviceError;
-                if ((deviceError = _device.SendCommand(210, ref sensorCommandBufferReadBack)) != DeviceError.Success)
+                if ((deviceError = _device.SendCommand(HCommand.CMD_CONFIGURE_SENSOR, ref sensorCommandBufferReadBack)) != DeviceError.Success)
                     return deviceError;
                 return CompareSensorCommandBufferValues(sensorCommandBuffer, sensorCommandBufferReadBack);
             }

@@ -404,7 +404,7 @@ namespace SyvaVik.Sys.H
             DeviceError iError;
             // A failed command throws instead of returning an error code, unlike the earlier
             // steps.
-            if ((iError = _device.SendCommand(228, ref dataPacket)) != DeviceError.Success)
+            if ((iError = _device.SendCommand(HCommand.CMD_SET_SENSOR_MEMORY_TRIAL_ID, ref dataPacket)) != DeviceError.Success)
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryDataTransfer, iError);
 
             return DeviceError.Success;

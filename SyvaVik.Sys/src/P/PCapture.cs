@@ -833,7 +833,7 @@ namespace SyvaVik.Sys.P
             byte[] parametersSentOverControlMessage = null;
             DeviceError deviceError = DeviceError.Success;
             // Command 216 is sent for OFF and 215 for ON (below); neither carries parameters.
-            if ((deviceError = _device.SendCommand(216, ref parametersSentOverControlMessage)) != 0)
+            if ((deviceError = _device.SendCommand(PCommand.CMD_INT_TRIGGER_OFF, ref parametersSentOverControlMessage)) != 0)
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, deviceError);
         }
 
@@ -844,7 +844,7 @@ namespace SyvaVik.Sys.P
 
             byte[] parametersSentOverControlMessage = null;
             DeviceError deviceError = DeviceError.Success;
-            if ((deviceError = _device.SendCommand(215, ref parametersSentOverControlMessage)) != 0)
+            if ((deviceError = _device.SendCommand(PCommand.CMD_INT_TRIGGER_ON, ref parametersSentOverControlMessage)) != 0)
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, deviceError);
         }
         #endregion
@@ -1505,11 +1505,11 @@ namespace SyvaVik.Sys.P
             byte[] parametersSentOverControlMessage = null;
             if (captureConfiguration.ExternalTriggerEnabled)
             {
-                if ((deviceError = _device.SendCommand(219, ref parametersSentOverControlMessage)) != 0) return deviceError;
+                if ((deviceError = _device.SendCommand(PCommand.CMD_EXT_TRIGGER_IN_EN, ref parametersSentOverControlMessage)) != 0) return deviceError;
             }
             else
             {
-                if ((deviceError = _device.SendCommand(218, ref parametersSentOverControlMessage)) != 0) return deviceError;
+                if ((deviceError = _device.SendCommand(PCommand.CMD_EXT_TRIGGER_OUT_EN, ref parametersSentOverControlMessage)) != 0) return deviceError;
             }
             return DeviceError.Success;
         }

@@ -2,6 +2,7 @@ using System;
 using SyvaVik.Common.Definitions;
 using SyvaVik.Common.Exceptions;
 using SyvaVik.Common.Interfaces;
+using SyvaVik.Sys.X.Definitions;
 using SyvaVik.Sys.X.Interfaces;
 
 namespace SyvaVik.Sys.X
@@ -57,7 +58,7 @@ namespace SyvaVik.Sys.X
                 bff[0] = (byte)dataAvailableEventPeriod;
 
                 //send start command
-                var deviceError = _device.SendCommand(233, ref bff);
+                var deviceError = _device.SendCommand(XCommand.CMD_SET_DEVICE_DMA_BUFFER_SIZE, ref bff);
                 if (deviceError != DeviceError.Success)
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing, deviceError);
@@ -123,7 +124,7 @@ namespace SyvaVik.Sys.X
                 bff[0] = 0x04;
 
                 //send start command
-                var deviceError = _device.SendCommand(233, ref bff);
+                var deviceError = _device.SendCommand(XCommand.CMD_SET_DEVICE_DMA_BUFFER_SIZE, ref bff);
                 if (deviceError != DeviceError.Success)
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCaptureDataTransfer, deviceError);
@@ -313,7 +314,7 @@ namespace SyvaVik.Sys.X
                 // A null buffer means the command carries no payload.
                 byte[] bff = null;
 
-                var eResult = _device.SendCommand(216, ref bff);
+                var eResult = _device.SendCommand(XCommand.CMD_INT_TRIGGER_OFF, ref bff);
                 if (eResult != DeviceError.Success)
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, eResult);
             }
@@ -329,7 +330,7 @@ namespace SyvaVik.Sys.X
             {
                 byte[] bff = null;
 
-                var eResult = _device.SendCommand(215, ref bff);
+                var eResult = _device.SendCommand(XCommand.CMD_INT_TRIGGER_ON, ref bff);
                 if (eResult != DeviceError.Success)
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, eResult);
             }
@@ -453,12 +454,12 @@ namespace SyvaVik.Sys.X
             // Its first failure code is returned as is.
             if (captureConfiguration.ExternalTriggerEnabled)
             {
-                errorCodes = _device.SendCommand(219, ref bff);
+                errorCodes = _device.SendCommand(XCommand.CMD_EXT_TRIGGER_IN_EN, ref bff);
                 if (errorCodes != DeviceError.Success) return errorCodes;
             }
             else
             {
-                errorCodes = _device.SendCommand(218, ref bff);
+                errorCodes = _device.SendCommand(XCommand.CMD_EXT_TRIGGER_OUT_EN, ref bff);
                 if (errorCodes != DeviceError.Success) return errorCodes;
             }
 

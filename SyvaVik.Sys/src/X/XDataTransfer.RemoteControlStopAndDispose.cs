@@ -1,5 +1,6 @@
 using System;
 using SyvaVik.Common.Definitions;
+using SyvaVik.Sys.X.Definitions;
 
 namespace SyvaVik.Sys.X
 {
@@ -505,7 +506,7 @@ namespace SyvaVik.Sys.X
                     _device.DataEndPoint.Abort();
                     _device.DataEndPoint.Reset();
                     byte[] controlData = null;
-                    _device.SendCommand(0xD5, ref controlData);
+                    _device.SendCommand(XCommand.CMD_EXT_FIFO_RESET_EN, ref controlData);
                 }
 
                 if (tListen != null)

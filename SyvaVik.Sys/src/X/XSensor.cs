@@ -775,7 +775,7 @@ namespace SyvaVik.Sys.X
             // round.
             do
             {
-                if ((digitalCommandDataReport = _device.SendCommand(224, ref sensorCommandBuffer)) != DeviceError.Success)
+                if ((digitalCommandDataReport = _device.SendCommand(XCommand.CMD_GET_SENSOR_CMD_REPORT, ref sensorCommandBuffer)) != DeviceError.Success)
                     return digitalCommandDataReport;
 
                 IsCommandProperlyExecuted(sensorCommandBuffer, sensor, sensorCommandReports);
@@ -1972,7 +1972,7 @@ namespace SyvaVik.Sys.X
                 // The buffer is sent as a copy because the device writes its own view back into
                 // the array it is given. The untouched original is then needed for the comparison
                 // below. Reusing one array for both would make the comparison always match.
-                if ((digitalCommandDataReport = _device.SendCommand(210, ref sensorCommandBufferReadBack)) != DeviceError.Success)
+                if ((digitalCommandDataReport = _device.SendCommand(XCommand.CMD_CONFIGURE_SENSOR, ref sensorCommandBufferReadBack)) != DeviceError.Success)
                     return digitalCommandDataReport;
 
                 digitalCommandDataReport = CompareSensorCommandBufferValues(sensorCommandBuffer, sensorCommandBufferReadBack);
