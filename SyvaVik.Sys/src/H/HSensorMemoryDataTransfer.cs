@@ -779,19 +779,19 @@ namespace SyvaVik.Sys.H
                         {
                             // Ten EMG samples per packet, at word offsets 0, 12 and so on up to
                             // 108.
-                            _memoryDataProcessing.CalculateEMG(_sensorPacketBuffer, 12 * i, ref _emgSamples[(Int32)(10 * packetNumber + samplesNumber)]);
+                            _memoryDataProcessing.CalculateEMG(_sensorPacketBuffer, 12 * i, ref _emgSamples[10 * packetNumber + samplesNumber]);
 
                             // Events are stored at even indexes only.
                             _remoteControlEvents[2 * (10 * packetNumber + samplesNumber)] = _memoryDataProcessing.EventsAndDfp;
 
                             // FootSwRaw entries 1 to 4 are used; entry 0 is not read here.
-                            _footSwRawSamples[0, 0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[1];
-                            _footSwRawSamples[0, 1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[2];
-                            _footSwRawSamples[1, 0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[3];
-                            _footSwRawSamples[1, 1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[4];
+                            _footSwRawSamples[0, 0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[1];
+                            _footSwRawSamples[0, 1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[2];
+                            _footSwRawSamples[1, 0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[3];
+                            _footSwRawSamples[1, 1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[4];
 
-                            _footSwSamples[0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSw[0];
-                            _footSwSamples[1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSw[1];
+                            _footSwSamples[0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSw[0];
+                            _footSwSamples[1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSw[1];
 
                             samplesNumber++;
                         }
@@ -804,12 +804,12 @@ namespace SyvaVik.Sys.H
                         {
                             _memoryDataProcessing.CalculateIMU(_sensorPacketBuffer);
 
-                            _imuSamples[0, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.IMU[0];
-                            _imuSamples[0, (Int32)(20 * packetNumber + 1)] = (float)_memoryDataProcessing.IMU[1];
-                            _imuSamples[0, (Int32)(20 * packetNumber + 2)] = (float)_memoryDataProcessing.IMU[2];
-                            _imuSamples[0, (Int32)(20 * packetNumber + 3)] = (float)_memoryDataProcessing.IMU[3];
-                            _imuSamples[0, (Int32)(20 * packetNumber + 4)] = (float)_memoryDataProcessing.IMU[4];
-                            _imuSamples[0, (Int32)(20 * packetNumber + 5)] = (float)_memoryDataProcessing.IMU[5];
+                            _imuSamples[0, 20 * packetNumber + 0] = (float)_memoryDataProcessing.IMU[0];
+                            _imuSamples[0, 20 * packetNumber + 1] = (float)_memoryDataProcessing.IMU[1];
+                            _imuSamples[0, 20 * packetNumber + 2] = (float)_memoryDataProcessing.IMU[2];
+                            _imuSamples[0, 20 * packetNumber + 3] = (float)_memoryDataProcessing.IMU[3];
+                            _imuSamples[0, 20 * packetNumber + 4] = (float)_memoryDataProcessing.IMU[4];
+                            _imuSamples[0, 20 * packetNumber + 5] = (float)_memoryDataProcessing.IMU[5];
                         }
                         #endregion
 
@@ -817,23 +817,23 @@ namespace SyvaVik.Sys.H
 
                         // Rows 1 and 2 are written on every packet from the IMU values last
                         // computed on a start packet.
-                        _imuSamples[1, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.IMU[6];
-                        _imuSamples[1, (Int32)(20 * packetNumber + 1)] = (float)_memoryDataProcessing.IMU[7];
-                        _imuSamples[1, (Int32)(20 * packetNumber + 2)] = (float)_memoryDataProcessing.IMU[8];
-                        _imuSamples[1, (Int32)(20 * packetNumber + 3)] = (float)_memoryDataProcessing.IMU[9];
-                        _imuSamples[1, (Int32)(20 * packetNumber + 4)] = (float)_memoryDataProcessing.IMU[10];
-                        _imuSamples[1, (Int32)(20 * packetNumber + 5)] = (float)_memoryDataProcessing.IMU[11];
+                        _imuSamples[1, 20 * packetNumber + 0] = (float)_memoryDataProcessing.IMU[6];
+                        _imuSamples[1, 20 * packetNumber + 1] = (float)_memoryDataProcessing.IMU[7];
+                        _imuSamples[1, 20 * packetNumber + 2] = (float)_memoryDataProcessing.IMU[8];
+                        _imuSamples[1, 20 * packetNumber + 3] = (float)_memoryDataProcessing.IMU[9];
+                        _imuSamples[1, 20 * packetNumber + 4] = (float)_memoryDataProcessing.IMU[10];
+                        _imuSamples[1, 20 * packetNumber + 5] = (float)_memoryDataProcessing.IMU[11];
 
                         #endregion
 
                         #region Get IMU_C
 
-                        _imuSamples[2, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.IMU[12];
-                        _imuSamples[2, (Int32)(20 * packetNumber + 1)] = (float)_memoryDataProcessing.IMU[13];
-                        _imuSamples[2, (Int32)(20 * packetNumber + 2)] = (float)_memoryDataProcessing.IMU[14];
-                        _imuSamples[2, (Int32)(20 * packetNumber + 3)] = (float)_memoryDataProcessing.IMU[15];
-                        _imuSamples[2, (Int32)(20 * packetNumber + 4)] = (float)_memoryDataProcessing.IMU[16];
-                        _imuSamples[2, (Int32)(20 * packetNumber + 5)] = (float)_memoryDataProcessing.IMU[17];
+                        _imuSamples[2, 20 * packetNumber + 0] = (float)_memoryDataProcessing.IMU[12];
+                        _imuSamples[2, 20 * packetNumber + 1] = (float)_memoryDataProcessing.IMU[13];
+                        _imuSamples[2, 20 * packetNumber + 2] = (float)_memoryDataProcessing.IMU[14];
+                        _imuSamples[2, 20 * packetNumber + 3] = (float)_memoryDataProcessing.IMU[15];
+                        _imuSamples[2, 20 * packetNumber + 4] = (float)_memoryDataProcessing.IMU[16];
+                        _imuSamples[2, 20 * packetNumber + 5] = (float)_memoryDataProcessing.IMU[17];
 
                         #endregion
 
@@ -843,9 +843,9 @@ namespace SyvaVik.Sys.H
                         {
                             _memoryDataProcessing.CalculateMAG(_sensorPacketBuffer);
 
-                            _magnetometerSamples[0, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[0];
-                            _magnetometerSamples[1, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[1];
-                            _magnetometerSamples[2, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[2];
+                            _magnetometerSamples[0, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[0];
+                            _magnetometerSamples[1, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[1];
+                            _magnetometerSamples[2, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[2];
                         }
                         #endregion
 
@@ -872,17 +872,17 @@ namespace SyvaVik.Sys.H
                         #region GetEMG_RController
                         for (int i = 0; i < 10; i++)
                         {
-                            _memoryDataProcessing.CalculateEMG(_sensorPacketBuffer, 12 * i, ref _emgSamples[(Int32)(10 * packetNumber + samplesNumber)]);
+                            _memoryDataProcessing.CalculateEMG(_sensorPacketBuffer, 12 * i, ref _emgSamples[10 * packetNumber + samplesNumber]);
 
                             _remoteControlEvents[2 * (10 * packetNumber + samplesNumber)] = _memoryDataProcessing.EventsAndDfp;
 
-                            _footSwRawSamples[0, 0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[1];
-                            _footSwRawSamples[0, 1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[2];
-                            _footSwRawSamples[1, 0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[3];
-                            _footSwRawSamples[1, 1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[4];
+                            _footSwRawSamples[0, 0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[1];
+                            _footSwRawSamples[0, 1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[2];
+                            _footSwRawSamples[1, 0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[3];
+                            _footSwRawSamples[1, 1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[4];
 
-                            _footSwSamples[0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSw[0];
-                            _footSwSamples[1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSw[1];
+                            _footSwSamples[0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSw[0];
+                            _footSwSamples[1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSw[1];
 
                             samplesNumber++;
                         }
@@ -895,12 +895,12 @@ namespace SyvaVik.Sys.H
                         {
                             _memoryDataProcessing.CalculateIMU(_sensorPacketBuffer);
 
-                            _imuSamples[2, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.IMU[0];
-                            _imuSamples[2, (Int32)(20 * packetNumber + 1)] = (float)_memoryDataProcessing.IMU[1];
-                            _imuSamples[2, (Int32)(20 * packetNumber + 2)] = (float)_memoryDataProcessing.IMU[2];
-                            _imuSamples[2, (Int32)(20 * packetNumber + 3)] = (float)_memoryDataProcessing.IMU[3];
-                            _imuSamples[2, (Int32)(20 * packetNumber + 4)] = (float)_memoryDataProcessing.IMU[4];
-                            _imuSamples[2, (Int32)(20 * packetNumber + 5)] = (float)_memoryDataProcessing.IMU[5];
+                            _imuSamples[2, 20 * packetNumber + 0] = (float)_memoryDataProcessing.IMU[0];
+                            _imuSamples[2, 20 * packetNumber + 1] = (float)_memoryDataProcessing.IMU[1];
+                            _imuSamples[2, 20 * packetNumber + 2] = (float)_memoryDataProcessing.IMU[2];
+                            _imuSamples[2, 20 * packetNumber + 3] = (float)_memoryDataProcessing.IMU[3];
+                            _imuSamples[2, 20 * packetNumber + 4] = (float)_memoryDataProcessing.IMU[4];
+                            _imuSamples[2, 20 * packetNumber + 5] = (float)_memoryDataProcessing.IMU[5];
                         }
                         #endregion
                         #region GetMAG_C
@@ -910,9 +910,9 @@ namespace SyvaVik.Sys.H
                         {
                             _memoryDataProcessing.CalculateMAG(_sensorPacketBuffer);
 
-                            _magnetometerSamples[0, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[0];
-                            _magnetometerSamples[1, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[1];
-                            _magnetometerSamples[2, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[2];
+                            _magnetometerSamples[0, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[0];
+                            _magnetometerSamples[1, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[1];
+                            _magnetometerSamples[2, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[2];
                         }
                         #endregion
 
@@ -935,17 +935,17 @@ namespace SyvaVik.Sys.H
                         #region GetEMG_RController
                         for (int i = 0; i < 10; i++)
                         {
-                            _memoryDataProcessing.CalculateEMG(_sensorPacketBuffer, 12 * i, ref _emgSamples[(Int32)(10 * packetNumber + samplesNumber)]);
+                            _memoryDataProcessing.CalculateEMG(_sensorPacketBuffer, 12 * i, ref _emgSamples[10 * packetNumber + samplesNumber]);
 
                             _remoteControlEvents[2 * (10 * packetNumber + samplesNumber)] = _memoryDataProcessing.EventsAndDfp;
 
-                            _footSwRawSamples[0, 0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[1];
-                            _footSwRawSamples[0, 1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[2];
-                            _footSwRawSamples[1, 0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[3];
-                            _footSwRawSamples[1, 1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSwRaw[4];
+                            _footSwRawSamples[0, 0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[1];
+                            _footSwRawSamples[0, 1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[2];
+                            _footSwRawSamples[1, 0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[3];
+                            _footSwRawSamples[1, 1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSwRaw[4];
 
-                            _footSwSamples[0, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSw[0];
-                            _footSwSamples[1, (Int32)(10 * packetNumber + samplesNumber)] = (float)_memoryDataProcessing.FootSw[1];
+                            _footSwSamples[0, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSw[0];
+                            _footSwSamples[1, 10 * packetNumber + samplesNumber] = (float)_memoryDataProcessing.FootSw[1];
 
                             samplesNumber++;
                         }
@@ -957,12 +957,12 @@ namespace SyvaVik.Sys.H
                         {
                             _memoryDataProcessing.CalculateIMU(_sensorPacketBuffer);
 
-                            _imuSamples[3, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.IMU[0];
-                            _imuSamples[3, (Int32)(20 * packetNumber + 1)] = (float)_memoryDataProcessing.IMU[1];
-                            _imuSamples[3, (Int32)(20 * packetNumber + 2)] = (float)_memoryDataProcessing.IMU[2];
-                            _imuSamples[3, (Int32)(20 * packetNumber + 3)] = (float)_memoryDataProcessing.IMU[3];
-                            _imuSamples[3, (Int32)(20 * packetNumber + 4)] = (float)_memoryDataProcessing.IMU[4];
-                            _imuSamples[3, (Int32)(20 * packetNumber + 5)] = (float)_memoryDataProcessing.IMU[5];
+                            _imuSamples[3, 20 * packetNumber + 0] = (float)_memoryDataProcessing.IMU[0];
+                            _imuSamples[3, 20 * packetNumber + 1] = (float)_memoryDataProcessing.IMU[1];
+                            _imuSamples[3, 20 * packetNumber + 2] = (float)_memoryDataProcessing.IMU[2];
+                            _imuSamples[3, 20 * packetNumber + 3] = (float)_memoryDataProcessing.IMU[3];
+                            _imuSamples[3, 20 * packetNumber + 4] = (float)_memoryDataProcessing.IMU[4];
+                            _imuSamples[3, 20 * packetNumber + 5] = (float)_memoryDataProcessing.IMU[5];
 
                         }
                         #endregion
@@ -972,9 +972,9 @@ namespace SyvaVik.Sys.H
                         {
                             _memoryDataProcessing.CalculateMAG(_sensorPacketBuffer);
 
-                            _magnetometerSamples[0, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[0];
-                            _magnetometerSamples[1, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[1];
-                            _magnetometerSamples[2, (Int32)(20 * packetNumber + 0)] = (float)_memoryDataProcessing.MAG[2];
+                            _magnetometerSamples[0, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[0];
+                            _magnetometerSamples[1, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[1];
+                            _magnetometerSamples[2, 20 * packetNumber + 0] = (float)_memoryDataProcessing.MAG[2];
                         }
                         #endregion
 

@@ -32,7 +32,7 @@ namespace SyvaVik.Sys.X
                         // The OVERLAPPED struct is read out of the pinned byte buffer only to get
                         // its event handle for the wait. The buffer itself stays the one handed to
                         // FinishDataXfer.
-                        OVERLAPPED ovl = (OVERLAPPED)(*((OVERLAPPED*)ptrOvLap));
+                        OVERLAPPED ovl = *((OVERLAPPED*)ptrOvLap);
 
                         // If no transfer completes within 500 ms, the endpoint is aborted. The
                         // code then waits up to another 500 ms on the same event so the aborted

@@ -1368,14 +1368,14 @@ namespace SyvaVik.Sys.X
             // being disposed.
             if (DataTransfer != null)
             {
-                ((XDataTransfer)DataTransfer).DataAvailable -= ((XCapture)Capture).DataTransferDataAvailable;
+                DataTransfer.DataAvailable -= ((XCapture)Capture).DataTransferDataAvailable;
                 DataTransfer.Dispose();
                 DataTransfer = null;
             }
 
             if (SensorMemoryDataTransfer != null)
             {
-                ((XSensorMemoryDataTransfer)SensorMemoryDataTransfer).MemoryDataAvailable -= ((XCapture)Capture).SensorMemoryDataTransferDataAvailable;
+                SensorMemoryDataTransfer.MemoryDataAvailable -= ((XCapture)Capture).SensorMemoryDataTransferDataAvailable;
                 SensorMemoryDataTransfer.Dispose();
                 SensorMemoryDataTransfer = null;
             }
