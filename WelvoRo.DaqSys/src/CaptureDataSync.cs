@@ -57,10 +57,27 @@ namespace WelvoRo.DaqSys
                     _device.Sensors[i].PrepareCapturing();
             }
 
-            for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
+            try
             {
-                if (_device.Sensors[i].SensorState == SensorState.Connected)
-                    _device.Sensors[i].StartCapture();
+                // Each start is waited for on a pool thread, so a sensor that refuses
+                // notifications ends the start before any sensor is marked Capturing.
+                for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
+                {
+                    if (_device.Sensors[i].SensorState == SensorState.Connected)
+                        System.Threading.Tasks.Task.Run(() => _device.Sensors[i].StartCapture()).Wait();
+                }
+            }
+            catch (Exception)
+            {
+                // The prepared sensors and the watcher are stopped again, so a later start begins
+                // afresh.
+                for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)
+                {
+                    if (_device.Sensors[i].SensorState == SensorState.Connected)
+                        _device.Sensors[i].StopCapture();
+                }
+                CallStopThread();
+                throw new DaqDeviceException(DaqDeviceExceptionType.UnableToStartCapturing, DeviceError.ErrorRegisteringForValueChanges);
             }
 
             for (var i = 0; i < Constants.MAX_BLE_SENSOR; i++)

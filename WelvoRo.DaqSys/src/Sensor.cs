@@ -379,7 +379,7 @@ namespace WelvoRo.DaqSys
         /// <summary>
         /// Start sensor data capture
         /// </summary>
-        internal async void StartCapture()
+        internal async Task StartCapture()
         {
             if (SensorState != SensorState.Connected)
             {
@@ -389,8 +389,7 @@ namespace WelvoRo.DaqSys
             try
             {
                 // Writing Notify to the client configuration descriptor makes the sensor start
-                // sending data packets. Being async void, any failure here cannot reach the
-                // caller.
+                // sending data packets. Any failure here reaches the caller.
                 var status = await _txCharacteristics.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.Notify);
                 if (status != GattCommunicationStatus.Success)
                 {
@@ -399,6 +398,7 @@ namespace WelvoRo.DaqSys
             }
             catch (Exception)
             {
+                throw new DaqDeviceException(DaqDeviceExceptionType.UnableToStartCapturing, DeviceError.ErrorRegisteringForValueChanges);
             }
         }
 

@@ -181,12 +181,16 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
             return Task.Run(() => new GattDescriptorsResult());
         }
 
+        /// <summary>What a client configuration write answers; only Success takes the value.</summary>
+        public GattCommunicationStatus ConfigurationStatus { get; set; } = GattCommunicationStatus.Success;
+
         public Task<GattCommunicationStatus> WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue clientCharacteristicConfigurationDescriptorValue)
         {
             return Task.Run(() =>
             {
-                ClientConfiguration = clientCharacteristicConfigurationDescriptorValue;
-                return GattCommunicationStatus.Success;
+                if (ConfigurationStatus == GattCommunicationStatus.Success)
+                    ClientConfiguration = clientCharacteristicConfigurationDescriptorValue;
+                return ConfigurationStatus;
             });
         }
 

@@ -62,6 +62,20 @@ namespace SyvaVik.Tests
                 dev.Capture.StopFromSensorADC();
                 Thread.Sleep(300);
                 lock (got) Assert.Equal(new[] { 0.5f, 0f, -0.25f }, got[99]);
+
+                // in the analog trigger mode a 20 ms delay at 1000 Hz puts the start 20 scans after the rising edge
+                config.Analog_TriggerMode = AnalogTriggerMode.AnalogTrigger;
+                config.Analog_ChannelDelay_ms = 20;
+                dev.Capture.Configure(config);
+                int startScan = -1;
+                dev.Capture.DataAvailable += (s, e) => { if (e.StartAnalogTriggerDetected) startScan = e.StartAnalogTriggerScan; };
+                dev.Capture.StartFromSensorADC(DataAvailableEventPeriod.ms_100);
+                board.SupplyAnalog("Dev1/ai0", Enumerable.Range(0, 100).Select(i => i < 30 ? 0.0 : 5.0).ToArray());
+                board.SupplyAnalog("Dev1/ai2", new double[100]);
+                Played.WaitUntil(() => startScan >= 0, "trigger start");
+                dev.Capture.StopFromSensorADC();
+                Thread.Sleep(300);
+                Assert.Equal(50, startScan);
                 // nothing was thrown on the reading thread (the test host would carry on past it)
                 Assert.Empty(board.CallbackExceptions);
                 dev.Dispose();

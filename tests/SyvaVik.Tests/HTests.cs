@@ -58,18 +58,19 @@ namespace SyvaVik.Tests
                 Assert.Equal(new[] { 9, 4 }, new[] { trial.Id, trial.Duration_sec });
                 Assert.Equal(new[] { true, true, false }, trial.UsedSensors.Take(3));
 
-                var got = new List<(int Sensor, float[] Emg, bool End)>();
-                dev.Capture.SensorMemoryDataAvailable += (s, e) => { lock (got) got.Add((e.SensorNumber, e.EmgSamples.Take(e.SamplesNumber).ToArray(), e.TrialEnd)); };
+                var got = new List<(int Sensor, float[] Emg, bool End, int Event)>();
+                dev.Capture.SensorMemoryDataAvailable += (s, e) => { lock (got) got.Add((e.SensorNumber, e.EmgSamples.Take(e.SamplesNumber).ToArray(), e.TrialEnd, e.RemoteControlEvents[0])); };
                 dev.Capture.StartFromSensorMemory(9, SamplingRate.Hz_1000);
                 Assert.Equal(DeviceState.ReadingSensorMemory, dev.State);
                 Assert.Equal(new byte[] { 9, 0 }, h.Sent(228).Last().Skip(2).Take(2));
                 // the start sequence padded to two 4-byte units, then groups of 20 packets of 128 words:
                 // ten 12-word sample groups (EMG first), magnetometer, counter, sensor, insole; a group
-                // is handed on once the next one is in, the last when the download stops
+                // is handed on once the next one is in, the last when the download stops; remote event 1
+                // is pressed in the first packet only
                 var words = new List<ushort> { 4386, 43707, 5776, 0 };
                 for (int packet = 0; packet < 60; packet++)
                     for (int w = 0; w < 128; w++)
-                        words.Add((ushort)(w % 12 == 0 && w < 120 ? 32768 + 100 * (packet / 20) + 10 * (packet % 20) + w / 12 : w == 123 ? packet : w == 124 ? (packet / 20) % 2 : 0));
+                        words.Add((ushort)(w % 12 == 0 && w < 120 ? 32768 + 100 * (packet / 20) + 10 * (packet % 20) + w / 12 : w == 123 ? packet : w == 124 ? (packet / 20) % 2 : w == 1 && packet == 0 ? 1 : 0));
                 h.Stream(words);
                 Played.WaitUntil(() => { lock (got) return got.Count >= 2; }, "memory samples");
                 // the hub goes quiet past the read timeout: nothing more is handed on until the stop
@@ -82,6 +83,8 @@ namespace SyvaVik.Tests
                     Assert.Equal(s % 2, got[s].Sensor);
                     Assert.Equal(s == 2, got[s].End);
                     Assert.Equal(Enumerable.Range(0, 200).Select(i => (float)((100 * s + i) * 0.10070800781)), got[s].Emg);
+                    // a group's first event word: all six held at the start, event 1 held after its press, then released
+                    Assert.Equal(new[] { 63, 1, 0 }[s], got[s].Event);
                 }
                 dev.Dispose();
             }

@@ -52,6 +52,36 @@ namespace SyvaVik.Tests
         }
 
         [Fact]
+        public void TheReadingThreadStoresLivePacketsAndMarksGaps()
+        {
+            var dev = new IDevice();
+            var serial = new Windows.Devices.SerialCommunication.SerialDevice();
+            typeof(IDevice).GetProperty("SerialDevice", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dev, serial);
+            var transfer = dev.DataTransfer;
+            transfer.StartCapturing();
+            transfer.StartReadingThread();
+            byte[] Packet(int number, int length = 200) { var p = new byte[length]; p[0] = 0xDD; p[2] = (byte)number; return p; }
+            // a short read is a packet with zeros after it, and reading goes on
+            serial.Supply(Packet(0, 53));
+            Played.WaitUntil(() => transfer.LastPacketInNum[0] == 0, "short packet");
+            serial.Supply(Packet(1));
+            Played.WaitUntil(() => transfer.LastPacketInNum[0] == 1, "packet 1");
+            // packet 2 is lost: its slot is marked, packet 1 keeps its type
+            serial.Supply(Packet(3));
+            Played.WaitUntil(() => transfer.LastPacketInNum[0] == 3, "packet 3");
+            Assert.Equal(new[] { 0xDD, 0xDD, 0xAA, 0xDD }, Enumerable.Range(0, 4).Select(i => (int)transfer.CircularBuffer[0, i][0]));
+            Assert.Equal(1, transfer.LostPackets[0]);
+
+            // once stopped, the pending read takes nothing more
+            transfer.StopReadingThread();
+            System.Threading.Thread.Sleep(100);
+            serial.Supply(Packet(4));
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(3, transfer.LastPacketInNum[0]);
+            dev.Dispose();
+        }
+
+        [Fact]
         public void LiveInsolePacketGivesPressuresAndImuSamples()
         {
             var packet = new byte[200];
@@ -77,6 +107,20 @@ namespace SyvaVik.Tests
             Assert.Equal(10 * 0.01220703125f, r.Pressure[63]);
             Assert.Equal((0x9003 - 32768) * 4 * 3.051850947599e-05, r.Accel[0, 3], 5);
             Assert.Equal((0x7000 - 32768) * 1000 * 3.051850947599e-05, r.GyroVel[0, 4], 3);
+
+            // a 0xAA packet, live or from memory, takes each IMU sample from its own bytes, as other packets do
+            for (byte type = 1; type <= 3; type++)
+            {
+                var aa = Enumerable.Range(0, 200).Select(i => (byte)(i * 7)).ToArray();
+                aa[0] = 0xDD;
+                aa[7] = type;
+                var plain = (byte[])aa.Clone();
+                aa[0] = 0xAA;
+                var (a, p) = (SensorDataHelper.ConvertDataBuffer(aa, 210), SensorDataHelper.ConvertDataBuffer(plain, 210));
+                var (am, pm) = (SensorDataHelper.ConvertMemoryDataBuffer(aa, 210), SensorDataHelper.ConvertMemoryDataBuffer(plain, 210));
+                foreach (var (got, want) in new[] { (a.Accel, p.Accel), (a.GyroVel, p.GyroVel), (a.Quaternion, p.Quaternion), (am.Accel, pm.Accel), (am.GyroVel, pm.GyroVel), (am.Quaternion, pm.Quaternion) })
+                    Assert.Equal(want.Cast<float>(), got.Cast<float>());
+            }
         }
     }
 }

@@ -151,6 +151,15 @@ namespace SyvaVik.Tests
                 daq.StartCapturing();
                 Assert.Equal(DeviceState.Capturing, daq.State);
                 daq.StopCapturing();
+
+                // a sensor that refuses notifications fails the start, and no sensor is capturing
+                ble.Tx[1].ConfigurationStatus = GattCommunicationStatus.Unreachable;
+                Assert.Throws<DaqDeviceException>(() => daq.StartCapturing());
+                Assert.All(daq.Sensors, s => Assert.Equal(SensorState.Connected, s.SensorState));
+                ble.Tx[1].ConfigurationStatus = GattCommunicationStatus.Success;
+                daq.StartCapturing();
+                Assert.Equal(DeviceState.Capturing, daq.State);
+                daq.StopCapturing();
                 daq.DisconnectSensor(0);
             }
         }

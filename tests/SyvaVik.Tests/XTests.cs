@@ -232,6 +232,13 @@ namespace SyvaVik.Tests
                 int Address(int slot, int pos) { int bit = (slot + 40 * pos) * 10, v = 0; for (int b = bit; b < bit + 10; b++) v = v << 1 | frame[2 + b / 8] >> (7 - b % 8) & 1; return v; }
                 Assert.Equal(Enumerable.Range(0, 20).Select(p => 3 * 32 + new[] { 0, 9, 15, 23 }[p / 5]), Enumerable.Range(0, 20).Select(p => Address(2, p)));
                 Assert.Equal(AnalogOutputChannelType.Undefined, dev.AnalogOutputs.Configuration().AnalogOutputs[3].ChannelType);
+                // at Emg_2kHz_RawAccGyroMagData_100Hz word 23 fills all twenty positions, and the sensor's IMU flag (bit 14 of 1000..1002) is set
+                capture.EMG_IMU_AcqXType = EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz;
+                dev.Capture.Configure(capture);
+                dev.AnalogOutputs.CheckAndConfigure(config);
+                frame = x.Sent(0xE2).Last();
+                Assert.Equal(Enumerable.Repeat(3 * 32 + 23, 20), Enumerable.Range(0, 20).Select(p => Address(2, p)));
+                Assert.Equal(1, frame[2 + 1000] >> 4 & 1);
 
                 // a receiver that echoes other values is refused
                 var echo = x.Reply;

@@ -516,8 +516,13 @@ namespace SyvaVik.Sys.A
 
             try
             {
-                _startTriggerDetected = false;
-                _stopTriggerDetected = false;
+                // In the digital mode these flags are the digital callback's, which runs at the
+                // same time, so they are left to it.
+                if (_triggerMode != AnalogTriggerMode.DigitalTrigger)
+                {
+                    _startTriggerDetected = false;
+                    _stopTriggerDetected = false;
+                }
 
                 int i = 0;
                 // This is the device channel count. EnabledAnalogChannel must have at least this
@@ -921,9 +926,9 @@ namespace SyvaVik.Sys.A
                 if (_captureConfiguration.Analog_TriggerMode == AnalogTriggerMode.AnalogTrigger && sensorCounter > 0) _captureConfiguration.EnabledAnalogChannel[0] = true;
 
                 _triggerDelay_time = (int)captureConfiguration.Analog_ChannelDelay_ms;
-                // The delay in samples is twice the millisecond value, whatever _samplingRate is,
-                // so 50 ms gives 100 samples. The int cast drops fractional milliseconds.
-                _triggerDelay_samples = _triggerDelay_time * 2;
+                // The delay in samples follows _samplingRate: 50 ms gives 50 samples at 1000 Hz
+                // and 100 at 2000 Hz. The int cast drops fractional milliseconds.
+                _triggerDelay_samples = _triggerDelay_time * _samplingRate / 1000;
 
                 GetReady();
 

@@ -651,11 +651,10 @@ namespace SyvaVik.Sys.H
                                 {
                                     // Each of the six low bits is held for _eventFilterScanDelay
                                     // scans. A set bit reloads its counter. A clear bit counts
-                                    // down and is rewritten as set. It is passed on clear only on
-                                    // the one scan where the counter is zero and the deactivated
-                                    // flag is still true. With delay 21, 21 clear scans are
-                                    // reported set, the 22nd is reported clear, and later clear
-                                    // scans are reported set again until the bit is seen set.
+                                    // down and is rewritten as set while the deactivated flag is
+                                    // true. The scan where the counter is zero clears that flag,
+                                    // so with delay 21, 21 clear scans are reported set and later
+                                    // clear scans are reported clear until the bit is seen set.
                                     if ((_remoteControlEvents[20 * ((Int32)_packetLengthCounter % 20)] & (1 << j)) == (1 << j))
                                     {
                                         _internalEventsOFFFilterCount[j] = _eventFilterScanDelay;
@@ -674,7 +673,7 @@ namespace SyvaVik.Sys.H
                                             _isInternalEventsFirstTimeActivated[j] = true;
                                             _isInternalEventsFirstTimeDeactivated[j] = false;
                                         }
-                                        else
+                                        else if (_isInternalEventsFirstTimeDeactivated[j] == true)
                                         {
 
                                             if (_internalEventsOFFFilterCount[j] > 0)
@@ -707,7 +706,7 @@ namespace SyvaVik.Sys.H
                                             _isExternalEventFirstTimeActivated = true;
                                             _isExternalEventFirstTimeDeactivated = false;
                                         }
-                                        else
+                                        else if (_isExternalEventFirstTimeDeactivated == true)
                                         {
                                             if (_externalEventOFFFilterCount > 0)
                                                 _externalEventOFFFilterCount = _externalEventOFFFilterCount - 1;

@@ -152,8 +152,8 @@ namespace SyvaVik.Sys.I
 
        /// <summary>
        /// The flag is cleared first so the loop ends on its next check if the abort does not stop
-       /// it. Cancel runs only while the thread was alive and after Join, and any exception here is
-       /// discarded.
+       /// it. The pending load is cancelled whether or not the thread is still alive, since the
+       /// loop goes on past its first await on another thread. Any exception here is discarded.
        /// </summary>
        internal void StopReadingThread()
        {
@@ -161,6 +161,8 @@ namespace SyvaVik.Sys.I
 
            try
            {
+               _readCancellationTokenSource?.Cancel();
+
                if (_tReadSerialDataThread != null)
                {
                    if (_tReadSerialDataThread.IsAlive)
@@ -168,8 +170,6 @@ namespace SyvaVik.Sys.I
                        _tReadSerialDataThread?.Abort();
                        _tReadSerialDataThread?.Join();
                        _tReadSerialDataThread = null;
-
-                       _readCancellationTokenSource.Cancel();
                    }
                }
            }
@@ -212,8 +212,10 @@ namespace SyvaVik.Sys.I
                             var dataBuffer = new byte[200];
 
                             // Packet type is read from byte 0, sensor from byte 1, packet number
-                            // from bytes 2 to 4.
-                            _dataReaderObject.ReadBytes(dataBuffer);
+                            // from bytes 2 to 4. Only the bytes loaded are read.
+                            var loaded = new byte[Math.Min(200, _dataReaderObject.UnconsumedBufferLength)];
+                            _dataReaderObject.ReadBytes(loaded);
+                            loaded.CopyTo(dataBuffer, 0);
 
                             // 0xDF info packets are handled in either mode; 0xDD is stored only
                             // while capturing and 0xBD only while downloading. Other types are
@@ -262,11 +264,10 @@ namespace SyvaVik.Sys.I
                                                                 LastPacketInIndex[sensorNum] = 0;
                                                             }
 
-                                                            // The placeholder is the previous packet's buffer
-                                                            // with its first byte overwritten to 0xAA. Every
-                                                            // filler slot in one gap points at that same array,
-                                                            // and the slot that already held that packet sees
-                                                            // the change too.
+                                                            // The placeholder is a copy of the previous packet's
+                                                            // buffer with its first byte overwritten to 0xAA, so
+                                                            // the slot that holds that packet keeps its type.
+                                                            LastBufferArrived[sensorNum] = (byte[])LastBufferArrived[sensorNum].Clone();
                                                             LastBufferArrived[sensorNum][0] = 0xAA;
                                                             CircularBuffer[sensorNum, LastPacketInIndex[sensorNum]] = LastBufferArrived[sensorNum];
                                                         }
@@ -326,6 +327,7 @@ namespace SyvaVik.Sys.I
                                                                 LastPacketInIndex[sensorNum] = 0;
                                                             }
 
+                                                            LastBufferArrived[sensorNum] = (byte[])LastBufferArrived[sensorNum].Clone();
                                                             LastBufferArrived[sensorNum][0] = 0xAA;
                                                             CircularBuffer[sensorNum, LastPacketInIndex[sensorNum]] = LastBufferArrived[sensorNum];
                                                         }

@@ -626,6 +626,7 @@ namespace SyvaVik.Sys.X
                             case EmgImuAcqXType.Fused9xData_400Hz:
                             case EmgImuAcqXType.Mixed6xData_200Hz:
                             case EmgImuAcqXType.Mixed9xData_200Hz:
+                            case EmgImuAcqXType.Emg_2kHz_RawAccGyroMagData_100Hz:
                                 valueBuffer |= mask;
                                 break;
                         }

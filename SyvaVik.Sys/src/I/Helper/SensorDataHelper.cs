@@ -96,7 +96,7 @@ namespace SyvaVik.Sys.I.Helper
                                 
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
-                                    cntr = 136 + (packetImuSamplesNum - 1) * 12;
+                                    cntr = 136 + curPackSampl * 12;
                                     for (int curChInPack = 0; curChInPack < 3; curChInPack++)
                                     {
                                         // Raw words are unsigned and offset by 32768, so mid-range
@@ -120,7 +120,7 @@ namespace SyvaVik.Sys.I.Helper
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
-                                    cntr = 136 + (packetImuSamplesNum - 1) * 28;
+                                    cntr = 136 + curPackSampl * 28;
                                     for (int curChInPack = 0; curChInPack < 3; curChInPack++)
                                     {
                                         int accelInt = dataBuffer[cntr] * 256 + dataBuffer[cntr + 1];
@@ -163,7 +163,7 @@ namespace SyvaVik.Sys.I.Helper
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
-                                    cntr = 136 + (packetImuSamplesNum - 1) * 16;
+                                    cntr = 136 + curPackSampl * 16;
                                     for (int curChInPack = 0; curChInPack < 4; curChInPack++)
                                     {
                                         var quatInt = (dataBuffer[cntr] << 24) | dataBuffer[cntr + 1] << 16 | dataBuffer[cntr + 2] << 8 | dataBuffer[cntr + 3];
@@ -368,7 +368,7 @@ namespace SyvaVik.Sys.I.Helper
 
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
-                                    cntr = 136 + (packetImuSamplesNum - 1) * 12;
+                                    cntr = 136 + curPackSampl * 12;
                                     for (int curChInPack = 0; curChInPack < 3; curChInPack++)
                                     {
                                         int accelInt = dataBuffer[cntr] * 256 + dataBuffer[cntr + 1];
@@ -386,7 +386,7 @@ namespace SyvaVik.Sys.I.Helper
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
-                                    cntr = 136 + (packetImuSamplesNum - 1) * 28;
+                                    cntr = 136 + curPackSampl * 28;
                                     for (int curChInPack = 0; curChInPack < 3; curChInPack++)
                                     {
                                         int accelInt = dataBuffer[cntr] * 256 + dataBuffer[cntr + 1];
@@ -420,7 +420,7 @@ namespace SyvaVik.Sys.I.Helper
                             {
                                 for (int curPackSampl = 0; curPackSampl < (int)packetImuSamplesNum; curPackSampl++)
                                 {
-                                    cntr = 136 + (packetImuSamplesNum - 1) * 16;
+                                    cntr = 136 + curPackSampl * 16;
                                     for (int curChInPack = 0; curChInPack < 4; curChInPack++)
                                     {
                                         var quatInt = (dataBuffer[cntr] << 24) | dataBuffer[cntr + 1] << 16 | dataBuffer[cntr + 2] << 8 | dataBuffer[cntr + 3];
