@@ -196,10 +196,10 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
         public Task<GattCommunicationStatus> WriteValueAsync(IBuffer value)
         {
+            var data = ((ByteBuffer)value).Bytes;
+            lock (Written) Written.Add(data);
             return Task.Run(() =>
             {
-                var data = ((ByteBuffer)value).Bytes;
-                lock (Written) Written.Add(data);
                 WriteReceived?.Invoke(data);
                 return GattCommunicationStatus.Success;
             });
